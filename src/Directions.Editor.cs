@@ -1,0 +1,11 @@
+/// <summary>
+/// Attaches a display name, kept in Name, to whatever it decorates.
+/// </summary>
+public class NodeEditorElementAttribute : System.Attribute
+{
+    public NodeEditorElementAttribute(string s)
+    {
+        Name = s;
+    }
+    public string Name;
+}

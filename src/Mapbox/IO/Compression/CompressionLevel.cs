@@ -1,0 +1,9 @@
+namespace Mapbox.IO.Compression
+{
+	public enum CompressionLevel
+	{
+		Optimal,
+		Fastest,
+		NoCompression
+	}
+}

@@ -1,0 +1,8 @@
+namespace Mapbox.IO.Compression
+{
+	public enum CompressionMode
+	{
+		Decompress,
+		Compress
+	}
+}

@@ -1,0 +1,9 @@
+namespace Mapbox.IO.Compression
+{
+	internal enum CompressionTracingSwitchLevel
+	{
+		Off,
+		Informational,
+		Verbose
+	}
+}

@@ -1,0 +1,7 @@
+namespace Mapbox.Platform
+{
+	public interface IResource
+	{
+		string GetUrl();
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Mapbox.Unity.Map
+{
+	public enum ModuleState
+	{
+		Initialized,
+		Working,
+		Finished
+	}
+}

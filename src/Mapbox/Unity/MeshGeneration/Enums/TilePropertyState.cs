@@ -1,0 +1,10 @@
+namespace Mapbox.Unity.MeshGeneration.Enums
+{
+	public enum TilePropertyState
+	{
+		None,
+		Loading,
+		Loaded,
+		Error
+	}
+}

@@ -1,0 +1,8 @@
+namespace Mapbox.Unity.MeshGeneration.Factories
+{
+	public enum MapIdType
+	{
+		Standard,
+		Custom
+	}
+}

@@ -1,0 +1,9 @@
+namespace Mapbox.Unity.MeshGeneration.Factories
+{
+	public enum MapImageType
+	{
+		BasicMapboxStyle,
+		Custom,
+		None
+	}
+}

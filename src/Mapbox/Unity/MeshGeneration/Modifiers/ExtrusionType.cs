@@ -1,0 +1,9 @@
+namespace Mapbox.Unity.MeshGeneration.Modifiers
+{
+	public enum ExtrusionType
+	{
+		Wall,
+		FirstMidFloor,
+		FirstMidTopFloor,
+	}
+}

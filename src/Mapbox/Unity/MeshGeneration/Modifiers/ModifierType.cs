@@ -1,0 +1,8 @@
+namespace Mapbox.Unity.MeshGeneration.Modifiers
+{
+	public enum ModifierType
+	{
+		Preprocess,
+		Postprocess
+	}
+}

@@ -1,0 +1,9 @@
+namespace Mapbox.Unity.MeshGeneration.Modifiers
+{
+	public enum PositionTargetType
+	{
+		TileCenter,
+		FirstVertex,
+		CenterOfVertices
+	}
+}

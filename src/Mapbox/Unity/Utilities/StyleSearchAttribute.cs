@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Mapbox.Unity.Utilities
+{
+    /// <summary>
+    /// A marker with no data; only its presence on a serialized field matters.
+    /// </summary>
+    public class StyleSearchAttribute : PropertyAttribute
+    {
+        public StyleSearchAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Mapbox.Utils
+{
+	public interface IObservable<T>
+	{
+		void Subscribe(IObserver<T> observer);
+
+		void Unsubscribe(IObserver<T> observer);
+	}
+}

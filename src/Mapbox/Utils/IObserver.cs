@@ -1,0 +1,9 @@
+using System;
+
+namespace Mapbox.Utils
+{
+	public interface IObserver<T>
+	{
+		void OnNext(T next);
+	}
+}

@@ -1,0 +1,6 @@
+internal enum MatchState
+{
+	HasSymbol = 1 << 0,
+	HasMatch = 1 << 1,
+	HasSymbolAndMatch = HasSymbol | HasMatch,
+}

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Pomelo.DotNetClient;
+using SimpleJson;
+using Shearing.LocalData;
+
+namespace Shearing
+{
+    /// <summary>
+    /// Connects in two steps: the gateway returns a host and port, then the same client logs in
+    /// there. Requests sent before that finishes are queued and flushed after login.
+    /// </summary>
+    public class PomeloConnection
+    {
+        private static PomeloConnection m_instance;
+
+        private PomeloClient m_pclient;
+        private JsonObject m_user;
+
+        private Dictionary<PomeloMsg, Action<JsonObject>> m_waitingMessages = new Dictionary<PomeloMsg, Action<JsonObject>>();
+        private bool m_ready;
+
+        private static object m_lockObj = new object();
+        private static bool m_hasCreated = false;
+
+        /// <summary>
+        /// The empty default delegates let the events be raised without null checks.
+        /// </summary>
+        public event Action OnNetWorkDisconnectedWithException = () => { };
+        public event Action OnNetWorkError = () => { };
+        public static PomeloConnection instance;
+
+        public PomeloConnection()
+        {           
+            instance = this;
+            
+            if (m_hasCreated)
+            {
+                Debug.LogError("PomeloConnection不能重复创建!");
+                return;
+            }
+        
+            m_pclient = new PomeloClient();
+            m_pclient.NetWorkStateChangedEvent += OnNetWorkStateChanged;
+            m_hasCreated = true;
+        }
+
+        public void interrupt()
+        {
+            //关掉网络
+            PomeloConnection.instance.m_pclient.disconnectInitialtively();
+        }
+
+
+        public void ActiveConnection()
+        {
+            //打开网络      
+            PomeloConnection.instance.InitPomeloClient(TestReconnect);
+        }
+
+        public void TestReconnect(bool isSuccess)
+        {
+            if (isSuccess)
+            {
+                Debug.Log("连接服务器成功");
+            }
+            else
+            {
+                Debug.Log("连接服务器失败");
+            }
+        }
+
+        /// <summary>
+        /// This is true while a connect chain is running. Every path that ends the chain clears it,
+        /// and so does every network state change.
+        /// </summary>
+        private bool m_connectLoack;
+
+        public void InitPomeloClient( Action<bool> onResult)
+        {
+            // A second attempt while one is running is reported as a failure at once. The running
+            // attempt carries on.
+            if (m_connectLoack)
+            {
+                Debug.LogError("错误！！上一次连接还没完成，不应该开始下一次连接，请检查此处！！");
+                onResult(false);
+                return;
+            }
+
+            m_connectLoack = true;
+        
+            m_pclient.initClient("203.0.113.10", 3014, () =>
+            {
+                var result = m_pclient.connect(m_user, (date) =>
+                {
+                    JsonObject msg = new JsonObject();
+                    m_pclient.request("gate.gateHandler.queryEntry", msg, (data) =>
+                    {
+                        if (Convert.ToInt32(data["code"]) == 200)
+                        {
+                            // The gateway link is closed because the same m_pclient is then
+                            // initialised again for the game server.
+                            m_pclient.disconnectInitialtively();
+                            try
+                            {
+                                // A missing or non-object result, or a bad host or port read in
+                                // LoginToServer, throws here and is reported as a failure.
+                                JsonObject result2 = (JsonObject)data["result"];
+                                LoginToServer(result2, onResult);
+                            }
+                            catch (Exception e)
+                            {
+                                Debug.LogError(e);
+                                m_connectLoack = false;
+                                onResult(false);
+                            }
+                        }
+                        else
+                        {
+                            m_connectLoack = false;
+                            onResult(false);
+                        }
+                    });
+                });
+                // If connect returns false, the attempt ends here and the lock is released.
+                if (!result)
+                {
+                    m_connectLoack = false;
+                    onResult(false);
+                }
+            });
+        }
+
+        private void LoginToServer(JsonObject result, Action<bool> onResult)
+        {
+            var host = result["host"].ToString();
+            int port = Convert.ToInt32(result["port"]);
+
+            m_pclient.initClient(host, port, () =>
+            {
+                var result1 = m_pclient.connect(m_user, (date) =>
+               {
+                   // Ready must be set before the flush so that Send sends instead of adding to
+                   // the dictionary being enumerated. The lock is cleared before onResult, so the
+                   // callback may start another connect.
+                   m_ready = true;
+                   m_connectLoack = false;
+                   onResult(true);
+
+                   foreach (var msg in m_waitingMessages)
+                   {
+                       Send(msg.Key, msg.Value);
+                   }
+                   m_waitingMessages.Clear();
+
+               });
+                if (!result1)
+                {
+                    m_connectLoack = false;
+                    onResult(false);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Every state handled here resets ready and the lock. Only the exception disconnect and
+        /// the error raise events.
+        /// </summary>
+        private void OnNetWorkStateChanged(NetWorkState state)
+        {
+            if (state == NetWorkState.DISCONNECTED_WITH_EXCEPTION)
+            {
+                m_connectLoack = false;
+                m_ready = false;
+                OnNetWorkDisconnectedWithException();
+            }
+            else if (state == NetWorkState.DISCONNECTED)
+            {
+                m_connectLoack = false;
+                m_ready = false;
+            }
+            else if (state == NetWorkState.ERROR)
+            {
+                m_connectLoack = false;
+                m_ready = false;
+                OnNetWorkError();
+            }
+            else if (state == NetWorkState.TIMEOUT)
+            {
+                m_ready = false;
+                m_connectLoack = false;
+            }else if(state == default(NetWorkState))
+            {
+                m_ready = false;
+                m_connectLoack = false;
+            }
+        }
+
+        public void Send(PomeloMsg message, Action<JsonObject> onResult)
+        {
+            if (m_ready)
+            {
+                m_pclient.request(message.GetMethodName(), message.GetParams(), (obj) =>
+                {
+                    onResult(obj);
+                });
+            }
+            else
+            {
+                // Queued requests are keyed by message, so queueing the same PomeloMsg twice
+                // throws. Flush order follows dictionary enumeration.
+                m_waitingMessages.Add(message, onResult);
+            }
+        }
+
+        public void Listen(string eventName, Action<JsonObject> onResult)
+        {
+            m_pclient.on(eventName, (obj) => { onResult(obj); });
+        }
+
+        /// <summary>
+        /// The events are reset to empty delegates so that raising them later stays null-free.
+        /// </summary>
+        public void Dispose()
+        {
+            m_waitingMessages.Clear();
+            m_pclient.NetWorkStateChangedEvent -= OnNetWorkStateChanged;
+
+            OnNetWorkDisconnectedWithException = () => { };
+            OnNetWorkError = () => { };
+
+            m_pclient.Dispose();
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+using SimpleJson;
+using DG.Tweening;
+
+namespace Shearing
+{
+    public class UI_LoginPanel : UIBase
+    {
+        private Button btn_login;
+
+        protected override void OnInitial()
+        {
+            _root = UITool.FindUIGO("UI_LoginPanel").transform;
+
+            btn_login = _root.Find("Btn_Login").GetComponent<Button>();
+            btn_login.onClick.AddListener(OnLoginBtnClick);
+
+            // The button starts hidden and is expected to be shown elsewhere once it can be used.
+            btn_login.gameObject.SetActive(false);
+        }
+
+        public void OnLoginBtnClick()
+        {
+            AudioManager.PlayBtnClick();
+            // Login is refused until the server connection is up, and only a 200 code moves on to
+            // the map.
+            if(GameInfo.Instance().connectSucc == false)
+            {
+                CommonPageManager.ShowErrorMessage("正在连接服务器……");
+                return;
+            }
+            GameInfo.Instance().Login_TelePhone((int code) =>
+            {
+                if (code == 200)
+                {
+                    SceneStateManager.SetNextSceneState(new MapSceneState());
+                }
+            });
+        }
+    }
+}

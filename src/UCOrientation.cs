@@ -1,0 +1,5 @@
+public enum UCOrientation
+{
+    PORTRAIT,
+    LANDSCAPE
+}
