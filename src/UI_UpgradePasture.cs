@@ -164,9 +164,8 @@ public class UI_UpgradePasture : UIBase
                 int Lv = GameInfo.Instance().myPasture.Lv;
                 img_pasture.overrideSprite = Resources.Load<Sprite>("Textures/PastureImg/UpIcon/0_" + Lv);
                 text_Lv.text = "Lv." + Lv;
-                // Cost grows fivefold per level; for example, Lv 1 gives 10000 and Lv 3 gives
-                // 250000.
-                text_WoolCost.text = (10000d * Math.Pow(5d, Lv - 1)).ToString();
+                // The cost shown is the one the upgrade button checks.
+                text_WoolCost.text = Constant.UpPastureCost(Lv) + "";
                 text_info3.text = Constant.WoolProfit(Lv, DamageState.intact) + "/小时" + " + <color=#BBFEAE>" + (Constant.WoolProfit(Lv + 1, DamageState.intact) - Constant.WoolProfit(Lv, DamageState.intact)) + " /小时</color>";
                 text_info2.text = Constant.PastureVisibleRadius(Lv) * 100 + "px" + " + <color=#BBFEAE>" + ((Constant.PastureVisibleRadius(Lv + 1) - Constant.PastureVisibleRadius(Lv)) * 100) + "px</color>";
                 text_info1.text = Constant.TotalWool(Lv) + " + <color=#BBFEAE>" + (Constant.TotalWool(Lv + 1) - Constant.TotalWool(Lv)) + "</color>";

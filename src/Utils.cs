@@ -43,7 +43,7 @@ public class Utils
     {
         Dictionary<string, object> sortMap = reqMap.OrderBy(p => p.Key).ToDictionary(o => o.Key, o => o.Value);
         StringBuilder signSrc = new StringBuilder();
-        foreach (KeyValuePair<String, Object> kv in sortMap)
+        foreach (KeyValuePair<String, System.Object> kv in sortMap)
         {
             if ("sign".Equals(kv.Key) || "signType".Equals(kv.Key))
             {

@@ -10,9 +10,9 @@ namespace Shearing
 	{
 
 		/// <summary>
-		/// Pro Prod server IP, used in all modes.
+		/// Pro Prod server IP, used in all modes; the setting SHEARING_SERVER_IP points it at another host.
 		/// </summary>
-		public const String IP = "203.0.113.10";
+		public static readonly String IP = Environment.GetEnvironmentVariable("SHEARING_SERVER_IP") ?? "203.0.113.10";
 
 		/// <summary>
 		/// Pro Prod server port, used in all modes.

@@ -199,7 +199,7 @@ namespace Shearing
                     logicMinDistance = 200f;
                     logicMaxDistance = 600f;
                 }
-                else if (GameInfo.Instance().curPageState == PageState.MY_HOME && GameInfo.Instance().PlayerLevel < 10)
+                else if (GameInfo.Instance().curPageState == PageState.MY_POSITION && GameInfo.Instance().PlayerLevel < 10)
                 {
                     logicMinDistance = 200f;
                     logicMaxDistance = 200f;

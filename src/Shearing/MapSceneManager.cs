@@ -2,7 +2,6 @@ using Mapbox.Unity.Map;
 using Mapbox.Unity.Utilities;
 using Mapbox.Utils;
 using SimpleJson;
-using Shearing.Effects;
 using System;
 using System.Collections.Generic;
 using System.Linq;

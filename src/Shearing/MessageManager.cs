@@ -62,7 +62,7 @@ namespace Shearing
                     {
                         // With no sid the client goes back to the login scene; otherwise it tries
                         // to log in again with the sid.
-                        if (GameInfo.Instance().uc_sid == string.Empty)
+                        if (string.IsNullOrEmpty(GameInfo.Instance().uc_sid))
                         {
                             SceneStateManager.SetNextSceneStateAysn(new LoginSceneState());
                         }

@@ -91,7 +91,7 @@ namespace Shearing
             // The map is only built after GPS initialises successfully; on any other state it
             // stays uninitialised and Update skips the tile provider.
             GPSSystem.Instance().WaitForGPS((state) => {
-                if (state == GPSState.InitSuccess)
+                if (state == GPSState.READY)
                 {
                     Initialize(GPSSystem.Instance().Location.toVector2dyx(), _zoom);
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Pomelo.DotNetClient;
 using SimpleJson;
-using Shearing.LocalData;
 
 namespace Shearing
 {
@@ -90,7 +89,7 @@ namespace Shearing
 
             m_connectLoack = true;
         
-            m_pclient.initClient("203.0.113.10", 3014, () =>
+            m_pclient.initClient(Constant.IP, Constant.port, () =>
             {
                 var result = m_pclient.connect(m_user, (date) =>
                 {

@@ -19,7 +19,7 @@ namespace Shearing
                 milliSecond = deltaTime * 1000.0f;
                 fps = 1.0f / deltaTime;
             }
-            string gpsinfo = GPSSystem.Instance().Location;
+            string gpsinfo = GPSSystem.Instance().Location.ToString();
             string text = string.Format(" FPS: {0}", (int)fps + "\n" + gpsinfo);
             GUIStyle style = new GUIStyle();
             style.fontSize = 40;

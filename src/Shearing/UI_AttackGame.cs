@@ -146,7 +146,7 @@ namespace Shearing
             _root.Find("Range").gameObject.SetActive(true);
             aimBg.GetComponent<Button>().enabled = true;
             //随机设置瞄准范围
-            curNum = UnityEngine.Random.Range(0, rangeAngle.Length - 1);
+            curNum = UnityEngine.Random.Range(0, rangeAngle.Length);
             foreach (Image image in rangeImg)
             {
                 image.enabled = false;

@@ -38,14 +38,14 @@ namespace Shearing{
 		
 
 		/// <summary>
-		/// Skipping the tutorial marks the player as no longer needing it, the same flag UpPasture
-		/// sets when the tutorial finishes normally.
+		/// Skipping the tutorial clears isBeginner, as UpPasture does when the tutorial finishes
+		/// normally.
 		/// </summary>
 		public override void Hide()
 		{
 			AudioManager.PlayBtnClick();
 			_root.gameObject.SetActive(false);
-            GameInfo.Instance().isBeginner = true;
+            GameInfo.Instance().isBeginner = false;
 		}
 		/// <summary>
 		/// 移动遮罩
@@ -55,7 +55,7 @@ namespace Shearing{
 			Vector3 pos;
             // In Normal state the search is centred on the world origin; otherwise it is centred
             // on the player's own pasture position.
-            if (GameInfo.Instance().curPageState == PageState.Normal)
+            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                  pos = Vector3.zero;
             }
@@ -134,7 +134,7 @@ namespace Shearing{
 			// upgrade step.
 			if(pastureContrl.pasture.NickName != GameInfo.Instance().nickName)
 			{
-                if (GameInfo.Instance().curPageState == PageState.Normal)
+                if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
                 {
                     text_tip.text = "点击捣乱按钮";
                 }
@@ -168,13 +168,13 @@ namespace Shearing{
 			_root.gameObject.SetActive(false);
 			GetParent().FindChild<UI_PastureUICtrl>().FindChild<UI_UpgradePasture>().ShowUpgradePasture(pastureContrl);
 			CommonPageManager.ShowTipMessage("新手教程结束，请开始你的牧场之旅~");
-            GameInfo.Instance().isBeginner = true;
+            GameInfo.Instance().isBeginner = false;
 		}
 		//显示道具面板
 		void ShowItemPanel(){
 			_root.SetAsLastSibling();
 			//PVE不用偷窃道具
-            if (GameInfo.Instance().curPageState == PageState.Normal)
+            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                 text_tip.text = "使用道具捣乱别人的牧场";
                 GetParent().FindChild<UI_PastureUICtrl>().OnStealBtnClick();
@@ -194,7 +194,7 @@ namespace Shearing{
 		void UseItem(){
 			GetParent().FindChild<UI_PastureUICtrl>().FindChild<UI_ItemPanel>().allItem[0].Usebutton();
             // Normal state goes on to switching views; any other state goes on to aiming.
-            if (GameInfo.Instance().curPageState == PageState.Normal)
+            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                 TaskHelper.StartCoroutine(DelayTime());
             }

@@ -33,6 +33,8 @@ namespace Shearing
                 var temp = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Friend_Apply"), friendsPanel.applyContentRoot);
                 _root = temp.transform;
             }
+            // RemoveApplyInfo finds the row by the nickname.
+            _root.name = nickName;
              // Newest requests appear at the top of the request list.
              _root.SetAsFirstSibling();
 

@@ -160,7 +160,7 @@ namespace Shearing
             ui_friendsPanel.Hide();
             // The two page states use different map-move calls and a different third timing
             // argument (2 versus 1.5); other states do nothing beyond hiding the panel.
-            if(GameInfo.Instance().curPageState == PageState.FRIEND_PASTURE)
+            if(GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                 mapSceneManager.ChangeMapToEnemyPositionPos(pasture, () =>
                  {

@@ -572,7 +572,7 @@ namespace Shearing
             Transform btn;
             // The button that shakes depends on the page: Btn_Friends on the home page,
             // Btn_Friends2 elsewhere.
-            if (GameInfo.Instance().curPageState == GameInfo.PageState.Home)
+            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                 btn = GetParent().Root.Find("Btn_Friends").transform;
             }

@@ -111,7 +111,7 @@ namespace Shearing
                 InitItemData(type);
 
                 //设置道具背包的外观
-                if (GameInfo.Instance().curPageState == MapSceneState.Default)
+                if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
                 {
                     _root.Find("Bg").GetComponent<Image>().enabled = true;
                     _root.Find("Bg/Btn_left").GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("Textures/Items/home_btn_left");

@@ -16,8 +16,8 @@ namespace Shearing
             btn_login = _root.Find("Btn_Login").GetComponent<Button>();
             btn_login.onClick.AddListener(OnLoginBtnClick);
 
-            // The button starts hidden and is expected to be shown elsewhere once it can be used.
-            btn_login.gameObject.SetActive(false);
+            // The button is shown only where the SDK login does not run (editor and desktop).
+            btn_login.gameObject.SetActive(Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer);
         }
 
         public void OnLoginBtnClick()

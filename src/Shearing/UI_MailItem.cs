@@ -112,7 +112,7 @@ namespace Shearing
                     // The map move differs by the current page; both branches pass the same
                     // numbers except the third (2 against 1.5). In any other page state the panel
                     // hides and nothing else happens.
-                    if (GameInfo.Instance().curPageState == PageState.ENEMY_PASTURE)
+                    if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
                     {
                         mapSceneManager.ChangeMapToEnemyPositionPos(pasture, () => 
                         {

@@ -126,7 +126,7 @@ namespace Shearing
                 return;
             }
             Transform iconBell;
-            if(GameInfo.Instance().curPageState == PageState.ENEMY_PASTURE)
+            if(GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                 iconBell = GetParent().Root.Find("Btn_Mail");
             }

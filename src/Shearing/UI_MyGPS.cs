@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Mapbox.Utils;
 using DG.Tweening;
-using Mapbox.Examples;
 
 namespace Shearing
 {
@@ -73,7 +72,7 @@ namespace Shearing
         {
             GPSSystem.Instance().WaitForGPS((state) =>
             {
-                if (state == GPSState.OK)
+                if (state == GPSState.READY)
                 {
                     CoordinatesTransform(GPSSystem.Instance().Location.toVector2dyx());
                 }

@@ -233,7 +233,7 @@ namespace Shearing
             AudioManager.PlayBtnClick();
             //修改UI风格
             string style = "myPos";
-            if (GameInfo.Instance().curPageState == PageState.HOME)
+            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
                 style = "myPos";
             else
                 style = "pasture";
@@ -479,7 +479,7 @@ namespace Shearing
                     temp.transform.DOMoveY(targetPos.position.y, time).SetEase(Ease.Linear).OnComplete(() =>
                     {
 
-                        Destroy(temp.gameObject);
+                        UnityEngine.Object.Destroy(temp.gameObject);
                         targetPos.DOShakePosition(0.05f, 2f, 10, 90, false, true);
                         if (type == TypeInfo.Wool)
                             text_wool.SetValue(GameInfo.Instance().Wool.ToString(), time);
@@ -509,7 +509,7 @@ namespace Shearing
                 mPos = Conversions.LatLonToMeters(GameInfo.Instance().myPasture.Gps.toVector2dyx()).toVector2();
                 distance = Constant.PastureVisibleRadius(GameInfo.Instance().myPasture.Lv);
             }
-            else if (GameInfo.Instance().curPageState == PageState.HOME)
+            else if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
                 mPos = Conversions.LatLonToMeters(GPSSystem.Instance().Location.toVector2dyx()).toVector2();
                 distance = Constant.PlayerVisibleRadius(GameInfo.Instance().PlayerLevel);

@@ -128,7 +128,7 @@ namespace Shearing
                             //将生成的列表子物体全部去除
                             for (int i = 0; i < trans.childCount; i++)
                             {
-                                Destroy(trans.GetChild(i).gameObject);
+                                UnityEngine.Object.Destroy(trans.GetChild(i).gameObject);
                             }
                             if (woolNum != 0)
                             {

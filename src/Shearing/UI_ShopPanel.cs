@@ -1,5 +1,5 @@
 using DG.Tweening;
-using MessageManager;
+using static Shearing.MessageManager;
 using SimpleJson;
 using System;
 using System.Collections;
@@ -29,7 +29,7 @@ namespace Shearing
                 rarity = commodityProperty.rareLv;
             }
 
-            if(consumeType == ConsumeType.WOOL)
+            if(consumeType == ConsumeType.Wool)
             {
                 unitImage = Resources.Load<Sprite>("Textures/Commodity/home_money_1");
             }
@@ -232,7 +232,7 @@ namespace Shearing
                                     int cost = Convert.ToInt32(item["cost"]);
 
                                     totalCommodities.Add(
-                                        new Commodity((PropertyID)objecitId, cost, currencyId == 1 ? ConsumeType.WOOL : ConsumeType.DIAMOND, count));
+                                        new Commodity((PropertyID)objecitId, cost, currencyId == 1 ? ConsumeType.Wool : ConsumeType.GoldWool, count));
                                 }
                             }
 

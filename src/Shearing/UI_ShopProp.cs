@@ -1,5 +1,4 @@
 using DG.Tweening;
-using MessageManager;
 using SimpleJson;
 using System;
 using System.Collections.Generic;

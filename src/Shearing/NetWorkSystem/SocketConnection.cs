@@ -23,9 +23,9 @@ public class SocketConnection
     /// </summary>
     private SocketConnection()
     {
-        ip = IPAddress.Parse("203.0.113.10");//IP
+        ip = IPAddress.Parse(Constant.IP);//IP
         clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-        IPEndPoint point = new IPEndPoint(ip, 3014);//端口
+        IPEndPoint point = new IPEndPoint(ip, Constant.port);//端口
         clientSocket.BeginConnect(point, connectCallBack, clientSocket);
     }
     public static SocketConnection Instance()

@@ -30,4 +30,8 @@ namespace Mapbox.Unity.Map
 
 		void SetZoom(int zoom);
 	}
+
+	public interface IMap : IMapReadable, IMapWritable
+	{
+	}
 }

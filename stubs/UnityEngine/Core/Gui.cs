@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine: the immediate-mode GUI (OnGUI is never called, so nothing is drawn).
+namespace UnityEngine
+{
+    public partial class GUIStyle
+    {
+        public int fontSize { get; set; }
+    }
+
+    public sealed partial class GUILayoutOption { }
+
+    public static partial class GUILayout
+    {
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
+        public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(); }
+    }
+}
