@@ -15,9 +15,9 @@ namespace Shearing
 		public static readonly String IP = Environment.GetEnvironmentVariable("SHEARING_SERVER_IP") ?? "203.0.113.10";
 
 		/// <summary>
-		/// Pro Prod server port, used in all modes.
+		/// Pro Prod server port, used in all modes; the setting SHEARING_SERVER_PORT points it at another port.
 		/// </summary>
-		public const int port = 3014;
+		public static readonly int port = int.Parse(Environment.GetEnvironmentVariable("SHEARING_SERVER_PORT") ?? "3014");
 
 		/// <summary>
 		/// Message timeout

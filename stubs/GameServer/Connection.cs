@@ -16,6 +16,7 @@ namespace GameServer
         Timer watchdog;
         long lastReceived = Environment.TickCount64;
         volatile bool open = true;
+        public string Who;   // the account bound to this link, for the log
 
         public Connection(TcpClient tcp, bool gate)
         {
@@ -121,7 +122,7 @@ namespace GameServer
             }
             object code;
             reply.TryGetValue("code", out code);
-            Console.WriteLine("-> " + route + " " + code);
+            Console.WriteLine("-> " + route + " " + code + " " + Who + " " + reply);
             if (type == MessageType.MSG_REQUEST)
             {
                 Send(Protocol.Encode(MessageType.MSG_RESPONSE, id, null, reply));

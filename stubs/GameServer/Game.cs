@@ -243,6 +243,7 @@ namespace GameServer
         {
             Unbind(conn);
             online[conn] = p;
+            conn.Who = p.Account;
             p.Conn = conn;
         }
 

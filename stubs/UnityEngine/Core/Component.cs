@@ -30,7 +30,6 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (destroyed) return;
-            if (this is Transform) { gameObjectField.DestroyNow(); return; }
             PlayerLoop.DestroyComponent(this);
             gameObjectField.RemoveComponent(this);
             destroyed = true;

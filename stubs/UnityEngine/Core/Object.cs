@@ -70,16 +70,11 @@ namespace UnityEngine
         }
 
         // Instantiate: a GameObject tree is copied with its components; references into the tree go to the copies.
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, false, Tuple.Create(position, rotation)); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, false, Tuple.Create(position, rotation)); }
-        public static Object Instantiate(Object original) { return Clone(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, false, Tuple.Create(position, rotation)); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays); }
 
-        static Object Clone(Object original, Transform parent, bool worldStays, Tuple<Vector3, Quaternion> place)
+        static Object Clone(Object original, Transform parent, bool worldStays)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -98,13 +93,7 @@ namespace UnityEngine
                     CopyFields(src, pair.Value, src.GetType(), typeof(Component), map, Serializes(src.GetType()));
             }
             clone.name = srcGo.name + "(Clone)";
-            Transform t = clone.transform;
-            if (parent != null) t.SetParent(parent, worldStays);
-            if (place != null)
-            {
-                t.position = place.Item1;
-                t.rotation = place.Item2;
-            }
+            if (parent != null) clone.transform.SetParent(parent, worldStays);
             clone.AttachToScene(parent == null ? null : parent.gameObject);
             return (Object)map[original];
         }

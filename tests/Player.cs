@@ -1,0 +1,108 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace Shearing.Tests
+{
+    // Runs the game the way the README does: the game server stand-in once per test run, and the
+    // start (stubs/UnityPlayer) as a child process with a command script.
+    public static class Player
+    {
+        static readonly object serverLock = new object();
+        static readonly StringBuilder serverLog = new StringBuilder();
+        static Process server;
+        static int gatePort;
+        static int verifyPort = 19000 + Environment.ProcessId % 500 * 40;
+
+        static string Dir { get { return AppContext.BaseDirectory; } }
+
+        // What the server printed: "<- route body" and "-> route code account reply" lines.
+        public static string ServerLog
+        {
+            get { lock (serverLog) return serverLog.ToString(); }
+        }
+
+        public static int GatePort
+        {
+            get { EnsureServer(); return gatePort; }
+        }
+
+        static void EnsureServer()
+        {
+            lock (serverLock)
+            {
+                if (server != null)
+                {
+                    return;
+                }
+                var ready = new ManualResetEventSlim();
+                var info = Start("GameServer.dll", null);
+                info.Environment["GAME_SERVER_GATE_PORT"] = "0";
+                info.Environment["GAME_SERVER_CONNECTOR_PORT"] = "0";
+                server = Process.Start(info);
+                server.OutputDataReceived += (s, e) =>
+                {
+                    if (e.Data == null) return;
+                    lock (serverLog) serverLog.AppendLine(e.Data);
+                    if (e.Data.StartsWith("GameServer gate "))
+                    {
+                        string gate = e.Data.Split(' ')[2];
+                        gatePort = int.Parse(gate.Substring(gate.LastIndexOf(':') + 1));
+                        ready.Set();
+                    }
+                };
+                server.BeginOutputReadLine();
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
+                if (!ready.Wait(TimeSpan.FromSeconds(30)))
+                {
+                    throw new Exception("the game server stand-in did not start");
+                }
+            }
+        }
+
+        // Runs the start with the commands of script (one a line) and returns what it printed.
+        // sid: the UC session id (Android sign-in); platform: Android or WindowsEditor.
+        public static string Run(string script, string sid = null, string platform = "Android", string dataPath = null, int timeoutSeconds = 150)
+        {
+            EnsureServer();
+            string work = Path.Combine(Path.GetTempPath(), "shearing-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(work);
+            File.WriteAllText(Path.Combine(work, "script.txt"), script);
+            var info = Start("UnityPlayer.dll", Path.Combine(work, "script.txt"));
+            info.WorkingDirectory = work;
+            info.Environment["SHEARING_SERVER_IP"] = "127.0.0.1";
+            info.Environment["SHEARING_SERVER_PORT"] = gatePort.ToString();
+            info.Environment["UNITY_PLATFORM"] = platform;
+            info.Environment["UNITY_DATA_PATH"] = dataPath ?? Path.Combine(work, "data");
+            info.Environment["UC_SESSION_ID"] = sid ?? "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            info.Environment["UC_VERIFY_URL"] = "http://127.0.0.1:" + Interlocked.Increment(ref verifyPort) + "/cp/account.verifySession";
+            var output = new StringBuilder();
+            using (Process p = Process.Start(info))
+            {
+                p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+                p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
+                if (!p.WaitForExit(timeoutSeconds * 1000))
+                {
+                    p.Kill(true);
+                }
+                p.WaitForExit();
+            }
+            lock (output) return output.ToString();
+        }
+
+        static ProcessStartInfo Start(string dll, string arg)
+        {
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = Dir };
+            info.ArgumentList.Add(Path.Combine(Dir, dll));
+            if (arg != null)
+            {
+                info.ArgumentList.Add(arg);
+            }
+            return info;
+        }
+    }
+}
