@@ -63,8 +63,9 @@ namespace Shearing.Tests
         }
 
         // Runs the start with the commands of script (one a line) and returns what it printed.
-        // sid: the UC session id (Android sign-in); platform: Android or WindowsEditor.
-        public static string Run(string script, string sid = null, string platform = "Android", string dataPath = null, int timeoutSeconds = 150)
+        // sid: the UC session id (Android sign-in); platform: Android or WindowsEditor;
+        // gatePort: another game server's gate instead of the shared one.
+        public static string Run(string script, string sid = null, string platform = "Android", string dataPath = null, int timeoutSeconds = 150, int gatePort = 0)
         {
             EnsureServer();
             string work = Path.Combine(Path.GetTempPath(), "shearing-" + Guid.NewGuid().ToString("N"));
@@ -73,7 +74,7 @@ namespace Shearing.Tests
             var info = Start("UnityPlayer.dll", Path.Combine(work, "script.txt"));
             info.WorkingDirectory = work;
             info.Environment["SHEARING_SERVER_IP"] = "127.0.0.1";
-            info.Environment["SHEARING_SERVER_PORT"] = gatePort.ToString();
+            info.Environment["SHEARING_SERVER_PORT"] = (gatePort > 0 ? gatePort : Player.gatePort).ToString();
             info.Environment["UNITY_PLATFORM"] = platform;
             info.Environment["UNITY_DATA_PATH"] = dataPath ?? Path.Combine(work, "data");
             info.Environment["UC_SESSION_ID"] = sid ?? "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
