@@ -97,8 +97,8 @@ public class UI_Dailyprop : UIBase
                     GameInfo.Instance().myProperty.Add(proId, new Property(proId, num));
                 }
 
-                // Inventory counts are capped at 999 after adding the reward.
-                if (GameInfo.Instance().myProperty[proId].num > 999)
+                // Inventory counts but wool and gold wool are capped at 999 after adding the reward.
+                if (proId != PropertyID.Wool && proId != PropertyID.GoldWool && GameInfo.Instance().myProperty[proId].num > 999)
                 {
                     GameInfo.Instance().myProperty[proId].num = 999;
                 }

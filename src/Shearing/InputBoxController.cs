@@ -32,9 +32,8 @@ namespace Shearing
         {
             if (onEnsureButtonClick != null)
             {
-                // An empty field is not null, so the placeholder is never used when the field
-                // exists.
-                var number = inputField.text ?? placeHolder.text;
+                // An empty field passes the placeholder's text.
+                var number = string.IsNullOrEmpty(inputField.text) ? placeHolder.text : inputField.text;
                 onEnsureButtonClick(this.gameObject, number);
             }
 
@@ -43,7 +42,7 @@ namespace Shearing
         {
             if (onCancleButtonClick != null)
             {
-                var number = inputField.text ?? placeHolder.text;
+                var number = string.IsNullOrEmpty(inputField.text) ? placeHolder.text : inputField.text;
                 onCancleButtonClick(this.gameObject, number);
             }
         }

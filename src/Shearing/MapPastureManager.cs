@@ -307,10 +307,8 @@ namespace Shearing
                 }
                 Vector2 gps = controller.pasture.Gps;
                 Vector2d v2 = Conversions.LatitudeLongitudeToTileId(gps.y, gps.x, tileId.Z);
-                // The fractional tile coordinate is rounded here, but ReCalculateVisiblePasture
-                // truncates it. A pasture in the right half of a tile can therefore round into the
-                // next tile.
-                if (Mathf.RoundToInt((float)v2.x) == tileId.X && Mathf.RoundToInt((float)v2.y) == tileId.Y)
+                // Truncated to the containing tile, as ReCalculateVisiblePasture buckets it.
+                if ((int)v2.x == tileId.X && (int)v2.y == tileId.Y)
                 {
                     deactivePastures.Add(controller);
                 }

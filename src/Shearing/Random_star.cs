@@ -18,7 +18,7 @@ namespace Shearing
         void Awake()
         {
             anim.Play("star");
-            timer = Time.time;
+            timer = 0;
             // Integer position inside a 1280x720 area centred on the parent.
             starTrans.localPosition = new Vector3(Random.Range(1280 / 2, -1280 / 2), Random.Range(720 / 2, -720 / 2), 0);
         }

@@ -446,6 +446,8 @@ namespace Shearing
                     if (GameInfo.Instance().myProperty[propertyId_debris].num < Property.GetConstProperty(propertyId_item).needDebris)
                         text_debris.text = "<color=#FF0000>" + GameInfo.Instance().myProperty[propertyId_debris].num + "</color>" + "<color=#C56721FF> / </color>"
                                           + "<color=#FFFFFFFF>" + Property.GetConstProperty(propertyId_item).needDebris + "</color>";
+                    else
+                        text_debris.text = GameInfo.Instance().myProperty[propertyId_debris].num + "<color=#C56721FF> / </color>" + Property.GetConstProperty(propertyId_item).needDebris;
                 }
                 else
                 {

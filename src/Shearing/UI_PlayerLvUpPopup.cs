@@ -132,7 +132,7 @@ namespace Shearing
                             }
                             if (woolNum != 0)
                             {
-                                Debug.Log("升级获得羊毛：" + (GameInfo.Instance().Wool - woolNum));
+                                Debug.Log("升级获得羊毛：" + (woolNum - GameInfo.Instance().Wool));
                                 // count is assigned as the new wool value, not added, so the
                                 // server is treated as sending the resulting total.
                                 GameInfo.Instance().Wool = woolNum;

@@ -107,6 +107,12 @@ namespace GameServer
             (10, "stealWool", 25000, 1003, 1), (11, "feed", 1, 1, 1500), (12, "feed", 3, 1002, 1),
         };
 
+        // Sign-in rewards from the client's PropList, days 1 to 7: objectId, count.
+        static readonly (int Id, int Count)[] CheckoutRewards =
+        {
+            (1, 500), (101, 2), (201, 2), (1, 1000), (1001, 1), (301, 1), (1002, 1),
+        };
+
         static readonly string[] RandomNames =
         {
             "快乐小羊", "草原牧者", "云朵羊倌", "剪毛达人", "羊毛大亨", "月光牧场", "青草骑士", "咩咩队长",
@@ -148,6 +154,7 @@ namespace GameServer
             p.Exp = Int(o, "exp");
             p.Attacks = Int(o, "attacks");
             p.Steals = Int(o, "steals");
+            p.JobItem = Int(o, "jobItem");   // a factory job started long ago: done
             foreach (KeyValuePair<string, object> kv in Obj(o, "items"))
             {
                 p.Items[int.Parse(kv.Key)] = Convert.ToInt32(kv.Value);
@@ -159,6 +166,16 @@ namespace GameServer
             p.Friends.AddRange(Arr(o, "friends").Select(x => x.ToString()));
             p.Requests.AddRange(Arr(o, "requests").Select(x => x.ToString()));
             p.Mails.AddRange(Arr(o, "mails").Cast<JsonObject>());
+            p.CheckoutCount = Int(o, "checkoutCount");
+            if (p.CheckoutCount > 0)
+            {
+                p.LastCheckout = Date(Str(o, "lastCheckoutTime"));
+            }
+            foreach (KeyValuePair<string, object> kv in Obj(o, "counters"))
+            {
+                p.Counters[kv.Key] = Convert.ToInt32(kv.Value);
+            }
+            p.Rewarded.UnionWith(Arr(o, "rewarded").Select(x => Convert.ToInt32(x)));
             JsonObject q;
             if (o.ContainsKey("pasture") && (q = o["pasture"] as JsonObject) != null)
             {

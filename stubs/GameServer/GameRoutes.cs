@@ -749,7 +749,7 @@ namespace GameServer
 
         // ---- 9. progress
         // Sign-in: once a day, the day turning at 06:00 (the client's refresh hour); the streak
-        // restarts with a new year. The reward comes from the client's own list.
+        // restarts with a new year. The day's reward is the client's PropList (CheckoutRewards).
         static DateTime SignDay(DateTime t)
         {
             return t.AddHours(-6).Date;
@@ -773,6 +773,10 @@ namespace GameServer
             }
             r.P.CheckoutCount = r.P.CheckoutCount > 0 && r.P.LastCheckout.Year == now.Year ? r.P.CheckoutCount + 1 : 1;
             r.P.LastCheckout = now;
+            if (r.P.CheckoutCount <= CheckoutRewards.Length)
+            {
+                r.P.Add(CheckoutRewards[r.P.CheckoutCount - 1].Id, CheckoutRewards[r.P.CheckoutCount - 1].Count);
+            }
             return Ok();
         }
 

@@ -210,11 +210,11 @@ static class Program
         Transform t = Lookup(path);
         Button button = Get<Button>(t);
         Toggle toggle = Get<Toggle>(t);
-        if (button != null && button.gameObject.activeInHierarchy && button.interactable)
+        if (button != null && button.isActiveAndEnabled && button.interactable)
         {
             button.onClick.Invoke();
         }
-        else if (toggle != null && toggle.gameObject.activeInHierarchy && toggle.interactable)
+        else if (toggle != null && toggle.isActiveAndEnabled && toggle.interactable)
         {
             toggle.isOn = toggle.group != null && !toggle.group.allowSwitchOff ? true : !toggle.isOn;
         }
@@ -224,10 +224,11 @@ static class Program
         }
     }
 
-    // UI objects sit on an overlay canvas, where world position is the screen point.
+    // UI objects sit on an overlay canvas, where world position is the screen point; the rest
+    // (placeholders are rect transforms too) are seen through the main camera.
     static Vector2 ScreenPoint(Transform t)
     {
-        if (t is RectTransform)
+        if (t is RectTransform && t.root.name.Contains("Canvas"))
         {
             return t.position;
         }
@@ -249,18 +250,21 @@ static class Program
     // Finds an active object by path without creating placeholders.
     static Transform Lookup(string path)
     {
-        IEnumerable<Transform> level = Roots();
-        Transform found = null;
-        foreach (string part in path.Split('/'))
+        return Lookup(Roots(), path.Split('/'), 0);
+    }
+
+    // Among active siblings of one name (rows of a list), the first the rest of the path leads on from.
+    static Transform Lookup(IEnumerable<Transform> level, string[] parts, int i)
+    {
+        foreach (Transform t in level.Where(t => t.name == parts[i] && t.gameObject.activeInHierarchy).ToList())
         {
-            found = level.FirstOrDefault(t => t.name == part && t.gameObject.activeInHierarchy);
-            if (found == null)
+            Transform found = i == parts.Length - 1 ? t : Lookup(t.Cast<Transform>(), parts, i + 1);
+            if (found != null)
             {
-                return null;
+                return found;
             }
-            level = found.Cast<Transform>();
         }
-        return found;
+        return null;
     }
 
     static void Print(Transform t, int depth)
@@ -277,10 +281,13 @@ static class Program
         InputField input = Get<InputField>(t);
         if (input != null) s.Append(" [input \"").Append(input.text).Append("\"]");
         Image image = Get<Image>(t);
-        Sprite sprite = image == null ? null : image.overrideSprite ?? image.sprite;
+        Sprite sprite = image == null ? Get<SpriteRenderer>(t)?.sprite : image.overrideSprite ?? image.sprite;
         if (sprite != null) s.Append(" [sprite ").Append(sprite.name).Append(']');
+        if (image != null && !image.enabled) s.Append(" [hidden]");
         Button button = Get<Button>(t);
         if (button != null && !button.interactable) s.Append(" [disabled]");
+        AudioSource audio = Get<AudioSource>(t);
+        if (audio != null) s.Append(" [audio ").Append(audio.clip != null ? audio.clip.name : "none").Append(audio.mute ? " muted]" : "]");
         Console.WriteLine(s);
         foreach (Transform child in t)
         {

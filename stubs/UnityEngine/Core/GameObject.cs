@@ -147,7 +147,8 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             Component[] found = GetComponentsInChildren(type, includeInactive);
-            return found.Length > 0 ? found[0] : PlaceholderAdd(type);
+            // An inactive placeholder answers with the component it already has, not a second one.
+            return found.Length > 0 ? found[0] : placeholder ? GetComponent(type) : null;
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -189,7 +190,9 @@ namespace UnityEngine
             if (!found) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        // Lookups: a missing object is created as an active placeholder.
+        // Lookups: a missing object is created as an active placeholder, except the map's containers,
+        // which no scene holds: the game creates them itself when Find answers null.
+        static readonly HashSet<string> madeByGame = new HashSet<string> { "PastureParent", "DebrisParent", "Line" };
         public static GameObject Find(string name)
         {
             string[] parts = name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
@@ -201,6 +204,7 @@ namespace UnityEngine
                     GameObject hit = root.FindActive(parts[0]);
                     if (hit != null) return hit;
                 }
+                if (madeByGame.Contains(parts[0])) return null;
             }
             GameObject top = roots.Find(r => r.name == parts[0] && r.activeInHierarchy) ?? CreatePlaceholderRoot(parts[0]);
             return parts.Length == 1 ? top : top.transform.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;

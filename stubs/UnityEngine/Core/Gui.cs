@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the immediate-mode GUI (OnGUI is never called, so nothing is drawn).
+// Stand-in for the Unity engine: the immediate-mode GUI (OnGUI is never called; a label drawn by a host's call is logged).
 namespace UnityEngine
 {
     public partial class GUIStyle
@@ -10,7 +10,7 @@ namespace UnityEngine
 
     public static partial class GUILayout
     {
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { Debug.Log("GUILayout.Label " + text); }
         public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
         public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(); }
     }

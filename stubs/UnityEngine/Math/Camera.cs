@@ -34,7 +34,8 @@ namespace UnityEngine
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
 
-        // The first active, enabled camera tagged MainCamera; a placeholder one if there is none.
+        // The first active, enabled camera tagged MainCamera; a placeholder one if there is none,
+        // looking straight down at the ground (y up), as the map scene's camera does.
         public static Camera main
         {
             get
@@ -48,6 +49,7 @@ namespace UnityEngine
                 {
                     var go = new GameObject("Main Camera");
                     go.tag = "MainCamera";
+                    go.transform.rotation = Quaternion.Euler(90, 0, 0);
                     mainCamera = go.AddComponent<Camera>();
                 }
                 return mainCamera;

@@ -1,0 +1,198 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Mapbox.Map;
+using Mapbox.Unity.Utilities;
+using Mapbox.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Shearing.Tests
+{
+    // The map (issue 14): tiles, zoom and camera, pastures, debris, shear, popup, view switch, move.
+    public class MapTests
+    {
+        const string Pastures = "MapTerrain/PastureParent/";
+        const string Main = "Canvas/UI_Main(Clone)";
+
+        static string Block(string output, string command)
+        {
+            int start = output.IndexOf("> " + command + "\n");
+            Assert.True(start >= 0, output);
+            int end = output.IndexOf("\n> ", start + 2);
+            return output.Substring(start, (end < 0 ? output.Length : end) - start);
+        }
+
+        static string Tiles(string block)
+        {
+            return string.Join(",", Regex.Matches(block, @"^  (1\d)/\d+/\d+", RegexOptions.Multiline).Select(m => m.Groups[1].Value).Distinct());
+        }
+
+        [Fact]
+        public void TilesAroundTheScreenCentreLoadAfterTheGpsFix()
+        {
+            string output = Player.Run("wait 11\ntree MapTerrain\nquit\n", sid: "t-map-view");
+            string tree = Block(output, "tree MapTerrain");
+            Assert.Equal(77, Regex.Matches(tree, @"^  16/(5487[6-9]|5488[0-6])/2677[5-9]|^  16/(5487[6-9]|5488[0-6])/2678[01]", RegexOptions.Multiline).Count);
+            Assert.Equal("16", Tiles(tree));
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        [Fact]
+        public void NearbyPasturesShowWithLevelDamageAndShield()
+        {
+            string output = Player.Run("wait 11\ntree " + Pastures + "观景小羊\ntree " + Pastures + "靶子小羊\nquit\n", sid: "t-map-view");
+            string mine = Block(output, "tree " + Pastures + "观景小羊"), target = Block(output, "tree " + Pastures + "靶子小羊");
+            Assert.Contains("pastureSprite [sprite 1_2_1_1]", mine);
+            Assert.Contains("pastureSprite [sprite 1_2_2_0]", target);
+            Assert.Contains("cityWallSprite_up [sprite 3_1_1_3]", target);
+            Assert.Contains("\n  shield", target);
+            Assert.Matches("getNearbyPasture 200 map_view .*靶子小羊", Player.ServerLog);
+        }
+
+        [Fact]
+        public void DragPansAndPinchingOutZoomsTheMapOut()
+        {
+            string pinch = string.Concat(Enumerable.Repeat("pinch 0.1\n", 5));
+            string output = Player.Run("wait 11\ndrag 640 360 340 360\nwait 1\ntree MapTerrain\nclick " + Main + "/Btn_ChangeView\nwait 4\n" + pinch + "wait 1\ntree MapTerrain\nquit\n", sid: "t-map-view");
+            int second = output.LastIndexOf("> tree MapTerrain");
+            Assert.Contains("16/54887/26778", output.Substring(0, second));
+            Assert.Equal("15", Tiles(output.Substring(second)));
+        }
+
+        [Fact]
+        public void TappingDebrisFetchesTheFragment()
+        {
+            string output = Player.Run("wait 11\ntap MapTerrain/DebrisParent/1\nwait 2\ntree MapTerrain/DebrisParent\nquit\n", sid: "t-map-debris");
+            string tree = Block(output, "tree MapTerrain/DebrisParent");
+            Assert.DoesNotContain("  1 [sprite 2001]", tree);
+            Assert.Contains("  2 [sprite 2002]", tree);
+            Assert.Contains("-> wool.shopHandler.fetchFragment 200 map_debris {\"code\":200,\"result\":{\"objectId\":2001,\"count\":1}}", Player.ServerLog);
+        }
+
+        [Fact]
+        public void TappingTheShearTipShearsTheOwnPasture()
+        {
+            string output = Player.Run("wait 11\ntap " + Pastures + "剪毛小羊/shearTip/Shear\nwait 2\ntree Canvas\nquit\n", sid: "t-map-shear");
+            Assert.Contains("获取Wool=7200", output);
+            string tree = Block(output, "tree Canvas");
+            Assert.Matches("WhiteWoolframe\\s+Text \"8200\"", tree);
+            Assert.Matches("UI_DataTip\\(Clone\\)\\s+1\\s+num \"7200\"\\s+2\\s+num \"720\"", tree);
+            Assert.Contains("-> wool.pastureHandler.shear 200 map_shear", Player.ServerLog);
+        }
+
+        [Fact]
+        public void PasturePopupsShowInfoAndMarkAnotherPasture()
+        {
+            string other = Pastures + "靶子小羊", popup = "Canvas/UI_OtherPopup(Clone)/";
+            string output = Player.Run("wait 11\ntap " + Pastures + "标记小羊\ntree Canvas/UI_MyPopup(Clone)\n"
+                + "tap " + other + "\nclick " + popup + "Btn_info\nwait 1\ntree Canvas/UI_OtherPastureInfo(Clone)\n"
+                + "tap " + other + "\nclick " + popup + "Btn_mark\nwait 1\ntree " + other + "\n"
+                + "tap " + other + "\ntree Canvas/UI_OtherPopup(Clone)\nclick " + popup + "Btn_closeMark\nwait 1\ntree " + other + "\nquit\n", sid: "t-map-mark");
+            Assert.Contains("Btn_upgradeBuilding", Block(output, "tree Canvas/UI_MyPopup(Clone)"));
+            string info = Block(output, "tree Canvas/UI_OtherPastureInfo(Clone)");
+            Assert.Contains("Text_Name \"靶子小羊\"", info);
+            Assert.Contains("Text \"城墙 Lv.1\"", info);
+            Assert.Contains("\n  mark", output.Substring(output.IndexOf("> tree " + other)));
+            Assert.Contains("Btn_closeMark", Block(output, "tree Canvas/UI_OtherPopup(Clone)"));
+            Assert.DoesNotContain("\n  mark", output.Substring(output.LastIndexOf("> tree " + other)));
+            Assert.Contains("-> wool.pastureHandler.markPasture 200 map_mark", Player.ServerLog);
+            Assert.Contains("-> wool.pastureHandler.removePastureMark 200 map_mark", Player.ServerLog);
+        }
+
+        [Fact]
+        public void RescanStartsItsCooldownAndTheViewSwitchesToThePasture()
+        {
+            string output = Player.Run("wait 11\nclick " + Main + "/Btn_Seek\nwait 1\ntree " + Main + "/Btn_Seek\nclick " + Main + "/Btn_ChangeView\nwait 4\ntree " + Main
+                + "\ntree MapTerrain\nclick " + Main + "/Btn_ChangeView\nwait 4\ntree " + Main + "/Btn_Remove\nquit\n", sid: "t-map-seek");
+            Assert.Contains("Btn_Seek [disabled]\n  Bg\n    Text \"倒计时:120分钟\"", output.Replace("\r", ""));
+            Assert.Contains("-> wool.pastureHandler.rescanNearbyPasture 200 map_seek", Player.ServerLog);
+            string pastureView = Block(output, "tree " + Main);
+            Assert.Contains("Btn_ChangeView [sprite home_position]", pastureView);
+            Assert.DoesNotContain("Btn_Seek", pastureView);
+            Assert.DoesNotContain("Btn_Remove", pastureView);
+            Assert.DoesNotContain("DebrisParent", Block(output, "tree MapTerrain"));
+            Assert.DoesNotContain("no object", Block(output, "tree " + Main + "/Btn_Remove"));
+        }
+
+        [Fact]
+        public void MovingThePastureBringsItToThePlayerThenNeedsWool()
+        {
+            string move = "click " + Main + "/Btn_Remove\nclick Canvas/UI_MovePasturePanel(Clone)/Bg/Btn_confirm\nwait 1\n";
+            string output = Player.Run("wait 11\ntap " + Pastures + "搬家小羊\n" + move + "click Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 2\ntap " + Pastures + "搬家小羊\n"
+                + move + "tree Canvas/UI_Message(Clone)\nquit\n", sid: "t-map-move");
+            var taps = Regex.Matches(output, @"tap at (\d+) (\d+)").Select(m => new Vector2(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value))).ToList();
+            Assert.Equal(2, taps.Count);
+            Assert.True((taps[0] - new Vector2(640, 360)).magnitude > 250 && (taps[1] - new Vector2(640, 360)).magnitude < 120, output);
+            Assert.Contains("-> wool.pastureHandler.movePasture 200 map_move {\"code\":200,\"result\":{\"objectId\":1,\"count\":500}}", Player.ServerLog);
+            Assert.Contains("content \"羊毛数量不够！\"", Block(output, "tree Canvas/UI_Message(Clone)"));
+        }
+
+        // Rules below the jobs.
+
+        [Fact]
+        public void ZonesAndTilesComeFromWebMercator()
+        {
+            Assert.Equal("438758192", Constant.ZoneMatch(121.4737f, 31.2304f));
+            Assert.Equal(new[] { 27440, 13389 }, Constant.ZoneXY("438758192"));
+            Vector2d gps = new Vector2d(31.2304, 121.4737);
+            UnwrappedTileId tile = TileCover.CoordinateToTileId(gps, 16);
+            Assert.Equal((54881, 26778), (tile.X, tile.Y));
+            Vector2d centre = Conversions.LatLonToMeters(gps);
+            Vector3 world = new Vector3(300, 0, -200);
+            Vector2d back = Conversions.LatLonToMeters(world.GetGeoPosition(centre, 0.25f)) - centre;
+            Assert.Equal(1200, back.x, 3);
+            Assert.Equal(-800, back.y, 3);
+        }
+
+        [Fact]
+        public void VisiblePastureCountGrowsWithPastureLevel()
+        {
+            Assert.Equal(new[] { 4, 4, 6, 10, 18 }, Enumerable.Range(1, 5).Select(Constant.PastureVisiblePastureCount).ToArray());
+        }
+
+        [Fact]
+        public void PasturesCloserThan290MetresHideAndNear300ArePushedOut()
+        {
+            var map = new MyMapSystem(null);
+            map.SetZoom(16);
+            typeof(MyMapSystem).GetField("_worldRelativeScale", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(map, 1f);
+            var manager = new MapPastureManager(map, null);
+            GameInfo.Instance().nickName = "me";
+            Vector2d origin = Conversions.LatLonToMeters(new Vector2d(31.2304, 121.4737));
+            Pasture At(string name, double eastMetres) =>
+                new Pasture(1, name, Conversions.MetersToLatLon(origin + new Vector2d(eastMetres, 0)).toVector2yx(), 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), name.GetHashCode());
+            Pasture mine = At("me", 0), near = At("near", 200), edge = At("edge", -295), far = At("far", 1000);
+            manager.TryAddEnemyPasture(mine, null);
+            foreach (Pasture p in new[] { near, edge, far })
+            {
+                manager.TryAddEnemyPasture(p, null);
+            }
+            var visible = ((Dictionary<int, HashSet<Pasture>>)typeof(MapPastureManager).GetField("visiblePastures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager))[16];
+            Assert.Equal(new[] { "edge", "far", "me" }, visible.Select(p => p.NickName).OrderBy(n => n));
+            Assert.InRange((Conversions.LatLonToMeters(edge.Gps.toVector2dyx()) - origin).x, -302, -298);
+        }
+
+        [Fact]
+        public void DamageStatesFollowDurability()
+        {
+            var pasture = new Pasture(2, "p", Vector2.zero, 1000, new BigGun(1), new CityWall(2), new Fence(1), new WareHouse(1), new Meadow(1), 1);
+            var states = new List<DamageState>();
+            foreach (int d in new[] { 1000, 700, 699, 1, 0 })
+            {
+                pasture.Durability = d;
+                states.Add(pasture.Damage);
+            }
+            Assert.Equal(new[] { DamageState.intact, DamageState.intact, DamageState.partsDamaged, DamageState.partsDamaged, DamageState.CompletelyDamaged }, states);
+            var wall = new CityWall(2);
+            var walls = new List<WallState>();
+            foreach (int d in new[] { 250, 213, 212, 76, 74, 0 })
+            {
+                wall.Durability = d;
+                walls.Add(wall.Damage);
+            }
+            Assert.Equal(new[] { WallState.intact, WallState.intact, WallState.partsDamaged, WallState.partsDamaged, WallState.CompletelyDamaged, WallState.CompletelyDamaged }, walls);
+        }
+    }
+}

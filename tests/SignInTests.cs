@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using SimpleJson;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Shearing.Tests
+{
+    // Sign in and enter the map (issue 13): SDK and account login, new player, nickname, loading,
+    // GPS, server time, session loss.
+    public class SignInTests
+    {
+        const string SetName = "Canvas/UI_SetNamePanel(Clone)";
+        const string Message = "Canvas/UI_Message(Clone)/Bg/content";
+
+        static string NewSid()
+        {
+            return "si" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        [Fact]
+        public void SdkLoginBringsANewPlayerToTheMapWithAPastureThenTheNicknamePanelAndReportsGps()
+        {
+            string sid = NewSid();
+            string output = Player.Run("wait 14\ntree Canvas\ngps 121.4801,31.2351\nwait 6\nquit\n", sid: sid);
+            string log = Player.ServerLog;
+            Assert.Contains("<- connector.userHandler.UCGameLogin {\"sid\":\"" + sid + "\"}", log);
+            Assert.Contains("-> connector.entryHandler.enter 200 uc_" + sid, log);
+            Assert.Contains("-> wool.pastureHandler.createNewPasture 200 uc_" + sid, log);
+            Assert.Contains("Scene loaded: 2_MapScene", output);
+            Assert.DoesNotContain("UI_LoadingPanel", output);
+            Assert.Contains("Btn_ReNameEnSure\n      Btn_Cancel [disabled]\n", output.Replace("\r", ""));
+            Assert.Contains("UI_MyGPS(Clone)\n    myPictrue", output.Replace("\r", ""));
+            Assert.Contains("<- wool.userHandler.gps {\"longitude\":\"121.4801\",\"latitude\":\"31.2351\",\"zoneId\":\"" + Constant.ZoneMatch(121.4801f, 31.2351f) + "\"}", log);
+        }
+
+        [Fact]
+        public void SdkLoginWithoutTheServerGivesUpAndExits()
+        {
+            string output = Player.Run("wait 18\ntree " + Message + "\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 1\nquit\n", gatePort: DeadPort());
+            Assert.Contains("content \"连接不上服务器，请退出游戏重新登录！\"", output);
+            Assert.Contains("UCGameSdk.exitSDK", output);
+            Assert.DoesNotContain("Scene loaded: 2_MapScene", output);
+        }
+
+        [Fact]
+        public void AccountLoginWaitsForTheServerThenEntersTheMap()
+        {
+            const string script = "wait 5\nclick Canvas/UI_LoginPanel/Btn_Login\ntree " + Message + "\nwait 5\nquit\n";
+            string offline = Player.Run(script, platform: "WindowsEditor", gatePort: DeadPort());
+            Assert.Contains("content \"正在连接服务器……\"", offline);
+            string output = Player.Run(script, platform: "WindowsEditor");
+            Assert.Contains("登入成功,用户信息为:{\"account\":\"Test_1\"", output);
+            Assert.Contains("Scene loaded: 2_MapScene", output);
+        }
+
+        [Fact]
+        public void NewPlayerPicksANicknameRefusingEmptyAndTakenNames()
+        {
+            string sid = NewSid();
+            string name = "羊" + sid.Substring(2, 6);
+            string output = Player.Run("wait 14\n" +
+                "click " + SetName + "/Bg/Btn_ReNameEnSure\ntree " + Message + "\n" +
+                "click " + SetName + "/Bg/InputField_name/Btn_random\nwait 2\ntree " + SetName + "\n" +
+                "type " + SetName + " 牧羊少年\nclick " + SetName + "/Bg/Btn_ReNameEnSure\nwait 0.5\ntree " + Message + "\n" +
+                "type " + SetName + " " + name + "\nclick " + SetName + "/Bg/Btn_ReNameEnSure\nwait 0.5\ntree " + Message + "\n" +
+                "click Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 1\ntree Canvas\nquit\n", sid: sid);
+            string log = Player.ServerLog;
+            Assert.Contains("content \"小主，请输入您的昵称\"", output);
+            string random = Regex(log, "-> connector.userHandler.setRandomName 200 uc_" + sid + " .*\"nickname\":\"([^\"]+)\"");
+            Assert.Contains("UI_SetNamePanel(Clone) [input \"" + random + "\"]", output);
+            Assert.Contains("content \"重名，请重新设置\"", output);
+            Assert.Contains("content \"设置成功\"", output);
+            Assert.Contains("<- connector.userHandler.updatePersonalInfo {\"nickName\":\"" + name + "\",\"sex\":\"男\"}", log);
+            Assert.Contains("-> connector.userHandler.updatePersonalInfo 200 uc_" + sid, log);
+            string after = output.Substring(output.LastIndexOf("> tree Canvas"));
+            Assert.Contains("UI_NoviceGuide(Clone)", after);
+            Assert.DoesNotContain("UI_SetNamePanel(Clone)", after);
+        }
+
+        [Fact]
+        public void NamedPlayerGetsTheDailyPanelAndRenamesWithTheCardFromTheBackpack()
+        {
+            const string bag = "Canvas/UI_BackpackPanel(Clone)/Bg";
+            string output = Player.Run("wait 14\ntree Canvas\n" +
+                "click Canvas/UI_Main(Clone)/Btn_Backpack\nwait 1\nclick " + bag + "/Scroll View/Viewport/Content/3001/Bg\nwait 0.5\n" +
+                "click " + bag + "/InfoPanel/Bg/Btn_use\nwait 2.5\ntree " + SetName + "\n" +
+                "type " + SetName + " 新名小羊\nclick " + SetName + "/Bg/Btn_ReNameEnSure\nwait 0.5\ntree " + Message + "\nquit\n", sid: "t-signin-rename");
+            string first = output.Substring(0, output.IndexOf("> click"));
+            Assert.Contains("UI_DailyPanel", first);
+            Assert.DoesNotContain("UI_SetNamePanel(Clone)", first);
+            Assert.Contains("Btn_ReNameEnSure\n    Btn_Cancel\n", output.Replace("\r", ""));
+            Assert.Contains("content \"设置成功\"", output);
+            Assert.Contains("<- wool.userHandler.changeNickName {\"newNickName\":\"新名小羊\"}", Player.ServerLog);
+            Assert.Contains("-> wool.userHandler.changeNickName 200 signin_renamer", Player.ServerLog);
+        }
+
+        [Fact]
+        public void TheServerClockIsAskedAtStart()
+        {
+            using (var server = new OwnServer())
+            {
+                Player.Run("wait 3\nquit\n", platform: "WindowsEditor", gatePort: server.Port);
+                Assert.Matches("-> connector.entryHandler.getServerTime 200 +\\{\"code\":200,\"result\":\\{\"time\":\"", server.Log);
+            }
+        }
+
+        [Fact]
+        public void AnAccountPlayerWhoseSessionIsLostGoesBackToTheLoginScene()
+        {
+            using (var server = new OwnServer())
+            {
+                System.Threading.Tasks.Task<string> run = System.Threading.Tasks.Task.Run(() => Player.Run("wait 5\nclick Canvas/UI_LoginPanel/Btn_Login\nwait 18\nquit\n", platform: "WindowsEditor", gatePort: server.Port));
+                Assert.True(server.WaitFor("-> connector.entryHandler.enter 200 Test_1", 0), server.Log);
+                int restart = server.Restart();
+                string output = run.Result;
+                int map = output.IndexOf("Scene loaded: 2_MapScene");
+                Assert.True(map > 0 && output.IndexOf("Scene loaded: 1_LoginScene", map) > map, output);
+                Assert.Contains("-> wool.userHandler.gps 700", server.Log.Substring(restart));
+            }
+        }
+
+        [Fact]
+        public void ExpGivesTheLevelAndWhatIsLeftOfIt()
+        {
+            GameInfo info = NewGameInfo();
+            var levels = 0;
+            info.OnPlayerInfoChanged += t => { if (t == TypeInfo.PlayerLv) levels++; };
+            info.Exp = 1070;
+            Assert.Equal((1, 1070), (info.PlayerLevel, info.leftExp));
+            info.Exp = 2500;
+            Assert.Equal((3, 281, 1430, 2), (info.PlayerLevel, info.leftExp, info.addExp, levels));
+            info.Exp = 0;
+            Assert.Equal(1, info.PlayerLevel);
+        }
+
+        [Fact]
+        public void ReplyResultBecomesAListOfObjects()
+        {
+            var got = new List<(int, int)>();
+            foreach (string reply in new[] { "{\"code\":200,\"result\":{\"a\":1}}", "{\"code\":200,\"result\":[{\"a\":1},{\"a\":2}]}", "{\"code\":800}" })
+            {
+                MessageManager.Instance().SendMessage(MessageType.GET_OBJECT_INFO, (code, list) => got.Add((code, list.Count)));
+                Answer("wool.shopHandler.getObjectInfo", reply);
+            }
+            Assert.Equal(new[] { (200, 1), (200, 2), (800, 0) }, got);
+        }
+
+        [Fact]
+        public void AccountLoginCodesShowTheirMessages()
+        {
+            var cases = new[] { (101, "用户不存在！"), (102, "密码错误！"), (800, "请输入用户名和密码！"), (500, "数据错误，返回登录界面") };
+            foreach (var (code, text) in cases)
+            {
+                int got = 0;
+                NewGameInfo().Login_TelePhone(c => got = c);
+                Answer("connector.userHandler.login", "{\"code\":" + code + "}");
+                Assert.Equal((code, text), (got, GameObject.Find(Message).GetComponent<Text>().text));
+            }
+        }
+
+        [Fact]
+        public void SyncTimeFollowsTheServerClock()
+        {
+            var timer = new TimerSystem();
+            typeof(TimerSystem).GetMethod("GetOffset", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, null);
+            Answer("connector.entryHandler.getServerTime", "{\"code\":200,\"result\":{\"time\":\"" + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") + "\"}}");
+            Assert.InRange((timer.GetSyncTime() - DateTime.Now).TotalMinutes, 59.9, 60.1);
+        }
+
+        static GameInfo NewGameInfo()
+        {
+            return (GameInfo)Activator.CreateInstance(typeof(GameInfo), true);
+        }
+
+        // Answers the request queued for route (no connection is made in-process) with a reply
+        // as the client would read it off the wire, then runs the queued callbacks.
+        static void Answer(string route, string reply)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
+            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
+            PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == route);
+            Action<JsonObject> onReply = waiting[msg];
+            waiting.Remove(msg);
+            onReply((JsonObject)SimpleJson.SimpleJson.DeserializeObject(reply));
+            MessageManager.Instance().Update();
+        }
+
+        static int DeadPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static string Regex(string text, string pattern)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(text, pattern);
+            Assert.True(m.Success, pattern);
+            return m.Groups[1].Value;
+        }
+
+        // A game server stand-in of this test's own, on a fixed gate port so it can be restarted.
+        sealed class OwnServer : IDisposable
+        {
+            public readonly int Port = DeadPort();
+            readonly StringBuilder log = new StringBuilder();
+            Process process;
+
+            public OwnServer()
+            {
+                Restart();
+            }
+
+            public string Log
+            {
+                get { lock (log) return log.ToString(); }
+            }
+
+            // Stops the running server, if any, and starts a fresh one; returns where its log starts.
+            public int Restart()
+            {
+                Dispose();
+                int start = Log.Length;
+                var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
+                info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+                info.Environment["GAME_SERVER_GATE_PORT"] = Port.ToString();
+                info.Environment["GAME_SERVER_CONNECTOR_PORT"] = "0";
+                process = Process.Start(info);
+                process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
+                process.BeginOutputReadLine();
+                Assert.True(WaitFor("GameServer gate ", start), Log);
+                return start;
+            }
+
+            public bool WaitFor(string text, int from)
+            {
+                for (int i = 0; i < 300; i++)
+                {
+                    if (Log.IndexOf(text, from) >= 0) return true;
+                    Thread.Sleep(100);
+                }
+                return false;
+            }
+
+            public void Dispose()
+            {
+                if (process != null && !process.HasExited)
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,291 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace Shearing.Tests
+{
+    // Friends, chat and mail between two players signed in at once (issue 18).
+    public class SocialTests
+    {
+        const string Panel = "Canvas/UI_FriendsPanel(Clone)/Bg";
+        const string Search = Panel + "/Panel/SearchPanel";
+        const string Apply = Panel + "/Panel/ApplyForPanel";
+        const string FriendList = Panel + "/Panel/FriendsPanel";
+        const string Row = FriendList + "/Scroll View/Viewport/Content/UI_Friend_Info(Clone)";
+        const string Mail = "Canvas/UI_MailPanel(Clone)/Viewport/Content/UI_MailItem(Clone)";
+
+        // What the start printed after the nth echo of a command, up to the next command.
+        static string After(string output, string command, int nth = 0)
+        {
+            Match m = Regex.Matches(output, "^> " + Regex.Escape(command) + "\r?$", RegexOptions.Multiline)[nth];
+            int end = output.IndexOf("\n> ", m.Index + m.Length);
+            return output.Substring(m.Index + m.Length, (end < 0 ? output.Length : end) - m.Index - m.Length);
+        }
+
+        // A start driven line by line through its standard input, so that one player's steps can
+        // wait for what the other player's start printed.
+        sealed class Phone : IDisposable
+        {
+            readonly Process process;
+            readonly StringBuilder output = new StringBuilder();
+            int marks;
+
+            public Phone(string sid)
+            {
+                string work = Path.Combine(Path.GetTempPath(), "shearing-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(work);
+                var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = work, StandardInputEncoding = new UTF8Encoding(false) };
+                info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "UnityPlayer.dll"));
+                info.Environment["SHEARING_SERVER_IP"] = "127.0.0.1";
+                info.Environment["SHEARING_SERVER_PORT"] = Player.GatePort.ToString();
+                info.Environment["UNITY_PLATFORM"] = "Android";
+                info.Environment["UNITY_DATA_PATH"] = Path.Combine(work, "data");
+                info.Environment["UC_SESSION_ID"] = sid;
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                info.Environment["UC_VERIFY_URL"] = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/cp/account.verifySession";
+                free.Stop();
+                process = Process.Start(info);
+                process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+                process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+            }
+
+            public string Output
+            {
+                get { lock (output) return output.ToString(); }
+            }
+
+            // Waits until the text is printed after position from.
+            public void WaitFor(string text, int from = 0, int seconds = 40)
+            {
+                var clock = Stopwatch.StartNew();
+                while (Output.IndexOf(text, from, StringComparison.Ordinal) < 0)
+                {
+                    if (clock.Elapsed.TotalSeconds > seconds) Assert.Fail("no \"" + text + "\" in:\n" + Output);
+                    Thread.Sleep(100);
+                }
+            }
+
+            // Runs the commands and returns what they printed.
+            public string Run(string script)
+            {
+                int from = Output.Length;
+                string mark = "mark" + ++marks;
+                process.StandardInput.Write(script.Trim() + "\ntree " + mark + "\n");
+                process.StandardInput.Flush();
+                WaitFor("no object " + mark, from);
+                string all = Output;
+                return all.Substring(from, all.IndexOf("no object " + mark, from, StringComparison.Ordinal) - from);
+            }
+
+            // Signed in: the map's main screen is up.
+            public void Ready()
+            {
+                var clock = Stopwatch.StartNew();
+                while (!Run("wait 0.5\ntree Canvas/UI_Main(Clone)/Btn_Friends").Contains("\nBtn_Friends"))
+                {
+                    if (clock.Elapsed.TotalSeconds > 60) Assert.Fail("not signed in:\n" + Output);
+                }
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    process.StandardInput.Write("quit\n");
+                    process.StandardInput.Close();
+                }
+                catch (IOException) { }
+                if (!process.WaitForExit(20000)) process.Kill(true);
+                process.Dispose();
+            }
+        }
+
+        [Fact]
+        public void FriendRequestsRefusedAgreedVisitedAndDeletedReachTheOtherPlayer()
+        {
+            string applyRow = Apply + "/Scroll View/Viewport/Content/社交甲";
+            using var a = new Phone("t-soc-a1");
+            using var b = new Phone("t-soc-a2");
+            a.Ready();
+            b.Ready();
+            b.Run($"click Canvas/UI_Main(Clone)/Btn_Friends\nclick {Panel}/ToggleGroup/Toggle_Apply");
+            string search = a.Run($@"click Canvas/UI_Main(Clone)/Btn_Friends
+click {Panel}/ToggleGroup/Toggle_Search
+click {Search}/Btn_search
+tree Canvas/UI_Message(Clone)
+type {Search}/InputField_ImportID 社交乙
+click {Search}/Btn_search
+wait 1
+click {Search}/SearchInfo/Btn_add
+wait 1
+tree {Search}/SearchInfo");
+            b.WaitFor("收到好友请求广播{\"nickName\":\"社交甲\",\"exp\":2500}");
+            string refused = b.Run($"tree {Apply}\nclick {applyRow}/Btn_refuse\nwait 1\ntree {Apply}");
+            a.WaitFor("收到好友同意或者拒绝的广播{\"nickName\":\"社交乙\",\"agreed\":\"false\"}");
+            int mark = b.Output.Length;
+            a.Run($"click {Search}/Btn_search\nwait 1\nclick {Search}/SearchInfo/Btn_add");
+            b.WaitFor("收到好友请求广播", mark);
+            string agreed = b.Run($"tree {Apply}\nclick {applyRow}/Btn_agree\nwait 1\nclick {Panel}/ToggleGroup/Toggle_Friends\ntree {FriendList}");
+            a.WaitFor("收到好友同意或者拒绝的广播{\"nickName\":\"社交乙\",\"agreed\":\"true\"}");
+            string friend = a.Run($@"wait 1
+click {Panel}/ToggleGroup/Toggle_Friends
+tree {Row}
+click {Row}/Btn_message
+tree Canvas/UI_OtherPastureInfo(Clone)/Bg/Text_Name
+click {Row}/Btn_gps
+wait 4
+tree Canvas/UI_OtherPopup(Clone)/Image_nickname
+click Canvas/UI_Main(Clone)/Btn_Friends
+click {Row}/Btn_delete
+tree Canvas/UI_Message(Clone)
+click Canvas/UI_Message(Clone)/Bg/Btn_sure
+wait 1
+tree {FriendList}");
+            b.WaitFor("收到好友同意或者拒绝的广播{\"nickName\":\"社交甲\",\"agreed\":\"delete\"}");
+            string left = b.Run($"wait 0.5\ntree {FriendList}");
+            string log = Player.ServerLog;
+
+            Assert.Contains("content \"玩家ID不能为空！\"", After(search, "tree Canvas/UI_Message(Clone)"));
+            Assert.DoesNotContain("<- friend.friendHandler.find {\"nickName\":\"\"}", log);
+            string found = After(search, "tree " + Search + "/SearchInfo");
+            Assert.Contains("TextID \"社交乙\"", found);
+            Assert.Contains("Text_lv \"Lv.5\"", found);
+            Assert.Contains("Text_tip \"已经申请\"", found);
+            Assert.Equal(2, Regex.Matches(log, "-> friend.friendHandler.applyFriend 200 soc_a1").Count);
+
+            Assert.Contains("Text_lv \"Lv.3\"", After(refused, "tree " + Apply));
+            Assert.DoesNotContain("社交甲", After(refused, "tree " + Apply, 1));
+            Assert.Contains("Text_nickName \"社交甲\"", After(agreed, "tree " + Apply));
+            Assert.Contains("<- friend.friendHandler.agreeFriend {\"nickName\":\"社交甲\",\"agreed\":\"false\"}", log);
+            Assert.Contains("<- friend.friendHandler.agreeFriend {\"nickName\":\"社交甲\",\"agreed\":\"true\"}", log);
+            Assert.Contains("Text_nickName \"社交甲\"", After(agreed, "tree " + FriendList));
+
+            string row = After(friend, "tree " + Row);
+            Assert.Contains("Text_nickName \"社交乙\"", row);
+            Assert.Contains("Text_lv \"Lv.5\"", row);
+            Assert.Contains("在线", row);
+            Assert.Contains("Text_Name \"社交乙\"", After(friend, "tree Canvas/UI_OtherPastureInfo(Clone)/Bg/Text_Name"));
+            Assert.Contains("Text \"社交乙\"", After(friend, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
+            Assert.Contains("content \"是否删除好友\"", After(friend, "tree Canvas/UI_Message(Clone)"));
+            Assert.Contains("-> friend.friendHandler.deleteFriend 200 soc_a1", log);
+            Assert.DoesNotContain("UI_Friend_Info", After(friend, "tree " + FriendList));
+            Assert.DoesNotContain("UI_Friend_Info", left);
+            Assert.Contains("Tip", left);
+        }
+
+        [Fact]
+        public void ChatSendsFilteredWordsAndTheFriendReceivesThem()
+        {
+            string chat1 = Panel + "/ChatPanel/聊天丁";
+            string chat2 = Panel + "/ChatPanel/聊天丙";
+            using var c1 = new Phone("t-soc-c1");
+            using var c2 = new Phone("t-soc-c2");
+            c1.Ready();
+            c2.Ready();
+            string mine = c1.Run($@"click Canvas/UI_Main(Clone)/Btn_Friends
+click {Row}/Btn_chat
+type {chat1}/Bg/InputField
+click {chat1}/Bg/InputField/Btn_send
+type {chat1}/Bg/InputField 你这个笨蛋 fuck😀
+click {chat1}/Bg/InputField/Btn_send
+wait 0.5
+tree {chat1}");
+            c2.WaitFor("收到好友聊天的广播{\"nickName\":\"聊天丙\",\"msg\":\"你这个* *??\"");
+            string theirs = c2.Run($@"click Canvas/UI_Main(Clone)/Btn_Friends
+tree {Panel}/ToggleGroup/Toggle_Friends
+tree {Row}/Btn_chat
+click {Row}/Btn_chat
+wait 0.5
+tree {chat2}");
+            string log = Player.ServerLog;
+
+            Assert.Contains("Text_msg \"你这个* *??\"", mine);
+            Assert.Single(Regex.Matches(mine, "UI_Chat_My"));
+            Assert.Single(Regex.Matches(log, "<- chat.chatHandler.sendPrivateMessage \\{\"nickName\":\"聊天丁\""));
+            Assert.Contains("<- chat.chatHandler.sendPrivateMessage {\"nickName\":\"聊天丁\",\"message\":\"你这个* *??\"}", log);
+            Assert.Contains("Image_tip", After(theirs, "tree " + Panel + "/ToggleGroup/Toggle_Friends"));
+            Assert.Contains("friends_chat_online", After(theirs, "tree " + Row + "/Btn_chat"));
+            string bubble = After(theirs, "tree " + chat2);
+            Assert.Contains("UI_Chat_Other(Clone)", bubble);
+            Assert.Contains("Text_msg \"你这个* *??\"", bubble);
+        }
+
+        [Fact]
+        public void MailShowsTheLogAndTheLiveStealAndRevengeFindsTheThief()
+        {
+            string item = "Canvas/UI_ItemPanel(Clone)/Bg/Scroll View/Viewport/Content/101/Bg/Toggle";
+            using var m1 = new Phone("t-soc-m1");
+            using var m2 = new Phone("t-soc-m2");
+            m1.Ready();
+            m2.Ready();
+            string before = m1.Run($"click Canvas/UI_Main(Clone)/Btn_Mail\nwait 1\ntree Canvas/UI_MailPanel(Clone)\nclick {Mail}/RevengeBtn\nwait 1\ntree Canvas/UI_Message(Clone)");
+            m2.Run($@"click Canvas/UI_Main(Clone)/Btn_Friends
+click {Row}/Btn_gps
+wait 4
+click Canvas/UI_OtherPopup(Clone)/Btn_personal
+wait 1.5
+click {item}
+click {item}/Btn_use");
+            m1.WaitFor("收到偷取广播：{\"nickName\":\"邮件己\"");
+            string after = m1.Run($"wait 0.5\ntree Canvas/UI_MailPanel(Clone)\nclick {Mail}/RevengeBtn\nwait 4\ntree Canvas/UI_OtherPopup(Clone)/Image_nickname");
+            string log = Player.ServerLog;
+
+            string logged = After(before, "tree Canvas/UI_MailPanel(Clone)");
+            Assert.Single(Regex.Matches(logged, "UI_MailItem"));
+            Assert.Matches("enemyNickName \"隐身客\"\\s+propImage \\[sprite 201\\]\\s+attack \"袭击了\"\\s+damage \"50\"\\s+time \"03月07日 14:05\"\\s+ShieldImage", logged);
+            Assert.Contains("<- wool.pastureHandler.getPastureById {\"pastureId\":\"0\"}", log);
+            Assert.Contains("content \"复仇目标使用道具已隐藏，无法复仇\"", After(before, "tree Canvas/UI_Message(Clone)"));
+
+            string live = After(after, "tree Canvas/UI_MailPanel(Clone)");
+            Assert.Equal(2, Regex.Matches(live, "UI_MailItem").Count);
+            Assert.Matches("UI_MailItem\\(Clone\\)\\s+Bg\\s+enemyNickName \"邮件己\"\\s+propImage \\[sprite 101\\]\\s+attack \"偷取了\"\\s+damage \"100\"[\\s\\S]*隐身客", live);
+            Assert.Contains("<- wool.pastureHandler.getPastureById {\"pastureId\":\"1806\"}", log);
+            Assert.Contains("Text \"邮件己\"", After(after, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
+        }
+
+        [Fact]
+        public void SensitiveWordsBecomeOneStarEach()
+        {
+            Assert.Equal("你这个*", Constant.SensitiveWords("你这个笨蛋"));
+            Assert.Equal("*和*，*", Constant.SensitiveWords("傻瓜和混蛋，笨蛋"));
+            Assert.Equal("* you *!", Constant.SensitiveWords("fuck you shit!"));
+            Assert.Equal("今天天气不错", Constant.SensitiveWords("今天天气不错"));
+        }
+
+        [Fact]
+        public void ExpToLvSpendsEachLevelsNeedInTurnUpToLevel41()
+        {
+            Assert.Equal(1, Constant.ExpToLv(0));
+            Assert.Equal(1, Constant.ExpToLv(1070));
+            Assert.Equal(2, Constant.ExpToLv(1071));
+            Assert.Equal(3, Constant.ExpToLv(2500));
+            Assert.Equal(5, Constant.ExpToLv(6000));
+            Assert.Equal(41, Constant.ExpToLv(int.MaxValue));
+        }
+
+        [Fact]
+        public void MailMsgFromPushFieldsNamesTheKindAndShortensTheTime()
+        {
+            MailMsg steal = new MailMsg("邮件己", 101, 100, "2026-12-13 18:03:42", 1806);
+            Assert.Equal("邮件己", steal.enemyNickName);
+            Assert.Equal(100, steal.damgeNum);
+            Assert.Equal(1806, steal.operatorPastureId);
+            Assert.Equal("12月13日 18:03", steal.time);
+            Assert.Equal(PropType.Personal, steal.type);
+            Assert.Equal("Textures/PropertyImage/101", steal.propImagePath);
+
+            MailMsg attack = new MailMsg("隐身客", 201, 50, "2024-03-07 14:05:00", 0);
+            Assert.Equal(PropType.Pasture, attack.type);
+            Assert.Equal("03月07日 14:05", attack.time);
+        }
+    }
+}
