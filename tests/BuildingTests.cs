@@ -92,23 +92,28 @@ namespace Shearing.Tests
             Assert.Empty(Replies("repairWall", "bld_poor").Concat(Replies("repairPasture", "bld_poor")));
         }
 
-        [Fact]
-        public void UpgradeCostsRiseWithLevelAndTheTopLevelCostsNothing()
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
         {
-            Assert.Equal(new[] { 50000, 150000, 350000, 800000, 0 },
-                new[] { 1, 2, 3, 4, 5 }.Select(lv => Constant.UpBuildingCost("1", lv)));
-            Assert.Equal(Constant.UpBuildingCost("1", 3), Constant.UpBuildingCost("5", 3));
-            Assert.Equal(new[] { 100000f, 250000f, 500000f, 1250000f, 0f },
-                new[] { 1, 2, 3, 4, 5 }.Select(Constant.UpPastureCost));
-        }
+            [Fact]
+            public void UpgradeCostsRiseWithLevelAndTheTopLevelCostsNothing()
+            {
+                Assert.Equal(new[] { 50000, 150000, 350000, 800000, 0 },
+                    new[] { 1, 2, 3, 4, 5 }.Select(lv => Constant.UpBuildingCost("1", lv)));
+                Assert.Equal(Constant.UpBuildingCost("1", 3), Constant.UpBuildingCost("5", 3));
+                Assert.Equal(new[] { 100000f, 250000f, 500000f, 1250000f, 0f },
+                    new[] { 1, 2, 3, 4, 5 }.Select(Constant.UpPastureCost));
+            }
 
-        [Fact]
-        public void FullDurabilityOfWallAndPastureByLevel()
-        {
-            Assert.Equal(new[] { 0, 100, 250, 500, 1000, 2500 },
-                new[] { 0, 1, 2, 3, 4, 5 }.Select(Constant.GetCityWallDurability));
-            Assert.Equal(new[] { 500, 500, 1000, 2500, 5000, 10000 },
-                new[] { 0, 1, 2, 3, 4, 5 }.Select(Constant.GetPastureDurability));
+            [Fact]
+            public void FullDurabilityOfWallAndPastureByLevel()
+            {
+                Assert.Equal(new[] { 0, 100, 250, 500, 1000, 2500 },
+                    new[] { 0, 1, 2, 3, 4, 5 }.Select(Constant.GetCityWallDurability));
+                Assert.Equal(new[] { 500, 500, 1000, 2500, 5000, 10000 },
+                    new[] { 0, 1, 2, 3, 4, 5 }.Select(Constant.GetPastureDurability));
+            }
         }
     }
 }

@@ -71,94 +71,99 @@ namespace Shearing.Tests
             Assert.Matches("\n201\\s+Bg \\[sprite home_ltemTooltip_box3\\]\\s+Text \"1\"", output);
         }
 
-        [Fact]
-        public void AimShowsEachOfTheThreeWindowsAndHitsOnlyInsideTheShownOne()
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
         {
-            AudioManager.SetAudioSystem(new AudioSystem());
-            var panel = new UI_ItemPanel(null);
-            var game = panel.FindChild<UI_AttackGame>();
-            game.Initial();
-            panel.animShaderObj = new GameObject("shader");
-            var target = new GameObject("target").AddComponent<PastureController>();
-            target.pasture = NewPasture(1, 0, 0);
-            typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
-            var item = new UI_Item { property = new Property(PropertyID.Mortar, 1) };
-            typeof(UI_AttackGame).GetField("item", Any).SetValue(game, item);
-            FieldInfo curNum = typeof(UI_AttackGame).GetField("curNum", Any);
-            var shown = new System.Collections.Generic.HashSet<int>();
-            for (int i = 0; i < 60; i++)
+            [Fact]
+            public void AimShowsEachOfTheThreeWindowsAndHitsOnlyInsideTheShownOne()
             {
-                game.ShowPoint(item);
-                int n = (int)curNum.GetValue(game);
-                Assert.Equal(new[] { n }, Enumerable.Range(0, 3).Where(k => game.Root.Find("Range/" + k).GetComponent<UnityEngine.UI.Image>().enabled));
-                shown.Add(n);
-            }
-            Assert.Equal(3, shown.Count);
-            DG.Tweening.TweenExtensions.Kill((DG.Tweening.Tween)typeof(UI_AttackGame).GetField("tw", Any).GetValue(game));
-            GameInfo info = GameInfo.Instance();
-            Pasture mine = info.myPasture;
-            info.myPasture = NewPasture(1, 0, 0);
-            // window, pointer angle, hit: windows {-6,24}, {-34,-4}, {2,32}; z above 45 reads as negative
-            var cases = new (int, float, bool)[]
-            {
-                (0, -5.9f, true), (0, 23.9f, true), (0, -7f, false), (0, 25f, false),
-                (1, 326.1f, true), (1, 355.9f, true), (1, 325f, false), (1, 357f, false), (1, 0f, false),
-                (2, 2.1f, true), (2, 31.9f, true), (2, 1f, false), (2, 33f, false), (2, 45f, false),
-            };
-            try
-            {
-                foreach (var (window, angle, hit) in cases)
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var panel = new UI_ItemPanel(null);
+                var game = panel.FindChild<UI_AttackGame>();
+                game.Initial();
+                panel.animShaderObj = new GameObject("shader");
+                var target = new GameObject("target").AddComponent<PastureController>();
+                target.pasture = NewPasture(1, 0, 0);
+                typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
+                var item = new UI_Item { property = new Property(PropertyID.Mortar, 1) };
+                typeof(UI_AttackGame).GetField("item", Any).SetValue(game, item);
+                FieldInfo curNum = typeof(UI_AttackGame).GetField("curNum", Any);
+                var shown = new System.Collections.Generic.HashSet<int>();
+                for (int i = 0; i < 60; i++)
                 {
-                    game.Root.gameObject.SetActive(true);
-                    curNum.SetValue(game, window);
-                    game.point.transform.localEulerAngles = new Vector3(0, 0, angle);
-                    game.OnBtnAimClick();
-                    Assert.True(hit == game.Root.gameObject.activeSelf, "window " + window + " angle " + angle);
+                    game.ShowPoint(item);
+                    int n = (int)curNum.GetValue(game);
+                    Assert.Equal(new[] { n }, Enumerable.Range(0, 3).Where(k => game.Root.Find("Range/" + k).GetComponent<UnityEngine.UI.Image>().enabled));
+                    shown.Add(n);
+                }
+                Assert.Equal(3, shown.Count);
+                DG.Tweening.TweenExtensions.Kill((DG.Tweening.Tween)typeof(UI_AttackGame).GetField("tw", Any).GetValue(game));
+                GameInfo info = GameInfo.Instance();
+                Pasture mine = info.myPasture;
+                info.myPasture = NewPasture(1, 0, 0);
+                // window, pointer angle, hit: windows {-6,24}, {-34,-4}, {2,32}; z above 45 reads as negative
+                var cases = new (int, float, bool)[]
+                {
+                    (0, -5.9f, true), (0, 23.9f, true), (0, -7f, false), (0, 25f, false),
+                    (1, 326.1f, true), (1, 355.9f, true), (1, 325f, false), (1, 357f, false), (1, 0f, false),
+                    (2, 2.1f, true), (2, 31.9f, true), (2, 1f, false), (2, 33f, false), (2, 45f, false),
+                };
+                try
+                {
+                    foreach (var (window, angle, hit) in cases)
+                    {
+                        game.Root.gameObject.SetActive(true);
+                        curNum.SetValue(game, window);
+                        game.point.transform.localEulerAngles = new Vector3(0, 0, angle);
+                        game.OnBtnAimClick();
+                        Assert.True(hit == game.Root.gameObject.activeSelf, "window " + window + " angle " + angle);
+                    }
+                }
+                finally
+                {
+                    info.myPasture = mine;
                 }
             }
-            finally
-            {
-                info.myPasture = mine;
-            }
-        }
 
-        // Out of range = outside a square of (radius × 1223 m + 150 m) Mercator metres: the pasture
-        // level's radius around the own pasture in the pasture view, the player level's around the GPS
-        // fix in the position view (level 1: 0.5).
-        [Fact]
-        public void RangeIsASquareAroundThePastureOrThePlayerByLevel()
-        {
-            const float lon = 121.4737f, lat = 31.2304f;
-            var ui = new UI_PastureUICtrl(null);
-            MethodInfo calculate = typeof(UI_PastureUICtrl).GetMethod("CalculateDistance", Any);
-            System.Func<float, float, bool> outOfRange = (dLon, dLat) => (bool)calculate.Invoke(ui, new object[] { NewPasture(1, lon + dLon, lat + dLat) });
-            GameInfo info = GameInfo.Instance();
-            GPSSystem gps = GPSSystem.Instance();
-            FieldInfo gpsLon = typeof(GPSSystem).GetField("longitude", Any), gpsLat = typeof(GPSSystem).GetField("latitude", Any);
-            var saved = (info.curPageState, info.myPasture, gpsLon.GetValue(gps), gpsLat.GetValue(gps));
-            try
+            // Out of range = outside a square of (radius × 1223 m + 150 m) Mercator metres: the pasture
+            // level's radius around the own pasture in the pasture view, the player level's around the GPS
+            // fix in the position view (level 1: 0.5).
+            [Fact]
+            public void RangeIsASquareAroundThePastureOrThePlayerByLevel()
             {
-                info.curPageState = PageState.MY_PASTURE;
-                info.myPasture = NewPasture(1, lon, lat);
-                Assert.False(outOfRange(0.017f, 0));
-                Assert.False(outOfRange(-0.017f, 0.0145f));
-                Assert.True(outOfRange(0.0185f, 0));
-                Assert.True(outOfRange(0, -0.0165f));
-                info.myPasture = NewPasture(2, lon, lat);
-                Assert.False(outOfRange(0.0185f, 0));
+                const float lon = 121.4737f, lat = 31.2304f;
+                var ui = new UI_PastureUICtrl(null);
+                MethodInfo calculate = typeof(UI_PastureUICtrl).GetMethod("CalculateDistance", Any);
+                System.Func<float, float, bool> outOfRange = (dLon, dLat) => (bool)calculate.Invoke(ui, new object[] { NewPasture(1, lon + dLon, lat + dLat) });
+                GameInfo info = GameInfo.Instance();
+                GPSSystem gps = GPSSystem.Instance();
+                FieldInfo gpsLon = typeof(GPSSystem).GetField("longitude", Any), gpsLat = typeof(GPSSystem).GetField("latitude", Any);
+                var saved = (info.curPageState, info.myPasture, gpsLon.GetValue(gps), gpsLat.GetValue(gps));
+                try
+                {
+                    info.curPageState = PageState.MY_PASTURE;
+                    info.myPasture = NewPasture(1, lon, lat);
+                    Assert.False(outOfRange(0.017f, 0));
+                    Assert.False(outOfRange(-0.017f, 0.0145f));
+                    Assert.True(outOfRange(0.0185f, 0));
+                    Assert.True(outOfRange(0, -0.0165f));
+                    info.myPasture = NewPasture(2, lon, lat);
+                    Assert.False(outOfRange(0.0185f, 0));
 
-                info.curPageState = PageState.MY_POSITION;
-                gpsLon.SetValue(gps, lon + 0.1f);
-                gpsLat.SetValue(gps, lat);
-                Assert.False(outOfRange(0.1065f, 0.005f));
-                Assert.True(outOfRange(0.1072f, 0));
-                Assert.True(outOfRange(0.017f, 0));
-            }
-            finally
-            {
-                (info.curPageState, info.myPasture) = (saved.Item1, saved.Item2);
-                gpsLon.SetValue(gps, saved.Item3);
-                gpsLat.SetValue(gps, saved.Item4);
+                    info.curPageState = PageState.MY_POSITION;
+                    gpsLon.SetValue(gps, lon + 0.1f);
+                    gpsLat.SetValue(gps, lat);
+                    Assert.False(outOfRange(0.1065f, 0.005f));
+                    Assert.True(outOfRange(0.1072f, 0));
+                    Assert.True(outOfRange(0.017f, 0));
+                }
+                finally
+                {
+                    (info.curPageState, info.myPasture) = (saved.Item1, saved.Item2);
+                    gpsLon.SetValue(gps, saved.Item3);
+                    gpsLat.SetValue(gps, saved.Item4);
+                }
             }
         }
     }

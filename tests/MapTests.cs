@@ -131,68 +131,73 @@ namespace Shearing.Tests
 
         // Rules below the jobs.
 
-        [Fact]
-        public void ZonesAndTilesComeFromWebMercator()
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
         {
-            Assert.Equal("438758192", Constant.ZoneMatch(121.4737f, 31.2304f));
-            Assert.Equal(new[] { 27440, 13389 }, Constant.ZoneXY("438758192"));
-            Vector2d gps = new Vector2d(31.2304, 121.4737);
-            UnwrappedTileId tile = TileCover.CoordinateToTileId(gps, 16);
-            Assert.Equal((54881, 26778), (tile.X, tile.Y));
-            Vector2d centre = Conversions.LatLonToMeters(gps);
-            Vector3 world = new Vector3(300, 0, -200);
-            Vector2d back = Conversions.LatLonToMeters(world.GetGeoPosition(centre, 0.25f)) - centre;
-            Assert.Equal(1200, back.x, 3);
-            Assert.Equal(-800, back.y, 3);
-        }
-
-        [Fact]
-        public void VisiblePastureCountGrowsWithPastureLevel()
-        {
-            Assert.Equal(new[] { 4, 4, 6, 10, 18 }, Enumerable.Range(1, 5).Select(Constant.PastureVisiblePastureCount).ToArray());
-        }
-
-        [Fact]
-        public void PasturesCloserThan290MetresHideAndNear300ArePushedOut()
-        {
-            var map = new MyMapSystem(null);
-            map.SetZoom(16);
-            typeof(MyMapSystem).GetField("_worldRelativeScale", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(map, 1f);
-            var manager = new MapPastureManager(map, null);
-            GameInfo.Instance().nickName = "me";
-            Vector2d origin = Conversions.LatLonToMeters(new Vector2d(31.2304, 121.4737));
-            Pasture At(string name, double eastMetres) =>
-                new Pasture(1, name, Conversions.MetersToLatLon(origin + new Vector2d(eastMetres, 0)).toVector2yx(), 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), name.GetHashCode());
-            Pasture mine = At("me", 0), near = At("near", 200), edge = At("edge", -295), far = At("far", 1000);
-            manager.TryAddEnemyPasture(mine, null);
-            foreach (Pasture p in new[] { near, edge, far })
+            [Fact]
+            public void ZonesAndTilesComeFromWebMercator()
             {
-                manager.TryAddEnemyPasture(p, null);
+                Assert.Equal("438758192", Constant.ZoneMatch(121.4737f, 31.2304f));
+                Assert.Equal(new[] { 27440, 13389 }, Constant.ZoneXY("438758192"));
+                Vector2d gps = new Vector2d(31.2304, 121.4737);
+                UnwrappedTileId tile = TileCover.CoordinateToTileId(gps, 16);
+                Assert.Equal((54881, 26778), (tile.X, tile.Y));
+                Vector2d centre = Conversions.LatLonToMeters(gps);
+                Vector3 world = new Vector3(300, 0, -200);
+                Vector2d back = Conversions.LatLonToMeters(world.GetGeoPosition(centre, 0.25f)) - centre;
+                Assert.Equal(1200, back.x, 3);
+                Assert.Equal(-800, back.y, 3);
             }
-            var visible = ((Dictionary<int, HashSet<Pasture>>)typeof(MapPastureManager).GetField("visiblePastures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager))[16];
-            Assert.Equal(new[] { "edge", "far", "me" }, visible.Select(p => p.NickName).OrderBy(n => n));
-            Assert.InRange((Conversions.LatLonToMeters(edge.Gps.toVector2dyx()) - origin).x, -302, -298);
-        }
 
-        [Fact]
-        public void DamageStatesFollowDurability()
-        {
-            var pasture = new Pasture(2, "p", Vector2.zero, 1000, new BigGun(1), new CityWall(2), new Fence(1), new WareHouse(1), new Meadow(1), 1);
-            var states = new List<DamageState>();
-            foreach (int d in new[] { 1000, 700, 699, 1, 0 })
+            [Fact]
+            public void VisiblePastureCountGrowsWithPastureLevel()
             {
-                pasture.Durability = d;
-                states.Add(pasture.Damage);
+                Assert.Equal(new[] { 4, 4, 6, 10, 18 }, Enumerable.Range(1, 5).Select(Constant.PastureVisiblePastureCount).ToArray());
             }
-            Assert.Equal(new[] { DamageState.intact, DamageState.intact, DamageState.partsDamaged, DamageState.partsDamaged, DamageState.CompletelyDamaged }, states);
-            var wall = new CityWall(2);
-            var walls = new List<WallState>();
-            foreach (int d in new[] { 250, 213, 212, 76, 74, 0 })
+
+            [Fact]
+            public void PasturesCloserThan290MetresHideAndNear300ArePushedOut()
             {
-                wall.Durability = d;
-                walls.Add(wall.Damage);
+                var map = new MyMapSystem(null);
+                map.SetZoom(16);
+                typeof(MyMapSystem).GetField("_worldRelativeScale", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(map, 1f);
+                var manager = new MapPastureManager(map, null);
+                GameInfo.Instance().nickName = "me";
+                Vector2d origin = Conversions.LatLonToMeters(new Vector2d(31.2304, 121.4737));
+                Pasture At(string name, double eastMetres) =>
+                    new Pasture(1, name, Conversions.MetersToLatLon(origin + new Vector2d(eastMetres, 0)).toVector2yx(), 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), name.GetHashCode());
+                Pasture mine = At("me", 0), near = At("near", 200), edge = At("edge", -295), far = At("far", 1000);
+                manager.TryAddEnemyPasture(mine, null);
+                foreach (Pasture p in new[] { near, edge, far })
+                {
+                    manager.TryAddEnemyPasture(p, null);
+                }
+                var visible = ((Dictionary<int, HashSet<Pasture>>)typeof(MapPastureManager).GetField("visiblePastures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager))[16];
+                Assert.Equal(new[] { "edge", "far", "me" }, visible.Select(p => p.NickName).OrderBy(n => n));
+                Assert.InRange((Conversions.LatLonToMeters(edge.Gps.toVector2dyx()) - origin).x, -302, -298);
             }
-            Assert.Equal(new[] { WallState.intact, WallState.intact, WallState.partsDamaged, WallState.partsDamaged, WallState.CompletelyDamaged, WallState.CompletelyDamaged }, walls);
+
+            [Fact]
+            public void DamageStatesFollowDurability()
+            {
+                var pasture = new Pasture(2, "p", Vector2.zero, 1000, new BigGun(1), new CityWall(2), new Fence(1), new WareHouse(1), new Meadow(1), 1);
+                var states = new List<DamageState>();
+                foreach (int d in new[] { 1000, 700, 699, 1, 0 })
+                {
+                    pasture.Durability = d;
+                    states.Add(pasture.Damage);
+                }
+                Assert.Equal(new[] { DamageState.intact, DamageState.intact, DamageState.partsDamaged, DamageState.partsDamaged, DamageState.CompletelyDamaged }, states);
+                var wall = new CityWall(2);
+                var walls = new List<WallState>();
+                foreach (int d in new[] { 250, 213, 212, 76, 74, 0 })
+                {
+                    wall.Durability = d;
+                    walls.Add(wall.Damage);
+                }
+                Assert.Equal(new[] { WallState.intact, WallState.intact, WallState.partsDamaged, WallState.partsDamaged, WallState.CompletelyDamaged, WallState.CompletelyDamaged }, walls);
+            }
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Xunit;
 
 namespace Shearing.Tests
 {
@@ -104,6 +107,74 @@ namespace Shearing.Tests
                 info.ArgumentList.Add(arg);
             }
             return info;
+        }
+
+        // A free port on this machine, where nothing listens.
+        public static int DeadPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+
+    // A game server stand-in of a test's own, for tests that stop and restart it.
+    public sealed class OwnServer : IDisposable
+    {
+        public readonly int Port = Player.DeadPort();
+        readonly StringBuilder log = new StringBuilder();
+        Process process;
+
+        public OwnServer()
+        {
+            Restart();
+        }
+
+        public string Log
+        {
+            get { lock (log) return log.ToString(); }
+        }
+
+        // Stops the running server, if any, and starts a fresh one; returns where its log starts.
+        public int Restart()
+        {
+            Stop();
+            int start = Log.Length;
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+            info.Environment["GAME_SERVER_GATE_PORT"] = Port.ToString();
+            info.Environment["GAME_SERVER_CONNECTOR_PORT"] = "0";
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            Assert.True(WaitFor("GameServer gate ", start), Log);
+            return start;
+        }
+
+        public bool WaitFor(string text, int from)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                if (Log.IndexOf(text, from) >= 0) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        public void Stop()
+        {
+            if (process != null && !process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
         }
     }
 }

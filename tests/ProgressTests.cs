@@ -79,60 +79,6 @@ namespace Shearing.Tests
             Assert.DoesNotContain("Img_Award", output.Substring(output.LastIndexOf("> tree")));
         }
 
-        [Fact]
-        public void DailyPanelReadsTheStreakAndTheDayRule()
-        {
-            DateTime now = DateTime.Now;
-            string sameYearOtherDay = now.AddDays(now.DayOfYear == 1 ? 1 : -1).ToString("yyyy-MM-dd HH:mm:ss");
-
-            Transform rows = Daily(new JsonArray(), 0, true);
-            Assert.Equal(7, rows.childCount);
-            Assert.Equal("第1天", Label(rows.GetChild(0), "skyNumer"));
-            Assert.Equal("500个", Label(rows.GetChild(0), "Num"));
-            Assert.Equal("第7天", Label(rows.GetChild(6), "skyNumer"));
-            AssertDays(rows, 0, true);
-
-            AssertDays(Daily(Status(3, now.AddYears(-1).ToString("yyyy-MM-dd HH:mm:ss")), 0, true), 0, true);
-            AssertDays(Daily(Status(3, now.ToString("yyyy-MM-dd HH:mm:ss")), 3, false), 3, false);
-            bool due = now.Hour >= UI_DailyPanel.refreshTime;
-            AssertDays(Daily(Status(3, sameYearOtherDay), 3, due), 3, due);
-        }
-
-        [Fact]
-        public void RankListsSortDescendingAndTheAttackTabBySum()
-        {
-            var panel = new UI_RankPanel();
-            panel.Initial();
-            Answer("wool.rankHandler.rankByExp", Rows("exp", ("a", 100), ("b", 3000), ("c", 1500), ("d", 50)));
-            Answer("wool.rankHandler.rankByWool", new JsonArray());
-            Answer("wool.rankHandler.rankByAttack", Rows("count(eventId)", ("a", 6), ("b", 3)));
-            Answer("wool.rankHandler.rankBySteal", Rows("count(eventId)", ("b", 4), ("e", 1)));
-
-            Transform exp = panel.Root.Find("Bg/Panel_1/Viewport/Content");
-            Assert.Equal(new[] { "b", "c", "a", "d" }, Names(exp));
-            Assert.Equal("3", Label(exp.GetChild(0), "Text_value"));
-            Assert.True(exp.GetChild(2).Find("Image_rank").gameObject.activeSelf);
-            Assert.False(exp.GetChild(3).Find("Image_rank").gameObject.activeSelf);
-            Assert.Equal("4", Label(exp.GetChild(3), "Text_num"));
-
-            Transform fights = panel.Root.Find("Bg/Panel_3/Viewport/Content");
-            Assert.Equal(new[] { "b", "a", "e" }, Names(fights));
-            Assert.Equal("0", Label(fights.GetChild(2), "Text_value1"));
-        }
-
-        [Fact]
-        public void LevelTableDoublesEveryTenLevels()
-        {
-            Assert.Equal(1071, Constant.LvNeedExp(1));
-            Assert.Equal(2000, Constant.LvNeedExp(10));
-            Assert.Equal(4000, Constant.LvNeedExp(20));
-            Assert.Equal(1, Constant.ExpToLv(1070));
-            Assert.Equal(2, Constant.ExpToLv(1071));
-            Assert.Equal(2, Constant.ExpToLv(1071 + 1147));
-            Assert.Equal(3, Constant.ExpToLv(1071 + 1148));
-            Assert.Equal(41, Constant.ExpToLv(int.MaxValue));
-        }
-
         static void AssertOrder(string text, params string[] names)
         {
             int[] at = names.Select(n => text.IndexOf("\"" + n + "\"")).ToArray();
@@ -197,6 +143,65 @@ namespace Shearing.Tests
             }
             onReply(new JsonObject { ["code"] = 200, ["result"] = result });
             MessageManager.Instance().Update();
+        }
+
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
+        {
+            [Fact]
+            public void DailyPanelReadsTheStreakAndTheDayRule()
+            {
+                DateTime now = DateTime.Now;
+                string sameYearOtherDay = now.AddDays(now.DayOfYear == 1 ? 1 : -1).ToString("yyyy-MM-dd HH:mm:ss");
+
+                Transform rows = Daily(new JsonArray(), 0, true);
+                Assert.Equal(7, rows.childCount);
+                Assert.Equal("第1天", Label(rows.GetChild(0), "skyNumer"));
+                Assert.Equal("500个", Label(rows.GetChild(0), "Num"));
+                Assert.Equal("第7天", Label(rows.GetChild(6), "skyNumer"));
+                AssertDays(rows, 0, true);
+
+                AssertDays(Daily(Status(3, now.AddYears(-1).ToString("yyyy-MM-dd HH:mm:ss")), 0, true), 0, true);
+                AssertDays(Daily(Status(3, now.ToString("yyyy-MM-dd HH:mm:ss")), 3, false), 3, false);
+                bool due = now.Hour >= UI_DailyPanel.refreshTime;
+                AssertDays(Daily(Status(3, sameYearOtherDay), 3, due), 3, due);
+            }
+
+            [Fact]
+            public void RankListsSortDescendingAndTheAttackTabBySum()
+            {
+                var panel = new UI_RankPanel();
+                panel.Initial();
+                Answer("wool.rankHandler.rankByExp", Rows("exp", ("a", 100), ("b", 3000), ("c", 1500), ("d", 50)));
+                Answer("wool.rankHandler.rankByWool", new JsonArray());
+                Answer("wool.rankHandler.rankByAttack", Rows("count(eventId)", ("a", 6), ("b", 3)));
+                Answer("wool.rankHandler.rankBySteal", Rows("count(eventId)", ("b", 4), ("e", 1)));
+
+                Transform exp = panel.Root.Find("Bg/Panel_1/Viewport/Content");
+                Assert.Equal(new[] { "b", "c", "a", "d" }, Names(exp));
+                Assert.Equal("3", Label(exp.GetChild(0), "Text_value"));
+                Assert.True(exp.GetChild(2).Find("Image_rank").gameObject.activeSelf);
+                Assert.False(exp.GetChild(3).Find("Image_rank").gameObject.activeSelf);
+                Assert.Equal("4", Label(exp.GetChild(3), "Text_num"));
+
+                Transform fights = panel.Root.Find("Bg/Panel_3/Viewport/Content");
+                Assert.Equal(new[] { "b", "a", "e" }, Names(fights));
+                Assert.Equal("0", Label(fights.GetChild(2), "Text_value1"));
+            }
+
+            [Fact]
+            public void LevelTableDoublesEveryTenLevels()
+            {
+                Assert.Equal(1071, Constant.LvNeedExp(1));
+                Assert.Equal(2000, Constant.LvNeedExp(10));
+                Assert.Equal(4000, Constant.LvNeedExp(20));
+                Assert.Equal(1, Constant.ExpToLv(1070));
+                Assert.Equal(2, Constant.ExpToLv(1071));
+                Assert.Equal(2, Constant.ExpToLv(1071 + 1147));
+                Assert.Equal(3, Constant.ExpToLv(1071 + 1148));
+                Assert.Equal(41, Constant.ExpToLv(int.MaxValue));
+            }
         }
     }
 }

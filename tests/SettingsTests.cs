@@ -118,96 +118,21 @@ namespace Shearing.Tests
         [Fact]
         public void ALostServerIsRetriedSilentlyThenTheDialogRetriesOnOk()
         {
-            int port;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             string sid = NewSid();
-            var server = new PrivateServer(port);
-            try
+            using (var server = new OwnServer())
             {
-                Task<string> run = System.Threading.Tasks.Task.Run(() => Player.Run("wait 20\ntree Canvas/UI_Message(Clone)\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 3\nquit\n", sid: sid, gatePort: port));
-                Assert.True(server.WaitFor("-> connector.entryHandler.enter 200 uc_" + sid, 25), server.Log.ToString());
+                Task<string> run = System.Threading.Tasks.Task.Run(() => Player.Run("wait 20\ntree Canvas/UI_Message(Clone)\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 3\nquit\n", sid: sid, gatePort: server.Port));
+                Assert.True(server.WaitFor("-> connector.entryHandler.enter 200 uc_" + sid, 0), server.Log);
                 Thread.Sleep(2000);
-                server.Dispose();
+                server.Stop();
                 Thread.Sleep(6000);
-                server = new PrivateServer(port);
+                int restart = server.Restart();
                 string output = run.Result;
                 string lost = output.Substring(output.IndexOf("> wait 20"));
-                Assert.True(Regex.Matches(lost, "Pomelo: connect to 127.0.0.1:" + port + " failed").Count > 1, output);
+                Assert.True(Regex.Matches(lost, "Pomelo: connect to 127.0.0.1:" + server.Port + " failed").Count > 1, output);
                 Assert.Matches("content \"请检查网络，确定后重新连接服务器\"\r?\n\\s+Btn_sure", lost);
-                Assert.True(server.WaitFor("<- gate.gateHandler.queryEntry", 5), server.Log.ToString());
+                Assert.True(server.WaitFor("<- gate.gateHandler.queryEntry", restart), server.Log);
             }
-            finally
-            {
-                server.Dispose();
-            }
-        }
-
-        // A game server stand-in of this test's own on a fixed gate port, to stop and start under a running game.
-        sealed class PrivateServer : IDisposable
-        {
-            public readonly StringBuilder Log = new StringBuilder();
-            readonly Process process;
-
-            public PrivateServer(int port)
-            {
-                var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
-                info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
-                info.Environment["GAME_SERVER_GATE_PORT"] = port.ToString();
-                info.Environment["GAME_SERVER_CONNECTOR_PORT"] = "0";
-                process = Process.Start(info);
-                process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Log) Log.AppendLine(e.Data); };
-                process.BeginOutputReadLine();
-                Assert.True(WaitFor("GameServer gate ", 30), "the private game server did not start");
-            }
-
-            public bool WaitFor(string text, int seconds)
-            {
-                var clock = Stopwatch.StartNew();
-                while (clock.Elapsed.TotalSeconds < seconds)
-                {
-                    lock (Log) if (Log.ToString().Contains(text)) return true;
-                    Thread.Sleep(100);
-                }
-                return false;
-            }
-
-            public void Dispose()
-            {
-                if (!process.HasExited) process.Kill(true);
-                process.WaitForExit();
-            }
-        }
-
-        [Fact]
-        public void SdkPayEndsUnpaidAndRoleAndPageAnswerTheirCallbacks()
-        {
-            var go = new GameObject("SettingsTests.UC");
-            go.AddComponent<UCCallbackMessage>();
-            TextWriter console = Console.Out;
-            var captured = new StringWriter();
-            Console.SetOut(new Tee(console, captured));
-            try
-            {
-                UCSDK.ClickPay();
-                UCSDK.ClickSumitRole();
-                UCSDK.ClickShowPage();
-                for (int i = 0; i < 5; i++) PlayerLoop.RunFrame(0.03f);
-            }
-            finally
-            {
-                Console.SetOut(console);
-                UnityEngine.Object.Destroy(go);
-                PlayerLoop.RunFrame(0.03f);
-            }
-            string log = captured.ToString();
-            string order = Regex.Match(log, @"UCGameSdk.pay cpOrderId=(\d{14})").Groups[1].Value;
-            Assert.Contains("用户取消支付：订单号=" + order, log);
-            Assert.DoesNotContain("支付订单成功", log);
-            Assert.Contains("指令执行成功：submitRoleData", log);
-            Assert.Contains("打开指定页面回调：closed", log);
         }
 
         sealed class Tee : TextWriter
@@ -220,26 +145,6 @@ namespace Shearing.Tests
             public override void WriteLine(string value) { a.WriteLine(value); lock (b) b.WriteLine(value); }
         }
 
-        [Fact]
-        public void AccountRecordIsWrittenEncryptedReadBackAndCleared()
-        {
-            AccountRecorder.WriteAccountInfo(new AccountInfo { account = "牧羊少年", password = "secret-1" });
-            string path = Application.persistentDataPath + "/Accountinformation.txt";
-            AccountInfo read = null;
-            for (int i = 0; i < 50 && read == null; i++)
-            {
-                Thread.Sleep(100);
-                read = Read();
-            }
-            Assert.Equal("牧羊少年", read.account);
-            Assert.Equal("secret-1", read.password);
-            string stored = File.ReadAllText(path);
-            Assert.DoesNotContain("secret-1", stored);
-            Assert.Contains("secret-1", NetCryptoHelper.DecryptDes(stored, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv));
-            AccountRecorder.Clear();
-            Assert.Null(Read());
-        }
-
         static AccountInfo Read()
         {
             var done = new TaskCompletionSource<AccountInfo>();
@@ -247,61 +152,115 @@ namespace Shearing.Tests
             return done.Task.Wait(5000) ? done.Task.Result : null;
         }
 
-        [Fact]
-        public void DesRoundTripNeedsTheSameKeyAndIv()
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
         {
-            const string text = "{\"account\":\"牧羊少年\",\"password\":\"p\"}";
-            string cipher = NetCryptoHelper.EncryptDes(text, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
-            Assert.NotEqual(text, cipher);
-            Assert.Equal(text, NetCryptoHelper.DecryptDes(cipher, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv));
-            Assert.NotEqual(cipher, NetCryptoHelper.EncryptDes(text, NetCryptoHelper.Deskey, "otherIv1"));
-            string wrongKey;
-            try { wrongKey = NetCryptoHelper.DecryptDes(cipher, "otherKey", NetCryptoHelper.DesIv); }
-            catch (System.Security.Cryptography.CryptographicException) { wrongKey = null; }
-            Assert.NotEqual(text, wrongKey);
-        }
-
-        [Fact]
-        public void SetPanelOptionsDefaultWhenUnsavedAndOnlyOneCountsAsOn()
-        {
-            string key = "SettingsTests-" + Guid.NewGuid().ToString("N");
-            Assert.True(RecordSetPanelOption.GetBoolOption(key + "a"));
-            Assert.False(RecordSetPanelOption.GetBoolOption(key + "b", false));
-            PlayerPrefs.SetInt(key + "c", 0);
-            PlayerPrefs.SetInt(key + "d", 2);
-            Assert.False(RecordSetPanelOption.GetBoolOption(key + "c", true));
-            Assert.False(RecordSetPanelOption.GetBoolOption(key + "d", true));
-            RecordSetPanelOption.SetBoolOption(key + "a", false);
-            Assert.Equal(0, PlayerPrefs.GetInt(key + "a", 1));
-            Assert.False(RecordSetPanelOption.GetBoolOption(key + "a", true));
-        }
-
-        [Fact]
-        public void NetworkErrorsAreRetriedForFourSecondsBeforeTheDialog()
-        {
-            var connection = PomeloConnection.instance ?? new PomeloConnection();
-            var tasks = new TaskHelper(null);
-            var manager = new NetWorkStateManager(connection);
-            MethodInfo onError = typeof(NetWorkStateManager).GetMethod("OnNetWorkError", BindingFlags.NonPublic | BindingFlags.Instance);
-            Func<bool> dialog = () => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == "请检查网络，确定后重新连接服务器" && t.gameObject.activeInHierarchy);
-            Action error = () =>
+            [Fact]
+            public void SdkPayEndsUnpaidAndRoleAndPageAnswerTheirCallbacks()
             {
-                onError.Invoke(manager, null);
-                tasks.Update();
-                PlayerLoop.RunFrame(1f);
-            };
-            for (int i = 0; i < 5; i++)
-            {
-                error();
-                Assert.False(dialog(), "dialog after " + (i + 1) + " errors");
+                var go = new GameObject("SettingsTests.UC");
+                go.AddComponent<UCCallbackMessage>();
+                TextWriter console = Console.Out;
+                var captured = new StringWriter();
+                Console.SetOut(new Tee(console, captured));
+                try
+                {
+                    UCSDK.ClickPay();
+                    UCSDK.ClickSumitRole();
+                    UCSDK.ClickShowPage();
+                    for (int i = 0; i < 5; i++) PlayerLoop.RunFrame(0.03f);
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                    UnityEngine.Object.Destroy(go);
+                    PlayerLoop.RunFrame(0.03f);
+                }
+                string log = captured.ToString();
+                string order = Regex.Match(log, @"UCGameSdk.pay cpOrderId=(\d{14})").Groups[1].Value;
+                Assert.Contains("用户取消支付：订单号=" + order, log);
+                Assert.DoesNotContain("支付订单成功", log);
+                Assert.Contains("指令执行成功：submitRoleData", log);
+                Assert.Contains("打开指定页面回调：closed", log);
             }
-            error();
-            Assert.True(dialog());
-            Button ok = UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name == "Btn_sure" && b.gameObject.activeInHierarchy);
-            ok.onClick.Invoke();
-            PlayerLoop.RunFrame(1f);
-            error();
-            Assert.False(dialog());
+
+            [Fact]
+            public void AccountRecordIsWrittenEncryptedReadBackAndCleared()
+            {
+                AccountRecorder.WriteAccountInfo(new AccountInfo { account = "牧羊少年", password = "secret-1" });
+                string path = Application.persistentDataPath + "/Accountinformation.txt";
+                AccountInfo read = null;
+                for (int i = 0; i < 50 && read == null; i++)
+                {
+                    Thread.Sleep(100);
+                    read = Read();
+                }
+                Assert.Equal("牧羊少年", read.account);
+                Assert.Equal("secret-1", read.password);
+                string stored = File.ReadAllText(path);
+                Assert.DoesNotContain("secret-1", stored);
+                Assert.Contains("secret-1", NetCryptoHelper.DecryptDes(stored, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv));
+                AccountRecorder.Clear();
+                Assert.Null(Read());
+            }
+
+            [Fact]
+            public void DesRoundTripNeedsTheSameKeyAndIv()
+            {
+                const string text = "{\"account\":\"牧羊少年\",\"password\":\"p\"}";
+                string cipher = NetCryptoHelper.EncryptDes(text, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
+                Assert.NotEqual(text, cipher);
+                Assert.Equal(text, NetCryptoHelper.DecryptDes(cipher, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv));
+                Assert.NotEqual(cipher, NetCryptoHelper.EncryptDes(text, NetCryptoHelper.Deskey, "otherIv1"));
+                string wrongKey;
+                try { wrongKey = NetCryptoHelper.DecryptDes(cipher, "otherKey", NetCryptoHelper.DesIv); }
+                catch (System.Security.Cryptography.CryptographicException) { wrongKey = null; }
+                Assert.NotEqual(text, wrongKey);
+            }
+
+            [Fact]
+            public void SetPanelOptionsDefaultWhenUnsavedAndOnlyOneCountsAsOn()
+            {
+                string key = "SettingsTests-" + Guid.NewGuid().ToString("N");
+                Assert.True(RecordSetPanelOption.GetBoolOption(key + "a"));
+                Assert.False(RecordSetPanelOption.GetBoolOption(key + "b", false));
+                PlayerPrefs.SetInt(key + "c", 0);
+                PlayerPrefs.SetInt(key + "d", 2);
+                Assert.False(RecordSetPanelOption.GetBoolOption(key + "c", true));
+                Assert.False(RecordSetPanelOption.GetBoolOption(key + "d", true));
+                RecordSetPanelOption.SetBoolOption(key + "a", false);
+                Assert.Equal(0, PlayerPrefs.GetInt(key + "a", 1));
+                Assert.False(RecordSetPanelOption.GetBoolOption(key + "a", true));
+            }
+
+            [Fact]
+            public void NetworkErrorsAreRetriedForFourSecondsBeforeTheDialog()
+            {
+                var connection = PomeloConnection.instance ?? new PomeloConnection();
+                var tasks = new TaskHelper(null);
+                var manager = new NetWorkStateManager(connection);
+                MethodInfo onError = typeof(NetWorkStateManager).GetMethod("OnNetWorkError", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<bool> dialog = () => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == "请检查网络，确定后重新连接服务器" && t.gameObject.activeInHierarchy);
+                Action error = () =>
+                {
+                    onError.Invoke(manager, null);
+                    tasks.Update();
+                    PlayerLoop.RunFrame(1f);
+                };
+                for (int i = 0; i < 5; i++)
+                {
+                    error();
+                    Assert.False(dialog(), "dialog after " + (i + 1) + " errors");
+                }
+                error();
+                Assert.True(dialog());
+                Button ok = UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name == "Btn_sure" && b.gameObject.activeInHierarchy);
+                ok.onClick.Invoke();
+                PlayerLoop.RunFrame(1f);
+                error();
+                Assert.False(dialog());
+            }
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Shearing.Tests
         [Fact]
         public void SdkLoginWithoutTheServerGivesUpAndExits()
         {
-            string output = Player.Run("wait 18\ntree " + Message + "\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 1\nquit\n", gatePort: DeadPort());
+            string output = Player.Run("wait 18\ntree " + Message + "\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 1\nquit\n", gatePort: Player.DeadPort());
             Assert.Contains("content \"连接不上服务器，请退出游戏重新登录！\"", output);
             Assert.Contains("UCGameSdk.exitSDK", output);
             Assert.DoesNotContain("Scene loaded: 2_MapScene", output);
@@ -56,7 +56,7 @@ namespace Shearing.Tests
         public void AccountLoginWaitsForTheServerThenEntersTheMap()
         {
             const string script = "wait 5\nclick Canvas/UI_LoginPanel/Btn_Login\ntree " + Message + "\nwait 5\nquit\n";
-            string offline = Player.Run(script, platform: "WindowsEditor", gatePort: DeadPort());
+            string offline = Player.Run(script, platform: "WindowsEditor", gatePort: Player.DeadPort());
             Assert.Contains("content \"正在连接服务器……\"", offline);
             string output = Player.Run(script, platform: "WindowsEditor");
             Assert.Contains("登入成功,用户信息为:{\"account\":\"Test_1\"", output);
@@ -129,54 +129,6 @@ namespace Shearing.Tests
             }
         }
 
-        [Fact]
-        public void ExpGivesTheLevelAndWhatIsLeftOfIt()
-        {
-            GameInfo info = NewGameInfo();
-            var levels = 0;
-            info.OnPlayerInfoChanged += t => { if (t == TypeInfo.PlayerLv) levels++; };
-            info.Exp = 1070;
-            Assert.Equal((1, 1070), (info.PlayerLevel, info.leftExp));
-            info.Exp = 2500;
-            Assert.Equal((3, 281, 1430, 2), (info.PlayerLevel, info.leftExp, info.addExp, levels));
-            info.Exp = 0;
-            Assert.Equal(1, info.PlayerLevel);
-        }
-
-        [Fact]
-        public void ReplyResultBecomesAListOfObjects()
-        {
-            var got = new List<(int, int)>();
-            foreach (string reply in new[] { "{\"code\":200,\"result\":{\"a\":1}}", "{\"code\":200,\"result\":[{\"a\":1},{\"a\":2}]}", "{\"code\":800}" })
-            {
-                MessageManager.Instance().SendMessage(MessageType.GET_OBJECT_INFO, (code, list) => got.Add((code, list.Count)));
-                Answer("wool.shopHandler.getObjectInfo", reply);
-            }
-            Assert.Equal(new[] { (200, 1), (200, 2), (800, 0) }, got);
-        }
-
-        [Fact]
-        public void AccountLoginCodesShowTheirMessages()
-        {
-            var cases = new[] { (101, "用户不存在！"), (102, "密码错误！"), (800, "请输入用户名和密码！"), (500, "数据错误，返回登录界面") };
-            foreach (var (code, text) in cases)
-            {
-                int got = 0;
-                NewGameInfo().Login_TelePhone(c => got = c);
-                Answer("connector.userHandler.login", "{\"code\":" + code + "}");
-                Assert.Equal((code, text), (got, GameObject.Find(Message).GetComponent<Text>().text));
-            }
-        }
-
-        [Fact]
-        public void SyncTimeFollowsTheServerClock()
-        {
-            var timer = new TimerSystem();
-            typeof(TimerSystem).GetMethod("GetOffset", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, null);
-            Answer("connector.entryHandler.getServerTime", "{\"code\":200,\"result\":{\"time\":\"" + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") + "\"}}");
-            Assert.InRange((timer.GetSyncTime() - DateTime.Now).TotalMinutes, 59.9, 60.1);
-        }
-
         static GameInfo NewGameInfo()
         {
             return (GameInfo)Activator.CreateInstance(typeof(GameInfo), true);
@@ -196,15 +148,6 @@ namespace Shearing.Tests
             MessageManager.Instance().Update();
         }
 
-        static int DeadPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         static string Regex(string text, string pattern)
         {
             var m = System.Text.RegularExpressions.Regex.Match(text, pattern);
@@ -212,56 +155,57 @@ namespace Shearing.Tests
             return m.Groups[1].Value;
         }
 
-        // A game server stand-in of this test's own, on a fixed gate port so it can be restarted.
-        sealed class OwnServer : IDisposable
+
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
         {
-            public readonly int Port = DeadPort();
-            readonly StringBuilder log = new StringBuilder();
-            Process process;
-
-            public OwnServer()
+            [Fact]
+            public void ExpGivesTheLevelAndWhatIsLeftOfIt()
             {
-                Restart();
+                GameInfo info = NewGameInfo();
+                var levels = 0;
+                info.OnPlayerInfoChanged += t => { if (t == TypeInfo.PlayerLv) levels++; };
+                info.Exp = 1070;
+                Assert.Equal((1, 1070), (info.PlayerLevel, info.leftExp));
+                info.Exp = 2500;
+                Assert.Equal((3, 281, 1430, 2), (info.PlayerLevel, info.leftExp, info.addExp, levels));
+                info.Exp = 0;
+                Assert.Equal(1, info.PlayerLevel);
             }
 
-            public string Log
+            [Fact]
+            public void ReplyResultBecomesAListOfObjects()
             {
-                get { lock (log) return log.ToString(); }
-            }
-
-            // Stops the running server, if any, and starts a fresh one; returns where its log starts.
-            public int Restart()
-            {
-                Dispose();
-                int start = Log.Length;
-                var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
-                info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
-                info.Environment["GAME_SERVER_GATE_PORT"] = Port.ToString();
-                info.Environment["GAME_SERVER_CONNECTOR_PORT"] = "0";
-                process = Process.Start(info);
-                process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
-                process.BeginOutputReadLine();
-                Assert.True(WaitFor("GameServer gate ", start), Log);
-                return start;
-            }
-
-            public bool WaitFor(string text, int from)
-            {
-                for (int i = 0; i < 300; i++)
+                var got = new List<(int, int)>();
+                foreach (string reply in new[] { "{\"code\":200,\"result\":{\"a\":1}}", "{\"code\":200,\"result\":[{\"a\":1},{\"a\":2}]}", "{\"code\":800}" })
                 {
-                    if (Log.IndexOf(text, from) >= 0) return true;
-                    Thread.Sleep(100);
+                    MessageManager.Instance().SendMessage(MessageType.GET_OBJECT_INFO, (code, list) => got.Add((code, list.Count)));
+                    Answer("wool.shopHandler.getObjectInfo", reply);
                 }
-                return false;
+                Assert.Equal(new[] { (200, 1), (200, 2), (800, 0) }, got);
             }
 
-            public void Dispose()
+            [Fact]
+            public void AccountLoginCodesShowTheirMessages()
             {
-                if (process != null && !process.HasExited)
+                var cases = new[] { (101, "用户不存在！"), (102, "密码错误！"), (800, "请输入用户名和密码！"), (500, "数据错误，返回登录界面") };
+                foreach (var (code, text) in cases)
                 {
-                    process.Kill();
-                    process.WaitForExit();
+                    int got = 0;
+                    NewGameInfo().Login_TelePhone(c => got = c);
+                    Answer("connector.userHandler.login", "{\"code\":" + code + "}");
+                    Assert.Equal((code, text), (got, GameObject.Find(Message).GetComponent<Text>().text));
                 }
+            }
+
+            [Fact]
+            public void SyncTimeFollowsTheServerClock()
+            {
+                var timer = new TimerSystem();
+                typeof(TimerSystem).GetMethod("GetOffset", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, null);
+                Answer("connector.entryHandler.getServerTime", "{\"code\":200,\"result\":{\"time\":\"" + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") + "\"}}");
+                Assert.InRange((timer.GetSyncTime() - DateTime.Now).TotalMinutes, 59.9, 60.1);
             }
         }
     }

@@ -252,40 +252,45 @@ click {item}/Btn_use");
             Assert.Contains("Text \"邮件己\"", After(after, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
         }
 
-        [Fact]
-        public void SensitiveWordsBecomeOneStarEach()
+        // The rules below run in-process on the engine stand-in and the game's statics.
+        [Collection("Engine")]
+        public class Rules
         {
-            Assert.Equal("你这个*", Constant.SensitiveWords("你这个笨蛋"));
-            Assert.Equal("*和*，*", Constant.SensitiveWords("傻瓜和混蛋，笨蛋"));
-            Assert.Equal("* you *!", Constant.SensitiveWords("fuck you shit!"));
-            Assert.Equal("今天天气不错", Constant.SensitiveWords("今天天气不错"));
-        }
+            [Fact]
+            public void SensitiveWordsBecomeOneStarEach()
+            {
+                Assert.Equal("你这个*", Constant.SensitiveWords("你这个笨蛋"));
+                Assert.Equal("*和*，*", Constant.SensitiveWords("傻瓜和混蛋，笨蛋"));
+                Assert.Equal("* you *!", Constant.SensitiveWords("fuck you shit!"));
+                Assert.Equal("今天天气不错", Constant.SensitiveWords("今天天气不错"));
+            }
 
-        [Fact]
-        public void ExpToLvSpendsEachLevelsNeedInTurnUpToLevel41()
-        {
-            Assert.Equal(1, Constant.ExpToLv(0));
-            Assert.Equal(1, Constant.ExpToLv(1070));
-            Assert.Equal(2, Constant.ExpToLv(1071));
-            Assert.Equal(3, Constant.ExpToLv(2500));
-            Assert.Equal(5, Constant.ExpToLv(6000));
-            Assert.Equal(41, Constant.ExpToLv(int.MaxValue));
-        }
+            [Fact]
+            public void ExpToLvSpendsEachLevelsNeedInTurnUpToLevel41()
+            {
+                Assert.Equal(1, Constant.ExpToLv(0));
+                Assert.Equal(1, Constant.ExpToLv(1070));
+                Assert.Equal(2, Constant.ExpToLv(1071));
+                Assert.Equal(3, Constant.ExpToLv(2500));
+                Assert.Equal(5, Constant.ExpToLv(6000));
+                Assert.Equal(41, Constant.ExpToLv(int.MaxValue));
+            }
 
-        [Fact]
-        public void MailMsgFromPushFieldsNamesTheKindAndShortensTheTime()
-        {
-            MailMsg steal = new MailMsg("邮件己", 101, 100, "2026-12-13 18:03:42", 1806);
-            Assert.Equal("邮件己", steal.enemyNickName);
-            Assert.Equal(100, steal.damgeNum);
-            Assert.Equal(1806, steal.operatorPastureId);
-            Assert.Equal("12月13日 18:03", steal.time);
-            Assert.Equal(PropType.Personal, steal.type);
-            Assert.Equal("Textures/PropertyImage/101", steal.propImagePath);
+            [Fact]
+            public void MailMsgFromPushFieldsNamesTheKindAndShortensTheTime()
+            {
+                MailMsg steal = new MailMsg("邮件己", 101, 100, "2026-12-13 18:03:42", 1806);
+                Assert.Equal("邮件己", steal.enemyNickName);
+                Assert.Equal(100, steal.damgeNum);
+                Assert.Equal(1806, steal.operatorPastureId);
+                Assert.Equal("12月13日 18:03", steal.time);
+                Assert.Equal(PropType.Personal, steal.type);
+                Assert.Equal("Textures/PropertyImage/101", steal.propImagePath);
 
-            MailMsg attack = new MailMsg("隐身客", 201, 50, "2024-03-07 14:05:00", 0);
-            Assert.Equal(PropType.Pasture, attack.type);
-            Assert.Equal("03月07日 14:05", attack.time);
+                MailMsg attack = new MailMsg("隐身客", 201, 50, "2024-03-07 14:05:00", 0);
+                Assert.Equal(PropType.Pasture, attack.type);
+                Assert.Equal("03月07日 14:05", attack.time);
+            }
         }
     }
 }
