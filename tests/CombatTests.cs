@@ -71,10 +71,86 @@ namespace Shearing.Tests
             Assert.Matches("\n201\\s+Bg \\[sprite home_ltemTooltip_box3\\]\\s+Text \"1\"", output);
         }
 
+        // A level-10 thief has all three in view: 懒羊羊 has 5 wool (2002), 沸羊羊 a HerdingDog (900),
+        // 喜羊羊 a shield (2001, the item is spent). Polled every 0.6 s from the item's use.
+        [Fact]
+        public void StealIsRefusedOnLowWoolADogAndAShield()
+        {
+            string poll = string.Concat(Enumerable.Repeat("wait 0.6\ntree Canvas/UI_StealOut(Clone)\ntree Canvas/UI_StealFailed(Clone)\ntree Canvas/UI_Message(Clone)\ntree Audio Source/Effect Source\n", 10));
+            string output = Player.Run("wait 13\n" + string.Concat(new[] { "懒羊羊", "沸羊羊", "喜羊羊" }.Select(t => "tap MapTerrain/PastureParent/" + t +
+                "\nwait 1\nclick Canvas/UI_OtherPopup(Clone)/Btn_personal\nwait 1.5\nclick " + Slot + "101/Bg/Toggle\nwait 0.5\nclick " + Slot + "101/Bg/Toggle/Btn_use\n" + poll)) +
+                "tree " + Slot + "101\nquit\n", sid: "t-refuse-steal").Replace("\r", "");
+            string[] steals = output.Split("> tap MapTerrain/PastureParent/").Skip(1).ToArray();
+            Assert.True(steals.Length == 3, output);
+            string[] shown = steals.Select(s => (s.Contains("\nUI_StealOut(Clone)\n") ? "out " : "") + (s.Contains("\nUI_StealFailed(Clone)\n") ? "dog " : "") + (s.Contains("content \"捣乱失败！\"") ? "fail" : "")).ToArray();
+            Assert.Equal(new[] { "out ", "dog ", "fail" }, shown);
+            Assert.Contains("Effect Source [audio 山穷水尽]", steals[0]);
+            Assert.Contains("Effect Source [audio 狗叫]", steals[1]);
+            foreach (string s in steals.Take(2))
+            {
+                string last = s.Substring(s.LastIndexOf("> wait 0.6"));
+                Assert.Contains("no object Canvas/UI_StealOut(Clone)\n> tree Canvas/UI_StealFailed(Clone)\nno object", last);
+            }
+            Assert.Matches("\n101\\s+Bg \\[sprite home_ltemTooltip_box\\]\\s+Text \"2\"", steals[2]);
+            Assert.Equal(new[] { "2002", "900", "2001" }, Regex.Matches(Replies("refuse_thief"), "pastureHandler\\.steal (\\d+) ").Select(m => m.Groups[1].Value));
+        }
+
+        // 懒羊羊's pasture and wall are both destroyed: the attack stops after GET_PASTUREINFO.
+        [Fact]
+        public void AttackOnAFullyDestroyedPastureIsCalledOff()
+        {
+            string output = Player.Run("wait 13\nclick Canvas/UI_Main(Clone)/Btn_ChangeView\nwait 4\ntap MapTerrain/PastureParent/懒羊羊\nwait 1\nclick Canvas/UI_OtherPopup(Clone)/Btn_pasture\n" +
+                "wait 1.5\nclick " + Slot + "201/Bg/Toggle\nwait 0.5\nclick " + Slot + "201/Bg/Toggle/Btn_use\nwait 1\ntree Canvas/UI_Message(Clone)\n" +
+                "tree Canvas/UI_AttackGame(Clone)\ntree " + Slot + "201\nquit\n", sid: "t-refuse-attack");
+            Assert.Contains("content \"小主，对方牧场完全损坏，已经很惨啦，手下留情\"", output);
+            Assert.Contains("no object Canvas/UI_AttackGame(Clone)", output);
+            Assert.Matches("\n201\\s+Bg \\[sprite home_ltemTooltip_box3\\]\\s+Text \"2\"", output);
+            string replies = Replies("refuse_gunner");
+            Assert.Contains("-> wool.pastureHandler.getPastureById 200 refuse_gunner {\"code\":200,\"result\":{\"id\":5,\"nickName\":\"懒羊羊\"", replies);
+            Assert.DoesNotContain("pastureHandler.attack", replies);
+            Assert.DoesNotContain("consumeObject", replies);
+        }
+
         // The rules below run in-process on the engine stand-in and the game's statics.
         [Collection("Engine")]
         public class Rules
         {
+            // 800 has no honest way to arise from the client: answered in-process.
+            [Fact]
+            public void StealRefusedAsBadDataShowsDataError()
+            {
+                var panel = new UI_ItemPanel(null);
+                UIBase mid = new UIBase(), top = new UIBase();
+                var gps = new UI_MyGPS(null);
+                FieldInfo parent = typeof(UIBase).GetField("parent", Any);
+                parent.SetValue(panel, mid);
+                parent.SetValue(mid, top);
+                typeof(UIBase).GetField("childUIList", Any).SetValue(top, new System.Collections.Generic.List<UIBase> { gps });
+                typeof(UIBase).GetField("_root", Any).SetValue(gps, new GameObject("gps").transform);
+                var line = new GameObject("Line");
+                panel.animShaderObj = new GameObject("shader");
+                var target = new GameObject("target").AddComponent<PastureController>();
+                target.pasture = NewPasture(1, 0, 0);
+                typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
+                try
+                {
+                    typeof(UI_ItemPanel).GetMethod("StealWoolMsg", Any).Invoke(panel, new object[] { new UI_Item { property = new Property(PropertyID.Worm, 1) } });
+                    object connection = typeof(MessageManager).GetField("m_pomeloConnection", Any).GetValue(MessageManager.Instance());
+                    var waiting = (System.Collections.Generic.Dictionary<PomeloMsg, System.Action<SimpleJson.JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", Any).GetValue(connection);
+                    PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == "wool.pastureHandler.steal");
+                    System.Action<SimpleJson.JsonObject> reply = waiting[msg];
+                    waiting.Remove(msg);
+                    reply((SimpleJson.JsonObject)SimpleJson.SimpleJson.DeserializeObject("{\"code\":800}"));
+                    MessageManager.Instance().Update();
+                    Assert.Equal("数据错误", GameObject.Find("Canvas/UI_Message(Clone)/Bg/content").GetComponent<UnityEngine.UI.Text>().text);
+                    Assert.False(panel.animShaderObj.activeSelf);
+                }
+                finally
+                {
+                    Object.Destroy(line);
+                }
+            }
+
             [Fact]
             public void AimShowsEachOfTheThreeWindowsAndHitsOnlyInsideTheShownOne()
             {

@@ -82,6 +82,18 @@ namespace Shearing.Tests
             Assert.Contains("-> wool.pastureHandler.shear 200 map_shear", Player.ServerLog);
         }
 
+        // 满仓小羊 already holds a level-1 pasture's most wool (150000): the shear brings nothing.
+        [Fact]
+        public void ShearingWithNothingToCollectSaysSo()
+        {
+            string output = Player.Run("wait 11\nclick " + Main + "/Btn_ChangeView\nwait 4\ntap " + Pastures + "满仓小羊/shearTip/Shear\nwait 1\ntree Canvas\nquit\n", sid: "t-refuse-shear");
+            string tree = Block(output, "tree Canvas");
+            Assert.Contains("content \"没有羊毛可以收！\"", tree);
+            Assert.Matches("WhiteWoolframe\\s+Text \"150000\"", tree);
+            Assert.DoesNotContain("UI_DataTip(Clone)", tree);
+            Assert.Contains("-> wool.pastureHandler.shear 200 refuse_shear {\"code\":200,\"result\":[{\"objectId\":1,\"count\":150000}", Player.ServerLog);
+        }
+
         [Fact]
         public void PasturePopupsShowInfoAndMarkAnotherPasture()
         {
