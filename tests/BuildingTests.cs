@@ -18,11 +18,6 @@ namespace Shearing.Tests
                 steps.Replace("P/", Panel) + "quit\n", sid: sid);
         }
 
-        static string[] Replies(string route, string account)
-        {
-            return Player.ServerLog.Split('\n').Where(l => l.StartsWith("-> wool.pastureHandler." + route + " ") && l.Contains(" " + account + " ")).ToArray();
-        }
-
         [Fact]
         public void UpgradesTwoBuildingsUntilWoolIsShortAndRefusesTheTopLevel()
         {
@@ -35,7 +30,7 @@ namespace Shearing.Tests
             Assert.Contains("not clickable " + Panel + "BuildingUpPanel/Bg/Btn_Up", output);
             Assert.Matches("1 \\[sprite 1_2\\][^>]+5 \\[sprite 5_3\\]", output);
             Assert.Contains("content \"已经是最大等级了！\"", output);
-            string[] replies = Replies("upgradeBuilding", "bld_up");
+            string[] replies = Player.Replies("bld_up", "wool.pastureHandler.upgradeBuilding");
             Assert.Equal(2, replies.Length);
             Assert.Contains("\"count\":150000},{\"objectId\":2,\"count\":0},{\"exp\":100},{\"buildings\":{\"1\":2,", replies[0]);
             Assert.Contains("\"count\":0},{\"objectId\":2,\"count\":0},{\"exp\":200},{\"buildings\":{\"1\":2,\"2\":2,\"3\":1,\"4\":5,\"5\":3}", replies[1]);
@@ -50,7 +45,7 @@ namespace Shearing.Tests
             Assert.Matches("price \"990\"\\s+Image_before \\[sprite 2_2_3\\]\\s+Text \"完全损坏\"", output);
             Assert.Contains("2_1 [sprite 2_2_1_1]", output);
             Assert.Contains("Btn_2 \"Lv.2\" [sprite 2_2_1]", output);
-            Assert.Contains("{\"code\":200,\"result\":{\"objectId\":1,\"count\":10}}", Assert.Single(Replies("repairWall", "bld_wall")));
+            Assert.Contains("{\"code\":200,\"result\":{\"objectId\":1,\"count\":10}}", Assert.Single(Player.Replies("bld_wall", "wool.pastureHandler.repairWall")));
         }
 
         [Fact]
@@ -62,7 +57,7 @@ namespace Shearing.Tests
             Assert.Contains("Text_des \"300000 + <color=#BBFEAE>300000</color>\"", output);
             Assert.Contains("main [sprite 0_3_1_0]", output);
             Assert.Matches("Image \\[sprite 0_3\\]\\s+Text \"Lv.3\"\\s+Btn_Up \\[sprite pasture_up_disable\\] \\[disabled\\]\\s+price \"500000\"", output);
-            Assert.Contains("\"count\":50000},{\"objectId\":2,\"count\":0},{\"exp\":500},{\"level\":3}]", Assert.Single(Replies("upgradePasture", "bld_pup")));
+            Assert.Contains("\"count\":50000},{\"objectId\":2,\"count\":0},{\"exp\":500},{\"level\":3}]", Assert.Single(Player.Replies("bld_pup", "wool.pastureHandler.upgradePasture")));
         }
 
         [Fact]
@@ -73,7 +68,7 @@ namespace Shearing.Tests
             Assert.Matches("LvBefore \\[sprite 1_2_2_1\\]\\s+Text \"30%\"\\s+LvAfter \\[sprite 1_2_1_1\\]\\s+Text \"100%\"\\s+RepairButton\\s+Wool \"3500\"", output);
             Assert.Contains("main [sprite 0_2_1_0]", output);
             Assert.Contains("UI_UpgradePanel(Clone)", output);
-            Assert.Contains("{\"code\":200,\"result\":{\"objectId\":1,\"count\":1535}}", Assert.Single(Replies("repairPasture", "bld_prep")));
+            Assert.Contains("{\"code\":200,\"result\":{\"objectId\":1,\"count\":1535}}", Assert.Single(Player.Replies("bld_prep", "wool.pastureHandler.repairPasture")));
         }
 
         [Fact]
@@ -89,7 +84,7 @@ namespace Shearing.Tests
             Assert.Equal(2, parts.Length);
             Assert.Contains("content \"羊毛数量不足\"", parts[0]);
             Assert.Contains("content \"羊毛数量不足\"", parts[1]);
-            Assert.Empty(Replies("repairWall", "bld_poor").Concat(Replies("repairPasture", "bld_poor")));
+            Assert.Empty(Player.Replies("bld_poor", "wool.pastureHandler.repairWall").Concat(Player.Replies("bld_poor", "wool.pastureHandler.repairPasture")));
         }
 
         // The rules below run in-process on the engine stand-in and the game's statics.

@@ -18,11 +18,6 @@ namespace Shearing.Tests
             return new Pasture(lv, "p", new Vector2(lon, lat), 0, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 9);
         }
 
-        static string Replies(string account)
-        {
-            return string.Join("\n", Player.ServerLog.Split('\n').Where(l => l.StartsWith("-> ") && l.Contains(" " + account + " ")));
-        }
-
         // 沸羊羊 is beyond a level-1 player's view; 小红帽 is within it and has wool to lose.
         [Fact]
         public void StealIsRefusedOutOfViewAndTakesWoolWithAnItemInView()
@@ -34,7 +29,7 @@ namespace Shearing.Tests
             Assert.Matches("101\\s+Bg \\[sprite home_ltemTooltip_box\\]\\s+Text \"1\"", output);
             Assert.Matches("WhiteWoolframe\\s+Text \"1100\"", output);
             Assert.Matches("UI_DataTip\\(Clone\\)\\s+1\\s+num \"100\"", output);
-            string replies = Replies("combat_thief");
+            string replies = string.Join("\n", Player.Replies("combat_thief"));
             Assert.Contains("-> wool.pastureHandler.steal 200 combat_thief {\"code\":200,\"result\":[{\"objectId\":1,\"count\":1100},{\"objectId\":101,\"count\":1}", replies);
             Assert.Single(Regex.Matches(replies, "pastureHandler.steal "));
         }
@@ -52,7 +47,7 @@ namespace Shearing.Tests
             Assert.Contains("content \"防护罩保护！\"", output);
             Match range = Regex.Match(output, "\nRange\r?\n  0(.*)\n  1(.*)\n  2(.*)\n");
             int window = new[] { 1, 2, 3 }.Single(i => range.Groups[i].Value.Trim() == "") - 1;
-            string replies = Replies("combat_gunner");
+            string replies = string.Join("\n", Player.Replies("combat_gunner"));
             Assert.Contains("-> wool.pastureHandler.getPastureById 200 combat_gunner {\"code\":200,\"result\":{\"id\":3,", replies);
             if (window == 1)
             {
@@ -92,7 +87,7 @@ namespace Shearing.Tests
                 Assert.Contains("no object Canvas/UI_StealOut(Clone)\n> tree Canvas/UI_StealFailed(Clone)\nno object", last);
             }
             Assert.Matches("\n101\\s+Bg \\[sprite home_ltemTooltip_box\\]\\s+Text \"2\"", steals[2]);
-            Assert.Equal(new[] { "2002", "900", "2001" }, Regex.Matches(Replies("refuse_thief"), "pastureHandler\\.steal (\\d+) ").Select(m => m.Groups[1].Value));
+            Assert.Equal(new[] { "2002", "900", "2001" }, Regex.Matches(string.Join("\n", Player.Replies("refuse_thief")), "pastureHandler\\.steal (\\d+) ").Select(m => m.Groups[1].Value));
         }
 
         // 懒羊羊's pasture and wall are both destroyed: the attack stops after GET_PASTUREINFO.
@@ -105,7 +100,7 @@ namespace Shearing.Tests
             Assert.Contains("content \"小主，对方牧场完全损坏，已经很惨啦，手下留情\"", output);
             Assert.Contains("no object Canvas/UI_AttackGame(Clone)", output);
             Assert.Matches("\n201\\s+Bg \\[sprite home_ltemTooltip_box3\\]\\s+Text \"2\"", output);
-            string replies = Replies("refuse_gunner");
+            string replies = string.Join("\n", Player.Replies("refuse_gunner"));
             Assert.Contains("-> wool.pastureHandler.getPastureById 200 refuse_gunner {\"code\":200,\"result\":{\"id\":5,\"nickName\":\"懒羊羊\"", replies);
             Assert.DoesNotContain("pastureHandler.attack", replies);
             Assert.DoesNotContain("consumeObject", replies);
@@ -135,13 +130,7 @@ namespace Shearing.Tests
                 try
                 {
                     typeof(UI_ItemPanel).GetMethod("StealWoolMsg", Any).Invoke(panel, new object[] { new UI_Item { property = new Property(PropertyID.Worm, 1) } });
-                    object connection = typeof(MessageManager).GetField("m_pomeloConnection", Any).GetValue(MessageManager.Instance());
-                    var waiting = (System.Collections.Generic.Dictionary<PomeloMsg, System.Action<SimpleJson.JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", Any).GetValue(connection);
-                    PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == "wool.pastureHandler.steal");
-                    System.Action<SimpleJson.JsonObject> reply = waiting[msg];
-                    waiting.Remove(msg);
-                    reply((SimpleJson.JsonObject)SimpleJson.SimpleJson.DeserializeObject("{\"code\":800}"));
-                    MessageManager.Instance().Update();
+                    Queued.Answer("wool.pastureHandler.steal", "{\"code\":800}");
                     Assert.Equal("数据错误", GameObject.Find("Canvas/UI_Message(Clone)/Bg/content").GetComponent<UnityEngine.UI.Text>().text);
                     Assert.False(panel.animShaderObj.activeSelf);
                 }

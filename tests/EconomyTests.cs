@@ -24,26 +24,6 @@ namespace Shearing.Tests
         const string Works = "Canvas/UI_FactoryPanel(Clone)/Bg/";
         const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        // The server's replies to account on route: "-> route code account reply".
-        static string[] Replies(string account, string route)
-        {
-            return Player.ServerLog.Split('\n').Select(l => l.TrimEnd('\r'))
-                .Where(l => l.StartsWith("-> " + route + " ") && l.Split(' ')[3] == account).ToArray();
-        }
-
-        // What the nth run of a command printed, up to the next command.
-        static string After(string output, string command, int nth = 0)
-        {
-            int i = -1;
-            for (int n = 0; n <= nth; n++)
-            {
-                i = output.IndexOf("> " + command + "\n", i + 1, StringComparison.Ordinal);
-                Assert.True(i >= 0, command + " missing in\n" + output);
-            }
-            int end = output.IndexOf("\n> ", i + command.Length + 3, StringComparison.Ordinal);
-            return end < 0 ? output.Substring(i) : output.Substring(i, end - i);
-        }
-
         static string Lines(params string[] commands)
         {
             return string.Join("\n", commands) + "\nquit\n";
@@ -86,15 +66,15 @@ namespace Shearing.Tests
                     "click " + chest, "wait 0.5", "click " + buy, "wait 1.5", "click " + chest, "wait 0.5", "click " + buy, "wait 0.5",
                     "tree " + Main + "WhiteWoolframe", "tree " + chest, "tree Canvas/UI_Message(Clone)"), sid: "t-econ-shop");
 
-                Assert.Matches(@"Name ""虫子""\s+Image \[sprite 101\]\s+Image_Half\s+Price\s+Text ""60""", After(output, "tree " + card));
-                Assert.Matches(@"Btn_buy\s+Text ""60""[\s\S]*name ""虫子""", After(output, "tree " + ShopBg + "BuyPopup"));
-                Assert.Matches(@"Name ""虫子""\s+Image \[sprite 101\]\s+Price\s+Text ""120""", After(output, "tree " + card, 1));
-                Assert.Contains("该道具数量已达到上限", After(output, "tree Canvas/UI_Message(Clone)"));
-                Assert.Matches(@"Name ""普通宝箱""\s+Image \[sprite 1001\]\s+Image_Half\s+Price\s+Text ""750""", After(output, "tree " + chest));
-                Assert.Matches(@"Name ""普通宝箱""\s+Image \[sprite 1001\]\s+Price\s+Text ""1500""", After(output, "tree " + chest, 1));
-                Assert.Contains("Text \"190\"", After(output, "tree " + Main + "WhiteWoolframe"));
-                Assert.Contains("羊毛数量不够", After(output, "tree Canvas/UI_Message(Clone)", 1));
-                string[] buys = Replies("econ_shop", "wool.shopHandler.buyFromMarket");
+                Assert.Matches(@"Name ""虫子""\s+Image \[sprite 101\]\s+Image_Half\s+Price\s+Text ""60""", Player.After(output, "tree " + card));
+                Assert.Matches(@"Btn_buy\s+Text ""60""[\s\S]*name ""虫子""", Player.After(output, "tree " + ShopBg + "BuyPopup"));
+                Assert.Matches(@"Name ""虫子""\s+Image \[sprite 101\]\s+Price\s+Text ""120""", Player.After(output, "tree " + card, 1));
+                Assert.Contains("该道具数量已达到上限", Player.After(output, "tree Canvas/UI_Message(Clone)"));
+                Assert.Matches(@"Name ""普通宝箱""\s+Image \[sprite 1001\]\s+Image_Half\s+Price\s+Text ""750""", Player.After(output, "tree " + chest));
+                Assert.Matches(@"Name ""普通宝箱""\s+Image \[sprite 1001\]\s+Price\s+Text ""1500""", Player.After(output, "tree " + chest, 1));
+                Assert.Contains("Text \"190\"", Player.After(output, "tree " + Main + "WhiteWoolframe"));
+                Assert.Contains("羊毛数量不够", Player.After(output, "tree Canvas/UI_Message(Clone)", 1));
+                string[] buys = Player.Replies("econ_shop", "wool.shopHandler.buyFromMarket");
                 Assert.Equal(2, buys.Length);
                 Assert.Contains("{\"objectId\":101,\"count\":999}", buys[0]);
                 Assert.Contains("{\"objectId\":1,\"count\":190},{\"objectId\":1001,\"count\":1}", buys[1]);
@@ -117,21 +97,21 @@ namespace Shearing.Tests
                     "type Canvas/UI_SetNamePanel(Clone) 背包新名", "click Canvas/UI_SetNamePanel(Clone)/Bg/Btn_ReNameEnSure", "wait 1",
                     "tree Canvas/UI_Message(Clone)"), sid: "t-econ-bag");
 
-                string list = After(output, "tree " + Rows.TrimEnd('/'));
+                string list = Player.After(output, "tree " + Rows.TrimEnd('/'));
                 Assert.Equal(new[] { "1001", "1002", "1", "201", "202", "303", "307", "3001" },
                     Regex.Matches(list, @"^\s+(\d+)\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value));
                 Assert.Matches(@"Image_Item \[sprite 1\]\s+Text_num ""999""", list);
-                Assert.Matches(@"num ""3""\s+name ""个人道具碎片""", After(output, "tree " + treasure));
-                Assert.Matches(@"num ""1""\s+name ""屠刀""", After(output, "tree " + treasure, 1));
-                Assert.Matches("超级羊饲料</color>有效时间增加到<color=#62DEFFFF>1[12]小时", After(output, tip));
-                Assert.Matches("神偷手套</color>有效时间增加到<color=#62DEFFFF>1[45]分钟", After(output, tip, 1));
-                Assert.Matches(@"307\s+BuffTime ""1[12]小时""[\s\S]*303\s+BuffTime ""1[45]分钟""", After(output, "tree " + Main + "BuffInfoPanel"));
-                Assert.Matches(@"Btn_ReNameEnSure\s+Btn_Cancel(?! \[disabled\])", After(output, "tree Canvas/UI_SetNamePanel(Clone)"));
-                Assert.Contains("设置成功", After(output, "tree Canvas/UI_Message(Clone)"));
-                Assert.Equal(2, Replies("econ_bag", "wool.shopHandler.openChest").Count(l => l.Contains(" 200 ")));
-                Assert.Contains("\"objectId\":307", Assert.Single(Replies("econ_bag", "wool.buffHandler.usePastureBuff")));
-                Assert.Contains("\"objectId\":303", Assert.Single(Replies("econ_bag", "wool.buffHandler.useUserBuff")));
-                Assert.Contains(" 200 ", Assert.Single(Replies("econ_bag", "wool.userHandler.changeNickName")));
+                Assert.Matches(@"num ""3""\s+name ""个人道具碎片""", Player.After(output, "tree " + treasure));
+                Assert.Matches(@"num ""1""\s+name ""屠刀""", Player.After(output, "tree " + treasure, 1));
+                Assert.Matches("超级羊饲料</color>有效时间增加到<color=#62DEFFFF>1[12]小时", Player.After(output, tip));
+                Assert.Matches("神偷手套</color>有效时间增加到<color=#62DEFFFF>1[45]分钟", Player.After(output, tip, 1));
+                Assert.Matches(@"307\s+BuffTime ""1[12]小时""[\s\S]*303\s+BuffTime ""1[45]分钟""", Player.After(output, "tree " + Main + "BuffInfoPanel"));
+                Assert.Matches(@"Btn_ReNameEnSure\s+Btn_Cancel(?! \[disabled\])", Player.After(output, "tree Canvas/UI_SetNamePanel(Clone)"));
+                Assert.Contains("设置成功", Player.After(output, "tree Canvas/UI_Message(Clone)"));
+                Assert.Equal(2, Player.Replies("econ_bag", "wool.shopHandler.openChest").Count(l => l.Contains(" 200 ")));
+                Assert.Contains("\"objectId\":307", Assert.Single(Player.Replies("econ_bag", "wool.buffHandler.usePastureBuff")));
+                Assert.Contains("\"objectId\":303", Assert.Single(Player.Replies("econ_bag", "wool.buffHandler.useUserBuff")));
+                Assert.Contains(" 200 ", Assert.Single(Player.Replies("econ_bag", "wool.userHandler.changeNickName")));
                 Assert.Contains("<- wool.userHandler.changeNickName {\"newNickName\":\"背包新名\"}", Player.ServerLog);
             }
         }
@@ -149,16 +129,16 @@ namespace Shearing.Tests
                     "click " + info + "/Bg/Btn_decompose", "wait 0.4", ok, ok, "wait 1", "tree Canvas/UI_Tip(Clone)",
                     "tree Canvas/UI_Message(Clone)"), sid: "t-econ-bag2");
 
-                string attack = After(output, "tree " + info);
+                string attack = Player.After(output, "tree " + info);
                 Assert.Contains("Text \"攻击力\"", attack);
                 Assert.DoesNotContain("Btn_use", attack);
-                Assert.Contains("Text_Num \"2\"", After(output, "tree " + count));
-                Assert.Contains("牧场道具碎片+4", After(output, "tree Canvas/UI_Tip(Clone)"));
-                Assert.Contains("Text_num \"1\"", After(output, "tree " + Rows + "201"));
-                Assert.Matches(@"Btn_use[\s\S]*Btn_decompose[\s\S]*Text ""稀有度""", After(output, "tree " + info, 1));
-                Assert.Contains("特殊道具碎片+37", After(output, "tree Canvas/UI_Tip(Clone)", 1));
-                Assert.Contains("分解失败！", After(output, "tree Canvas/UI_Message(Clone)"));
-                Assert.Equal(new[] { "200", "200", "800" }, Replies("econ_bag2", "wool.shopHandler.decomposeObject").Select(l => l.Split(' ')[2]));
+                Assert.Contains("Text_Num \"2\"", Player.After(output, "tree " + count));
+                Assert.Contains("牧场道具碎片+4", Player.After(output, "tree Canvas/UI_Tip(Clone)"));
+                Assert.Contains("Text_num \"1\"", Player.After(output, "tree " + Rows + "201"));
+                Assert.Matches(@"Btn_use[\s\S]*Btn_decompose[\s\S]*Text ""稀有度""", Player.After(output, "tree " + info, 1));
+                Assert.Contains("特殊道具碎片+37", Player.After(output, "tree Canvas/UI_Tip(Clone)", 1));
+                Assert.Contains("分解失败！", Player.After(output, "tree Canvas/UI_Message(Clone)"));
+                Assert.Equal(new[] { "200", "200", "800" }, Player.Replies("econ_bag2", "wool.shopHandler.decomposeObject").Select(l => l.Split(' ')[2]));
                 Assert.Contains("<- wool.shopHandler.decomposeObject {\"objectId\":\"201\",\"count\":\"2\"}", Player.ServerLog);
             }
         }
@@ -253,28 +233,28 @@ namespace Shearing.Tests
                 Tasks.Task<string> a = Tasks.Task.Run(() => Player.Run(Lines("wait 12", open, "wait 0.6", "click " + Works + "Btn_left",
                     "tree " + Works + "InfoPanel", "click " + Works + "Btn_right", "tree " + make, "click " + make, "wait 2.2",
                     "tree " + Works + "Time", "tree " + Main + "Btn_Factory", "wait 31", "tree " + Works + "Anim"), sid: sid));
-                Assert.True(SpinWait.SpinUntil(() => Replies("econ_factory", "wool.shopHandler.junction").Any(l => l.Contains(" 200 ")), 60000));
+                Assert.True(SpinWait.SpinUntil(() => Player.Replies("econ_factory", "wool.shopHandler.junction").Any(l => l.Contains(" 200 ")), 60000));
                 string c = Player.Run(Lines("wait 10", open, "wait 0.6", "tree " + Works.TrimEnd('/')), sid: sid);
                 string outB = b.Result, outA = a.Result;
 
-                Assert.Contains("Item [sprite 205]", After(outB, "tree " + Works + "Anim"));
-                Assert.Contains("Text \"20<color=#C56721FF> / </color>20\"", After(outB, "tree " + Works + "debris"));
-                Assert.Contains("Text \"800\"", After(outB, "tree " + Works + "wool"));
-                Assert.Contains("Btn_make [sprite home_factory_btn1]", After(outB, "tree " + make));
-                Assert.Contains("not clickable", After(outB, "click " + make));
-                Assert.Contains("Btn_make [sprite home_factory_btn]", After(outB, "tree " + make, 1));
-                Assert.Contains("服务器无响应", After(outB, "tree Canvas/UI_Message(Clone)"));
-                Assert.Contains("Text_name \"掠夺专家\"", After(outA, "tree " + Works + "InfoPanel"));
-                Assert.Contains("Btn_make [sprite home_factory_btn]", After(outA, "tree " + make));
-                Assert.Matches(@"Text ""2\d<color=#FFFFFFFF>秒</color>""", After(outA, "tree " + Works + "Time"));
-                Assert.Contains("Image_Anim", After(outA, "tree " + Main + "Btn_Factory"));
-                Assert.Contains("Item [sprite 201]", After(outA, "tree " + Works + "Anim"));
-                string resumed = After(c, "tree " + Works.TrimEnd('/'));
+                Assert.Contains("Item [sprite 205]", Player.After(outB, "tree " + Works + "Anim"));
+                Assert.Contains("Text \"20<color=#C56721FF> / </color>20\"", Player.After(outB, "tree " + Works + "debris"));
+                Assert.Contains("Text \"800\"", Player.After(outB, "tree " + Works + "wool"));
+                Assert.Contains("Btn_make [sprite home_factory_btn1]", Player.After(outB, "tree " + make));
+                Assert.Contains("not clickable", Player.After(outB, "click " + make));
+                Assert.Contains("Btn_make [sprite home_factory_btn]", Player.After(outB, "tree " + make, 1));
+                Assert.Contains("服务器无响应", Player.After(outB, "tree Canvas/UI_Message(Clone)"));
+                Assert.Contains("Text_name \"掠夺专家\"", Player.After(outA, "tree " + Works + "InfoPanel"));
+                Assert.Contains("Btn_make [sprite home_factory_btn]", Player.After(outA, "tree " + make));
+                Assert.Matches(@"Text ""2\d<color=#FFFFFFFF>秒</color>""", Player.After(outA, "tree " + Works + "Time"));
+                Assert.Contains("Image_Anim", Player.After(outA, "tree " + Main + "Btn_Factory"));
+                Assert.Contains("Item [sprite 201]", Player.After(outA, "tree " + Works + "Anim"));
+                string resumed = Player.After(c, "tree " + Works.TrimEnd('/'));
                 Assert.Matches(@"Text ""[12]\d<color=#FFFFFFFF>秒</color>""", resumed);
                 Assert.Contains("Btn_left [disabled]", resumed);
                 Assert.Contains("Text_name \"迫击炮弹\"", resumed);
-                Assert.Equal(new[] { "200", "800" }, Replies("econ_factory", "wool.shopHandler.junction").Select(l => l.Split(' ')[2]));
-                string[] states = Replies("econ_factory", "wool.shopHandler.getJunctionState");
+                Assert.Equal(new[] { "200", "800" }, Player.Replies("econ_factory", "wool.shopHandler.junction").Select(l => l.Split(' ')[2]));
+                string[] states = Player.Replies("econ_factory", "wool.shopHandler.getJunctionState");
                 Assert.Contains(states, l => l.Contains(" 200 ") && l.Contains("{\"objectId\":205,\"count\":1}"));
                 Assert.Contains(states, l => l.Contains(" 3001 ") && l.Contains("\"objectId\":201"));
                 Assert.Contains(states, l => l.Contains(" 200 ") && l.Contains("{\"objectId\":201,\"count\":1}"));

@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SimpleJson;
 using Xunit;
 
 namespace Shearing.Tests
@@ -7,5 +12,32 @@ namespace Shearing.Tests
     [CollectionDefinition("Engine", DisableParallelization = true)]
     public class EngineCollection
     {
+    }
+
+    // In-process, no link is made: a request the game sends waits in PomeloConnection's queue.
+    public static class Queued
+    {
+        // Answers the request queued for route with reply as it comes off the wire, then runs
+        // the callbacks as MessageManager does each frame.
+        public static void Answer(string route, string reply)
+        {
+            Answer(route, (JsonObject)SimpleJson.SimpleJson.DeserializeObject(reply));
+        }
+
+        public static void Answer(string route, JsonObject reply)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
+            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
+            Action<JsonObject> onReply;
+            lock (waiting)
+            {
+                PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == route);
+                onReply = waiting[msg];
+                waiting.Remove(msg);
+            }
+            onReply(reply);
+            MessageManager.Instance().Update();
+        }
     }
 }

@@ -16,14 +16,6 @@ namespace Shearing.Tests
         const string Pastures = "MapTerrain/PastureParent/";
         const string Main = "Canvas/UI_Main(Clone)";
 
-        static string Block(string output, string command)
-        {
-            int start = output.IndexOf("> " + command + "\n");
-            Assert.True(start >= 0, output);
-            int end = output.IndexOf("\n> ", start + 2);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
-
         static string Tiles(string block)
         {
             return string.Join(",", Regex.Matches(block, @"^  (1\d)/\d+/\d+", RegexOptions.Multiline).Select(m => m.Groups[1].Value).Distinct());
@@ -33,7 +25,7 @@ namespace Shearing.Tests
         public void TilesAroundTheScreenCentreLoadAfterTheGpsFix()
         {
             string output = Player.Run("wait 11\ntree MapTerrain\nquit\n", sid: "t-map-view");
-            string tree = Block(output, "tree MapTerrain");
+            string tree = Player.After(output, "tree MapTerrain");
             Assert.Equal(77, Regex.Matches(tree, @"^  16/(5487[6-9]|5488[0-6])/2677[5-9]|^  16/(5487[6-9]|5488[0-6])/2678[01]", RegexOptions.Multiline).Count);
             Assert.Equal("16", Tiles(tree));
             Assert.DoesNotContain("[Exception]", output);
@@ -43,7 +35,7 @@ namespace Shearing.Tests
         public void NearbyPasturesShowWithLevelDamageAndShield()
         {
             string output = Player.Run("wait 11\ntree " + Pastures + "观景小羊\ntree " + Pastures + "靶子小羊\nquit\n", sid: "t-map-view");
-            string mine = Block(output, "tree " + Pastures + "观景小羊"), target = Block(output, "tree " + Pastures + "靶子小羊");
+            string mine = Player.After(output, "tree " + Pastures + "观景小羊"), target = Player.After(output, "tree " + Pastures + "靶子小羊");
             Assert.Contains("pastureSprite [sprite 1_2_1_1]", mine);
             Assert.Contains("pastureSprite [sprite 1_2_2_0]", target);
             Assert.Contains("cityWallSprite_up [sprite 3_1_1_3]", target);
@@ -65,7 +57,7 @@ namespace Shearing.Tests
         public void TappingDebrisFetchesTheFragment()
         {
             string output = Player.Run("wait 11\ntap MapTerrain/DebrisParent/1\nwait 2\ntree MapTerrain/DebrisParent\nquit\n", sid: "t-map-debris");
-            string tree = Block(output, "tree MapTerrain/DebrisParent");
+            string tree = Player.After(output, "tree MapTerrain/DebrisParent");
             Assert.DoesNotContain("  1 [sprite 2001]", tree);
             Assert.Contains("  2 [sprite 2002]", tree);
             Assert.Contains("-> wool.shopHandler.fetchFragment 200 map_debris {\"code\":200,\"result\":{\"objectId\":2001,\"count\":1}}", Player.ServerLog);
@@ -76,7 +68,7 @@ namespace Shearing.Tests
         {
             string output = Player.Run("wait 11\ntap " + Pastures + "剪毛小羊/shearTip/Shear\nwait 2\ntree Canvas\nquit\n", sid: "t-map-shear");
             Assert.Contains("获取Wool=7200", output);
-            string tree = Block(output, "tree Canvas");
+            string tree = Player.After(output, "tree Canvas");
             Assert.Matches("WhiteWoolframe\\s+Text \"8200\"", tree);
             Assert.Matches("UI_DataTip\\(Clone\\)\\s+1\\s+num \"7200\"\\s+2\\s+num \"720\"", tree);
             Assert.Contains("-> wool.pastureHandler.shear 200 map_shear", Player.ServerLog);
@@ -87,7 +79,7 @@ namespace Shearing.Tests
         public void ShearingWithNothingToCollectSaysSo()
         {
             string output = Player.Run("wait 11\nclick " + Main + "/Btn_ChangeView\nwait 4\ntap " + Pastures + "满仓小羊/shearTip/Shear\nwait 1\ntree Canvas\nquit\n", sid: "t-refuse-shear");
-            string tree = Block(output, "tree Canvas");
+            string tree = Player.After(output, "tree Canvas");
             Assert.Contains("content \"没有羊毛可以收！\"", tree);
             Assert.Matches("WhiteWoolframe\\s+Text \"150000\"", tree);
             Assert.DoesNotContain("UI_DataTip(Clone)", tree);
@@ -102,12 +94,12 @@ namespace Shearing.Tests
                 + "tap " + other + "\nclick " + popup + "Btn_info\nwait 1\ntree Canvas/UI_OtherPastureInfo(Clone)\n"
                 + "tap " + other + "\nclick " + popup + "Btn_mark\nwait 1\ntree " + other + "\n"
                 + "tap " + other + "\ntree Canvas/UI_OtherPopup(Clone)\nclick " + popup + "Btn_closeMark\nwait 1\ntree " + other + "\nquit\n", sid: "t-map-mark");
-            Assert.Contains("Btn_upgradeBuilding", Block(output, "tree Canvas/UI_MyPopup(Clone)"));
-            string info = Block(output, "tree Canvas/UI_OtherPastureInfo(Clone)");
+            Assert.Contains("Btn_upgradeBuilding", Player.After(output, "tree Canvas/UI_MyPopup(Clone)"));
+            string info = Player.After(output, "tree Canvas/UI_OtherPastureInfo(Clone)");
             Assert.Contains("Text_Name \"靶子小羊\"", info);
             Assert.Contains("Text \"城墙 Lv.1\"", info);
             Assert.Contains("\n  mark", output.Substring(output.IndexOf("> tree " + other)));
-            Assert.Contains("Btn_closeMark", Block(output, "tree Canvas/UI_OtherPopup(Clone)"));
+            Assert.Contains("Btn_closeMark", Player.After(output, "tree Canvas/UI_OtherPopup(Clone)"));
             Assert.DoesNotContain("\n  mark", output.Substring(output.LastIndexOf("> tree " + other)));
             Assert.Contains("-> wool.pastureHandler.markPasture 200 map_mark", Player.ServerLog);
             Assert.Contains("-> wool.pastureHandler.removePastureMark 200 map_mark", Player.ServerLog);
@@ -120,12 +112,12 @@ namespace Shearing.Tests
                 + "\ntree MapTerrain\nclick " + Main + "/Btn_ChangeView\nwait 4\ntree " + Main + "/Btn_Remove\nquit\n", sid: "t-map-seek");
             Assert.Contains("Btn_Seek [disabled]\n  Bg\n    Text \"倒计时:120分钟\"", output.Replace("\r", ""));
             Assert.Contains("-> wool.pastureHandler.rescanNearbyPasture 200 map_seek", Player.ServerLog);
-            string pastureView = Block(output, "tree " + Main);
+            string pastureView = Player.After(output, "tree " + Main);
             Assert.Contains("Btn_ChangeView [sprite home_position]", pastureView);
             Assert.DoesNotContain("Btn_Seek", pastureView);
             Assert.DoesNotContain("Btn_Remove", pastureView);
-            Assert.DoesNotContain("DebrisParent", Block(output, "tree MapTerrain"));
-            Assert.DoesNotContain("no object", Block(output, "tree " + Main + "/Btn_Remove"));
+            Assert.DoesNotContain("DebrisParent", Player.After(output, "tree MapTerrain"));
+            Assert.DoesNotContain("no object", Player.After(output, "tree " + Main + "/Btn_Remove"));
         }
 
         [Fact]
@@ -138,7 +130,7 @@ namespace Shearing.Tests
             Assert.Equal(2, taps.Count);
             Assert.True((taps[0] - new Vector2(640, 360)).magnitude > 250 && (taps[1] - new Vector2(640, 360)).magnitude < 120, output);
             Assert.Contains("-> wool.pastureHandler.movePasture 200 map_move {\"code\":200,\"result\":{\"objectId\":1,\"count\":500}}", Player.ServerLog);
-            Assert.Contains("content \"羊毛数量不够！\"", Block(output, "tree Canvas/UI_Message(Clone)"));
+            Assert.Contains("content \"羊毛数量不够！\"", Player.After(output, "tree Canvas/UI_Message(Clone)"));
         }
 
         // Rules below the jobs.

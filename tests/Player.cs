@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -71,17 +72,7 @@ namespace Shearing.Tests
         public static string Run(string script, string sid = null, string platform = "Android", string dataPath = null, int timeoutSeconds = 150, int gatePort = 0)
         {
             EnsureServer();
-            string work = Path.Combine(Path.GetTempPath(), "shearing-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(work);
-            File.WriteAllText(Path.Combine(work, "script.txt"), script);
-            var info = Start("UnityPlayer.dll", Path.Combine(work, "script.txt"));
-            info.WorkingDirectory = work;
-            info.Environment["SHEARING_SERVER_IP"] = "127.0.0.1";
-            info.Environment["SHEARING_SERVER_PORT"] = (gatePort > 0 ? gatePort : Player.gatePort).ToString();
-            info.Environment["UNITY_PLATFORM"] = platform;
-            info.Environment["UNITY_DATA_PATH"] = dataPath ?? Path.Combine(work, "data");
-            info.Environment["UC_SESSION_ID"] = sid ?? "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            info.Environment["UC_VERIFY_URL"] = "http://127.0.0.1:" + Interlocked.Increment(ref verifyPort) + "/cp/account.verifySession";
+            var info = StartInfo(sid, platform, dataPath, gatePort, script);
             var output = new StringBuilder();
             using (Process p = Process.Start(info))
             {
@@ -96,6 +87,55 @@ namespace Shearing.Tests
                 p.WaitForExit();
             }
             lock (output) return output.ToString();
+        }
+
+        // The start in a folder of its own, pointed at the gate (the shared one unless gatePort is
+        // given), with a verify service port of its own; script: a command file to run.
+        public static ProcessStartInfo StartInfo(string sid, string platform = "Android", string dataPath = null, int gatePort = 0, string script = null)
+        {
+            EnsureServer();
+            string work = Path.Combine(Path.GetTempPath(), "shearing-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(work);
+            string file = script == null ? null : Path.Combine(work, "script.txt");
+            if (file != null)
+            {
+                File.WriteAllText(file, script);
+            }
+            var info = Start("UnityPlayer.dll", file);
+            info.WorkingDirectory = work;
+            info.Environment["SHEARING_SERVER_IP"] = "127.0.0.1";
+            info.Environment["SHEARING_SERVER_PORT"] = (gatePort > 0 ? gatePort : Player.gatePort).ToString();
+            info.Environment["UNITY_PLATFORM"] = platform;
+            info.Environment["UNITY_DATA_PATH"] = dataPath ?? Path.Combine(work, "data");
+            info.Environment["UC_SESSION_ID"] = sid ?? NewSid();
+            info.Environment["UC_VERIFY_URL"] = "http://127.0.0.1:" + Interlocked.Increment(ref verifyPort) + "/cp/account.verifySession";
+            return info;
+        }
+
+        // What the start printed from the nth echo of command ("> command") up to the next command.
+        public static string After(string output, string command, int nth = 0)
+        {
+            int i = -1;
+            for (int n = 0; n <= nth; n++)
+            {
+                i = output.IndexOf("> " + command + "\n", i + 1, StringComparison.Ordinal);
+                Assert.True(i >= 0, command + " missing in\n" + output);
+            }
+            int end = output.IndexOf("\n> ", i + command.Length + 3, StringComparison.Ordinal);
+            return end < 0 ? output.Substring(i) : output.Substring(i, end - i);
+        }
+
+        // A UC session id no player has yet: signing in with it makes a new player "uc_" + sid.
+        public static string NewSid()
+        {
+            return "t" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        // The server's replies to account ("-> route code account reply"), on route if one is given.
+        public static string[] Replies(string account, string route = "")
+        {
+            string start = route.Length == 0 ? "-> " : "-> " + route + " ";
+            return ServerLog.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith(start) && l.Split(' ')[3] == account).ToArray();
         }
 
         static ProcessStartInfo Start(string dll, string arg)

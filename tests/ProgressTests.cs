@@ -128,21 +128,10 @@ namespace Shearing.Tests
             return t.Find(path).GetComponent<Text>().text;
         }
 
-        // Answers the request queued for route (no connection in-process), then runs the callbacks.
+        // Answers the request queued for route with code 200 and result.
         static void Answer(string route, object result)
         {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
-            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
-            Action<JsonObject> onReply;
-            lock (waiting)
-            {
-                PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == route);
-                onReply = waiting[msg];
-                waiting.Remove(msg);
-            }
-            onReply(new JsonObject { ["code"] = 200, ["result"] = result });
-            MessageManager.Instance().Update();
+            Queued.Answer(route, new JsonObject { ["code"] = 200, ["result"] = result });
         }
 
         // The rules below run in-process on the engine stand-in and the game's statics.

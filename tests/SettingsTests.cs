@@ -22,17 +22,10 @@ namespace Shearing.Tests
         const string SetPanel = "Canvas/UI_SetPanel(Clone)/Bg/";
         const string OpenSettings = "wait 12\nclick Canvas/UI_Main(Clone)/Btn_Setting\n";
 
-        static string NewSid() { return "tset" + Guid.NewGuid().ToString("N").Substring(0, 8); }
-
-        static string[] ServerLines(string account)
-        {
-            return Player.ServerLog.Split('\n').Where(l => l.StartsWith("-> ") && l.Contains(" " + account + " ")).ToArray();
-        }
-
         [Fact]
         public void SoundAndAutoLoginTogglesSwitchTheAudioAndAreReadBackAfterARestart()
         {
-            string sid = NewSid();
+            string sid = Player.NewSid();
             string data = Path.Combine(Path.GetTempPath(), "shearing-" + sid);
             string first = Player.Run(OpenSettings + "click " + SetPanel + "Toggle_bg\nclick " + SetPanel + "Toggle_Login\ntree Audio Source\nquit\n", sid: sid, dataPath: data);
             Assert.Matches(@"Bg Source \[audio bgm_pasture muted\]\r?\n\s+Effect Source \[audio \w+\]", first);
@@ -47,11 +40,11 @@ namespace Shearing.Tests
         [Fact]
         public void LogoutSendsLogOutReturnsToTheLoginSceneAndSignsInAgain()
         {
-            string sid = NewSid(), account = "uc_" + sid;
+            string sid = Player.NewSid(), account = "uc_" + sid;
             string output = Player.Run(OpenSettings + "click " + SetPanel + "Btn_logoff\nwait 8\nquit\n", sid: sid);
             string after = output.Substring(output.IndexOf("> click " + SetPanel + "Btn_logoff"));
             Assert.Matches(@"UCGameSdk.logout[\s\S]*Scene loaded: 1_LoginScene[\s\S]*UCGameSdk.login[\s\S]*Scene loaded: 2_MapScene", after);
-            string[] lines = ServerLines(account);
+            string[] lines = Player.Replies(account);
             int logOut = Array.FindIndex(lines, l => l.StartsWith("-> connector.entryHandler.logOut 200"));
             int secondLogin = Array.FindLastIndex(lines, l => l.StartsWith("-> connector.userHandler.UCGameLogin 200"));
             Assert.True(logOut >= 0 && secondLogin > logOut, string.Join("\n", lines));
@@ -75,7 +68,7 @@ namespace Shearing.Tests
         [Fact]
         public void NoviceGuidePagesClosesIntoTheTutorialAndSkippingItEndsTheBeginnerState()
         {
-            string sid = NewSid();
+            string sid = Player.NewSid();
             string output = Player.Run(FirstName("羊" + sid.Substring(4)) + "tree Canvas/UI_NoviceGuide(Clone)\nclick " + Guide + "Bg/1/next\nwait 0.5\nclick " + Guide + "Bg/2/next\nwait 0.5\n"
                 + "click " + Guide + "Bg/3/previous\nwait 0.5\ntap " + Guide + "Bg\nclick " + Guide + "Bg/7/Btn_close\nwait 1\ntree " + Tutorial + "Text\n"
                 + "click Canvas/UI_BeginnerGuide(Clone)/Btn_pass\n" + HelpAndClose, sid: sid);
@@ -100,7 +93,7 @@ namespace Shearing.Tests
             Assert.Equal(new[] { "点击他人牧场", "点击捣乱按钮", "使用道具捣乱别人的牧场", "切换到牧场视角", "点击他人牧场", "点击攻击按钮", "使用道具攻击别人的牧场", "进行瞄准", "点击建筑按钮", "升级牧场" }, tips);
             Assert.Contains("UI_Tip(Clone) \"新手教程结束，请开始你的牧场之旅~\"", output);
             Assert.DoesNotContain("UI_BeginnerGuide", LastTree(output));
-            string[] lines = ServerLines("set_b1");
+            string[] lines = Player.Replies("set_b1");
             Assert.Contains("<- wool.pastureHandler.steal {\"pastureId\":\"2202\",\"objId\":\"101\"}", Player.ServerLog);
             Assert.Contains("<- wool.pastureHandler.getPastureById {\"pastureId\":\"2202\"}", Player.ServerLog);
             Assert.Contains(lines, l => l.StartsWith("-> wool.pastureHandler.steal 200"));
@@ -118,7 +111,7 @@ namespace Shearing.Tests
         [Fact]
         public void ALostServerIsRetriedSilentlyThenTheDialogRetriesOnOk()
         {
-            string sid = NewSid();
+            string sid = Player.NewSid();
             using (var server = new OwnServer())
             {
                 Task<string> run = System.Threading.Tasks.Task.Run(() => Player.Run("wait 20\ntree Canvas/UI_Message(Clone)\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 3\nquit\n", sid: sid, gatePort: server.Port));

@@ -22,15 +22,10 @@ namespace Shearing.Tests
         const string SetName = "Canvas/UI_SetNamePanel(Clone)";
         const string Message = "Canvas/UI_Message(Clone)/Bg/content";
 
-        static string NewSid()
-        {
-            return "si" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        }
-
         [Fact]
         public void SdkLoginBringsANewPlayerToTheMapWithAPastureThenTheNicknamePanelAndReportsGps()
         {
-            string sid = NewSid();
+            string sid = Player.NewSid();
             string output = Player.Run("wait 14\ntree Canvas\ngps 121.4801,31.2351\nwait 6\nquit\n", sid: sid);
             string log = Player.ServerLog;
             Assert.Contains("<- connector.userHandler.UCGameLogin {\"sid\":\"" + sid + "\"}", log);
@@ -66,7 +61,7 @@ namespace Shearing.Tests
         [Fact]
         public void NewPlayerPicksANicknameRefusingEmptyAndTakenNames()
         {
-            string sid = NewSid();
+            string sid = Player.NewSid();
             string name = "羊" + sid.Substring(2, 6);
             string output = Player.Run("wait 14\n" +
                 "click " + SetName + "/Bg/Btn_ReNameEnSure\ntree " + Message + "\n" +
@@ -134,27 +129,12 @@ namespace Shearing.Tests
             return (GameInfo)Activator.CreateInstance(typeof(GameInfo), true);
         }
 
-        // Answers the request queued for route (no connection is made in-process) with a reply
-        // as the client would read it off the wire, then runs the queued callbacks.
-        static void Answer(string route, string reply)
-        {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
-            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
-            PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == route);
-            Action<JsonObject> onReply = waiting[msg];
-            waiting.Remove(msg);
-            onReply((JsonObject)SimpleJson.SimpleJson.DeserializeObject(reply));
-            MessageManager.Instance().Update();
-        }
-
         static string Regex(string text, string pattern)
         {
             var m = System.Text.RegularExpressions.Regex.Match(text, pattern);
             Assert.True(m.Success, pattern);
             return m.Groups[1].Value;
         }
-
 
         // The rules below run in-process on the engine stand-in and the game's statics.
         [Collection("Engine")]
@@ -181,7 +161,7 @@ namespace Shearing.Tests
                 foreach (string reply in new[] { "{\"code\":200,\"result\":{\"a\":1}}", "{\"code\":200,\"result\":[{\"a\":1},{\"a\":2}]}", "{\"code\":800}" })
                 {
                     MessageManager.Instance().SendMessage(MessageType.GET_OBJECT_INFO, (code, list) => got.Add((code, list.Count)));
-                    Answer("wool.shopHandler.getObjectInfo", reply);
+                    Queued.Answer("wool.shopHandler.getObjectInfo", reply);
                 }
                 Assert.Equal(new[] { (200, 1), (200, 2), (800, 0) }, got);
             }
@@ -194,7 +174,7 @@ namespace Shearing.Tests
                 {
                     int got = 0;
                     NewGameInfo().Login_TelePhone(c => got = c);
-                    Answer("connector.userHandler.login", "{\"code\":" + code + "}");
+                    Queued.Answer("connector.userHandler.login", "{\"code\":" + code + "}");
                     Assert.Equal((code, text), (got, GameObject.Find(Message).GetComponent<Text>().text));
                 }
             }
@@ -204,7 +184,7 @@ namespace Shearing.Tests
             {
                 var timer = new TimerSystem();
                 typeof(TimerSystem).GetMethod("GetOffset", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, null);
-                Answer("connector.entryHandler.getServerTime", "{\"code\":200,\"result\":{\"time\":\"" + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") + "\"}}");
+                Queued.Answer("connector.entryHandler.getServerTime", "{\"code\":200,\"result\":{\"time\":\"" + DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") + "\"}}");
                 Assert.InRange((timer.GetSyncTime() - DateTime.Now).TotalMinutes, 59.9, 60.1);
             }
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -20,14 +18,6 @@ namespace Shearing.Tests
         const string Row = FriendList + "/Scroll View/Viewport/Content/UI_Friend_Info(Clone)";
         const string Mail = "Canvas/UI_MailPanel(Clone)/Viewport/Content/UI_MailItem(Clone)";
 
-        // What the start printed after the nth echo of a command, up to the next command.
-        static string After(string output, string command, int nth = 0)
-        {
-            Match m = Regex.Matches(output, "^> " + Regex.Escape(command) + "\r?$", RegexOptions.Multiline)[nth];
-            int end = output.IndexOf("\n> ", m.Index + m.Length);
-            return output.Substring(m.Index + m.Length, (end < 0 ? output.Length : end) - m.Index - m.Length);
-        }
-
         // A start driven line by line through its standard input, so that one player's steps can
         // wait for what the other player's start printed.
         sealed class Phone : IDisposable
@@ -38,19 +28,9 @@ namespace Shearing.Tests
 
             public Phone(string sid)
             {
-                string work = Path.Combine(Path.GetTempPath(), "shearing-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(work);
-                var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = work, StandardInputEncoding = new UTF8Encoding(false) };
-                info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "UnityPlayer.dll"));
-                info.Environment["SHEARING_SERVER_IP"] = "127.0.0.1";
-                info.Environment["SHEARING_SERVER_PORT"] = Player.GatePort.ToString();
-                info.Environment["UNITY_PLATFORM"] = "Android";
-                info.Environment["UNITY_DATA_PATH"] = Path.Combine(work, "data");
-                info.Environment["UC_SESSION_ID"] = sid;
-                var free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                info.Environment["UC_VERIFY_URL"] = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/cp/account.verifySession";
-                free.Stop();
+                ProcessStartInfo info = Player.StartInfo(sid);
+                info.RedirectStandardInput = true;
+                info.StandardInputEncoding = new UTF8Encoding(false);
                 process = Process.Start(info);
                 process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
                 process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
@@ -154,30 +134,30 @@ tree {FriendList}");
             string left = b.Run($"wait 0.5\ntree {FriendList}");
             string log = Player.ServerLog;
 
-            Assert.Contains("content \"玩家ID不能为空！\"", After(search, "tree Canvas/UI_Message(Clone)"));
+            Assert.Contains("content \"玩家ID不能为空！\"", Player.After(search, "tree Canvas/UI_Message(Clone)"));
             Assert.DoesNotContain("<- friend.friendHandler.find {\"nickName\":\"\"}", log);
-            string found = After(search, "tree " + Search + "/SearchInfo");
+            string found = Player.After(search, "tree " + Search + "/SearchInfo");
             Assert.Contains("TextID \"社交乙\"", found);
             Assert.Contains("Text_lv \"Lv.5\"", found);
             Assert.Contains("Text_tip \"已经申请\"", found);
             Assert.Equal(2, Regex.Matches(log, "-> friend.friendHandler.applyFriend 200 soc_a1").Count);
 
-            Assert.Contains("Text_lv \"Lv.3\"", After(refused, "tree " + Apply));
-            Assert.DoesNotContain("社交甲", After(refused, "tree " + Apply, 1));
-            Assert.Contains("Text_nickName \"社交甲\"", After(agreed, "tree " + Apply));
+            Assert.Contains("Text_lv \"Lv.3\"", Player.After(refused, "tree " + Apply));
+            Assert.DoesNotContain("社交甲", Player.After(refused, "tree " + Apply, 1));
+            Assert.Contains("Text_nickName \"社交甲\"", Player.After(agreed, "tree " + Apply));
             Assert.Contains("<- friend.friendHandler.agreeFriend {\"nickName\":\"社交甲\",\"agreed\":\"false\"}", log);
             Assert.Contains("<- friend.friendHandler.agreeFriend {\"nickName\":\"社交甲\",\"agreed\":\"true\"}", log);
-            Assert.Contains("Text_nickName \"社交甲\"", After(agreed, "tree " + FriendList));
+            Assert.Contains("Text_nickName \"社交甲\"", Player.After(agreed, "tree " + FriendList));
 
-            string row = After(friend, "tree " + Row);
+            string row = Player.After(friend, "tree " + Row);
             Assert.Contains("Text_nickName \"社交乙\"", row);
             Assert.Contains("Text_lv \"Lv.5\"", row);
             Assert.Contains("在线", row);
-            Assert.Contains("Text_Name \"社交乙\"", After(friend, "tree Canvas/UI_OtherPastureInfo(Clone)/Bg/Text_Name"));
-            Assert.Contains("Text \"社交乙\"", After(friend, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
-            Assert.Contains("content \"是否删除好友\"", After(friend, "tree Canvas/UI_Message(Clone)"));
+            Assert.Contains("Text_Name \"社交乙\"", Player.After(friend, "tree Canvas/UI_OtherPastureInfo(Clone)/Bg/Text_Name"));
+            Assert.Contains("Text \"社交乙\"", Player.After(friend, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
+            Assert.Contains("content \"是否删除好友\"", Player.After(friend, "tree Canvas/UI_Message(Clone)"));
             Assert.Contains("-> friend.friendHandler.deleteFriend 200 soc_a1", log);
-            Assert.DoesNotContain("UI_Friend_Info", After(friend, "tree " + FriendList));
+            Assert.DoesNotContain("UI_Friend_Info", Player.After(friend, "tree " + FriendList));
             Assert.DoesNotContain("UI_Friend_Info", left);
             Assert.Contains("Tip", left);
         }
@@ -212,9 +192,9 @@ tree {chat2}");
             Assert.Single(Regex.Matches(mine, "UI_Chat_My"));
             Assert.Single(Regex.Matches(log, "<- chat.chatHandler.sendPrivateMessage \\{\"nickName\":\"聊天丁\""));
             Assert.Contains("<- chat.chatHandler.sendPrivateMessage {\"nickName\":\"聊天丁\",\"message\":\"你这个* *??\"}", log);
-            Assert.Contains("Image_tip", After(theirs, "tree " + Panel + "/ToggleGroup/Toggle_Friends"));
-            Assert.Contains("friends_chat_online", After(theirs, "tree " + Row + "/Btn_chat"));
-            string bubble = After(theirs, "tree " + chat2);
+            Assert.Contains("Image_tip", Player.After(theirs, "tree " + Panel + "/ToggleGroup/Toggle_Friends"));
+            Assert.Contains("friends_chat_online", Player.After(theirs, "tree " + Row + "/Btn_chat"));
+            string bubble = Player.After(theirs, "tree " + chat2);
             Assert.Contains("UI_Chat_Other(Clone)", bubble);
             Assert.Contains("Text_msg \"你这个* *??\"", bubble);
         }
@@ -239,17 +219,17 @@ click {item}/Btn_use");
             string after = m1.Run($"wait 0.5\ntree Canvas/UI_MailPanel(Clone)\nclick {Mail}/RevengeBtn\nwait 4\ntree Canvas/UI_OtherPopup(Clone)/Image_nickname");
             string log = Player.ServerLog;
 
-            string logged = After(before, "tree Canvas/UI_MailPanel(Clone)");
+            string logged = Player.After(before, "tree Canvas/UI_MailPanel(Clone)");
             Assert.Single(Regex.Matches(logged, "UI_MailItem"));
             Assert.Matches("enemyNickName \"隐身客\"\\s+propImage \\[sprite 201\\]\\s+attack \"袭击了\"\\s+damage \"50\"\\s+time \"03月07日 14:05\"\\s+ShieldImage", logged);
             Assert.Contains("<- wool.pastureHandler.getPastureById {\"pastureId\":\"0\"}", log);
-            Assert.Contains("content \"复仇目标使用道具已隐藏，无法复仇\"", After(before, "tree Canvas/UI_Message(Clone)"));
+            Assert.Contains("content \"复仇目标使用道具已隐藏，无法复仇\"", Player.After(before, "tree Canvas/UI_Message(Clone)"));
 
-            string live = After(after, "tree Canvas/UI_MailPanel(Clone)");
+            string live = Player.After(after, "tree Canvas/UI_MailPanel(Clone)");
             Assert.Equal(2, Regex.Matches(live, "UI_MailItem").Count);
             Assert.Matches("UI_MailItem\\(Clone\\)\\s+Bg\\s+enemyNickName \"邮件己\"\\s+propImage \\[sprite 101\\]\\s+attack \"偷取了\"\\s+damage \"100\"[\\s\\S]*隐身客", live);
             Assert.Contains("<- wool.pastureHandler.getPastureById {\"pastureId\":\"1806\"}", log);
-            Assert.Contains("Text \"邮件己\"", After(after, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
+            Assert.Contains("Text \"邮件己\"", Player.After(after, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
         }
 
         // The rules below run in-process on the engine stand-in and the game's statics.
