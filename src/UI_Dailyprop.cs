@@ -88,7 +88,12 @@ public class UI_Dailyprop : UIBase
                 PropertyID proId = (PropertyID)Enum.Parse(typeof(PropertyID), propId);
 
 
-                if (GameInfo.Instance().myProperty.ContainsKey(proId))
+                // Wool goes through the GameInfo.Wool setter, which tells the HUD.
+                if (proId == PropertyID.Wool)
+                {
+                    GameInfo.Instance().Wool += num;
+                }
+                else if (GameInfo.Instance().myProperty.ContainsKey(proId))
                 {
                     GameInfo.Instance().myProperty[proId].num += num;
                 }

@@ -10,10 +10,11 @@ namespace Shearing.Tests
     {
         const string Panel = "Canvas/UI_BuildingPanel(Clone)/Bg/";
 
-        // Signs in as sid, taps the own pasture, opens the building panel, then runs steps.
-        static string Run(string sid, string pasture, string steps)
+        // Signs in as sid, taps the own pasture, opens the building panel, then runs steps; view:
+        // the commands that first bring the own pasture to the screen's centre (the pasture view).
+        static string Run(string sid, string pasture, string steps, string view = "wait 11\nclick Canvas/UI_Main(Clone)/Btn_ChangeView\nwait 3\n")
         {
-            return Player.Run("wait 11\nclick Canvas/UI_Main(Clone)/Btn_ChangeView\nwait 3\n" +
+            return Player.Run(view +
                 "tap MapTerrain/PastureParent/" + pasture + "\nwait 0.5\nclick Canvas/UI_MyPopup(Clone)/Btn_upgradeBuilding\nwait 1.5\n" +
                 steps.Replace("P/", Panel) + "quit\n", sid: sid);
         }
@@ -48,11 +49,14 @@ namespace Shearing.Tests
             Assert.Contains("{\"code\":200,\"result\":{\"objectId\":1,\"count\":10}}", Assert.Single(Player.Replies("bld_wall", "wool.pastureHandler.repairWall")));
         }
 
+        // In the position view, with the phone on the pasture: the view button's icon follows the level.
         [Fact]
         public void UpgradesThePastureAndThenLacksWoolForTheNextLevel()
         {
             string output = Run("t-bld-pup", "BldPastureUp", "click P/Btn_PastureUp\nwait 0.5\ntree Canvas/UI_UpgradePanel(Clone)\n" +
-                "click Canvas/UI_UpgradePanel(Clone)/Bg/Btn_Up\nwait 1.5\ntree P/Building/Pasture\nclick P/Btn_PastureUp\nwait 0.5\ntree Canvas/UI_UpgradePanel(Clone)\n");
+                "click Canvas/UI_UpgradePanel(Clone)/Bg/Btn_Up\nwait 1.5\ntree P/Building/Pasture\nclick P/Btn_PastureUp\nwait 0.5\ntree Canvas/UI_UpgradePanel(Clone)\n" +
+                "tree Canvas/UI_Main(Clone)/Btn_ChangeView\n", "wait 0.5\ngps 121.4740,31.2430\nwait 11\n");
+            Assert.Contains("Btn_ChangeView [sprite home_pasture3]", output);
             Assert.Matches("Image \\[sprite 0_2\\]\\s+Text \"Lv.2\"\\s+Btn_Up \\[sprite pasture_up_enable\\]\\s+price \"250000\"", output);
             Assert.Contains("Text_des \"300000 + <color=#BBFEAE>300000</color>\"", output);
             Assert.Contains("main [sprite 0_3_1_0]", output);
@@ -65,7 +69,7 @@ namespace Shearing.Tests
         {
             string output = Run("t-bld-prep", "BldPastureRepair", "click P/Btn_PastureUp\nwait 0.5\ntree Canvas/UI_RepairPanel(Clone)\n" +
                 "click Canvas/UI_RepairPanel(Clone)/Bg/RepairButton\nwait 1.5\ntree P/Building/Pasture\nclick P/Btn_PastureUp\nwait 0.5\ntree Canvas/UI_UpgradePanel(Clone)\n");
-            Assert.Matches("LvBefore \\[sprite 1_2_2_1\\]\\s+Text \"30%\"\\s+LvAfter \\[sprite 1_2_1_1\\]\\s+Text \"100%\"\\s+RepairButton\\s+Wool \"3500\"", output);
+            Assert.Matches("LvBefore \\[sprite 1_2_2_1\\]\\s+Text \"30%\"\\s+LvAfter \\[sprite 1_2_1_1\\]\\s+Text \"100%\"\\s+RepairButton\\s+Wool \"3465\"", output);
             Assert.Contains("main [sprite 0_2_1_0]", output);
             Assert.Contains("UI_UpgradePanel(Clone)", output);
             Assert.Contains("{\"code\":200,\"result\":{\"objectId\":1,\"count\":1535}}", Assert.Single(Player.Replies("bld_prep", "wool.pastureHandler.repairPasture")));
@@ -78,7 +82,7 @@ namespace Shearing.Tests
                 "click P/Toggle_LvUp\nwait 0.3\nclick P/Content/Btn_2\nwait 0.5\ntree P/RepairPanel/Bg/Btn_repair\nclick P/RepairPanel/Bg/Btn_repair\ntree Canvas/UI_Message(Clone)\n" +
                 "click P/RepairPanel/Bg/Btn_Close\nwait 2\nclick P/Btn_PastureUp\nwait 0.5\ntree Canvas/UI_Message(Clone)\nclick Canvas/UI_RepairPanel(Clone)/Bg/RepairButton\ntree Canvas/UI_Message(Clone)\n");
             Assert.Matches("Build_2 \\[sprite 2_1_3\\]\\s+num \"0\"", output);
-            Assert.Matches("pasture_Name \"BldPoor\"\\s+pastureDur \\[sprite Shield_2\\]\\s+num \"200\"\\s+profitUp \\[sprite rate of return_2\\]\\s+num \"55%\"\\s+profitWool\\s+num \"55羊毛/时\"", output);
+            Assert.Matches("pasture_Name \"BldPoor\"\\s+pastureDur \\[sprite Shield_2\\]\\s+num \"200\"\\s+profitUp \\[sprite rate of return_2\\]\\s+num \"60%\"\\s+profitWool\\s+num \"60羊毛/时\"", output);
             Assert.Matches("Btn_repair\\s+price \"495\"", output);
             string[] parts = output.Split("no object Canvas/UI_Message(Clone)");
             Assert.Equal(2, parts.Length);

@@ -165,7 +165,7 @@ namespace Shearing.Tests
             {
                 var map = new MyMapSystem(null);
                 map.SetZoom(16);
-                typeof(MyMapSystem).GetField("_worldRelativeScale", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(map, 1f);
+                typeof(MyMapSystem).GetField("_worldRelativeScale", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(map, 0.16f);
                 var manager = new MapPastureManager(map, null);
                 GameInfo.Instance().nickName = "me";
                 Vector2d origin = Conversions.LatLonToMeters(new Vector2d(31.2304, 121.4737));

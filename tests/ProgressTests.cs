@@ -22,10 +22,11 @@ namespace Shearing.Tests
             // prog_sign's streak of 5 is from 2024: a new year starts again at day 1. Day 1's
             // 500 wool lifts its 1000 to 1500, which still pays for a pasture move (1000).
             string first = Player.Run("wait 14\ntree Canvas/UI_DailyPanel(Clone)/Bg/Text\nclick " + Days + "/UI_Dailyprop(Clone)/daily\nwait 1\n"
-                + "tree Canvas/UI_DailyPanel(Clone)/Bg/Text\nclick " + Main + "Btn_Remove\nwait 1\nclick Canvas/UI_MovePasturePanel(Clone)/Bg/Btn_confirm\nwait 1\n"
+                + "tree Canvas/UI_DailyPanel(Clone)/Bg/Text\ntree " + Main + "WhiteWoolframe\nclick " + Main + "Btn_Remove\nwait 1\nclick Canvas/UI_MovePasturePanel(Clone)/Bg/Btn_confirm\nwait 1\n"
                 + "tree Canvas/UI_Message(Clone)\nquit\n", sid: "t-prog-sign");
             Assert.Contains("Text \"累计签到：0天\"", first);
             Assert.Contains("Text \"累计签到：1天\"", first);
+            Assert.Contains("Text \"1500\"", Player.After(first, "tree " + Main + "WhiteWoolframe"));
             Assert.Contains("-> wool.checkoutHandler.checkout 200 prog_sign", Player.ServerLog);
             Assert.Contains("是否要迁移牧场位置？", first);
 

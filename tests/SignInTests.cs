@@ -26,11 +26,13 @@ namespace Shearing.Tests
         public void SdkLoginBringsANewPlayerToTheMapWithAPastureThenTheNicknamePanelAndReportsGps()
         {
             string sid = Player.NewSid();
-            string output = Player.Run("wait 14\ntree Canvas\ngps 121.4801,31.2351\nwait 6\nquit\n", sid: sid);
+            string output = Player.Run("wait 0.5\ngps 116.3969,39.9092\nwait 14\ntree Canvas\ntree MapTerrain/PastureParent\ngps 121.4801,31.2351\nwait 6\nquit\n", sid: sid);
             string log = Player.ServerLog;
             Assert.Contains("<- connector.userHandler.UCGameLogin {\"sid\":\"" + sid + "\"}", log);
             Assert.Contains("-> connector.entryHandler.enter 200 uc_" + sid, log);
-            Assert.Contains("-> wool.pastureHandler.createNewPasture 200 uc_" + sid, log);
+            // Made at the phone's fix plus the offsets, with its wall intact.
+            Assert.Matches("-> wool.pastureHandler.createNewPasture 200 uc_" + sid + " .*\"longitude\":116\\.39[5-7]\\d*,\"latitude\":39\\.9(0[89]|10)", log);
+            Assert.Contains("cityWallSprite_up [sprite 3_1_1_1]", Player.After(output, "tree MapTerrain/PastureParent"));
             Assert.Contains("Scene loaded: 2_MapScene", output);
             Assert.DoesNotContain("UI_LoadingPanel", output);
             Assert.Contains("Btn_ReNameEnSure\n      Btn_Cancel [disabled]\n", output.Replace("\r", ""));
@@ -109,18 +111,33 @@ namespace Shearing.Tests
             }
         }
 
+        // The server restarts under a player, who has a new session there: with a UC sid the game
+        // signs in again; with none it goes back to the login scene once, and the button signs in
+        // as at the start; a second loss retries silently as the first did.
         [Fact]
-        public void AnAccountPlayerWhoseSessionIsLostGoesBackToTheLoginScene()
+        public void APlayerWhoseSessionIsLostSignsInAgain()
         {
+            using (var uc = new OwnServer())
             using (var server = new OwnServer())
             {
-                System.Threading.Tasks.Task<string> run = System.Threading.Tasks.Task.Run(() => Player.Run("wait 5\nclick Canvas/UI_LoginPanel/Btn_Login\nwait 18\nquit\n", platform: "WindowsEditor", gatePort: server.Port));
-                Assert.True(server.WaitFor("-> connector.entryHandler.enter 200 Test_1", 0), server.Log);
+                var sdk = System.Threading.Tasks.Task.Run(() => Player.Run("wait 24\nquit\n", sid: "uc-test-1", gatePort: uc.Port));
+                var run = System.Threading.Tasks.Task.Run(() => Player.Run("wait 5\nclick Canvas/UI_LoginPanel/Btn_Login\nwait 16\n" +
+                    "click Canvas/UI_LoginPanel/Btn_Login\nwait 4\ntree Canvas/UI_Main(Clone)\nwait 14\nquit\n", platform: "WindowsEditor", gatePort: server.Port));
+                const string enter = "-> connector.entryHandler.enter 200 Test_1";
+                Assert.True(uc.WaitFor(enter, 0) && server.WaitFor(enter, 0), server.Log);
+                int ucRestart = uc.Restart();
                 int restart = server.Restart();
+                Assert.True(server.WaitFor(enter, restart), server.Log);
+                Thread.Sleep(8000);
+                int second = server.Restart();
+
+                Assert.Contains("断线重连成功", sdk.Result);
+                Assert.Matches("<- connector.userHandler.UCGameLogin \\{\"sid\":\"uc-test-1\"\\}[\\s\\S]*-> wool.userHandler.gps 200 Test_1", uc.Log.Substring(ucRestart));
                 string output = run.Result;
-                int map = output.IndexOf("Scene loaded: 2_MapScene");
-                Assert.True(map > 0 && output.IndexOf("Scene loaded: 1_LoginScene", map) > map, output);
                 Assert.Contains("-> wool.userHandler.gps 700", server.Log.Substring(restart));
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(Player.After(output, "wait 16"), "Scene loaded: 1_LoginScene"));
+                Assert.Matches("WhiteWoolframe\\s+Text \"5000\"", Player.After(output, "tree Canvas/UI_Main(Clone)"));
+                Assert.Contains("-> wool.userHandler.gps 700", server.Log.Substring(second));
             }
         }
 

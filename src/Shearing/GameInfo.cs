@@ -244,7 +244,7 @@ namespace Shearing
         public void Login(System.Action<int> onResult)
         {
             // A non-null account means a session already exists. The caller gets code 500 and no
-            // request is sent.
+            // request is sent; a lost session signs in again through Login_UC.
             if (account != null)
             {
                 onResult(500);
@@ -470,6 +470,7 @@ namespace Shearing
                         // A new pasture starts with every building at level 1.
                         int bigGunLevel = 1, cityWallLevel = 1, fenceLevel = 1, wareHouseLevel = 1, meadowLevel = 1;
                         myPasture = new Pasture(id, nickName, new Vector2(longitude, latitude), durability, new BigGun(bigGunLevel), new CityWall(cityWallLevel), new Fence(fenceLevel), new WareHouse(wareHouseLevel), new Meadow(meadowLevel), plantId);
+                        myPasture.CityWall.Durability = Convert.ToInt32(info["wallDurability"]);
             }
                 // onResult runs whatever the code, so the caller's ready count still advances when
                 // creation fails.

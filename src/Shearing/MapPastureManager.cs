@@ -500,9 +500,8 @@ namespace Shearing
                     }
                     else if (distance < 300)
                     {
-                        // Scaling the 300 by WorldRelativeScale changes the push distance with map
-                        // scale, while the thresholds above do not change.
-                        Vector2d pos = Conversions.LatLonToMeters(pasture.Gps.toVector2dyx()) - (dir.normalized * 300 / _myMapSystem.WorldRelativeScale);
+                        // The push is in the same meters as the thresholds above: onto the 300 ring.
+                        Vector2d pos = Conversions.LatLonToMeters(pasture.Gps.toVector2dyx()) - (dir.normalized * 300);
                         
                         // This overwrites the pasture's stored Gps. The nudge persists and affects
                         // later zooms and tile lookups.

@@ -60,15 +60,20 @@ namespace Shearing
                     // gives no protection across handlers.
                     if (!contrastList.Contains(m_code))
                     {
-                        // With no sid the client goes back to the login scene; otherwise it tries
-                        // to log in again with the sid.
+                        // With no sid a signed-in client resets its session and goes back to the
+                        // login scene (the 700 of its own logout then finds it signed out);
+                        // otherwise it logs in again with the sid.
                         if (string.IsNullOrEmpty(GameInfo.Instance().uc_sid))
                         {
-                            SceneStateManager.SetNextSceneStateAysn(new LoginSceneState());
+                            if (GameInfo.Instance().HasLogined())
+                            {
+                                SceneStateManager.SetNextSceneStateAysn(new LoginSceneState());
+                                GameInfo.Instance().LogOut();
+                            }
                         }
                         else
                         {
-                            GameInfo.Instance().Login(code =>
+                            GameInfo.Instance().Login_UC(code =>
                             {
                                 if (code == ResultCode.SUCCESS)
                                 {

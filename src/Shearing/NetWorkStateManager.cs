@@ -69,6 +69,7 @@ namespace Shearing
             if (isSuccess)
             {
                 GameInfo.Instance().connectSucc = true;
+                connectCount = 0;
             }
 
         }
@@ -86,7 +87,7 @@ namespace Shearing
 
                 // Retries go on silently until errors have lasted more than maxTime seconds. For
                 // example, with the first error at 10s, an error at 14.5s shows the dialog
-                // instead. Confirming the dialog retries and starts a new run.
+                // instead. A connect that succeeds, or confirming the dialog, starts a new run.
                 if (Time.time - timer > maxTime)
                 {
                     CommonPageManager.ShowErrorMessage("请检查网络，确定后重新连接服务器", 1f, (_) =>

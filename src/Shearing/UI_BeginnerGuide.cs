@@ -78,9 +78,9 @@ namespace Shearing{
             // and wall are both completely damaged are skipped because they cannot be targeted.
             foreach (var col in cols)
             {
-                // A pasture's root object is two levels above its collider and is named after the
-                // owner's nickname, so this excludes the player's own pasture.
-                if(col.transform.parent.parent.name != GameInfo.Instance().myPasture.NickName)
+                // A pasture's root object is two levels above its collider; its pasture's id
+                // excludes the player's own pasture.
+                if(col.transform.parent.parent.GetComponent<PastureController>().pasture.Id != GameInfo.Instance().myPasture.Id)
                 {
                     if(col.transform.parent.parent.position.z < 0)
                     {
@@ -104,7 +104,7 @@ namespace Shearing{
             // visible with the mask where it was.
             foreach (var col in cols)
             {
-                if(col.transform.parent.parent.name != GameInfo.Instance().myPasture.NickName)
+                if(col.transform.parent.parent.GetComponent<PastureController>().pasture.Id != GameInfo.Instance().myPasture.Id)
                 {
                     text_tip.text ="点击他人牧场";
                     pastureContrl = col.transform.parent.parent.GetComponent<PastureController>();

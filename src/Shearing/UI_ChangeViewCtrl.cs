@@ -391,9 +391,11 @@ namespace Shearing
         public void UpdateInfo()
         {
             myPastureSprite = Resources.Load<Sprite>("Textures/MainUI/home_pasture"+GameInfo.Instance().myPasture.Lv);
-            // This sets the base sprite only. Any overrideSprite already on the image still takes
-            // precedence when displayed.
-            btn_changeview.image.sprite = myPastureSprite;
+            // The button shows its overrideSprite: the pasture icon in the position view only.
+            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
+            {
+                btn_changeview.image.overrideSprite = myPastureSprite;
+            }
         }
     }
 }

@@ -90,7 +90,7 @@ namespace Shearing
             // 2 and damage 1 give 1.2 * 2 * 0.5 * 100 = 120%. With no damage, a level-0 meadow
             // already shows 150%.
             float profitUpNum = (1 + GameInfo.Instance().myPasture.Meadow.Lv * 0.1f) * (3 - (int)GameInfo.Instance().myPasture.Damage) * 0.5f * 100;
-            _root.transform.Find("Bg/profitUp/num").GetComponent<Text>().text = profitUpNum + "%";
+            _root.transform.Find("Bg/profitUp/num").GetComponent<Text>().text = profitUpNum.ToString("G7") + "%";
             // At 100% or more the panel uses the first return icon; below 100% it uses the second.
             if (profitUpNum >= 100)
             {
@@ -104,8 +104,8 @@ namespace Shearing
             _root.Find("Bg/pastureDur").GetComponent<Image>().sprite = Resources.Load<Sprite>("Textures/PastureImg/PastureInfo/Shield_" + (int)GameInfo.Instance().myPasture.Damage);
             // The production speed is truncated to whole percent before it scales the base wool
             // rate, e.g. a speed of 0.157 multiplies the rate by 1.15.
-            _root.Find("Bg/profitWool/num").GetComponent<Text>().text = Constant.WoolProfit(GameInfo.Instance().myPasture.Lv, GameInfo.Instance().myPasture.Damage)
-                * (1 + ((int)(GameInfo.Instance().myPasture.Meadow.ProductionSpeed * 100) * 0.01f)) + "羊毛/时";
+            _root.Find("Bg/profitWool/num").GetComponent<Text>().text = (Constant.WoolProfit(GameInfo.Instance().myPasture.Lv, GameInfo.Instance().myPasture.Damage)
+                * (1 + ((int)(GameInfo.Instance().myPasture.Meadow.ProductionSpeed * 100) * 0.01f))).ToString("G7") + "羊毛/时";
         }
     }
 }

@@ -74,7 +74,7 @@ namespace Shearing
             // A repair always restores full durability, so the after value is fixed.
             text_after.text = "100%";
             //修理牧场消耗
-            text_wool.text = (5 * (Constant.GetPastureDurability(GameInfo.Instance().myPasture.Lv) - GameInfo.Instance().myPasture.Durability)).ToString();
+            text_wool.text = ((int)((Constant.GetPastureDurability(GameInfo.Instance().myPasture.Lv) - GameInfo.Instance().myPasture.Durability)*5* (100- GameInfo.Instance().PlayerLevel) * 0.01f)).ToString();
         }
 
         /// <summary>
@@ -86,9 +86,9 @@ namespace Shearing
 
             if (pastureController != null)
             {
-                // The cost is scaled down by player level, so it is lower than the shown wool
-                // cost: max 100, durability 60, level 20 gives 40*5*80*0.01 = 160, against 200 on
-                // the button. At level 100 or above the cost drops to zero or below.
+                // The cost is scaled down by player level, as on the button: max 100, durability
+                // 60, level 20 gives 40*5*80*0.01 = 160. At level 100 or above it drops to zero or
+                // below.
                 int num = (int)((Constant.GetPastureDurability(GameInfo.Instance().myPasture.Lv) - GameInfo.Instance().myPasture.Durability)*5* (100- GameInfo.Instance().PlayerLevel) * 0.01f);
                 // This local check only avoids a pointless request; the balance actually applied
                 // comes from the server reply.

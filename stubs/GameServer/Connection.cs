@@ -107,7 +107,7 @@ namespace GameServer
                 {
                     lock (Program.GameLock)
                     {
-                        reply = Program.Game.Handle(this, route, msg);
+                        reply = Program.Game.Handle(this, route, msg, later => Answer(type, id, route, later));
                     }
                 }
             }
@@ -115,6 +115,15 @@ namespace GameServer
             {
                 Console.WriteLine("error in " + route + ": " + e);
             }
+            if (reply != Game.Held)
+            {
+                Answer(type, id, route, reply);
+            }
+        }
+
+        // Logs and sends a reply: at once, or later for a request whose reply was held.
+        void Answer(MessageType type, uint id, string route, JsonObject reply)
+        {
             if (reply == null)
             {
                 reply = new JsonObject();

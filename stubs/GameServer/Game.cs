@@ -44,6 +44,7 @@ namespace GameServer
         public int NextFragment = 1;
         public double GpsLon, GpsLat;
         public bool HasGps;
+        public Action OnFirstGps;   // a held createNewPasture reply
         public Connection Conn;
 
         public int Get(int id)
@@ -71,7 +72,7 @@ namespace GameServer
     public partial class Game
     {
         public const int Wool = 1, GoldWool = 2, RenameCard = 3001;
-        static readonly double DefaultLon = 121.4737, DefaultLat = 31.2304;
+        public static readonly JsonObject Held = new JsonObject();   // a reply sent later, through Req.Later
 
         // Item table from the client's Property list: id, kind (1 steal, 2 attack, 3 buff, 4 chest,
         // 5 fragment, 6 rename card), value (wool, damage or buff minutes), make time in seconds,
@@ -219,7 +220,7 @@ namespace GameServer
             return p;
         }
 
-        public JsonObject Handle(Connection conn, string route, JsonObject body)
+        public JsonObject Handle(Connection conn, string route, JsonObject body, Action<JsonObject> later)
         {
             lock (sync)
             {
@@ -239,7 +240,7 @@ namespace GameServer
                 }
                 try
                 {
-                    return handler(new Req { Conn = conn, P = p, Body = body ?? new JsonObject() });
+                    return handler(new Req { Conn = conn, P = p, Body = body ?? new JsonObject(), Later = later });
                 }
                 catch (Exception)
                 {
@@ -292,6 +293,7 @@ namespace GameServer
             public Connection Conn;
             public Player P;
             public JsonObject Body;
+            public Action<JsonObject> Later;
 
             public string S(string k)
             {

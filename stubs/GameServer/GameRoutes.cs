@@ -150,6 +150,9 @@ namespace GameServer
                 r.P.GpsLon = lon;
                 r.P.GpsLat = lat;
                 r.P.HasGps = true;
+                Action held = r.P.OnFirstGps;
+                r.P.OnFirstGps = null;
+                held?.Invoke();
             }
             return Ok();
         }
@@ -216,9 +219,15 @@ namespace GameServer
             return Ok(Count(r.P, id));
         }
 
+        // The pasture is made at the player's reported fix: before the first gps report the reply waits for it.
         JsonObject CreatePasture(Req r)
         {
             Player p = r.P;
+            if (p.Pasture == null && !p.HasGps)
+            {
+                p.OnFirstGps = () => r.Later(CreatePasture(r));
+                return Held;
+            }
             if (p.Pasture == null)
             {
                 double dx = Math.Clamp(Zero(r.D("longitudeOffset")), -0.001, 0.001);
@@ -227,7 +236,7 @@ namespace GameServer
                 p.Pasture = new PastureState
                 {
                     Id = nextPastureId++, Level = 1, Durability = PastureMax(1), WallDurability = WallMax(1),
-                    Lon = (p.HasGps ? p.GpsLon : DefaultLon) + dx, Lat = (p.HasGps ? p.GpsLat : DefaultLat) + dy,
+                    Lon = p.GpsLon + dx, Lat = p.GpsLat + dy,
                     LastShear = now, Protection = new DateTime(2000, 1, 1),
                 };
             }
