@@ -419,7 +419,7 @@ namespace GameServer
             p.Attacks++;
             p.Count("attack", 1);
             p.Count("damage", damage + wallDamage);
-            JsonObject note = Hit(p, owner, objId, damage + wallDamage);
+            JsonObject note = Hit(p, owner, objId, damage);
             note["damage"] = damage;
             note["wallDamage"] = wallDamage;
             Push(owner, "onAttack", note);
