@@ -287,7 +287,7 @@ namespace DG.Tweening
         internal override void Step(float e)
         {
             int n = Math.Min(to.Length, (int)Math.Round(to.Length * e));
-            text.text = to.Substring(0, n) + (from.Length > n ? from.Substring(n) : "");
+            text.text = to.Substring(0, n) + (from.Length > n ? from.Substring(n, Math.Min(from.Length, to.Length) - n) : "");
         }
     }
 
