@@ -53,6 +53,23 @@ namespace Shearing.Tests
             Assert.Equal("15", Tiles(output.Substring(second)));
         }
 
+        // The visible-area mask, drawn each frame (its material's values on the camera's line): around
+        // the player (below level 10: half a zone), who moves left on the screen with a pan; then
+        // around the level-2 pasture (2.5 zones) from the same camera height in the pasture view.
+        [Fact]
+        public void TheMaskCirclesThePlayerAndInThePastureViewThePasture()
+        {
+            string output = Player.Run("wait 11\ntree Main Camera\ndrag 640 360 340 360\nwait 1\ntree Main Camera\nclick " + Main + "/Btn_ChangeView\nwait 4\ntree Main Camera\nquit\n", sid: "t-map-view");
+            float[][] masks = Regex.Matches(output, @"^Main Camera \[material MapMaskMaterial _CenterX (\S+) _CenterY (\S+) _Aspect \S+ _RectHalfWidth (\S+) _CircleRadius ([^\]]+)\]", RegexOptions.Multiline)
+                .Select(m => Enumerable.Range(1, 4).Select(i => float.Parse(m.Groups[i].Value)).ToArray()).ToArray();
+            Assert.Equal(3, masks.Length);
+            Assert.Equal(new[] { 0.5f, 0.5f }, masks[0].Take(2));
+            Assert.InRange(masks[1][0], 0.25f, 0.3f);
+            Assert.Equal(new[] { 0.5f, 0.5f }, masks[2].Take(2));
+            Assert.Equal(5, masks[2][2] / masks[0][2], 1);
+            Assert.All(masks, m => Assert.Equal(1.38f, m[3] / m[2], 2));
+        }
+
         [Fact]
         public void TappingDebrisFetchesTheFragment()
         {

@@ -288,6 +288,8 @@ static class Program
         if (button != null && !button.interactable) s.Append(" [disabled]");
         AudioSource audio = Get<AudioSource>(t);
         if (audio != null) s.Append(" [audio ").Append(audio.clip != null ? audio.clip.name : "none").Append(audio.mute ? " muted]" : "]");
+        Material effect = Get<Camera>(t)?.image?.drawnWith;
+        if (effect != null) s.Append(" [material ").Append(effect.name).Append(string.Concat(effect.floats.Select(f => " " + f.Key + " " + f.Value.ToString("0.###")))).Append(']');
         Console.WriteLine(s);
         foreach (Transform child in t)
         {

@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
-        // One frame: time, Start, Update, coroutines, LateUpdate, end-of-frame coroutines, scene load, destroys.
+        // One frame: time, Start, Update, coroutines, LateUpdate, image effects, end-of-frame coroutines, scene load, destroys.
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
@@ -31,6 +31,8 @@ namespace UnityEngine
             RunRoutines(false);
             foreach (MonoBehaviour b in Live())
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) Call(b, "LateUpdate");
+            foreach (MonoBehaviour b in Live())
+                if (b.started && b.isActiveAndEnabled && !b.destroyed) RenderImage(b);
             RunRoutines(true);
             SceneManagement.SceneManager.FinishLoads();
             foreach (Object o in pendingDestroy.ToArray()) o.DestroyNow();
@@ -68,6 +70,14 @@ namespace UnityEngine
         {
             if (t > 0f) delayedDestroy.Add(new KeyValuePair<float, Object>(Time.time + t, obj));
             else if (!pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
+        }
+
+        // OnRenderImage(source, destination) of a behaviour on an enabled camera; the camera keeps the destination.
+        static void RenderImage(MonoBehaviour b)
+        {
+            var c = (Camera)b.gameObject.components.Find(x => x is Camera cam && cam.enabled && !cam.destroyed);
+            MethodInfo m = c == null ? null : b.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (m != null) Invoke(b, m, new object[] { new RenderTexture(c.pixelWidth, c.pixelHeight, 24), c.image = new RenderTexture(c.pixelWidth, c.pixelHeight, 24) });
         }
 
         // Life cycle

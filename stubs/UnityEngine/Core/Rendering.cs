@@ -15,13 +15,14 @@ namespace UnityEngine
 
     public partial class Material : Object
     {
-        readonly Dictionary<string, object> props = new Dictionary<string, object>();
+        // The values set (read by the start).
+        public readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public Material(Shader shader) { this.shader = shader; }
         internal Material() { }
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public void SetFloat(string name, float value) { props[name] = value; }
+        public void SetFloat(string name, float value) { floats[name] = value; }
     }
 
     public partial class Texture : Object
@@ -63,12 +64,14 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, 0) { }
         public static RenderTexture GetTemporary(RenderTextureDescriptor desc) { return new RenderTexture(desc); }
+        // The material the last Blit into it drew with (read by the start).
+        public Material drawnWith { get; internal set; }
     }
 
     public static partial class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { dest.drawnWith = mat; }
     }
 
     public partial class Sprite : Object

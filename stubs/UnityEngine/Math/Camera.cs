@@ -14,7 +14,7 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
     }
 
-    // Nothing is drawn: Render does nothing and OnRenderImage is never called.
+    // Nothing is drawn: Render does nothing; each frame the engine calls OnRenderImage on the camera's behaviours.
     public partial class Camera : Behaviour
     {
         float? fixedAspect;
@@ -29,6 +29,8 @@ namespace UnityEngine
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
         public bool allowHDR = true, allowMSAA = true, useOcclusionCulling = true;
         public RenderTexture targetTexture;
+        // The last image effect's destination (read by the start).
+        public RenderTexture image { get; internal set; }
 
         public float aspect { get => fixedAspect ?? (float)pixelWidth / pixelHeight; set => fixedAspect = value; }
         public int pixelWidth => Screen.width;
