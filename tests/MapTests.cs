@@ -39,7 +39,7 @@ namespace Shearing.Tests
             Assert.Contains("pastureSprite [sprite 1_2_1_1]", mine);
             Assert.Contains("pastureSprite [sprite 1_2_2_0]", target);
             Assert.Contains("cityWallSprite_up [sprite 3_1_1_3]", target);
-            Assert.Contains("\n  shield", target);
+            Assert.Contains("\n  Sprites\n    Main\n    Shield\n", target);
             Assert.Matches("getNearbyPasture 200 map_view .*靶子小羊", Player.ServerLog);
         }
 

@@ -10,6 +10,8 @@ namespace UnityEngine
         static readonly List<GameObject> roots = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         internal bool keepOnLoad, placeholder, template, inScene, dying;
+        // Prefab data: the serialized field this object is bound to.
+        internal string fieldName;
         bool activeField = true;
         Transform tf;
 
@@ -39,6 +41,7 @@ namespace UnityEngine
         {
             activeField = src.activeField;
             placeholder = src.placeholder;
+            fieldName = src.fieldName;
             tag = src.tag;
             layer = src.layer;
         }
@@ -97,8 +100,8 @@ namespace UnityEngine
             tf = r;
         }
 
-        // A placeholder's component gets a placeholder child for each empty serialized GameObject/Component field
-        // (a component of a type already being filled gets none, so that nesting ends).
+        // A placeholder's component gets, for each empty serialized GameObject/Component field, the object bound to it
+        // or a placeholder child (a component of a type already being filled gets none, so that nesting ends).
         static readonly HashSet<Type> filling = new HashSet<Type>();
         void FillPlaceholders(Component c)
         {
@@ -112,7 +115,7 @@ namespace UnityEngine
                         bool isGo = f.FieldType == typeof(GameObject);
                         if (!isGo && !typeof(Component).IsAssignableFrom(f.FieldType) || !IsSerialized(f)) continue;
                         if (f.GetValue(c) as Object) continue;
-                        Transform child = tf.Find(f.Name);
+                        Transform child = Array.Find(tf.GetComponentsInChildren<Transform>(true), x => x.gameObject.fieldName == f.Name) ?? tf.Find(f.Name);
                         if (isGo) f.SetValue(c, child.gameObject);
                         else if (!f.FieldType.IsAbstract) f.SetValue(c, child.gameObject.GetComponent(f.FieldType));
                     }
@@ -207,7 +210,7 @@ namespace UnityEngine
                 if (madeByGame.Contains(parts[0])) return null;
             }
             GameObject top = roots.Find(r => r.name == parts[0] && r.activeInHierarchy) ?? CreatePlaceholderRoot(parts[0]);
-            return parts.Length == 1 ? top : top.transform.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;
+            return parts.Length == 1 ? top : top.transform.Find(string.Join("/", parts, 1, parts.Length - 1))?.gameObject;
         }
 
         GameObject FindActive(string n)

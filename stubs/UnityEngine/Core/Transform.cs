@@ -125,7 +125,8 @@ namespace UnityEngine
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
-        // Find by name or path ("a/b"); a missing part is created as an active placeholder.
+        // Find by name or path ("a/b"); a missing part is created as an active placeholder, but under
+        // an object the game created itself it is missing (null), as in Unity.
         public Transform Find(string path)
         {
             Transform t = this;
@@ -134,6 +135,7 @@ namespace UnityEngine
                 Transform next = t.children.Find(c => c.name == part);
                 if (next == null)
                 {
+                    if (!t.gameObject.placeholder) return null;
                     var go = new GameObject(part, true, t.gameObject.template);
                     go.placeholder = true;
                     next = go.transform;
