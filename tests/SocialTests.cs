@@ -227,7 +227,7 @@ click {item}/Btn_use");
 
             string live = Player.After(after, "tree Canvas/UI_MailPanel(Clone)");
             Assert.Equal(2, Regex.Matches(live, "UI_MailItem").Count);
-            Assert.Matches("UI_MailItem\\(Clone\\)\\s+Bg\\s+enemyNickName \"邮件己\"\\s+propImage \\[sprite 101\\]\\s+attack \"偷取了\"\\s+damage \"100\"[\\s\\S]*隐身客", live);
+            Assert.Matches("UI_MailItem\\(Clone\\)\\[0\\]\\s+Bg\\s+enemyNickName \"邮件己\"\\s+propImage \\[sprite 101\\]\\s+attack \"偷取了\"\\s+damage \"100\"[\\s\\S]*隐身客", live);
             Assert.Contains("<- wool.pastureHandler.getPastureById {\"pastureId\":\"1806\"}", log);
             Assert.Contains("Text \"邮件己\"", Player.After(after, "tree Canvas/UI_OtherPopup(Clone)/Image_nickname"));
         }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Shearing;
 using UnityEngine;
@@ -253,10 +254,13 @@ static class Program
         return Lookup(Roots(), path.Split('/'), 0);
     }
 
-    // Among active siblings of one name (rows of a list), the first the rest of the path leads on from.
+    // Among active siblings of one name (rows of a list), the first the rest of the path leads on from,
+    // or the one of the index given as "name[index]" (from 0, as tree shows it).
     static Transform Lookup(IEnumerable<Transform> level, string[] parts, int i)
     {
-        foreach (Transform t in level.Where(t => t.name == parts[i] && t.gameObject.activeInHierarchy).ToList())
+        Match m = Regex.Match(parts[i], @"^(.*)\[(\d+)\]$");
+        List<Transform> same = level.Where(t => t.name == (m.Success ? m.Groups[1].Value : parts[i]) && t.gameObject.activeInHierarchy).ToList();
+        foreach (Transform t in m.Success ? same.Skip(int.Parse(m.Groups[2].Value)).Take(1) : same)
         {
             Transform found = i == parts.Length - 1 ? t : Lookup(t.Cast<Transform>(), parts, i + 1);
             if (found != null)
@@ -274,6 +278,8 @@ static class Program
             return;
         }
         var s = new StringBuilder(new string(' ', depth * 2)).Append(t.name);
+        List<Transform> same = (t.parent == null ? Roots() : t.parent.Cast<Transform>()).Where(c => c.name == t.name && c.gameObject.activeInHierarchy).ToList();
+        if (same.Count > 1) s.Append('[').Append(same.IndexOf(t)).Append(']');
         Text text = Get<Text>(t);
         if (text != null && !string.IsNullOrEmpty(text.text)) s.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
         Toggle toggle = Get<Toggle>(t);
