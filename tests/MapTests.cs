@@ -39,7 +39,7 @@ namespace Shearing.Tests
             Assert.Contains("pastureSprite [sprite 1_2_1_1]", mine);
             Assert.Contains("pastureSprite [sprite 1_2_2_0]", target);
             Assert.Contains("cityWallSprite_up [sprite 3_1_1_3]", target);
-            Assert.Contains("\n  shield", target);
+            Assert.Contains("\n  Sprites\n    Main\n    Shield\n", target);
             Assert.Matches("getNearbyPasture 200 map_view .*靶子小羊", Player.ServerLog);
         }
 
@@ -51,6 +51,23 @@ namespace Shearing.Tests
             int second = output.LastIndexOf("> tree MapTerrain");
             Assert.Contains("16/54887/26778", output.Substring(0, second));
             Assert.Equal("15", Tiles(output.Substring(second)));
+        }
+
+        // The visible-area mask, drawn each frame (its material's values on the camera's line): around
+        // the player (below level 10: half a zone), who moves left on the screen with a pan; then
+        // around the level-2 pasture (2.5 zones) from the same camera height in the pasture view.
+        [Fact]
+        public void TheMaskCirclesThePlayerAndInThePastureViewThePasture()
+        {
+            string output = Player.Run("wait 11\ntree Main Camera\ndrag 640 360 340 360\nwait 1\ntree Main Camera\nclick " + Main + "/Btn_ChangeView\nwait 4\ntree Main Camera\nquit\n", sid: "t-map-view");
+            float[][] masks = Regex.Matches(output, @"^Main Camera \[material MapMaskMaterial _CenterX (\S+) _CenterY (\S+) _Aspect \S+ _RectHalfWidth (\S+) _CircleRadius ([^\]]+)\]", RegexOptions.Multiline)
+                .Select(m => Enumerable.Range(1, 4).Select(i => float.Parse(m.Groups[i].Value)).ToArray()).ToArray();
+            Assert.Equal(3, masks.Length);
+            Assert.Equal(new[] { 0.5f, 0.5f }, masks[0].Take(2));
+            Assert.InRange(masks[1][0], 0.25f, 0.3f);
+            Assert.Equal(new[] { 0.5f, 0.5f }, masks[2].Take(2));
+            Assert.Equal(5, masks[2][2] / masks[0][2], 1);
+            Assert.All(masks, m => Assert.Equal(1.38f, m[3] / m[2], 2));
         }
 
         [Fact]
