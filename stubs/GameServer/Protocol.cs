@@ -27,17 +27,7 @@ namespace GameServer
 
         static bool ReadFull(Stream s, byte[] buf)
         {
-            int got = 0;
-            while (got < buf.Length)
-            {
-                int n = s.Read(buf, got, buf.Length - got);
-                if (n <= 0)
-                {
-                    return false;
-                }
-                got += n;
-            }
-            return true;
+            return s.ReadAtLeast(buf, buf.Length, false) == buf.Length;
         }
 
         public static byte[] Package(PackageType type, byte[] body)

@@ -248,17 +248,7 @@ namespace Pomelo.DotNetClient
 
             bool ReadFull(byte[] buf)
             {
-                int got = 0;
-                while (got < buf.Length)
-                {
-                    int n = stream.Read(buf, got, buf.Length - got);
-                    if (n <= 0)
-                    {
-                        return false;
-                    }
-                    got += n;
-                }
-                return true;
+                return stream.ReadAtLeast(buf, buf.Length, false) == buf.Length;
             }
 
             void Handle(PackageType type, byte[] body)
