@@ -59,13 +59,16 @@ namespace Shearing.Tests
                 string card = ShopBg + "Panel_prop/Scroll View/Viewport/Content/UI_ShopProp(Clone)";
                 string chest = ShopBg + "Panel_treasure/Scroll View/Viewport/Content/UI_ShopProp(Clone)";
                 string buy = ShopBg + "BuyPopup/Bg/Btn_buy";
-                string output = Player.Run(Lines("wait 10", "click " + Main + "Btn_Shop", "wait 1.5", "tree " + card,
+                string output = Player.Run(Lines("wait 10", "click " + Main + "Btn_Shop", "wait 3", "tree " + ShopBg + "Panel_prop/PageIndex", "tree " + card,
                     "click " + card, "wait 0.5", "tree " + ShopBg + "BuyPopup", "click " + buy, "wait 1.5", "tree " + card,
                     "click " + card, "wait 0.5", "click " + buy, "wait 0.5", "tree Canvas/UI_Message(Clone)",
                     "click " + ShopBg + "ToggleGroup/Toggle_prop", "click " + ShopBg + "ToggleGroup/Toggle_treasure", "wait 1", "tree " + chest,
                     "click " + chest, "wait 0.5", "click " + buy, "wait 1.5", "click " + chest, "wait 0.5", "click " + buy, "wait 0.5",
                     "tree " + Main + "WhiteWoolframe", "tree " + chest, "tree Canvas/UI_Message(Clone)"), sid: "t-econ-shop");
 
+                // Seven cards on the prop tab make three pages, and the entrance ends on the last.
+                Assert.Matches(@"PageIndex\s+IndexImage\(Clone\)\[0\] \[sprite home_circular2\]\s+IndexImage\(Clone\)\[1\] \[sprite home_circular2\]\s+IndexImage\(Clone\)\[2\] \[sprite home_circular\](?!\s+IndexImage)",
+                    Player.After(output, "tree " + ShopBg + "Panel_prop/PageIndex"));
                 Assert.Matches(@"Name ""虫子""\s+Image \[sprite 101\]\s+Image_Half\s+Price\s+Text ""60""", Player.After(output, "tree " + card));
                 Assert.Matches(@"Btn_buy\s+Text ""60""[\s\S]*name ""虫子""", Player.After(output, "tree " + ShopBg + "BuyPopup"));
                 Assert.Matches(@"Name ""虫子""\s+Image \[sprite 101\]\s+Price\s+Text ""120""", Player.After(output, "tree " + card, 1));

@@ -294,13 +294,13 @@ namespace Shearing
 
             currentPageIndex = 1;
 
-            // Only Pasture and Personal props count toward pages, three per page. For example, 7
-            // props give 3 pages and 6 give 2; with no props there are 0 pages.
+            // Every card on the prop tab counts toward pages, three per page. For example, 7
+            // cards give 3 pages and 6 give 2; with no cards there are 0 pages.
             int count = 0;
             //获取道具数量
             foreach (Commodity commodity in commodities)
             {
-                if(commodity.commodityProperty.propType == PropType.Pasture || commodity.commodityProperty.propType == PropType.Personal)
+                if(commodity.commodityProperty.propType != PropType.TreasureBox)
                 {
                     ++count;
                 }
@@ -316,8 +316,8 @@ namespace Shearing
             {
                 UI_ShopProp item;
 
-                // Every type other than TreasureBox goes to the prop tab, including types not
-                // counted for pages above.
+                // Every type other than TreasureBox goes to the prop tab, as counted for pages
+                // above.
                 if(commodities[i].commodityProperty.propType != PropType.TreasureBox)
                 {
                     item = new UI_ShopProp(commodities[i], contentParent_prop);
@@ -369,12 +369,12 @@ namespace Shearing
                 contentParent_prop.GetChild(i).GetComponent<CanvasGroup>().DOFade(1, 0.3f).SetEase(Ease.OutSine);
                 contentParent_prop.GetChild(i).DOLocalMoveY(0, 0.3f);
 
-                // From the fourth card on, the view scrolls to the end and page 2 is marked. Only
-                // two pages are handled here.
+                // From the fourth card on, the view scrolls to the end and the last page is
+                // marked.
                 if (i > 2)
                 {
                     pageView_prop.DOHorizontalNormalizedPos(1, 0.3f);
-                    OnPageChanged(2);
+                    OnPageChanged(maxPageIndex);
                 }
                 
                 // The 0.4 s step is longer than the 0.3 s tween, so each card finishes before the
