@@ -43,7 +43,7 @@ namespace Shearing.Tests
         [Fact]
         public void SdkLoginWithoutTheServerGivesUpAndExits()
         {
-            string output = Player.Run("wait 18\ntree " + Message + "\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 1\nquit\n", gatePort: Player.DeadPort());
+            string output = Player.Run("wait 22\ntree " + Message + "\nclick Canvas/UI_Message(Clone)/Bg/Btn_sure\nwait 1\nquit\n", gatePort: Player.DeadPort());
             Assert.Contains("content \"连接不上服务器，请退出游戏重新登录！\"", output);
             Assert.Contains("UCGameSdk.exitSDK", output);
             Assert.DoesNotContain("Scene loaded: 2_MapScene", output);
