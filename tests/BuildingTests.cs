@@ -105,6 +105,33 @@ namespace Shearing.Tests
                     new[] { 1, 2, 3, 4, 5 }.Select(Constant.UpPastureCost));
             }
 
+            // The player taps the level-up toggle off and on again while the list is closing.
+            [Fact]
+            public void BuildingListReopenedWhileClosingStaysOpen()
+            {
+                GameInfo info = GameInfo.Instance();
+                Pasture mine = info.myPasture;
+                info.myPasture = new Pasture(2, "p", UnityEngine.Vector2.zero, 0, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 9);
+                AudioManager.SetAudioSystem(new AudioSystem());
+                try
+                {
+                    var panel = new UI_BuildingPanel();
+                    panel.Initial();
+                    UnityEngine.Transform list = panel.Root.Find("Bg/Content");
+                    panel.ShowBuildingUpBtn(true);
+                    ComponentKit.Run(0.25f);
+                    panel.ShowBuildingUpBtn(false);
+                    ComponentKit.Run(0.1f, 0.05f);
+                    panel.ShowBuildingUpBtn(true);
+                    ComponentKit.Run(0.5f);
+                    Assert.Equal((true, 1f), (list.gameObject.activeSelf, list.localScale.x));
+                }
+                finally
+                {
+                    info.myPasture = mine;
+                }
+            }
+
             [Fact]
             public void FullDurabilityOfWallAndPastureByLevel()
             {

@@ -219,6 +219,167 @@ namespace Shearing.Tests
             }
         }
 
+        // Item slot, shop, backpack and factory rules, in-process on the engine stand-in with the
+        // game's statics; the player's items and pasture are put back after each case.
+        [Collection("Engine")]
+        public class Panels
+        {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+            // A TaskHelper whose coroutines run on the engine's frames: a GameManager switched off
+            // before its Start, so none of the game's systems begin.
+            static void Coroutines()
+            {
+                new GameObject("EconomyTests.GameManager").AddComponent<GameManager>().enabled = false;
+            }
+
+            static void SetParent(UIBase child, UIBase parent)
+            {
+                typeof(UIBase).GetField("parent", Any).SetValue(child, parent);
+            }
+
+            // A UI object whose root is a placeholder, so finds under it answer blank objects.
+            static UIBase Holder(string name)
+            {
+                var holder = new UIBase();
+                typeof(UIBase).GetField("_root", Any).SetValue(holder, GameObject.Find(name).transform);
+                return holder;
+            }
+
+            static void WithItems(Action test, params Property[] items)
+            {
+                GameInfo info = GameInfo.Instance();
+                var saved = (info.myProperty, info.myPasture);
+                info.myProperty = items.ToDictionary(p => p.propertyId);
+                info.myPasture = new Pasture(2, "p", Vector2.zero, 0, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 9);
+                AudioManager.SetAudioSystem(new AudioSystem());
+                try
+                {
+                    test();
+                }
+                finally
+                {
+                    (info.myProperty, info.myPasture) = saved;
+                }
+            }
+
+            [Fact]
+            public void ItemSlotShowsAnItemGivenAfterAnEmptyStartAndUsesItOncePerPress()
+            {
+                var panel = new UI_ItemPanel(null);
+                typeof(UIBase).GetField("_root", Any).SetValue(panel, GameObject.Find("EconomyTests.ItemPanel").transform);
+                panel.FindChild<UI_AttackGame>().Initial();
+                panel.animShaderObj = new GameObject("EconomyTests.Shader");
+                var target = new GameObject("EconomyTests.Target").AddComponent<PastureController>();
+                target.pasture = new Pasture(1, "p", Vector2.zero, 0, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 9);
+                typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
+                var slot = new UI_Item();
+                SetParent(slot, panel);
+                const string route = "wool.pastureHandler.getPastureById";
+                WithItems(() =>
+                {
+                    slot.InitInfo(null, PropType.Pasture);
+                    slot.InitInfo(new Property(PropertyID.Mortar, 2), PropType.Pasture);
+                    slot.InitInfo(new Property(PropertyID.Mortar, 2), PropType.Pasture);
+                    Assert.All(new[] { "Bg/Toggle", "Bg/Icon", "Bg/Text" }, path => Assert.True(slot.Root.Find(path).gameObject.activeSelf, path));
+                    int before = Queued.Count(route);
+                    slot.Root.Find("Bg/Toggle/Btn_use").GetComponent<Button>().onClick.Invoke();
+                    Assert.Equal(before + 1, Queued.Count(route));
+                    Queued.Answer(route, "{\"code\":500}");
+                });
+                ComponentKit.Drop(panel.animShaderObj, target.gameObject);
+            }
+
+            [Fact]
+            public void ShopWithNoPropCardsEntersThePropTabWithoutPageDots()
+            {
+                Coroutines();
+                var shop = new UI_ShopPanel();
+                shop.Initial();
+                Call(shop, "DisplayCommodities", new System.Collections.Generic.List<Commodity>());
+                Assert.Equal(0, shop.Root.Find("Bg/Panel_prop/PageIndex").childCount);
+                IEnumerator entrance = (IEnumerator)Call(shop, "ShowPropPanel");
+                while (entrance.MoveNext())
+                {
+                }
+            }
+
+            [Fact]
+            public void DiscountedOddPriceComesBackWholeAfterTwoQuickBuys()
+            {
+                Coroutines();
+                var shop = new UI_ShopPanel();
+                shop.Initial();
+                var worm = new Commodity(PropertyID.Worm, 15, ConsumeType.Wool, 1);
+                var card = new UI_ShopProp(worm, shop.Root.Find("Bg/Panel_prop/Scroll View/Viewport/Content"));
+                card.Initial();
+                SetParent(card, shop);
+                Assert.Equal(7, worm.price);
+                WithItems(() =>
+                {
+                    card.OnBuyClick();
+                    Queued.Answer("wool.shopHandler.buyFromMarket", "{\"code\":200,\"result\":[{\"objectId\":1,\"count\":93},{\"objectId\":101,\"count\":1}]}");
+                    ComponentKit.Run(0.25f);
+                    card.OnBuyClick();
+                    Queued.Answer("wool.shopHandler.buyFromMarket", "{\"code\":200,\"result\":[{\"objectId\":1,\"count\":86},{\"objectId\":101,\"count\":2}]}");
+                    ComponentKit.Run(1f);
+                    Assert.Equal(15, worm.price);
+                }, new Property(PropertyID.Wool, 100));
+            }
+
+            // The player opens another item's decompose panel before the reply to the first comes.
+            [Fact]
+            public void DecomposeReplyTakesTheItemAndCountThatWereSent()
+            {
+                var bag = new UI_BackpackPanel();
+                bag.Initial();
+                Property mortar = new Property(PropertyID.Mortar, 3), shield = new Property(PropertyID.Shield, 2);
+                WithItems(() =>
+                {
+                    bag.InitProp();
+                    ComponentKit.Set(bag, "property", mortar);
+                    ComponentKit.Set(bag, "decomposeNum", 2);
+                    Call(bag, "DecomposeProp");
+                    ComponentKit.Set(bag, "property", shield);
+                    ComponentKit.Set(bag, "decomposeNum", 1);
+                    Queued.Answer("wool.shopHandler.decomposeObject", "{\"code\":200,\"result\":[{\"objectId\":2002,\"count\":4}]}");
+                    Assert.Equal((1, 2), (mortar.num, shield.num));
+                }, mortar, shield);
+            }
+
+            // A job whose time ran out while the game was closed is asked for at once; a failed
+            // answer is asked again 2 s later; a refused make unlocks paging.
+            [Fact]
+            public void FactoryAsksForAJobPastItsTimeUntilItIsMadeAndUnlocksARefusedMake()
+            {
+                const string state = "wool.shopHandler.getJunctionState";
+                Coroutines();
+                UIBase main = Holder("EconomyTests.Main");
+                var panel = new UI_FactoryPanel();
+                SetParent(panel, main);
+                WithItems(() =>
+                {
+                    panel.Initial();
+                    string started = DateTime.Now.AddMinutes(-10).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    Queued.Answer(state, "{\"code\":3001,\"result\":{\"startTime\":\"" + started + "\",\"objectId\":201}}");
+                    Queued.Answer(state, "{\"code\":500}");
+                    ComponentKit.Run(2.25f);
+                    Queued.Answer(state, "{\"code\":200,\"result\":{\"objectId\":201,\"count\":1}}");
+                    Assert.Equal("End", ComponentKit.Get<object>(panel, "makeState").ToString());
+                    Assert.Equal(1, GameInfo.Instance().myProperty[PropertyID.Mortar].num);
+                    DG.Tweening.TweenExtensions.Kill(ComponentKit.Get<DG.Tweening.Sequence>(panel, "seq"));
+
+                    var idle = new UI_FactoryPanel();
+                    SetParent(idle, main);
+                    idle.Initial();
+                    Queued.Answer(state, "{\"code\":404}");
+                    idle.OnMakeBtnClick();
+                    Queued.Answer("wool.shopHandler.junction", "{\"code\":800}");
+                    Assert.True(ComponentKit.Get<Button>(idle, "btn_left").interactable && ComponentKit.Get<Button>(idle, "btn_right").interactable);
+                }, new Property(PropertyID.Wool, 5000), new Property(PropertyID.Debris_Pasture, 50));
+            }
+        }
+
         public class Factory
         {
             // Three phones on one account: B claims the seeded finished job and is refused later, A

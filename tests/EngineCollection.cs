@@ -26,9 +26,7 @@ namespace Shearing.Tests
 
         public static void Answer(string route, JsonObject reply)
         {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
-            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
+            Dictionary<PomeloMsg, Action<JsonObject>> waiting = Waiting();
             Action<JsonObject> onReply;
             lock (waiting)
             {
@@ -38,6 +36,20 @@ namespace Shearing.Tests
             }
             onReply(reply);
             MessageManager.Instance().Update();
+        }
+
+        // How many requests for route wait in the queue.
+        public static int Count(string route)
+        {
+            Dictionary<PomeloMsg, Action<JsonObject>> waiting = Waiting();
+            lock (waiting) return waiting.Keys.Count(m => m.GetMethodName() == route);
+        }
+
+        static Dictionary<PomeloMsg, Action<JsonObject>> Waiting()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
+            return (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
         }
     }
 }

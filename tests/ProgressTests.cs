@@ -143,7 +143,10 @@ namespace Shearing.Tests
             public void DailyPanelReadsTheStreakAndTheDayRule()
             {
                 DateTime now = DateTime.Now;
-                string sameYearOtherDay = now.AddDays(now.DayOfYear == 1 ? 1 : -1).ToString("yyyy-MM-dd HH:mm:ss");
+                // A check-in period starts at the refresh hour: the minute before the current one
+                // began belongs to the last period, even on the same date.
+                DateTime lastPeriod = now.AddHours(-UI_DailyPanel.refreshTime).Date.AddHours(UI_DailyPanel.refreshTime).AddMinutes(-1);
+                int streak = lastPeriod.Year == now.Year ? 3 : 0;
 
                 Transform rows = Daily(new JsonArray(), 0, true);
                 Assert.Equal(7, rows.childCount);
@@ -154,8 +157,69 @@ namespace Shearing.Tests
 
                 AssertDays(Daily(Status(3, now.AddYears(-1).ToString("yyyy-MM-dd HH:mm:ss")), 0, true), 0, true);
                 AssertDays(Daily(Status(3, now.ToString("yyyy-MM-dd HH:mm:ss")), 3, false), 3, false);
-                bool due = now.Hour >= UI_DailyPanel.refreshTime;
-                AssertDays(Daily(Status(3, sameYearOtherDay), 3, due), 3, due);
+                AssertDays(Daily(Status(3, lastPeriod.ToString("yyyy-MM-dd HH:mm:ss")), streak, true), streak, true);
+            }
+
+            [Fact]
+            public void DailyPanelTakesAConfigEndingInALineBreakAndReportsARefusedStatus()
+            {
+                // The shipped PropList has no final line break; the engine stand-in's cache of
+                // loaded assets gives the panel one that has.
+                var cache = (Dictionary<string, UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                const string key = "UnityEngine.TextAsset|ConfigurationFiles/PropList";
+                string text = ((TextAsset)Resources.Load("ConfigurationFiles/PropList", typeof(TextAsset))).text;
+                lock (cache) cache[key] = new TextAsset(text + "\r\n");
+                try
+                {
+                    Assert.Equal(7, Daily(new JsonArray(), 0, true).childCount);
+                }
+                finally
+                {
+                    lock (cache) cache.Remove(key);
+                }
+
+                new UI_DailyPanel().Initial();
+                Queued.Answer("wool.checkoutHandler.getCheckoutStatus", "{\"code\":500}");
+                Assert.Equal("服务器无响应", GameObject.Find("Canvas/UI_Message(Clone)/Bg/content").GetComponent<Text>().text);
+            }
+
+            // The progress reply comes before the reply that the reward is not yet claimed.
+            [Fact]
+            public void UnclaimedQuestBelowItsTargetKeepsItsProgressBar()
+            {
+                Task quest = Task.GetTackInfo(1);
+                var row = new UI_TaskInfo(quest, GameObject.Find("ProgressTests.Quests").transform);
+                row.Initial();
+                row.RefreshUI(quest.taskTotalValue - 1);
+                Queued.Answer("wool.questHandler.questIsFinshed", new JsonObject { ["code"] = 200, ["result"] = new JsonObject { ["isRewarded"] = "0" } });
+                Assert.Equal((true, false), (row.Root.Find("Bg/Image_state").gameObject.activeSelf, row.Root.Find("Bg/Btn_receive").gameObject.activeSelf));
+            }
+
+            // Another phone on the account claimed the reward first, then claims it there too.
+            [Fact]
+            public void LevelUpReminderComesBackWhenTheClaimIsRefused()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var main = new UIBase();
+                typeof(UIBase).GetField("_root", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, GameObject.Find("ProgressTests.Main").transform);
+                var popup = new UI_PlayerLvUpPopup();
+                typeof(UIBase).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(popup, main);
+                const string status = "wool.upgradeAwardHandler.getRedeemedStatu";
+                try
+                {
+                    popup.Initial();
+                    Answer(status, new JsonObject { ["IsRedeemed"] = true });
+                    Transform award = main.Root.Find("Slider_Exp/Btn_GetAward");
+                    award.GetComponent<Button>().onClick.Invoke();
+                    Assert.False(award.GetComponent<Button>().enabled);
+                    Queued.Answer("wool.upgradeAwardHandler.redeem", "{\"code\":500}");
+                    Answer(status, new JsonObject { ["IsRedeemed"] = true });
+                    Assert.True(award.GetComponent<Button>().enabled && award.GetComponent<Animator>().enabled);
+                }
+                finally
+                {
+                    popup.Release();
+                }
             }
 
             [Fact]

@@ -657,15 +657,16 @@ namespace Shearing
             // The panel hides right away, before the reply comes back, so a second confirm tap is
             // not possible while waiting.
             HideDecomposePanel();
+            // The item and amount are taken when the request is sent, so opening another item or
+            // the decompose panel before the reply does not change what is subtracted locally.
+            PropertyID decomposeId = property.propertyId;
+            int decomposeCount = decomposeNum;
             MessageManager.Instance().SendMessage(MessageType.DECOMPOSE_OBJECT, (code, resultList) =>
             {
                 if (code == 200)
                 {
                     AudioManager.PlayEffect("分解", false);
-                    PropertyID decomposeId = property.propertyId;
-                    // decomposeNum is read when the reply arrives, not when the request was sent,
-                    // so a change made to it in the meantime changes what is subtracted locally.
-                    GameInfo.Instance().myProperty[decomposeId].num -= decomposeNum;
+                    GameInfo.Instance().myProperty[decomposeId].num -= decomposeCount;
                     if (GameInfo.Instance().myProperty[decomposeId].num <= 0)
                     {
                         UnityEngine.Object.Destroy(content.Find(decomposeId.GetHashCode().ToString()).gameObject);

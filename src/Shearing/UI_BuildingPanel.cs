@@ -48,6 +48,7 @@ namespace Shearing
         private ScrollerNumberText text_wool;
 
         private Transform changeViewAnim;
+        private Tweener contentTween;
 
         protected override void OnInitial()
         {
@@ -145,6 +146,9 @@ namespace Shearing
         public void ShowBuildingUpBtn(bool isOn)
         {
             AudioManager.PlayBtnClick();
+            // A running open or close tween is stopped first, so a close that is still running
+            // cannot hide the list after it opens again.
+            contentTween.Kill();
 
             if (isOn)                                     //打开建筑升级界面
             {
@@ -177,14 +181,14 @@ namespace Shearing
                 // a close tween was running.
                 this.buildingUpContent.transform.localScale = new Vector3(0, 1, 1);
                 this.buildingUpContent.SetActive(true);
-                this.buildingUpContent.transform.DOScaleX(1, 0.2f);
+                contentTween = this.buildingUpContent.transform.DOScaleX(1, 0.2f);
             }
             else                                               //关闭
             {
                 this.buildingUpContent.transform.localScale = Vector3.one;
                 // Deactivated only after the shrink finishes, so the list stays visible while it
                 // animates closed.
-                this.buildingUpContent.transform.DOScaleX(0, 0.2f).OnComplete(() =>
+                contentTween = this.buildingUpContent.transform.DOScaleX(0, 0.2f).OnComplete(() =>
                 {
                     this.buildingUpContent.SetActive(false);
                 });
@@ -459,9 +463,10 @@ namespace Shearing
                     {
                         case "1":
                             name = "大炮";
-                            // The attack gain between levels is shown as a whole percent,
-                            // truncated. For example, 1.10 to 1.25 shows +15%.
-                            des = "攻击力\n+" + (int)((Constant.GetBigGunAttack(building.Lv + 1) - Constant.GetBigGunAttack(building.Lv)) * 100) + "%";
+                            // The attack gain between levels is shown as a whole percent, rounded
+                            // so float noise cannot take one off. For example, 1.10 to 1.25 shows
+                            // +15%.
+                            des = "攻击力\n+" + Mathf.RoundToInt((Constant.GetBigGunAttack(building.Lv + 1) - Constant.GetBigGunAttack(building.Lv)) * 100) + "%";
                             break;
                         case "2":
                             name = "城墙";

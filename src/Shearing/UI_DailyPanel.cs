@@ -63,8 +63,9 @@ namespace Shearing
                 TextAsset wexTextAsset = Resources.Load("ConfigurationFiles/PropList", typeof(TextAsset)) as TextAsset;
 
                 // Newlines are removed and lines split on carriage return, so the file needs CRLF
-                // endings to give one entry per line.
-                string[] strs = wexTextAsset.text.Replace("\n", string.Empty).Split('\r');
+                // endings to give one entry per line; the empty entry after a final line break is
+                // dropped.
+                string[] strs = wexTextAsset.text.Replace("\n", string.Empty).Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
                 for (int i = 0; i < strs.Length; i++)
                 {
@@ -111,7 +112,10 @@ namespace Shearing
                             signInNumer = 0;
                             isSignIn = true;
                         }
-                        else if (now.ToString("MMdd") != time.ToString("MMdd") && now.Hour >= refreshTime)
+                        // A check-in period runs from refreshTime to refreshTime the next day, so
+                        // both times are moved back by refreshTime hours before their dates are
+                        // compared.
+                        else if (now.AddHours(-refreshTime).ToString("MMdd") != time.AddHours(-refreshTime).ToString("MMdd"))
                         {
                             isSignIn = true;
                         }
@@ -123,6 +127,10 @@ namespace Shearing
 
 
                     RefreshData();
+                }
+                else
+                {
+                    CommonPageManager.ShowErrorMessage("服务器无响应", 1.0f);
                 }
             });
             

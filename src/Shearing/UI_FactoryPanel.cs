@@ -174,11 +174,13 @@ namespace Shearing
                 // propertyId_item from curIndex, and the Timer call below reads propertyId_item.
                 curIndex = GetIndex(makePropertyId);
                 RefreshInfo();
-                // If the job's time has already passed, no timer starts. In that case nothing in
-                // this method asks the server again for the finished state.
+                // If the job's time has already passed, no timer starts and the server is asked
+                // for the finished state at once.
                 if (time<Property.GetConstProperty(makePropertyId).makeTime)
                     TaskHelper.StartCoroutine(Timer(Property.GetConstProperty(propertyId_item).makeTime-time,
                        Property.GetConstProperty(propertyId_item).makeTime));
+                else
+                    GetMakeState();
             }
             else if (makeState == MakeState.End)
             {
@@ -276,8 +278,8 @@ namespace Shearing
             MessageManager.Instance().SendMessage(MessageType.GET_JUNCTION_STATE,
                  delegate (int code, List<JsonObject> list)
                  {
-                     // If the server still reports 3001 (running), it is polled again every 2 s
-                     // until it reports 200. Any other code ends the polling.
+                     // If the server still reports 3001 (running) or any other code, it is polled
+                     // again every 2 s until it reports 200.
                      if (code == 200)
                      {
                          btn_factory.transform.Find("Image_Anim").gameObject.SetActive(false);
@@ -304,7 +306,7 @@ namespace Shearing
                              GameInfo.Instance().myProperty[propertyID].num = int.Parse(list[0]["count"].ToString());
                          }
                      }
-                     else if(code==3001)
+                     else
                      {
                          TaskHelper.StartCoroutine(DelayGetMakeState());
                      }
@@ -368,7 +370,7 @@ namespace Shearing
         }
         /// <summary>
         /// Starts crafting the current item. The UI locks before the request, so repeated taps
-        /// cannot send duplicate jobs.
+        /// cannot send duplicate jobs; a refused request unlocks it again.
         /// </summary>
         public void OnMakeBtnClick()
         {
@@ -397,6 +399,10 @@ namespace Shearing
                       }
                       else
                       {
+                          // The job did not start: paging and the make button are unlocked again.
+                          btn_left.interactable = true;
+                          btn_right.interactable = true;
+                          RefreshInfo();
                           CommonPageManager.ShowErrorMessage("服务器无响应", 1.0f);
                       }
                   }, ((int)propertyId_item).ToString(), "1");

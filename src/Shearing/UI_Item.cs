@@ -26,9 +26,8 @@ namespace Shearing
         {
             this.property = property;
             this.type = type;
-            // The same instance can be initialised again and reuses its existing root. Listeners
-            // are added on every call with a non-null property, though, so repeated calls add
-            // duplicate handlers.
+            // The same instance can be initialised again and reuses its existing root. The
+            // listeners are removed before they are added, so repeated calls keep one of each.
             if (_root == null)
             {
                 GameObject obj = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Popup/UI_Item");
@@ -49,8 +48,15 @@ namespace Shearing
                 return;
             }
 
+            // A slot emptied earlier (null property or a count of zero) is shown again.
+            toggle.gameObject.SetActive(true);
+            img_icon.gameObject.SetActive(true);
+            text_num.gameObject.SetActive(true);
+
             //--初始化按钮和toggle的响应事件
+            btn_use.onClick.RemoveListener(Usebutton);
             btn_use.onClick.AddListener(Usebutton);
+            toggle.onValueChanged.RemoveListener(OnValueChanged);
             toggle.onValueChanged.AddListener(OnValueChanged);
 
             btn_use.gameObject.SetActive(false);

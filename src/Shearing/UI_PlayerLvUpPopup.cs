@@ -81,8 +81,8 @@ namespace Shearing
         /// </summary>
         void OnLvUpAwardClick()
         {
-            // The reminder is hidden before the request, so a failed request leaves no reminder
-            // until the next level-up or restart.
+            // The reminder is hidden before the request; a refused request asks for the status
+            // again, which brings the reminder back while the reward is still unclaimed.
             CloseAnim();
 
             AudioManager.PlayBtnClick();
@@ -140,6 +140,10 @@ namespace Shearing
                             }
                         };
                     });
+                }
+                else
+                {
+                    GetMsg();
                 }
             }, GameInfo.Instance().PlayerLevel.ToString());
         }

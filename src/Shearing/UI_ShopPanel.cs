@@ -457,12 +457,13 @@ namespace Shearing
         }
 
         /// <summary>
-        /// Does nothing until the dots exist. currentPage is 1-based and must not be greater than
-        /// maxPageIndex, or the index goes out of range.
+        /// Does nothing while there are no dots (before the first list, or with no cards on the
+        /// prop tab). currentPage is 1-based and must not be greater than maxPageIndex, or the
+        /// index goes out of range.
         /// </summary>
         private void OnPageChanged(int currentPage)
         {
-            if(pageIndexImages == null)
+            if(pageIndexImages == null || pageIndexImages.Count == 0)
             {
                 return;
             }

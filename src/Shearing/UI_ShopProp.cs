@@ -26,6 +26,7 @@ namespace Shearing
 
         private Commodity commodity;
         private Transform parent;        
+        private int fullPrice;
 
         public UI_ShopProp(Commodity commodity, Transform parent)
         {
@@ -73,11 +74,12 @@ namespace Shearing
             _root.GetComponent<Button>().onClick.AddListener(OnCommodityClick);
 
             // Items not yet bought (count > 0) show half price, except the rename card. The halved
-            // value is stored back, e.g. 15 becomes 7.
+            // value is stored back, e.g. 15 becomes 7; the full price is kept for the first buy.
             if (commodity.count > 0 && commodity.commodityId != PropertyID.ReNameCard)
             {
                 // This changes the shared commodity, so running Initial again on the same
                 // commodity would halve the price again.
+                fullPrice = commodity.price;
                 commodity.price = Mathf.FloorToInt(commodity.price / 2.0f);
                 text_price.text = commodity.price.ToString();
                 halfPrice.SetActive(true);
@@ -136,14 +138,15 @@ namespace Shearing
                             }
                         }
 
-                        // After the first purchase the discount tag floats away and the price is
-                        // doubled back, so 7 becomes 14, not the original odd 15.
+                        // After the first purchase the discount tag floats away and the full price
+                        // comes back, so 7 becomes the original 15 again, however many buys end
+                        // within the tween.
                         if(halfPrice.activeSelf)
                         {
                             halfPrice.transform.DOLocalMoveY(halfPrice.transform.localPosition.y + 30f, 0.5f).OnComplete(()=>
                             {
                                 halfPrice.SetActive(false);
-                                commodity.price = commodity.price * 2;
+                                commodity.price = fullPrice;
                                 text_price.SetValue(commodity.price.ToString(), 0f);
                             });
                             halfPrice.GetComponent<Image>().DOFade(0, 0.5f);

@@ -51,8 +51,8 @@ namespace Shearing {
             btn_Get = _root.Find("Bg/Btn_receive").GetComponent<Button>();
             btn_Get.onClick.AddListener(TaskAwardOnClick);
 
-            // The claimed-state request is sent before the texts are set. Its reply arrives later
-            // and may override the visibility that RefreshUI sets.
+            // The claimed-state request is sent before the texts are set. Its reply arrives later;
+            // an unclaimed reply sets the visibility again from the progress RefreshUI last got.
             HasGetAward();
             text_TaskName.text = task.name;
             img_TaskAward.overrideSprite = Resources.Load<Sprite>(task.awardProp.imgPath);
@@ -102,8 +102,7 @@ namespace Shearing {
                     else {
                         hasReceive = false;
                         getObj.SetActive(false);
-                        stateObj.SetActive(false);
-                        btn_Get.gameObject.SetActive(true);
+                        RefreshUI(completeValue);
                     }
                 }
             },task.id+"");
