@@ -150,7 +150,7 @@ public class PastureController : MonoBehaviour
 
     public void HideShield()
     {
-        shield.transform.localScale = Vector3.one;
+        shield.transform.localScale = Vector3.one * 0.5f;
         shield.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
         {
             shield.SetActive(false);

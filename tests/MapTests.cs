@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -189,14 +191,120 @@ namespace Shearing.Tests
                 Pasture At(string name, double eastMetres) =>
                     new Pasture(1, name, Conversions.MetersToLatLon(origin + new Vector2d(eastMetres, 0)).toVector2yx(), 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), name.GetHashCode());
                 Pasture mine = At("me", 0), near = At("near", 200), edge = At("edge", -295), far = At("far", 1000);
-                manager.TryAddEnemyPasture(mine, null);
-                foreach (Pasture p in new[] { near, edge, far })
+                // The first pasture, another player's, goes into an empty list.
+                foreach (Pasture p in new[] { far, mine, near, edge })
                 {
                     manager.TryAddEnemyPasture(p, null);
                 }
-                var visible = ((Dictionary<int, HashSet<Pasture>>)typeof(MapPastureManager).GetField("visiblePastures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager))[16];
-                Assert.Equal(new[] { "edge", "far", "me" }, visible.Select(p => p.NickName).OrderBy(n => n));
+                var visibles = (Dictionary<int, HashSet<Pasture>>)typeof(MapPastureManager).GetField("visiblePastures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                Assert.Equal(new[] { "edge", "far", "me" }, visibles[16].Select(p => p.NickName).OrderBy(n => n));
                 Assert.InRange((Conversions.LatLonToMeters(edge.Gps.toVector2dyx()) - origin).x, -302, -298);
+                // A range load that answers with the owner's own pasture keeps it first, so it still wins.
+                bool loaded = false;
+                manager.LoadPasturesInRange("0", "0", "0", "0", 30, 30, () => loaded = true);
+                Queued.Answer("wool.pastureHandler.getNearbyPasture", "{\"code\":200,\"result\":[{\"nickName\":\"me\",\"level\":1,\"id\":" + mine.Id
+                    + ",\"longitude\":" + mine.Gps.x.ToString("R", CultureInfo.InvariantCulture) + ",\"latitude\":" + mine.Gps.y.ToString("R", CultureInfo.InvariantCulture) + ",\"durability\":500,\"buildings\":null,\"wallDurability\":100}]}");
+                Assert.True(loaded);
+                Assert.Equal(new[] { "edge", "far", "me" }, visibles[16].Select(p => p.NickName).OrderBy(n => n));
+            }
+
+            // A pasture in the lower right of its tile keeps its view while the next tile shows.
+            [Fact]
+            public void APastureViewStaysWhenTheNextTileShows()
+            {
+                var map = new MyMapSystem(null);
+                map.SetZoom(16);
+                map.SetCenterMercator(Conversions.LatLonToMeters(new Vector2d(31.2304, 121.4737)));
+                ComponentKit.Set(map, "_worldRelativeScale", 1f);
+                var manager = new MapPastureManager(map, null);
+                GameInfo.Instance().nickName = "me";
+                double x = 54881.75, y = 26778.75, n = Math.Pow(2, 16);
+                var gps = new Vector2((float)(x / n * 360 - 180), (float)(Math.Atan(Math.Sinh(Math.PI * (1 - 2 * y / n))) * 180 / Math.PI));
+                manager.TryAddEnemyPasture(new Pasture(1, "lowerRight", gps, 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 7), null);
+                manager.RequestDisplayPasture(new UnwrappedTileId(16, 54881, 26778));
+                PastureController view = manager.GetAllPastureController().Single();
+                manager.RequestDisplayPasture(new UnwrappedTileId(16, 54882, 26779));
+                Assert.True(view.gameObject.activeSelf);
+                ComponentKit.Drop(view.gameObject);
+            }
+
+            // The phone writes its fix with a dot, whatever the locale (here one with a decimal comma).
+            [Fact]
+            public void AFixParsesTheSameInACommaLocale()
+            {
+                GPSSystem gps = GPSSystem.Instance();
+                float lon = ComponentKit.Get<float>(gps, "longitude"), lat = ComponentKit.Get<float>(gps, "latitude");
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    typeof(GPSSystem).GetMethod("UpdateLocation", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(gps, new object[] { "121.4737,31.2304" });
+                    Assert.Equal(new Vector2(121.4737f, 31.2304f), gps.Location);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                    ComponentKit.Set(gps, "longitude", lon);
+                    ComponentKit.Set(gps, "latitude", lat);
+                }
+            }
+
+            // A boundary with an inverted range is refused; the camera still moves.
+            [Fact]
+            public void AnInvertedBoundaryLeavesTheCameraMoving()
+            {
+                var go = new GameObject("MapTests.Camera");
+                Camera camera = go.AddComponent<Camera>();
+                var controller = new MapCameraController();
+                controller.Initial(new MyMapSystem(null), camera);
+                controller.SetBoundary(100, -100, -100, 100, 0, 1000);
+                controller.MoveMapCamera(new Vector3(5, 0, 0));
+                Assert.Equal(5f, camera.transform.position.x);
+                ComponentKit.Drop(go);
+            }
+
+            // Debris lies halfway from the map centre to each pasture around the player; a second
+            // request (the first debris fetched, the pastures changed) places it by the pastures now there.
+            [Fact]
+            public void DebrisFollowsThePasturesOfEachRequest()
+            {
+                var map = new MyMapSystem(null);
+                map.SetZoom(16);
+                Vector2d origin = Conversions.LatLonToMeters(new Vector2d(31.2304, 121.4737));
+                map.SetCenterMercator(origin);
+                ComponentKit.Set(map, "_worldRelativeScale", 1f);
+                var manager = new MapPastureManager(map, null);
+                manager.Initial();
+                GPSSystem gps = GPSSystem.Instance();
+                float lon = ComponentKit.Get<float>(gps, "longitude"), lat = ComponentKit.Get<float>(gps, "latitude");
+                GameInfo info = GameInfo.Instance();
+                var debris = new Dictionary<int, PropertyID>(info.myDebris);
+                Transform parent = GameObject.Find("PastureParent").transform, debrisParent = GameObject.Find("DebrisParent").transform;
+                try
+                {
+                    ComponentKit.Set(gps, "longitude", 121.4737f);
+                    ComponentKit.Set(gps, "latitude", 31.2304f);
+                    info.myDebris.Clear();
+                    info.myDebris.Add(1, PropertyID.Debris_Personal);
+                    PastureController Place(string name, Vector3 pos) =>
+                        PastureController.Create(pos, new Pasture(1, name, Vector2.zero, 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 1), parent);
+                    PastureController south = Place("south", new Vector3(0, 0, -300));
+                    manager.RequestDisplayDebris();
+                    Assert.Equal(new Vector3(0, 0, -150), debrisParent.GetChild(0).position);
+                    ComponentKit.Drop(debrisParent.GetChild(0).gameObject, south.gameObject);
+                    Place("east", new Vector3(300, 0, 0));
+                    manager.RequestDisplayDebris();
+                    Assert.Equal(new Vector3(150, 0, 0), debrisParent.GetChild(0).position);
+                }
+                finally
+                {
+                    ComponentKit.Set(gps, "longitude", lon);
+                    ComponentKit.Set(gps, "latitude", lat);
+                    info.myDebris.Clear();
+                    foreach (var d in debris) info.myDebris.Add(d.Key, d.Value);
+                    manager.Release();
+                    ComponentKit.Drop(debrisParent.gameObject);
+                }
             }
 
             [Fact]

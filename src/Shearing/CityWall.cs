@@ -58,13 +58,13 @@ namespace Shearing
                     // This is the ratio of current to maximum durability; for example, 40 of 100
                     // gives 0.4, which is partly damaged.
                     float temp = (float)durability / (float)Constant.GetCityWallDurability(this.Lv);
-                    // A ratio exactly equal to min is not strictly greater than min, so it falls
-                    // through to intact, as does anything at or above max.
+                    // A ratio exactly equal to min counts as partly damaged; anything at or above
+                    // max is intact.
                     if (temp < min)
                     {
                         damage = WallState.CompletelyDamaged;
                     }
-                    else if (temp > min && temp < max)
+                    else if (temp >= min && temp < max)
                     {
                         damage = WallState.partsDamaged;
                     }

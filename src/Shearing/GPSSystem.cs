@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using SimpleJson;
 
@@ -74,10 +75,10 @@ namespace Shearing
         private void UpdateLocation(string lonlat)
         {
             Debug.Log("Unity 收到Android GPS数据" + lonlat);
-            // The string is split on commas and parsed with the current culture; a missing part or
-            // bad number throws here.
-            float la = float.Parse(lonlat.Split(',')[0]);
-            float lo = float.Parse(lonlat.Split(',')[1]);
+            // The string is split on commas and its numbers, written with a dot, are parsed with the
+            // invariant culture; a missing part or bad number throws here.
+            float la = float.Parse(lonlat.Split(',')[0], CultureInfo.InvariantCulture);
+            float lo = float.Parse(lonlat.Split(',')[1], CultureInfo.InvariantCulture);
             // An all-zero reading is treated as no fix and dropped.
             if (la == 0 && lo == 0)
                 return;
@@ -101,7 +102,7 @@ namespace Shearing
             if (GameInfo.Instance().HasLogined())
             {
                 MessageManager.Instance().SendMessage(
-                MessageType.GPS, (code, list) => { }, longitude.ToString(), latitude.ToString(), GameInfo.Instance().currentZoneId);
+                MessageType.GPS, (code, list) => { }, longitude.ToString(CultureInfo.InvariantCulture), latitude.ToString(CultureInfo.InvariantCulture), GameInfo.Instance().currentZoneId);
 
                 if (!gpsState.Equals(GPSState.READY))
                 {
@@ -119,7 +120,7 @@ namespace Shearing
             if (GameInfo.Instance().HasLogined())
             {
                 MessageManager.Instance().SendMessage(
-                    MessageType.GPS, (code, list) => { }, longitude.ToString(), latitude.ToString(), GameInfo.Instance().currentZoneId);
+                    MessageType.GPS, (code, list) => { }, longitude.ToString(CultureInfo.InvariantCulture), latitude.ToString(CultureInfo.InvariantCulture), GameInfo.Instance().currentZoneId);
             }
         }
 

@@ -59,6 +59,12 @@ namespace Shearing
                 Debug.LogError("错误！MapCameraController没有初始化时不能设置边界");
                 return;
             }
+            // An inverted range keeps the boundary set before; the boundary would hold no camera.
+            if (minMeterX > maxMeterX || minMeterY > maxMeterY || minRealMeter > maxRealMeter)
+            {
+                Debug.LogError("错误，设置的边界范围参数不合理");
+                return;
+            }
 
             boundary = new CameraBoundary(_myMapSystem, _mapCamera, minMeterX, maxMeterX, minMeterY, maxMeterY, minRealMeter, maxRealMeter);
         }

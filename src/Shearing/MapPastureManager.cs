@@ -21,8 +21,8 @@ namespace Shearing
         
         /// <summary>
         /// The owner's pasture is kept at index 0 and an enemy added through TryRefreshPasture goes
-        /// in at index 1, so both win the spacing pass in ReCalculateVisiblePasture, which keeps
-        /// earlier entries first.
+        /// in at index 1 (at 0 while the list is empty), so both win the spacing pass in
+        /// ReCalculateVisiblePasture, which keeps earlier entries first.
         /// </summary>
         private List<Pasture> allPastures = new List<Pasture>();
 
@@ -190,6 +190,8 @@ namespace Shearing
 
         public void RequestDisplayDebris()
         {
+            activePastureVec.Clear();
+            AllDeBris.Clear();
             // The player's world position. The circle below is centred here and not on the map
             // centre.
             Vector2d vector2d = GPSSystem.Instance().Location.toVector2dyx().GeoToWorldPosition(_myMapSystem.CenterMercator, _myMapSystem.WorldRelativeScale);
@@ -198,11 +200,11 @@ namespace Shearing
             float zoneMercatorMeter = Constant.ZoneMercatorMeter();
             Vector2 meter = Conversions.LatLonToMeters(GPSSystem.Instance().Location.toVector2dyx()).toVector2();
             // Shifts the player north by the visible radius in Mercator meters. The shifted
-            // point's world Y distance is then used as the search radius.
+            // point's world Y distance from the player is then used as the search radius.
             float y = meter.y + r* zoneMercatorMeter;
             Vector2 latlon1 = Conversions.MetersToLatLon(new Vector2d(meter.x, y)).toVector2yx();
             Vector2d vector2d1 = latlon1.toVector2dyx().GeoToWorldPosition(_myMapSystem.CenterMercator, GameObject.Find("MapTerrain").transform.lossyScale.x);
-            float length = vector2d1.toVector2().y;
+            float length = vector2d1.toVector2().y - vector2d.toVector2().y;
             // Scales the radius by 1.7 to widen the search. Only colliders on the "Pasture" layer
             // are hit.
             colliders = Physics.OverlapSphere(center, length * 1.7f, 1 << LayerMask.NameToLayer("Pasture"));
@@ -222,8 +224,6 @@ namespace Shearing
                 Vector3 offset = activePastureVec[i] - Vector3.zero;
                 if (new Vector2(offset.x, offset.z).magnitude>maxOffsetInWorldSpace)
                 {
-                    // activePastureVec and AllDeBris are fields that are never cleared, so points
-                    // from earlier calls stay in them.
                     AllDeBris.Add(offset / 2);
                 }
             }
@@ -385,6 +385,11 @@ namespace Shearing
 
             controller.gameObject.SetActive(false);
             _activePastures.Remove(controller);
+            // A pooled view may be reused for another pasture, so it is no longer the owner's.
+            if (controller == myPastureController)
+            {
+                myPastureController = null;
+            }
             _inactivePastures.Enqueue(controller);
 
         }
@@ -398,7 +403,9 @@ namespace Shearing
             {
                 return;
             }            
-            allPastures.Add(pasture);
+            // The owner's pasture goes back to index 0, from where GetPastureFromJsonObject dropped
+            // the stored copy.
+            allPastures.Insert(pasture.NickName == GameInfo.Instance().nickName ? 0 : allPastures.Count, pasture);
 
         }
 
@@ -450,9 +457,8 @@ namespace Shearing
             }
             else
             {
-                // Inserting at index 1 when the list is empty throws an
-                // ArgumentOutOfRangeException.
-                allPastures.Insert(1, pasture);
+                // Index 1 keeps it behind the owner's pasture; an empty list takes it at 0.
+                allPastures.Insert(Math.Min(1, allPastures.Count), pasture);
             }
         }
 

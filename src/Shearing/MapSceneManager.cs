@@ -125,14 +125,12 @@ namespace Shearing
         public void ChangeMapToEnemyPositionPos(Pasture pasture, Action onResult = null, float horizontalMapBoundaryFactor = 4f, float verticalMapBoundaryFactor = 2.5f,
             float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
         {
-            // In this method the camera boundaries are scaled by the player's level radius, while
-            // the check on the minimum zone count uses the fixed radius.
-            var visibleRadius = 1.2f;
+            // In this method the camera boundaries and the check on the minimum zone count are
+            // scaled by the player's level radius.
             var playerRadius = Constant.PlayerVisibleRadius(GameInfo.Instance().PlayerLevel);
-            // The check uses a fixed radius of 1.2, so the diameter is 2.4, which is below the
-            // default of 3. With the default minimum of 3, the minimum therefore always drops to
-            // 1.
-            if (visibleRadius * 2 < minVerticalVisibleZoneCount) minVerticalVisibleZoneCount = 1f;
+            // When the level's visible diameter is smaller than the minimum vertical zone count,
+            // the minimum drops to 1, as in ChangeMapToMyPosition.
+            if (playerRadius * 2 < minVerticalVisibleZoneCount) minVerticalVisibleZoneCount = 1f;
             // Bounds and the enemy pasture are applied only after the animated move has finished,
             // so the boundary is centred on the pasture that was reached.
             MoveMapWithAnimation(pasture.Gps, 1.1f, () =>

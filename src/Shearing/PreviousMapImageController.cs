@@ -85,12 +85,13 @@ namespace Shearing
         {
             if (previousMapCamera != null)
             {
-                GameObject.Destroy(previousMapCamera);
+                GameObject.Destroy(previousMapCamera.gameObject);
             }
             if (previousMapImagePlane != null)
             {
                 GameObject.Destroy(previousMapImagePlane);
             }
+            RenderTexture.ReleaseTemporary(renderTexture);
         }
 
         #endregion

@@ -33,13 +33,13 @@ namespace Shearing
 
             cloudTrans2.DOLocalMoveX(-4000, 20).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(() =>
             {
-                cloudTrans2.transform.localPosition = new Vector3(cloudTrans1.transform.localPosition.x, Random.Range(-360, 360), cloudTrans2.transform.localPosition.z);
+                cloudTrans2.transform.localPosition = new Vector3(cloudTrans2.transform.localPosition.x, Random.Range(-360, 360), cloudTrans2.transform.localPosition.z);
 
             });
 
             cloudTrans3.DOLocalMoveX(4000, 20).SetLoops(-1, LoopType.Restart).SetEase(Ease.Linear).OnStepComplete(() =>
             {
-                cloudTrans3.transform.localPosition = new Vector3(cloudTrans1.transform.localPosition.x, Random.Range(-360, 360), cloudTrans3.transform.localPosition.z);
+                cloudTrans3.transform.localPosition = new Vector3(cloudTrans3.transform.localPosition.x, Random.Range(-360, 360), cloudTrans3.transform.localPosition.z);
             });
         }
 

@@ -64,6 +64,7 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, 0) { }
         public static RenderTexture GetTemporary(RenderTextureDescriptor desc) { return new RenderTexture(desc); }
+        public static void ReleaseTemporary(RenderTexture temp) { }
         // The material the last Blit into it drew with (read by the start).
         public Material drawnWith { get; internal set; }
     }
