@@ -28,15 +28,14 @@ namespace Shearing.Tests
         {
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
-            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
-            Action<JsonObject> onReply;
+            var waiting = (List<KeyValuePair<PomeloMsg, Action<JsonObject>>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
+            KeyValuePair<PomeloMsg, Action<JsonObject>> queued;
             lock (waiting)
             {
-                PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == route);
-                onReply = waiting[msg];
-                waiting.Remove(msg);
+                queued = waiting.Last(m => m.Key.GetMethodName() == route);
+                waiting.Remove(queued);
             }
-            onReply(reply);
+            queued.Value(reply);
             MessageManager.Instance().Update();
         }
     }

@@ -219,6 +219,24 @@ namespace Shearing.Tests
                 }
                 Assert.Equal(new[] { WallState.intact, WallState.intact, WallState.partsDamaged, WallState.partsDamaged, WallState.CompletelyDamaged, WallState.CompletelyDamaged }, walls);
             }
+
+            [Fact]
+            public void AFetchedFragmentNotInStockGetsItsOwnEntry()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var info = (GameInfo)System.Activator.CreateInstance(typeof(GameInfo), true);
+                Property template = Property.GetConstProperty(PropertyID.Debris_Personal);
+                int templateNum = template.num;
+                info.myDebris[7] = PropertyID.Debris_Personal;
+                info.myDebris[8] = PropertyID.Cloaking;
+                info.FetchDebris("7", new GameObject("7").AddComponent<BoxCollider>().gameObject);
+                Queued.Answer("wool.shopHandler.fetchFragment", "{\"code\":200,\"result\":{\"objectId\":2001,\"count\":5}}");
+                // an id the catalogue has no template for
+                info.FetchDebris("8", new GameObject("8").AddComponent<BoxCollider>().gameObject);
+                Queued.Answer("wool.shopHandler.fetchFragment", "{\"code\":200,\"result\":{\"objectId\":304,\"count\":2}}");
+                Assert.NotSame(template, info.myProperty[PropertyID.Debris_Personal]);
+                Assert.Equal((5, templateNum, 2), (info.myProperty[PropertyID.Debris_Personal].num, template.num, info.myProperty[PropertyID.Cloaking].num));
+            }
         }
     }
 }

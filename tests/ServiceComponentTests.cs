@@ -40,9 +40,6 @@ namespace Shearing.Tests
     [Collection("Engine")]
     public class ServiceComponentTests
     {
-        // The socket's receive loop spins once its peer closes: the server's end stays open.
-        static Socket server;
-
         [Fact]
         public void CacheStoresEntriesAndReadsThemBack()
         {
@@ -67,6 +64,10 @@ namespace Shearing.Tests
             Assert.Equal(second, load(new[] { "ComponentTests", "tile", "2" }));
             Assert.Null(load(new[] { "ComponentTests", "tile", "3" }));
             Assert.True(System.IO.File.Exists(Application.temporaryCachePath + "/ComponentTests"));
+            // the index is on disk at once, for the next launch
+            string tile = Guid.NewGuid().ToString("N");
+            Assert.True(save(second, new[] { "ComponentTests", "tile", tile }));
+            Assert.Contains("ComponentTeststile" + tile + " " + Application.temporaryCachePath + "/ComponentTests ", System.IO.File.ReadAllText(Application.persistentDataPath + "/CacheDic"));
         }
 
         [Fact]
@@ -85,6 +86,26 @@ namespace Shearing.Tests
         }
 
         [Fact]
+        public void TimersGoOnAfterATimeoutDeletesAnotherOrThrows()
+        {
+            var fired = new List<string>();
+            MessageTimer timer = MessageTimer.Instance();
+            int a = 0, b = 0;
+            // registered under the timer's lock, the two fall due in the same step and each deletes the other
+            lock (typeof(MessageTimer).GetField("lockObj", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            {
+                a = timer.RegisterTimer(() => { lock (fired) fired.Add("a"); timer.DeleteTimer(b); }, 100);
+                b = timer.RegisterTimer(() => { lock (fired) fired.Add("b"); timer.DeleteTimer(a); }, 100);
+            }
+            timer.RegisterTimer(() => { throw new InvalidOperationException("timeout failed"); }, 200);
+            timer.RegisterTimer(() => { lock (fired) fired.Add("later"); }, 400);
+            Thread.Sleep(900);
+            lock (fired) Assert.Equal(2, fired.Count);
+            Assert.Contains(fired[0], new[] { "a", "b" });
+            Assert.Equal("later", fired[1]);
+        }
+
+        [Fact]
         public void SocketSendsHeldMessagesInOrderAndLogsWhatItReceives()
         {
             Assert.True(IPAddress.IsLoopback(IPAddress.Parse(Constant.IP)), "SHEARING_SERVER_IP is not this machine: " + Constant.IP);
@@ -98,7 +119,7 @@ namespace Shearing.Tests
                 var accept = listener.AcceptSocketAsync();
                 Assert.True(accept.Wait(2000), "no connection");
                 listener.Stop();
-                server = accept.Result;
+                Socket server = accept.Result;
                 server.ReceiveTimeout = 2000;
                 string expected = "{\"route\":\"first\"}{\"route\":\"second\"}", got = "";
                 var buffer = new byte[256];
@@ -106,8 +127,110 @@ namespace Shearing.Tests
                 Assert.Equal(expected, got);
                 server.Send(Encoding.UTF8.GetBytes("{\"code\":200}"));
                 Assert.True(log.WaitFor("conn接收到的信息：{\"code\":200}", 2000), log.Text);
+                // the server closes the link: receiving stops instead of reading nothing again and again
+                server.Close();
+                Assert.False(log.WaitFor("conn接收到的信息：" + Environment.NewLine, 1000), log.Text);
             }
         }
+
+        [Fact]
+        public void SocketThatCannotConnectHoldsItsMessages()
+        {
+            using (var log = new ComponentLogCapture())
+            {
+                // nothing listens at Constant.port outside the test above
+                var connection = (SocketConnection)Activator.CreateInstance(typeof(SocketConnection), true);
+                connection.Send("{\"route\":\"held\"}");
+                Assert.True(log.WaitFor("SocketException", 2000), log.Text);
+                Thread.Sleep(200);
+                Assert.False(ComponentKit.Get<bool>(connection, "isConnected"));
+                Assert.Equal(new[] { "{\"route\":\"held\"}" }, ComponentKit.Get<List<string>>(connection, "messages"));
+            }
+        }
+
+        [Fact]
+        public void RepliesThatLoseTheSessionTogetherSignInAgainOnce()
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic;
+            GameInfo info = GameInfo.Instance();
+            string sid = info.uc_sid;
+            object connection = typeof(MessageManager).GetField("m_pomeloConnection", any).GetValue(MessageManager.Instance());
+            var waiting = (List<KeyValuePair<PomeloMsg, Action<JsonObject>>>)typeof(PomeloConnection).GetField("m_waitingMessages", any).GetValue(connection);
+            string route = MessageType.LOGIN_UC.GetMessageType();
+            Func<int> logins = () => { lock (waiting) return waiting.Count(m => m.Key.GetMethodName() == route); };
+            Action<int, int> lose = (code, count) =>
+            {
+                for (int i = 0; i < count; i++)
+                    MessageManager.Instance().SendMessageForTest(MessageType.GET_OBJECT_INFO, code, new List<JsonObject>(), (c, l) => { });
+                Thread.Sleep(400);
+                MessageManager.Instance().Update();
+            };
+            try
+            {
+                info.uc_sid = "t-session-lost";
+                int before = logins();
+                lose(2, 3);
+                Assert.Equal(before + 1, logins());
+                lose(700, 1);
+                Assert.Equal(before + 2, logins());
+            }
+            finally
+            {
+                info.uc_sid = sid;
+                lock (waiting) waiting.RemoveAll(m => m.Key.GetMethodName() == route);
+            }
+        }
+
+        [Fact]
+        public void AMessageThatCannotBeBuiltAnswersFailedInTheNextLoop()
+        {
+            var tasks = new TaskHelper(null);
+            var got = new List<int>();
+            MessageManager.Instance().SendMessage(MessageType.GET_OBJECT_INFO, (code, list) => got.Add(code), "one too many");
+            Assert.Empty(got);
+            tasks.Update();
+            Assert.Equal(new[] { ResultCode.RECEIVE_FAILED }, got);
+        }
+
+        [Fact]
+        public void MessagesBuiltAgainAfterReleaseHaveAWorkingConnection()
+        {
+            MessageManager.Instance().Release();
+            var connection = ComponentKit.Get<PomeloConnection>(MessageManager.Instance(), "m_pomeloConnection");
+            Assert.Same(connection, PomeloConnection.instance);
+            new PomeloConnection();
+            Assert.Same(connection, PomeloConnection.instance);
+            connection.interrupt();
+        }
+
+        [Fact]
+        public void TheSameMessageSentTwiceBeforeTheLinkIsUpIsQueuedTwice()
+        {
+            var connection = ComponentKit.Get<PomeloConnection>(MessageManager.Instance(), "m_pomeloConnection");
+            var message = new PomeloMsg(MessageType.GET_OBJECT_INFO);
+            connection.Send(message, reply => { });
+            connection.Send(message, reply => { });
+            var waiting = ComponentKit.Get<List<KeyValuePair<PomeloMsg, Action<JsonObject>>>>(connection, "m_waitingMessages");
+            lock (waiting)
+            {
+                Assert.Equal(2, waiting.Count(m => m.Key == message));
+                waiting.RemoveAll(m => m.Key == message);
+            }
+        }
+
+        [Fact]
+        public void AConnectResultRemovesTheConnectingPage()
+        {
+            var tasks = new TaskHelper(null);
+            var manager = new NetWorkStateManager(null);
+            var page = new GameObject("ComponentTests.ConnectingPage");
+            ComponentKit.Set(manager, "connectingPage", page);
+            typeof(NetWorkStateManager).GetMethod("ConnectServiceCallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { false });
+            tasks.Update();
+            PlayerLoop.RunFrame(0.01f);
+            Assert.True(page == null);
+        }
+
     }
 
     [Collection("Engine")]
@@ -120,13 +243,50 @@ namespace Shearing.Tests
             var quit = go.AddComponent<QuitGame>();
             using (var log = new ComponentLogCapture())
             {
+                const string toast = "AndroidJava com.unity3d.player.UnityPlayer.currentActivity.ShowAndroidMessage(再按一次返回退出游戏, 1.5)";
                 quit.quitGame();
-                Assert.Contains("AndroidJava com.unity3d.player.UnityPlayer.currentActivity.ShowAndroidMessage(再按一次返回退出游戏, 1.5)", log.Text);
+                Assert.Contains(toast, log.Text);
+                Assert.DoesNotContain("Application.Quit", log.Text);
+                // 1.5 s later the toast has gone: the next press shows it again
+                ComponentKit.Run(2f);
+                quit.quitGame();
+                Assert.Equal(2, log.Text.Split(toast).Length - 1);
                 Assert.DoesNotContain("Application.Quit", log.Text);
                 quit.quitGame();
                 Assert.Contains("Application.Quit", log.Text);
+                // the back key held for a second asks the SDK to exit once
+                Input.PressKey(KeyCode.Escape);
+                ComponentKit.Run(1f);
+                Input.ReleaseKey(KeyCode.Escape);
+                ComponentKit.Run(0.5f);
+                Assert.Equal(1, log.Text.Split("UCGameSdk.exitSDK").Length - 1);
             }
             ComponentKit.Drop(go);
+        }
+
+        [Fact]
+        public void ANextClickWaitedForInsideAWaitTakesTheNextClick()
+        {
+            var input = new InputSystem(null);
+            ComponentKit.Set(input, "inputProcesser", new IInputProcesser(null));
+            MethodInfo beginFrame = typeof(Input).GetMethod("BeginFrame", BindingFlags.NonPublic | BindingFlags.Static);
+            var clicks = new List<string>();
+            Action click = () =>
+            {
+                Input.SetMouse(new Vector3(5, 5, 0), false);
+                PlayerLoop.RunFrame(0.01f);
+                Input.SetMouse(new Vector3(5, 5, 0), true);
+                beginFrame.Invoke(null, null);
+                input.Update();
+                Input.SetMouse(new Vector3(5, 5, 0), false);
+                PlayerLoop.RunFrame(0.01f);
+            };
+            input.WaitForNextClick(o => { clicks.Add("next"); input.WaitForNextClick(p => clicks.Add("next again")); });
+            input.WaitForSpecialClick(o => true, o => { clicks.Add("special"); input.WaitForSpecialClick(p => true, p => clicks.Add("special again")); });
+            click();
+            Assert.Equal(new[] { "next", "special" }, clicks);
+            click();
+            Assert.Equal(new[] { "next", "special", "next again", "special again" }, clicks);
         }
 
         [Fact]
@@ -189,7 +349,7 @@ namespace Shearing.Tests
             gps.OnGPSGhange += onMove;
             gps.OnZoneChanged += onZone;
             object connection = typeof(MessageManager).GetField("m_pomeloConnection", any).GetValue(MessageManager.Instance());
-            var waiting = (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", any).GetValue(connection);
+            var waiting = (List<KeyValuePair<PomeloMsg, Action<JsonObject>>>)typeof(PomeloConnection).GetField("m_waitingMessages", any).GetValue(connection);
             try
             {
                 ComponentKit.Set(gps, "longitude", 121.4801f);
@@ -202,9 +362,9 @@ namespace Shearing.Tests
                 string expectedZone = Constant.ZoneMatch(121.4801f, 31.2351f);
                 Assert.Equal((new Vector2(121.4801f, 31.2351f), expectedZone, expectedZone), (moves.Single(), zones.Single(), info.currentZoneId));
                 Assert.Equal(new[] { GPSState.READY }, ready);
-                PomeloMsg sent;
-                lock (waiting) sent = waiting.Keys.Last(m => m.GetMethodName() == "wool.userHandler.gps");
-                Assert.Equal("{\"longitude\":\"121.4801\",\"latitude\":\"31.2351\",\"zoneId\":\"" + expectedZone + "\"}", sent.GetParams().ToString());
+                KeyValuePair<PomeloMsg, Action<JsonObject>> sent;
+                lock (waiting) sent = waiting.Last(m => m.Key.GetMethodName() == "wool.userHandler.gps");
+                Assert.Equal("{\"longitude\":\"121.4801\",\"latitude\":\"31.2351\",\"zoneId\":\"" + expectedZone + "\"}", sent.Key.GetParams().ToString());
                 lock (waiting) waiting.Remove(sent);
             }
             finally

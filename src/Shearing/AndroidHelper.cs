@@ -28,9 +28,11 @@ namespace Shearing
         static void CallAndroid(AndroidFunction function, params object[] objs)
         {
             Debug.LogWarning("调用安卓方法：" + function.functionName);
-            AndroidJavaClass jcPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject jo = jcPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-            jo.Call(function.functionName, objs);
+            using (AndroidJavaClass jcPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaObject jo = jcPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+            {
+                jo.Call(function.functionName, objs);
+            }
         }
 
         /// <summary>

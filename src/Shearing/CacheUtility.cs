@@ -62,10 +62,15 @@ namespace Shearing
                 byte[] length = new byte[sizeof(Int32)];
                 fs.Read(length, 0, sizeof(Int32));
                 int dataLength = BitConverter.ToInt32(length, 0);
-                data = new byte[dataLength];
+                // Each load reads into its own buffer; the callback ends the read and closes the
+                // stream, and a failed read gives null.
+                byte[] data = new byte[dataLength];
                 fs.BeginRead(data, 0, dataLength, result => {
+                    FileStream localFileStream = (FileStream)result.AsyncState;
+                    try { localFileStream.EndRead(result); } catch (Exception e) { Debug.LogError(e); data = null; } finally { localFileStream.Close(); }
                     onReadComplete(data);
-                }, null);
+                }, fs);
+                fs = null;
 
             }
             catch (FileNotFoundException)
@@ -102,13 +107,16 @@ namespace Shearing
             int start = (int)fs.Length;
 
             fs.Write(lengthBytes, 0, 4);
+            // The callback ends the write, closes the stream and reports whether it succeeded.
             fs.BeginWrite(data, 0, data.Length, result => {
-                onWriteComplete(result.IsCompleted);
-            }, null);
+                FileStream localFileStream = (FileStream)result.AsyncState;
+                bool written = true;
+                try { localFileStream.EndWrite(result); } catch (Exception e) { Debug.LogError(e); written = false; } finally { localFileStream.Close(); }
+                onWriteComplete(written);
+            }, fs);
 
             CacheDictionary.Instance().SetCacheIndex(dataIndex, path, start);
-
-            fs.Close();
+            CacheDictionary.Instance().Save();
         }
         #endregion 
 

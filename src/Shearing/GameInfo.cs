@@ -406,7 +406,7 @@ namespace Shearing
                     int num = Convert.ToInt32(list[0]["count"].ToString());
 
                     if (!myProperty.ContainsKey(property))
-                        myProperty.Add(property, Property.GetConstProperty(property));
+                        myProperty.Add(property, new Property(property, num));
                     int lastNum = myProperty[property].num;
                     myProperty[property].num = num;
 

@@ -58,16 +58,19 @@ namespace Shearing
                     }
 
                     // Each next-click callback fires exactly once with the clicked object, which
-                    // may be null, and then all of them are cleared.
-                    for (int i = 0; i < waitForNextClickList.Count; i++)
+                    // may be null, and then those are removed. One registered meanwhile waits for a
+                    // later click.
+                    int nextClickCount = waitForNextClickList.Count;
+                    for (int i = 0; i < nextClickCount; i++)
                     {
                         waitForNextClickList[i].Invoke(selectedObj);
                     }
-                    waitForNextClickList.Clear();
+                    waitForNextClickList.RemoveRange(0, nextClickCount);
                     // Matches are collected first and removed afterwards, so the list is not
-                    // changed during the loop. Handlers whose condition fails keep waiting.
+                    // changed during the loop. Handlers whose condition fails keep waiting, and
+                    // ones registered meanwhile wait for a later click.
                     List<SpecialClickHandler> removeList = new List<SpecialClickHandler>();
-                    for (int i = 0; i < waitForSpecialClickList.Count; i++)
+                    for (int i = 0, specialClickCount = waitForSpecialClickList.Count; i < specialClickCount; i++)
                     {
                         if (waitForSpecialClickList[i].condition(selectedObj))
                         {

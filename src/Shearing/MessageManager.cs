@@ -26,7 +26,11 @@ namespace Shearing
             private Action<JsonObject> m_listenerAction;
 
             //消息连接丢失
-            private List<int> contrastList = new List<int>();
+            /// <summary>
+            /// Shared by all handlers and cleared after each Update's batch, so replies that lose
+            /// the connection in the same frame start one relogin between them.
+            /// </summary>
+            public static List<int> contrastList = new List<int>();
             /// <summary>
             /// Static, so it stays set after one successful relogin until other code clears it.
             /// </summary>
@@ -56,8 +60,6 @@ namespace Shearing
                 }
                 else if (m_code == 2 || m_code == 700)
                 {
-                    // contrastList belongs to this handler alone, so it is always empty here and
-                    // gives no protection across handlers.
                     if (!contrastList.Contains(m_code))
                     {
                         // With no sid a signed-in client resets its session and goes back to the
@@ -134,6 +136,7 @@ namespace Shearing
                         messageHandler.HandleMessage();
                     }
                     m_messageHandlers.Clear();
+                    MessageHandler.contrastList.Clear();
                 }
             }
         }
@@ -156,8 +159,8 @@ namespace Shearing
         /// <param name="messageType"></param>
         public void SendMessage(MessageType messageType, Action<int, List<JsonObject>> onResult, params string[] args)
         {
-            // Errors from building or sending a message are only logged, and onResult is never
-            // called for them.
+            // Errors from building or sending a message are logged, and onResult gets
+            // RECEIVE_FAILED in the next loop, as no reply will come.
             try
             {
                 PomeloMsg pomeloMessage = new PomeloMsg(messageType, args);
@@ -166,6 +169,7 @@ namespace Shearing
             catch (Exception e)
             {
                 UnityEngine.Debug.LogError(e);
+                TaskHelper.DoTasksInNextLoop(() => onResult(ResultCode.RECEIVE_FAILED, new List<JsonObject>()));
             }
 
         }
@@ -181,6 +185,7 @@ namespace Shearing
             catch (Exception e)
             {
                 UnityEngine.Debug.LogError(e);
+                TaskHelper.DoTasksInNextLoop(() => onResult(ResultCode.RECEIVE_FAILED, new List<JsonObject>()));
             }
         }
         #endregion
@@ -295,14 +300,17 @@ namespace Shearing
         public void RegisterListener(string eventName, Action<JsonObject> onResult)
         {
             // The server is listened to only once per event name, and more handlers share that one
-            // subscription.
-            if (!m_messageListeners.ContainsKey(eventName))
+            // subscription. The lock keeps pushes on the network thread from reading meanwhile.
+            lock (m_lockObj)
             {
-                Listen(eventName);
+                if (!m_messageListeners.ContainsKey(eventName))
+                {
+                    Listen(eventName);
 
-                m_messageListeners.Add(eventName, new List<Action<JsonObject>>());
+                    m_messageListeners.Add(eventName, new List<Action<JsonObject>>());
+                }
+                m_messageListeners[eventName].Add(onResult);
             }
-            m_messageListeners[eventName].Add(onResult);
         }
 
         /// <summary>
@@ -315,9 +323,12 @@ namespace Shearing
         public void UnRegisterListener(string eventName, Action<JsonObject> onResult)
         {
             // Removing the last handler leaves the server subscription and an empty list in place.
-            if (m_messageListeners.ContainsKey(eventName) && m_messageListeners[eventName].Contains(onResult))
+            lock (m_lockObj)
             {
-                m_messageListeners[eventName].Remove(onResult);
+                if (m_messageListeners.ContainsKey(eventName) && m_messageListeners[eventName].Contains(onResult))
+                {
+                    m_messageListeners[eventName].Remove(onResult);
+                }
             }
         }
 
@@ -328,11 +339,11 @@ namespace Shearing
             m_pomeloConnection.Listen(eventName, obj =>
             {
                 UnityEngine.Debug.Log("收到服务器的推送消息：" + obj.ToString());
-                // The listener dictionary is read on the network thread outside the lock while the
-                // main thread may change it.
-                if (m_messageListeners.ContainsKey(eventName))
+                // The listener dictionary is read on the network thread under the same lock that
+                // guards its changes on the main thread.
+                lock (m_lockObj)
                 {
-                    lock (m_lockObj)
+                    if (m_messageListeners.ContainsKey(eventName))
                     {
                         try
                         {

@@ -48,17 +48,27 @@ namespace Shearing
                     lock (lockObj)
                     {
                         // The keys are copied so that a fired timer can be removed while the loop
-                        // is still running.
+                        // is still running; a key that a timeout deleted meanwhile is skipped.
                         foreach (var key in new List<int>(timers.Keys))
                         {
-                            ActionTimer timer = timers[key];
+                            ActionTimer timer;
+                            if (!timers.TryGetValue(key, out timer))
+                                continue;
                             timer.millisecond += sleepMillisecond;
                             if (timer.millisecond >= timer.maxMillisecond)
                             {
                                 // The callback runs while holding lockObj, so calling
                                 // RegisterTimer or DeleteTimer from it is fine only because C#
-                                // locks are re-entrant on the same thread.
-                                timer.onTimeOutAction();
+                                // locks are re-entrant on the same thread. One that throws is
+                                // logged, and the thread and the other timers go on.
+                                try
+                                {
+                                    timer.onTimeOutAction();
+                                }
+                                catch (Exception e)
+                                {
+                                    UnityEngine.Debug.LogError(e);
+                                }
                                 timers.Remove(key);
                             }
                         }
@@ -81,14 +91,14 @@ namespace Shearing
 
         public int RegisterTimer(Action timeoutAction, int maxMillisecond)
         {
-            // The increment happens outside the lock, so two threads registering at once can get
-            // the same id and make Add throw.
-            timerIndex++;
+            // The id is taken under the lock, so two threads registering at once get their own.
+            int id;
             lock (lockObj)
             {
-                timers.Add(timerIndex, new ActionTimer(timeoutAction, maxMillisecond));
+                id = ++timerIndex;
+                timers.Add(id, new ActionTimer(timeoutAction, maxMillisecond));
             }
-            return timerIndex;
+            return id;
         }
 
         public void DeleteTimer(int timerId)

@@ -59,9 +59,10 @@ namespace Shearing
         {
             if (connectingPage != null)
             {
+                GameObject page = connectingPage;
                 TaskHelper.DoTasksInNextLoop(() =>
                 {
-                    GameObject.Destroy(connectingPage);
+                    GameObject.Destroy(page);
                 });
                 connectingPage = null;
             }

@@ -17,7 +17,7 @@ namespace Shearing
         private PomeloClient m_pclient;
         private JsonObject m_user;
 
-        private Dictionary<PomeloMsg, Action<JsonObject>> m_waitingMessages = new Dictionary<PomeloMsg, Action<JsonObject>>();
+        private List<KeyValuePair<PomeloMsg, Action<JsonObject>>> m_waitingMessages = new List<KeyValuePair<PomeloMsg, Action<JsonObject>>>();
         private bool m_ready;
 
         private static object m_lockObj = new object();
@@ -30,16 +30,19 @@ namespace Shearing
         public event Action OnNetWorkError = () => { };
         public static PomeloConnection instance;
 
+        /// <summary>
+        /// A second connection is refused while one exists (instance stays on that one); after
+        /// Dispose a new one may be built.
+        /// </summary>
         public PomeloConnection()
         {           
-            instance = this;
-            
             if (m_hasCreated)
             {
                 Debug.LogError("PomeloConnection不能重复创建!");
                 return;
             }
         
+            instance = this;
             m_pclient = new PomeloClient();
             m_pclient.NetWorkStateChangedEvent += OnNetWorkStateChanged;
             m_hasCreated = true;
@@ -141,17 +144,21 @@ namespace Shearing
                 var result1 = m_pclient.connect(m_user, (date) =>
                {
                    // Ready must be set before the flush so that Send sends instead of adding to
-                   // the dictionary being enumerated. The lock is cleared before onResult, so the
-                   // callback may start another connect.
-                   m_ready = true;
-                   m_connectLoack = false;
-                   onResult(true);
-
-                   foreach (var msg in m_waitingMessages)
+                   // the list being enumerated. The lock is cleared before onResult, so the
+                   // callback may start another connect. Holding the queue meanwhile makes a Send
+                   // from another thread wait until the queued requests are sent.
+                   lock (m_waitingMessages)
                    {
-                       Send(msg.Key, msg.Value);
+                       m_ready = true;
+                       m_connectLoack = false;
+                       onResult(true);
+
+                       foreach (var msg in m_waitingMessages)
+                       {
+                           Send(msg.Key, msg.Value);
+                       }
+                       m_waitingMessages.Clear();
                    }
-                   m_waitingMessages.Clear();
 
                });
                 if (!result1)
@@ -198,18 +205,21 @@ namespace Shearing
 
         public void Send(PomeloMsg message, Action<JsonObject> onResult)
         {
-            if (m_ready)
+            lock (m_waitingMessages)
             {
-                m_pclient.request(message.GetMethodName(), message.GetParams(), (obj) =>
+                if (m_ready)
                 {
-                    onResult(obj);
-                });
-            }
-            else
-            {
-                // Queued requests are keyed by message, so queueing the same PomeloMsg twice
-                // throws. Flush order follows dictionary enumeration.
-                m_waitingMessages.Add(message, onResult);
+                    m_pclient.request(message.GetMethodName(), message.GetParams(), (obj) =>
+                    {
+                        onResult(obj);
+                    });
+                }
+                else
+                {
+                    // Queued requests are flushed in the order they were sent, each one once,
+                    // even when the same PomeloMsg is queued twice.
+                    m_waitingMessages.Add(new KeyValuePair<PomeloMsg, Action<JsonObject>>(message, onResult));
+                }
             }
         }
 
@@ -230,6 +240,7 @@ namespace Shearing
             OnNetWorkError = () => { };
 
             m_pclient.Dispose();
+            m_hasCreated = false;
         }
     }
 }

@@ -39,10 +39,14 @@ public class SocketConnection
     public void Send(string mes)
     {
         // Until connectCallBack sets isConnected, messages are kept in the order they were sent.
-        if (!isConnected)
+        // The lock makes a send during the replay wait for it.
+        lock (messages)
         {
-            messages.Add(mes);
-            return;
+            if (!isConnected)
+            {
+                messages.Add(mes);
+                return;
+            }
         }
         try
         {
@@ -56,9 +60,11 @@ public class SocketConnection
         }
     }
 
+    /// <summary>
+    /// A failed connect is logged and leaves the connection unconnected, its messages held.
+    /// </summary>
     public void connectCallBack(IAsyncResult iar)
     {
-        isConnected = true;
         Socket clientSocket = (Socket)iar.AsyncState;
         try
         {
@@ -67,13 +73,19 @@ public class SocketConnection
         catch (Exception e)
         {
             Debug.Log(e);
+            return;
         }
 
         // Receiving is armed before the held messages are replayed in their original order.
         Recive();
-        foreach (var mes in messages)
+        lock (messages)
         {
-            Send(mes);
+            isConnected = true;
+            foreach (var mes in messages)
+            {
+                Send(mes);
+            }
+            messages.Clear();
         }
 
     }
@@ -81,8 +93,8 @@ public class SocketConnection
     // 由于程序可能处于未连接状态，所以我们采用异步来接受
     public void Recive()
     {
-        // Reads into the shared 4096-byte result buffer. ReceiveMes re-arms this after every read,
-        // including a failed one.
+        // Reads into the shared 4096-byte result buffer. ReceiveMes re-arms this after every read
+        // while the link is up; once the server closes it or the socket fails, it stops.
         clientSocket.BeginReceive(result, 0, result.Length, SocketFlags.None, ReceiveMes, clientSocket);
     }
 
@@ -92,6 +104,11 @@ public class SocketConnection
         {
             Socket client = ar.AsyncState as Socket;//获取客户端
             int length = client.EndReceive(ar);//获取收到数据的长度
+            if (length == 0)//服务器关闭了连接
+            {
+                OnClose();
+                return;
+            }
             string message = Encoding.UTF8.GetString(result, 0, length);//把收到的数据解析成字符串
 
             result = new byte[4096];//清空result,因为当前这个方法是异步的，你如果不清空，刚刚收到的数据又保存在result中，所以务必要清空，这很重要。
@@ -107,7 +124,8 @@ public class SocketConnection
         {
             Console.WriteLine(ex.ToString());
             Debug.LogWarning(ex.ToString());
-            Recive();
+            if (clientSocket.Connected)
+                Recive();
         }
     }
 

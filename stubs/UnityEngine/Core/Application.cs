@@ -87,7 +87,7 @@ namespace UnityEngine
     }
 
     // The Java side of Android: calls are logged and answer the default.
-    public partial class AndroidJavaObject
+    public partial class AndroidJavaObject : IDisposable
     {
         protected readonly string className;
         public AndroidJavaObject(string className, params object[] args) { this.className = className; }
@@ -98,6 +98,7 @@ namespace UnityEngine
             Debug.Log("AndroidJava " + className + "." + fieldName);
             return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className + "." + fieldName) : default(T);
         }
+        public void Dispose() { }
     }
 
     public partial class AndroidJavaClass : AndroidJavaObject
