@@ -26,30 +26,29 @@ namespace Shearing.Tests
 
         public static void Answer(string route, JsonObject reply)
         {
-            Dictionary<PomeloMsg, Action<JsonObject>> waiting = Waiting();
-            Action<JsonObject> onReply;
+            List<KeyValuePair<PomeloMsg, Action<JsonObject>>> waiting = Waiting();
+            KeyValuePair<PomeloMsg, Action<JsonObject>> queued;
             lock (waiting)
             {
-                PomeloMsg msg = waiting.Keys.Last(m => m.GetMethodName() == route);
-                onReply = waiting[msg];
-                waiting.Remove(msg);
+                queued = waiting.Last(m => m.Key.GetMethodName() == route);
+                waiting.Remove(queued);
             }
-            onReply(reply);
+            queued.Value(reply);
             MessageManager.Instance().Update();
         }
 
         // How many requests for route wait in the queue.
         public static int Count(string route)
         {
-            Dictionary<PomeloMsg, Action<JsonObject>> waiting = Waiting();
-            lock (waiting) return waiting.Keys.Count(m => m.GetMethodName() == route);
+            List<KeyValuePair<PomeloMsg, Action<JsonObject>>> waiting = Waiting();
+            lock (waiting) return waiting.Count(m => m.Key.GetMethodName() == route);
         }
 
-        static Dictionary<PomeloMsg, Action<JsonObject>> Waiting()
+        static List<KeyValuePair<PomeloMsg, Action<JsonObject>>> Waiting()
         {
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             object connection = typeof(MessageManager).GetField("m_pomeloConnection", flags).GetValue(MessageManager.Instance());
-            return (Dictionary<PomeloMsg, Action<JsonObject>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
+            return (List<KeyValuePair<PomeloMsg, Action<JsonObject>>>)typeof(PomeloConnection).GetField("m_waitingMessages", flags).GetValue(connection);
         }
     }
 }
