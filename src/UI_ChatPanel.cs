@@ -15,6 +15,8 @@ public class UI_ChatPanel : UIBase
     Transform trans;
     ScrollRect scrollRect;
     GameObject go;
+    // The running scale tween; Display and Hide kill it before starting their own.
+    Tweener scaleTween;
 
     public UI_ChatPanel(string name, Transform trans)
     {
@@ -55,8 +57,8 @@ public class UI_ChatPanel : UIBase
         // Each lone UTF-16 surrogate, the half of an emoji pair, becomes "?", so one emoji becomes
         // "??".
         charStr = Regex.Replace(charStr, @"\p{Cs}", "?"); //过滤表情emoji??语言
-        // The player's own message is shown at once, before the server replies, and the send
-        // result is not checked.
+        // The player's own message is shown at once, before the server replies; a failed send is
+        // reported.
         UI_MyChatInfo myChat = new UI_MyChatInfo(scrollRect.content, GameInfo.Instance().nickName, charStr, System.DateTime.Now.ToShortTimeString());
         myChat.Initial();
         // The scroll to the bottom is delayed by 0.1 s so that the new item has been laid out
@@ -67,6 +69,10 @@ public class UI_ChatPanel : UIBase
             if (code == 200)
             {
 
+            }
+            else
+            {
+                CommonPageManager.ShowErrorMessage("消息发送失败");
             }
         }, nickName, charStr);
         inputField_input.text = string.Empty;
@@ -87,13 +93,15 @@ public class UI_ChatPanel : UIBase
         // The panel starts at zero scale and grows to full size, and Hide reverses this before
         // deactivating.
         go.transform.localScale = Vector3.zero;
-        go.transform.DOScale(Vector3.one, 0.3f);
+        scaleTween.Kill();
+        scaleTween = go.transform.DOScale(Vector3.one, 0.3f);
     }
     public override void Hide()
     {
         // The root is deactivated only when the shrink tween finishes, so it stays active during
         // the animation.
-        go.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
+        scaleTween.Kill();
+        scaleTween = go.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
         {
             _root.gameObject.SetActive(false);
         });

@@ -252,6 +252,38 @@ namespace Shearing.Tests
         }
 
         [Fact]
+        public void APanelShownAgainWhileHidingStaysAndReleaseStopsTheHide()
+        {
+            var ui = new UIBase();
+            Transform root = GameObject.Find("ComponentTests.Panel").transform;
+            ComponentKit.Set(ui, "_root", root);
+            ui.Hide();
+            ComponentKit.Run(0.25f);
+            ui.Display();
+            ComponentKit.Run(1f);
+            Assert.Equal((true, true, 1f), (ui.IsActive, root.gameObject.activeSelf, root.localScale.x));
+            ui.Hide();
+            PlayerLoop.RunFrame(0.45f);
+            using (var log = new ComponentLogCapture())
+            {
+                ui.Release();
+                PlayerLoop.RunFrame(0.1f);
+                Assert.DoesNotContain("Exception", log.Text);
+            }
+        }
+
+        [Fact]
+        public void MessageButtonsCallBackWithTheShownPanel()
+        {
+            var got = new List<GameObject>();
+            CommonPageManager.ShowErrorMessage("是否删除好友", 1, got.Add, got.Add);
+            GameObject panel = GameObject.Find("Canvas/UI_Message(Clone)");
+            panel.transform.Find("Bg/Btn_sure").GetComponent<Button>().onClick.Invoke();
+            panel.transform.Find("Bg/Btn_cancel").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { panel, panel }, got);
+        }
+
+        [Fact]
         public void LoadPageRunsItsTasksInTurnShowingEachDescription()
         {
             GameObject go = GameObject.Find("ComponentTests.LoadPage");
@@ -389,6 +421,21 @@ namespace Shearing.Tests
             Assert.Equal(new[] { 5, 7 }, asked);
             Assert.Equal(-825f, Y(loaded[2]));
             Assert.Equal(8, content.GetComponentsInChildren<RectTransform>().Count(r => r.parent == content));
+            ComponentKit.Drop(scroll.gameObject, template);
+        }
+
+        [Fact]
+        public void RowsLoadedByAPullFollowRowsAddedAtTheFrontAndComeBeforeLaterOnes()
+        {
+            VerticalScrollViewController view = ScrollView("ComponentTests.Board", out ScrollRect scroll, out RectTransform content, out GameObject template);
+            List<GameObject> rows = Enumerable.Range(0, 4).Select(i => view.AddPrefabBack()).ToList();
+            rows.Insert(0, view.AddPrefabFront());
+            ComponentKit.Run(0.5f);
+            view.SetAutoLoad((index, fresh, done) => { rows.AddRange(fresh); done(2); }, 2);
+            content.anchoredPosition = new Vector2(0, content.rect.height - 400 + 250);
+            scroll.onValueChanged.Invoke(new Vector2(0, -250 / (content.rect.height - 400)));
+            rows.Add(view.AddPrefabBack());
+            Assert.Equal(new[] { -55f, -165f, -275f, -385f, -495f, -605f, -715f, -825f }, rows.Select(Y).ToArray());
             ComponentKit.Drop(scroll.gameObject, template);
         }
     }

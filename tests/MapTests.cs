@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Mapbox.Map;
 using Mapbox.Unity.Utilities;
@@ -156,6 +157,124 @@ namespace Shearing.Tests
         [Collection("Engine")]
         public class Rules
         {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+            static Pasture NewPasture(string name, int id)
+            {
+                return new Pasture(1, name, Vector2.zero, 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), id);
+            }
+
+            [Fact]
+            public void MarkRepliesApplyToThePastureClickedBeforeAnotherClick()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var ui = new UI_PastureUICtrl(null);
+                var first = GameObject.Find("MapTests.MarkFirst").AddComponent<PastureController>();
+                var second = GameObject.Find("MapTests.MarkSecond").AddComponent<PastureController>();
+                first.pasture = NewPasture("first", 9101);
+                second.pasture = NewPasture("second", 9102);
+                GameObject firstMark = ComponentKit.Get<GameObject>(first, "mark"), secondMark = ComponentKit.Get<GameObject>(second, "mark");
+                ComponentKit.Set(ui, "curPasturePopup", new GameObject("MapTests.Popup"));
+                GameInfo info = GameInfo.Instance();
+                Pasture mine = info.myPasture;
+                info.myPasture = NewPasture("me", 9100);
+                try
+                {
+                    firstMark.SetActive(false);
+                    secondMark.SetActive(false);
+                    ComponentKit.Set(ui, "pastureController", first);
+                    typeof(UI_PastureUICtrl).GetMethod("OnMarkBtnClick", Any).Invoke(ui, null);
+                    ComponentKit.Set(ui, "pastureController", second);
+                    Queued.Answer("wool.pastureHandler.markPasture", "{\"code\":200}");
+                    Assert.Equal((true, false, true, false), (info.NearbyPastureMark.Contains(9101), info.NearbyPastureMark.Contains(9102), firstMark.activeSelf, secondMark.activeSelf));
+
+                    info.NearbyPastureMark.Add(9102);
+                    secondMark.SetActive(true);
+                    ComponentKit.Set(ui, "pastureController", first);
+                    typeof(UI_PastureUICtrl).GetMethod("OnCancelMarkBtnClick", Any).Invoke(ui, null);
+                    ComponentKit.Set(ui, "pastureController", second);
+                    Queued.Answer("wool.pastureHandler.removePastureMark", "{\"code\":200}");
+                    ComponentKit.Run(0.5f);
+                    Assert.Equal((false, true, false, true), (info.NearbyPastureMark.Contains(9101), info.NearbyPastureMark.Contains(9102), firstMark.activeSelf, secondMark.activeSelf));
+                }
+                finally
+                {
+                    info.myPasture = mine;
+                    info.NearbyPastureMark.Remove(9101);
+                    info.NearbyPastureMark.Remove(9102);
+                    ComponentKit.Drop(first.gameObject, second.gameObject);
+                }
+            }
+
+            [Fact]
+            public void AGainWithNoWoolToFlyStillUnlocksTheMap()
+            {
+                var manager = (MapSceneManager)RuntimeHelpers.GetUninitializedObject(typeof(MapSceneManager));
+                ComponentKit.Set(manager, "inputSystem", new InputSystem(manager));
+                var ui = new UI_PastureUICtrl(manager);
+                MethodInfo woolAnim = typeof(UI_PastureUICtrl).GetMethod("WoolAnim", Any);
+                manager.LockMap();
+                foreach (TypeInfo type in new[] { TypeInfo.Wool, TypeInfo.Exp })
+                {
+                    var anim = (System.Collections.IEnumerator)woolAnim.Invoke(ui, new object[] { type, 0, Vector3.zero, null });
+                    while (anim.MoveNext())
+                    {
+                    }
+                }
+                Assert.Equal(0, ComponentKit.Get<int>(manager, "lockCount"));
+            }
+
+            [Fact]
+            public void AnotherPastureInfoOpenedWhileClosingStaysOpen()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var panel = new UI_OtherPastureInfo();
+                panel.Initial();
+                Pasture pasture = NewPasture("靶子", 9103);
+                panel.ShowOtherPastureInfo(pasture);
+                ComponentKit.Run(0.5f);
+                panel.Root.Find("Bg/Btn_close").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                ComponentKit.Run(0.25f);
+                panel.ShowOtherPastureInfo(pasture);
+                ComponentKit.Run(0.5f);
+                Assert.Equal((true, 0f), (panel.Root.gameObject.activeSelf, ((RectTransform)panel.Root.Find("Bg")).anchoredPosition.x));
+                panel.Release();
+            }
+
+            // The plain buttons slide in for the pasture view, the "2" set for the position view.
+            [Fact]
+            public void ShakesGoToTheButtonsShownInThePositionView()
+            {
+                var main = new UIBase();
+                Transform root = GameObject.Find("MapTests.Main").transform;
+                ComponentKit.Set(main, "_root", root);
+                var view = new UI_ChangeViewCtrl(null);
+                ComponentKit.Set(view, "btn_Backpack", root.Find("Btn_Backpack").GetComponent<UnityEngine.UI.Button>());
+                ComponentKit.Set(view, "btn_Backpack2", root.Find("Btn_Backpack2").GetComponent<UnityEngine.UI.Button>());
+                var mail = new UI_MailPanel(null);
+                typeof(UIBase).GetField("parent", Any).SetValue(mail, main);
+                typeof(UIBase).GetField("_root", Any).SetValue(mail, new GameObject("MapTests.Mail").transform);
+                mail.Root.gameObject.SetActive(false);
+                GameInfo info = GameInfo.Instance();
+                PageState page = info.curPageState;
+                info.curPageState = PageState.MY_POSITION;
+                try
+                {
+                    view.ShockAnim();
+                    mail.PlayRotateAnim();
+                    PlayerLoop.RunFrame(0.1f);
+                    string[] moved = new[] { "Btn_Backpack", "Btn_Backpack2", "Btn_Mail", "Btn_Mail2" }
+                        .Where(n => root.Find(n).localPosition != Vector3.zero || root.Find(n).localEulerAngles != Vector3.zero).ToArray();
+                    Assert.Equal(new[] { "Btn_Backpack2", "Btn_Mail2" }, moved);
+                }
+                finally
+                {
+                    info.curPageState = page;
+                    DG.Tweening.TweenExtensions.Kill(ComponentKit.Get<DG.Tweening.Sequence>(mail, "seq"));
+                    ComponentKit.Drop(root.gameObject, mail.Root.gameObject);
+                }
+            }
+
             [Fact]
             public void ZonesAndTilesComeFromWebMercator()
             {

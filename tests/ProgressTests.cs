@@ -161,6 +161,7 @@ namespace Shearing.Tests
             [Fact]
             public void RankListsSortDescendingAndTheAttackTabBySum()
             {
+                AudioManager.SetAudioSystem(new AudioSystem());
                 var panel = new UI_RankPanel();
                 panel.Initial();
                 Answer("wool.rankHandler.rankByExp", Rows("exp", ("a", 100), ("b", 3000), ("c", 1500), ("d", 50)));
@@ -178,6 +179,18 @@ namespace Shearing.Tests
                 Transform fights = panel.Root.Find("Bg/Panel_3/Viewport/Content");
                 Assert.Equal(new[] { "b", "a", "e" }, Names(fights));
                 Assert.Equal("0", Label(fights.GetChild(2), "Text_value1"));
+
+                // Opened again while closing: it stays, and a player gone from the new attack or
+                // steal list counts none of them.
+                panel.Hide();
+                ComponentKit.Run(0.25f);
+                panel.Display();
+                Answer("wool.rankHandler.rankByAttack", Rows("count(eventId)", ("b", 3)));
+                Answer("wool.rankHandler.rankBySteal", Rows("count(eventId)", ("b", 4)));
+                ComponentKit.Run(0.75f);
+                Assert.True(panel.Root.gameObject.activeSelf);
+                Assert.Equal(new[] { "b", "a", "e" }, Names(fights));
+                Assert.Equal(("0", "0"), (Label(fights.GetChild(1), "Text_value1"), Label(fights.GetChild(2), "Text_value2")));
             }
 
             [Fact]

@@ -157,6 +157,116 @@ namespace Shearing.Tests
         [Collection("Engine")]
         public class Rules
         {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+            // A parent like UI_Main holding the panels, as GetParent().FindChild finds them.
+            static UIBase Parent(params UIBase[] children)
+            {
+                var top = new UIBase();
+                typeof(UIBase).GetField("childUIList", Any).SetValue(top, children.ToList());
+                foreach (UIBase child in children) typeof(UIBase).GetField("parent", Any).SetValue(child, top);
+                return top;
+            }
+
+            [Fact]
+            public void RefusedRandomNameGivesTheButtonBackAndKeepsTheInput()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var panel = new UI_SetNamePanel();
+                panel.Initial();
+                var host = new GameObject("SignInTests.Host").AddComponent<ComponentTestsBeacon>();
+                InputField input = panel.Root.GetComponentInChildren<InputField>();
+                input.text = "小羊";
+                host.StartCoroutine((System.Collections.IEnumerator)typeof(UI_SetNamePanel).GetMethod("Delay", Any).Invoke(panel, null));
+                PlayerLoop.RunFrame(0.1f);
+                Queued.Answer("connector.userHandler.setRandomName", "{\"code\":500}");
+                ComponentKit.Run(1.5f);
+                Assert.Equal((true, "小羊"), (panel.Root.Find("Bg/InputField_name/Btn_random").GetComponent<Button>().enabled, input.text));
+                ComponentKit.Drop(host.gameObject);
+                panel.Release();
+            }
+
+            [Fact]
+            public void AcceptedRenameShrinksThePanelAwayOnce()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var panel = new UI_SetNamePanel();
+                var bag = new UI_BackpackPanel();
+                Parent(panel, bag);
+                ComponentKit.Set(bag, "content", new GameObject("SignInTests.Bag").transform);
+                panel.Initial();
+                GameInfo info = GameInfo.Instance();
+                PropertyInfo account = typeof(GameInfo).GetProperty("account");
+                var saved = (info.nickName, info.account, info.myPasture, info.myProperty);
+                try
+                {
+                    info.nickName = "旧名";
+                    account.SetValue(info, "signin_rule");
+                    info.myPasture = new Pasture(1, "旧名", Vector2.zero, 500, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 9201);
+                    info.myProperty = new Dictionary<PropertyID, Property> { [PropertyID.ReNameCard] = new Property(PropertyID.ReNameCard, 1) };
+                    panel.ShowPanel(false);
+                    ComponentKit.Run(0.5f);
+                    panel.Root.GetComponentInChildren<InputField>().text = "新名";
+                    panel.OnChangeNickNameClick();
+                    Queued.Answer("wool.userHandler.changeNickName", "{\"code\":200}");
+                    GameObject.Find("Canvas/UI_Message(Clone)/Bg/Btn_sure").GetComponent<Button>().onClick.Invoke();
+                    Transform bg = panel.Root.Find("Bg");
+                    var scales = new List<float>();
+                    for (int i = 0; i < 8; i++)
+                    {
+                        PlayerLoop.RunFrame(0.1f);
+                        scales.Add(bg.localScale.x);
+                    }
+                    Assert.Equal(scales.OrderByDescending(s => s), scales);
+                    Assert.Equal((false, "新名", 0), (panel.Root.gameObject.activeSelf, info.nickName, info.myProperty[PropertyID.ReNameCard].num));
+                }
+                finally
+                {
+                    info.nickName = saved.nickName;
+                    account.SetValue(info, saved.account);
+                    (info.myPasture, info.myProperty) = (saved.myPasture, saved.myProperty);
+                    panel.Release();
+                }
+            }
+
+            [Fact]
+            public void LoadingWithoutANicknameOpensTheSetNamePanelAlone()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var loading = new UI_LoadingPanel();
+                var setName = new UI_SetNamePanel();
+                var daily = new UI_DailyPanel();
+                UIBase main = Parent(loading, setName, daily);
+                ComponentKit.Set(main, "_root", new GameObject("SignInTests.Main").transform);
+                Transform root = GameObject.Find("Canvas/UI_LoadingPanel").transform;
+                ComponentKit.Set(loading, "_root", root);
+                ComponentKit.Set(loading, "slider", root.Find("Slider").GetComponent<Slider>());
+                setName.Initial();
+                daily.Initial();
+                daily.isSignIn = true;
+                var host = new GameObject("SignInTests.Host").AddComponent<ComponentTestsBeacon>();
+                GameInfo info = GameInfo.Instance();
+                PropertyInfo account = typeof(GameInfo).GetProperty("account");
+                var saved = (info.nickName, info.account);
+                info.nickName = null;
+                account.SetValue(info, "signin_rule");
+                try
+                {
+                    loading.LoadMapCallback(Mapbox.Unity.Map.ModuleState.Finished);
+                    host.StartCoroutine((System.Collections.IEnumerator)typeof(UI_LoadingPanel).GetMethod("LoadingSlider", Any).Invoke(loading, null));
+                    ComponentKit.Run(9f);
+                    Assert.Equal((false, true, false), (root.gameObject.activeSelf, setName.Root.gameObject.activeSelf, daily.Root.gameObject.activeSelf));
+                }
+                finally
+                {
+                    info.nickName = saved.nickName;
+                    account.SetValue(info, saved.account);
+                    ComponentKit.Drop(host.gameObject, root.gameObject, main.Root.gameObject);
+                    setName.Release();
+                    daily.Release();
+                }
+            }
+
             [Fact]
             public void ExpGivesTheLevelAndWhatIsLeftOfIt()
             {

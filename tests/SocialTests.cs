@@ -1,9 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using SimpleJson;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Shearing.Tests
@@ -97,7 +102,8 @@ namespace Shearing.Tests
             using var b = new Phone("t-soc-a2");
             a.Ready();
             b.Ready();
-            b.Run($"click Canvas/UI_Main(Clone)/Btn_Friends\nclick {Panel}/ToggleGroup/Toggle_Apply");
+            // Opened again while it closes, the panel stays.
+            b.Run($"click Canvas/UI_Main(Clone)/Btn_Friends\nwait 1\nclick {Panel}/Btn_exit\nwait 0.2\nclick Canvas/UI_Main(Clone)/Btn_Friends\nwait 1\nclick {Panel}/ToggleGroup/Toggle_Apply");
             string search = a.Run($@"click Canvas/UI_Main(Clone)/Btn_Friends
 click {Panel}/ToggleGroup/Toggle_Search
 click {Search}/Btn_search
@@ -112,7 +118,8 @@ tree {Search}/SearchInfo");
             string refused = b.Run($"tree {Apply}\nclick {applyRow}/Btn_refuse\nwait 1\ntree {Apply}");
             a.WaitFor("收到好友同意或者拒绝的广播{\"nickName\":\"社交乙\",\"agreed\":\"false\"}");
             int mark = b.Output.Length;
-            a.Run($"click {Search}/Btn_search\nwait 1\nclick {Search}/SearchInfo/Btn_add");
+            // A search that finds no one leaves the shown player, whom the add button asks.
+            a.Run($"click {Search}/Btn_search\nwait 1\ntype {Search}/InputField_ImportID 无此人\nclick {Search}/Btn_search\nwait 1\nclick {Search}/SearchInfo/Btn_add");
             b.WaitFor("收到好友请求广播", mark);
             string agreed = b.Run($"tree {Apply}\nclick {applyRow}/Btn_agree\nwait 1\nclick {Panel}/ToggleGroup/Toggle_Friends\ntree {FriendList}");
             a.WaitFor("收到好友同意或者拒绝的广播{\"nickName\":\"社交乙\",\"agreed\":\"true\"}");
@@ -141,6 +148,7 @@ tree {FriendList}");
             Assert.Contains("Text_lv \"Lv.5\"", found);
             Assert.Contains("Text_tip \"已经申请\"", found);
             Assert.Equal(2, Regex.Matches(log, "-> friend.friendHandler.applyFriend 200 soc_a1").Count);
+            Assert.Contains("<- friend.friendHandler.find {\"nickName\":\"无此人\"}", log);
 
             Assert.Contains("Text_lv \"Lv.3\"", Player.After(refused, "tree " + Apply));
             Assert.DoesNotContain("社交甲", Player.After(refused, "tree " + Apply, 1));
@@ -236,6 +244,60 @@ click {item}/Btn_use");
         [Collection("Engine")]
         public class Rules
         {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+            // In the position view the "2" set of main buttons is the one shown.
+            [Fact]
+            public void AChatFromANameWithNoRowShakesOnlyTheShownFriendsButton()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var main = new UI_Main(null);
+                var friends = main.FindChild<UI_FriendsPanel>();
+                Transform root = GameObject.Find("SocialTests.Main").transform;
+                ComponentKit.Set(main, "_root", root);
+                ComponentKit.Set(friends, "_root", new GameObject("SocialTests.Friends").transform);
+                friends.Root.gameObject.SetActive(false);
+                ComponentKit.Set(friends, "noApplyTip", new GameObject("SocialTests.NoApply"));
+                var msgTip = new GameObject("SocialTests.MsgTip");
+                msgTip.SetActive(false);
+                ComponentKit.Set(friends, "msgTip", msgTip);
+                GameInfo info = GameInfo.Instance();
+                PageState page = info.curPageState;
+                info.curPageState = PageState.MY_POSITION;
+                try
+                {
+                    typeof(UI_Main).GetMethod("OnChatMsg", Any).Invoke(main, new object[] { new JsonObject { ["nickName"] = "陌生人", ["msg"] = "在吗", ["time"] = "2026-12-14 10:00:00" } });
+                    PlayerLoop.RunFrame(0.1f);
+                    Assert.Equal((Vector3.zero, true, true), (root.Find("Btn_Friends").localEulerAngles, root.Find("Btn_Friends2").localEulerAngles != Vector3.zero, msgTip.activeSelf));
+                }
+                finally
+                {
+                    info.curPageState = page;
+                    DG.Tweening.TweenExtensions.Kill(ComponentKit.Get<DG.Tweening.Sequence>(friends, "seq"));
+                    ComponentKit.Drop(root.gameObject, friends.Root.gameObject, msgTip);
+                }
+            }
+
+            [Fact]
+            public void ChatReopenedWhileClosingStaysAndAFailedSendIsReported()
+            {
+                AudioManager.SetAudioSystem(new AudioSystem());
+                var chat = new UI_ChatPanel("聊天戊", GameObject.Find("SocialTests.Chats").transform);
+                chat.Initial();
+                chat.Display();
+                ComponentKit.Run(0.5f);
+                chat.Hide();
+                PlayerLoop.RunFrame(0.1f);
+                chat.Display();
+                ComponentKit.Run(0.5f);
+                Assert.Equal((true, 1f), (chat.Root.gameObject.activeSelf, chat.Root.Find("Bg").localScale.x));
+                chat.Root.Find("Bg/InputField").GetComponent<InputField>().text = "在吗";
+                chat.Root.Find("Bg/InputField/Btn_send").GetComponent<Button>().onClick.Invoke();
+                Queued.Answer("chat.chatHandler.sendPrivateMessage", "{\"code\":500}");
+                Assert.Equal("消息发送失败", GameObject.Find("Canvas/UI_Message(Clone)/Bg/content").GetComponent<Text>().text);
+                ComponentKit.Drop(chat.Root.parent.gameObject);
+            }
+
             [Fact]
             public void SensitiveWordsBecomeOneStarEach()
             {

@@ -26,8 +26,6 @@ namespace Shearing
         //弹出提示框
         public static void ShowErrorMessage(string msg, float time = 1, Action<GameObject> onEnsureButtonClick = null, Action<GameObject> onCancelButtonClick = null, Transform parent = null)
         {
-            // The prefab asset, not the spawned instance, is what the confirm and cancel callbacks
-            // receive as their argument.
             var source = Resources.Load<GameObject>("Prefabs/UI_Common/UI_Message");
 
             if (parent == null)
@@ -74,7 +72,7 @@ namespace Shearing
                 sureBtn.GetComponent<Button>().onClick.RemoveAllListeners();
                 sureBtn.GetComponent<Button>().onClick.AddListener(() =>
                 {
-                    onEnsureButtonClick.Invoke(source);
+                    onEnsureButtonClick.Invoke(msgPanel);
                 });
                 //实例分割消失动画
                 sureBtn.GetComponent<Button>().onClick.AddListener(() =>
@@ -98,7 +96,7 @@ namespace Shearing
                 cancelBtn.GetComponent<Button>().onClick.RemoveAllListeners();
                 cancelBtn.GetComponent<Button>().onClick.AddListener(() =>
                 {
-                    onCancelButtonClick.Invoke(source);
+                    onCancelButtonClick.Invoke(msgPanel);
                 });
                 cancelBtn.GetComponent<Button>().onClick.AddListener(() =>
                 {

@@ -23,6 +23,8 @@ namespace Shearing
         private List<UIBase> childUIList;
 
         private bool isActive = true;
+        //正在运行的隐藏动画,重新显示或卸载时停掉
+        private Tweener hideTween;
         public UIBase()  { }
         //对应的组件UI对象为GO对象
         public Transform Root
@@ -157,8 +159,10 @@ namespace Shearing
         public virtual void Display()
         {
             IsActive = true;
-            if (_root != null && !_root.gameObject.activeSelf)
+            if (_root != null && (!_root.gameObject.activeSelf || hideTween != null))
             {
+                hideTween.Kill();
+                hideTween = null;
                 _root.gameObject.SetActive(true);
                 _root.gameObject.transform.localScale = Vector3.zero;
                 _root.gameObject.transform.DOScale(1,0.5f);
@@ -173,7 +177,9 @@ namespace Shearing
             if (_root != null && _root.gameObject.activeSelf)
             {
                 _root.gameObject.transform.localScale=Vector3.one;
-                _root.gameObject.transform.DOScale(0,0.5f).OnComplete(()=> {
+                hideTween.Kill();
+                hideTween = _root.gameObject.transform.DOScale(0,0.5f).OnComplete(()=> {
+                    hideTween = null;
                     _root.gameObject.SetActive(false);
                 });
             }
@@ -192,6 +198,8 @@ namespace Shearing
                 childUIList.Clear();
             }
             OnDestroy();
+            hideTween.Kill();
+            hideTween = null;
             if (_root != null)
             {
                 GameObject.Destroy(_root.gameObject);

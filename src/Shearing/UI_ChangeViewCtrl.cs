@@ -98,8 +98,9 @@ namespace Shearing
         //按钮点击震动
         public void ShockAnim()
         {
-            // Only the button set visible in the current page state is shaken.
-            if(GameInfo.Instance().curPageState == PageState.MY_POSITION)
+            // Only the button set visible in the current page state is shaken: the plain set in
+            // the pasture view, the "2" set in the position view.
+            if(GameInfo.Instance().curPageState == PageState.MY_PASTURE)
                 btn_Backpack.transform.DOShakePosition(0.5f,5,10,45);
             else
                 btn_Backpack2.transform.DOShakePosition(0.5f,5,10,45);
@@ -381,11 +382,14 @@ namespace Shearing
                 remainSeconds -= Time.deltaTime;
             }
 
-            // This runs whether the countdown finished or the label was destroyed. Either way it
-            // hides the timer and makes the search button usable again.
-            text_timer.transform.parent.gameObject.SetActive(false);
-            text_timer.text = String.Empty;
-            btn_seek.interactable = true;
+            // Once the countdown has finished it hides the timer and makes the search button
+            // usable again; a destroyed label is left alone.
+            if (timeText != null && !timeText.IsDestroyed())
+            {
+                text_timer.transform.parent.gameObject.SetActive(false);
+                text_timer.text = String.Empty;
+                btn_seek.interactable = true;
+            }
         }
 
         public void UpdateInfo()

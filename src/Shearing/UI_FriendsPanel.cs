@@ -50,6 +50,8 @@ namespace Shearing
 
 
         Sequence seq;
+        // The running close tween; opening again kills it.
+        Tweener hideTween;
         public UI_FriendsPanel(MapSceneManager mapSceneManager)
         {
             _mapSceneManager = mapSceneManager;
@@ -481,8 +483,8 @@ namespace Shearing
         }
         private void OnApplyButtonClick()
         {
-            // The request goes to searchID as it was when the last search was sent, not to
-            // whatever the input field holds now.
+            // The request goes to the player the search result shows, not to the last searched
+            // name or whatever the input field holds now.
             MessageManager.Instance().SendMessage(MessageType.APPLY_FRIEND, (code, list) =>
             {
                 if (code == 200)
@@ -499,7 +501,7 @@ namespace Shearing
                 {
                     CommonPageManager.ShowErrorMessage("好友请求失败");
                 }
-            }, searchID);
+            }, text_ID.text);
         }
         public override void Hide()
         {
@@ -514,8 +516,10 @@ namespace Shearing
                 // Scale is reset to one first so the shrink always starts from full size, even if
                 // an opening tween was still running.
                 bgGo.transform.localScale = Vector3.one;
-                bgGo.transform.DOScale(0, 0.5f).SetEase(Ease.InBack).OnComplete(() =>
+                hideTween.Kill();
+                hideTween = bgGo.transform.DOScale(0, 0.5f).SetEase(Ease.InBack).OnComplete(() =>
                 {
+                    hideTween = null;
                     btn_exit.interactable = true;
                     _root.gameObject.SetActive(false);
                     return;
@@ -535,8 +539,11 @@ namespace Shearing
             // current; request data is not refetched here.
             GetMyFriendsInfo();
             IsActive = true;
-            if (_root != null && _root.gameObject.activeSelf == false)
+            if (_root != null && (_root.gameObject.activeSelf == false || hideTween != null))
             {
+                hideTween.Kill();
+                hideTween = null;
+                btn_exit.interactable = true;
 
                 // Opening the panel stops the shaking button and puts both friend buttons back at
                 // zero rotation, because the loop is infinite and would otherwise leave them
@@ -570,9 +577,9 @@ namespace Shearing
             }
 
             Transform btn;
-            // The button that shakes depends on the page: Btn_Friends on the home page,
-            // Btn_Friends2 elsewhere.
-            if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
+            // The button that shakes is the one shown on the page: Btn_Friends in the pasture
+            // view, Btn_Friends2 in the position view.
+            if (GameInfo.Instance().curPageState == PageState.MY_PASTURE)
             {
                 btn = GetParent().Root.Find("Btn_Friends").transform;
             }

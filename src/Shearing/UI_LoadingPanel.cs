@@ -66,9 +66,9 @@ namespace Shearing
             {
                 GetParent().FindChild<UI_SetNamePanel>().ShowPanel(true);
             }
-            // The daily panel only opens once a name differs from the account, so it never stacks
-            // on top of the set-name panel.
-            if (GetParent().FindChild<UI_DailyPanel>().isSignIn && GameInfo.Instance().nickName != GameInfo.Instance().account)
+            // The daily panel only opens once a name is set, so it never stacks on top of the
+            // set-name panel.
+            else if (GetParent().FindChild<UI_DailyPanel>().isSignIn && GameInfo.Instance().nickName != GameInfo.Instance().account)
             {
                 GetParent().FindChild<UI_DailyPanel>().ShowDailyPanel();
                 GetParent().FindChild<UI_DailyPanel>().SetNormalizedPosition();

@@ -126,7 +126,7 @@ namespace Shearing
                 return;
             }
             Transform iconBell;
-            if(GameInfo.Instance().curPageState == PageState.MY_POSITION)
+            if(GameInfo.Instance().curPageState == PageState.MY_PASTURE)
             {
                 iconBell = GetParent().Root.Find("Btn_Mail");
             }

@@ -358,10 +358,10 @@ namespace Shearing
             string nickName = obj["nickName"].ToString();//好友昵称
             string msg = obj["msg"].ToString();//聊天信息
             string time = obj["time"].ToString();//聊天信息时间
-            // FirstOrDefault returns null when no friend has this nickname, and then the member
-            // access throws. DateTime.Parse also throws on a time string it can't parse.
-            friendsPanel.friendList.Where(p => p.GetNickname() == nickName).FirstOrDefault().ui_chatPanel.AddFriendChat(msg, DateTime.Parse(time).ToShortTimeString());
-            friendsPanel.friendList.Where(p => p.GetNickname() == nickName).FirstOrDefault().GetNewMsg();
+            // A nickname with no row in the loaded friend list is skipped. DateTime.Parse throws
+            // on a time string it can't parse.
+            friendsPanel.friendList.Where(p => p.GetNickname() == nickName).FirstOrDefault()?.ui_chatPanel.AddFriendChat(msg, DateTime.Parse(time).ToShortTimeString());
+            friendsPanel.friendList.Where(p => p.GetNickname() == nickName).FirstOrDefault()?.GetNewMsg();
         }
 
         /// <summary>

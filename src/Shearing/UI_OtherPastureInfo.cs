@@ -24,6 +24,8 @@ namespace Shearing
         private Image Image_biggun;
         private Image Image_fence;
         private Image Image_warehouse;
+        // The running slide; each slide kills the other first.
+        private Tweener slideTween;
         protected override void OnInitial()
         {
             if (_root == null)
@@ -54,7 +56,8 @@ namespace Shearing
                     RectTransform rectTransform = bgGo.GetComponent<RectTransform>();
                     rectTransform.anchoredPosition = Vector2.zero;
                     rectTransform.localScale = Vector3.one;
-                    rectTransform.DOAnchorPosX(1280, 0.4f).OnComplete(() =>
+                    slideTween.Kill();
+                    slideTween = rectTransform.DOAnchorPosX(1280, 0.4f).OnComplete(() =>
                     {
                         _root.gameObject.SetActive(false);
                     });
@@ -73,7 +76,8 @@ namespace Shearing
             RectTransform rectTransform = bgGo.GetComponent<RectTransform>();
             rectTransform.anchoredPosition = Vector2.zero;
             rectTransform.localScale = Vector3.one;
-            rectTransform.DOAnchorPosX(-1280, 0.4f).From().OnComplete(() => 
+            slideTween.Kill();
+            slideTween = rectTransform.DOAnchorPosX(-1280, 0.4f).From().OnComplete(() => 
             {
                 Btn_info_close.interactable = true;
             });

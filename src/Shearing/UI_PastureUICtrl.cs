@@ -128,19 +128,19 @@ namespace Shearing
         void OnMarkBtnClick()
         {
             curPasturePopup.SetActive(false);
-            // The popup closes before the reply arrives; pastureController is read again inside
-            // the callback, so a click on another pasture before the reply would mark that one
-            // instead.
+            // The popup closes before the reply arrives; the callback uses the pasture marked
+            // here, even if another pasture is clicked before the reply.
+            PastureController markedPasture = pastureController;
             MessageManager.Instance().SendMessage(MessageType.MARK_PASTURE, (code, List) =>
             {
                 if (code == 200)
                 {
                     AudioManager.PlayEffect("标记");
 
-                    pastureController.OpenMark();
+                    markedPasture.OpenMark();
                     // The local mark set is updated only on code 200, and ShowPopup uses it to
                     // choose between the mark and unmark buttons.
-                    GameInfo.Instance().NearbyPastureMark.Add(pastureController.pasture.Id);
+                    GameInfo.Instance().NearbyPastureMark.Add(markedPasture.pasture.Id);
                 }
                 else
                 {
@@ -157,12 +157,13 @@ namespace Shearing
         {
 
             curPasturePopup.SetActive(false);
+            PastureController markedPasture = pastureController;
             MessageManager.Instance().SendMessage(MessageType.REMOVE_PASTURE_MARK, (code, List) =>
             {
                 if (code == 200)
                 {
-                    pastureController.CloseMark();
-                    GameInfo.Instance().NearbyPastureMark.Remove(pastureController.pasture.Id);
+                    markedPasture.CloseMark();
+                    GameInfo.Instance().NearbyPastureMark.Remove(markedPasture.pasture.Id);
                 }
                 else
                 {
@@ -387,8 +388,8 @@ namespace Shearing
         {
             if (typeInfo == TypeInfo.Shear || typeInfo == TypeInfo.GetWool)
             {
-                // The map stays locked until the wool animation finishes; only the Wool branch of
-                // WoolAnim unlocks it, so a zero wool gain leaves the map locked.
+                // The map stays locked until the wool animation finishes; the Wool run of WoolAnim
+                // unlocks it, also when there is no wool to fly.
                 mapSceneManager.LockMap();
 
                 //屏幕世界坐标
@@ -488,10 +489,10 @@ namespace Shearing
                     // re-tweens the wool counter to the current total.
                     yield return new WaitForSeconds(0.05f);
                 }
-                if (type == TypeInfo.Wool)
-                {
-                    mapSceneManager.UnlockMap();
-                }
+            }
+            if (type == TypeInfo.Wool)
+            {
+                mapSceneManager.UnlockMap();
             }
         }
 

@@ -27,6 +27,8 @@ namespace Shearing
         private Toggle toggle_3;
         private Button btn_close;
         private GameObject bgGo;
+        // The running scale tween; Display and Hide kill it before starting their own.
+        private Tweener scaleTween;
         private GameObject panel_1;
         private GameObject panel_2;
         private GameObject panel_3;
@@ -130,6 +132,11 @@ namespace Shearing
                 if (code == 200)
                 {
                     int count = list.Count;
+                    // A player missing from this reply has no attacks now.
+                    foreach (UI_RankInfo3 info in this.dicRand_3.Values)
+                    {
+                        info.value1 = 0;
+                    }
                     for (int i = 0; i < count; i++)
                     {
                         // The attack and steal replies both read their count from a field
@@ -151,6 +158,10 @@ namespace Shearing
                         if (code1 == 200)
                         {
                             int num4 = list1.Count;
+                            foreach (UI_RankInfo3 info in this.dicRand_3.Values)
+                            {
+                                info.value2 = 0;
+                            }
                             for (int j = 0; j < num4; j++)
                             {
                                 int num5 = Convert.ToInt32(list1[j]["count(eventId)"]);
@@ -233,7 +244,8 @@ namespace Shearing
             // Scale starts at zero so the 0.5 s OutBack tween grows the panel from nothing with a
             // slight overshoot.
             this.bgGo.transform.localScale = Vector3.zero;
-            this.bgGo.transform.DOScale(Vector3.one, 0.5f).SetEase<Tweener>(Ease.OutBack).OnComplete(() => this.btn_close.interactable = true);
+            this.scaleTween.Kill();
+            this.scaleTween = this.bgGo.transform.DOScale(Vector3.one, 0.5f).SetEase<Tweener>(Ease.OutBack).OnComplete(() => this.btn_close.interactable = true);
         }
 
         public override void Hide()
@@ -243,7 +255,8 @@ namespace Shearing
             // completes.
             this.IsActive = false;
             this.btn_close.interactable = false;
-            this.bgGo.transform.DOScale(Vector3.zero, 0.5f).SetEase<Tweener>(Ease.InBack).OnComplete(delegate
+            this.scaleTween.Kill();
+            this.scaleTween = this.bgGo.transform.DOScale(Vector3.zero, 0.5f).SetEase<Tweener>(Ease.InBack).OnComplete(delegate
             {
                 this.btn_close.interactable = true;
                 base._root.gameObject.SetActive(false);

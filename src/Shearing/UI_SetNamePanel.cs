@@ -42,9 +42,9 @@ namespace Shearing
         }
 
         /// <summary>
-        /// Disables the button, plays the rolling animation and waits until the server returns a
-        /// name and at least 1.2 seconds have passed. If the reply is not 200, name stays empty and
-        /// the wait never ends, so the button stays disabled.
+        /// Disables the button, plays the rolling animation and waits until the server replies and
+        /// at least 1.2 seconds have passed. If the reply is not 200, the input keeps its text and
+        /// the button is enabled again.
         /// </summary>
         private IEnumerator Delay()
         {
@@ -52,9 +52,11 @@ namespace Shearing
             anim.Play("RandomName", 0, 0);
             btn_random.enabled = false;
             string name = string.Empty;
+            bool replied = false;
             float timer = Time.time;
             MessageManager.Instance().SendMessage(MessageType.SET_RANDOMNAME, (int code, List<JsonObject> list) =>
              {
+                 replied = true;
                  if (code == 200)
                  {
                      name = list[0]["nickname"].ToString();
@@ -62,11 +64,12 @@ namespace Shearing
              });
             yield return new WaitUntil(() =>
             {
-                return name != string.Empty && Time.time - timer >= 1.2f;
+                return replied && Time.time - timer >= 1.2f;
             });
             Debug.LogError(Time.time);
             anim.Play("Idle", 0, 0);
-            inputField_name.text = name;
+            if (name != string.Empty)
+                inputField_name.text = name;
             btn_random.enabled = true;
         }
 
@@ -159,7 +162,7 @@ namespace Shearing
                             {
                                 bg.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
                                 {
-                                    HidePanel();
+                                    _root.gameObject.SetActive(false);
                                 });
                             });
                             // A rename uses one rename card, and only after the server accepts it;

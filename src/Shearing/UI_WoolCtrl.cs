@@ -29,7 +29,7 @@ namespace Shearing
         {
             if (typeInfo == TypeInfo.Wool)
             {
-                // A duration of 0 makes the counter jump straight to the current wool value.
+                // A delay of 0: the counter starts scrolling to the current wool value at once.
                 text_whiteWool.SetValue(GameInfo.Instance().Wool.ToString(), 0f);
             }
         }

@@ -258,8 +258,9 @@ namespace Shearing
                     {
                         for (int i = 0; i < result; i++)
                         {
-                            SetPos(newObjs[i].GetComponent<RectTransform>(), currentBackIndex, defaultAlign, loadDirection);
+                            SetPos(newObjs[i].GetComponent<RectTransform>(), lastIndex, defaultAlign, loadDirection);
                             activeObjs.Add(newObjs[i]);
+                            lastIndex += 1;
                             currentBackIndex += 1;
                         }
                         if (result < loadCount)
