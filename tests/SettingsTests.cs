@@ -230,7 +230,7 @@ namespace Shearing.Tests
             [Fact]
             public void NetworkErrorsAreRetriedForFourSecondsBeforeTheDialog()
             {
-                var connection = PomeloConnection.instance ?? new PomeloConnection();
+                var connection = ComponentKit.Get<PomeloConnection>(MessageManager.Instance(), "m_pomeloConnection");
                 var tasks = new TaskHelper(null);
                 var manager = new NetWorkStateManager(connection);
                 MethodInfo onError = typeof(NetWorkStateManager).GetMethod("OnNetWorkError", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -239,7 +239,8 @@ namespace Shearing.Tests
                 {
                     onError.Invoke(manager, null);
                     tasks.Update();
-                    PlayerLoop.RunFrame(1f);
+                    // 0.95 s a frame: the fifth error comes before 4 s even where float time rounds up
+                    PlayerLoop.RunFrame(0.95f);
                 };
                 for (int i = 0; i < 5; i++)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DG.Tweening;
 using SimpleJson;
 using UnityEngine;
@@ -475,7 +476,7 @@ namespace Shearing
                 // onResult runs whatever the code, so the caller's ready count still advances when
                 // creation fails.
                 onResult();
-            }, resultX.ToString(), resultZ.ToString());
+            }, resultX.ToString(CultureInfo.InvariantCulture), resultZ.ToString(CultureInfo.InvariantCulture));
 
         }
         #endregion

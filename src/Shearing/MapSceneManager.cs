@@ -4,6 +4,7 @@ using Mapbox.Utils;
 using SimpleJson;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -279,7 +280,7 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
                  // onResult is called with every response code, including failures, and local
                  // state changes only on 200.
                  onResult(code);
-             }, GameInfo.Instance().myPasture.Id.ToString(), randomX.ToString(), randomY.ToString());
+             }, GameInfo.Instance().myPasture.Id.ToString(), randomX.ToString(CultureInfo.InvariantCulture), randomY.ToString(CultureInfo.InvariantCulture));
 
         }
 

@@ -1,6 +1,7 @@
 using Mapbox.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Mapbox.Unity.Map;
 using UnityEngine;
 using UnityEngine.Events;
@@ -424,9 +425,9 @@ namespace Shearing
             Vector2 visibleUpRightLonlat = Conversions.MetersToLatLon(new Vector2d(visibleRightPosX, visibleTopPosY)).toVector2yx();
             // Bounds are passed as strings in the order upper lon, lower lon, upper lat, lower
             // lat.
-            this._mapPastureManager.LoadPasturesInVisbleRange(visibleUpRightLonlat.x.ToString(), visibleBottomLeftLonlat.x.ToString(), visibleUpRightLonlat.y.ToString(), visibleBottomLeftLonlat.y.ToString(), showAllyPastureLevelDifference, showAllyPastureLevelDifference);
+            this._mapPastureManager.LoadPasturesInVisbleRange(visibleUpRightLonlat.x.ToString(CultureInfo.InvariantCulture), visibleBottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), visibleUpRightLonlat.y.ToString(CultureInfo.InvariantCulture), visibleBottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showAllyPastureLevelDifference, showAllyPastureLevelDifference);
 
-            this._mapPastureManager.LoadPasturesInRange( upRightLonlat.x.ToString(), bottomLeftLonlat.x.ToString(), upRightLonlat.y.ToString(), bottomLeftLonlat.y.ToString(), showEnemyPastureLevelDifference, showEnemyPastureFarLevelDifference, new Action(this._mapVisualizer.UpdateAllTile));
+            this._mapPastureManager.LoadPasturesInRange( upRightLonlat.x.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), upRightLonlat.y.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showEnemyPastureLevelDifference, showEnemyPastureFarLevelDifference, new Action(this._mapVisualizer.UpdateAllTile));
         }
 
         public void RefreshPastures(Vector2 centerLonlat, float halfWidthZoneCount, float halfHeightZoneCount)
@@ -445,7 +446,7 @@ namespace Shearing
             int showEnemyPastureLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel * 2) + 30;
             int showEnemyPastureFarLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel * 2) + 30;
 
-            this._mapPastureManager.RefreshPasturesInRange(upRightLonlat.x.ToString(), bottomLeftLonlat.x.ToString(), upRightLonlat.y.ToString(), bottomLeftLonlat.y.ToString(), showEnemyPastureLevelDifference, showEnemyPastureFarLevelDifference, new Action(this._mapVisualizer.UpdateAllTile));
+            this._mapPastureManager.RefreshPasturesInRange(upRightLonlat.x.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), upRightLonlat.y.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showEnemyPastureLevelDifference, showEnemyPastureFarLevelDifference, new Action(this._mapVisualizer.UpdateAllTile));
         }
 
         #endregion
