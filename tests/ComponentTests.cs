@@ -31,6 +31,12 @@ namespace Shearing.Tests
             o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
         }
 
+        // Hangs a UI part under another, as GetParent() finds it.
+        public static void SetParent(UIBase child, UIBase parent)
+        {
+            typeof(UIBase).GetField("parent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(child, parent);
+        }
+
         public static void Drop(params UnityEngine.Object[] objects)
         {
             foreach (UnityEngine.Object o in objects) UnityEngine.Object.Destroy(o);

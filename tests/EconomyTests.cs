@@ -233,16 +233,11 @@ namespace Shearing.Tests
                 new GameObject("EconomyTests.GameManager").AddComponent<GameManager>().enabled = false;
             }
 
-            static void SetParent(UIBase child, UIBase parent)
-            {
-                typeof(UIBase).GetField("parent", Any).SetValue(child, parent);
-            }
-
             // A UI object whose root is a placeholder, so finds under it answer blank objects.
             static UIBase Holder(string name)
             {
                 var holder = new UIBase();
-                typeof(UIBase).GetField("_root", Any).SetValue(holder, GameObject.Find(name).transform);
+                ComponentKit.Set(holder, "_root", GameObject.Find(name).transform);
                 return holder;
             }
 
@@ -267,14 +262,14 @@ namespace Shearing.Tests
             public void ItemSlotShowsAnItemGivenAfterAnEmptyStartAndUsesItOncePerPress()
             {
                 var panel = new UI_ItemPanel(null);
-                typeof(UIBase).GetField("_root", Any).SetValue(panel, GameObject.Find("EconomyTests.ItemPanel").transform);
+                ComponentKit.Set(panel, "_root", GameObject.Find("EconomyTests.ItemPanel").transform);
                 panel.FindChild<UI_AttackGame>().Initial();
                 panel.animShaderObj = new GameObject("EconomyTests.Shader");
                 var target = new GameObject("EconomyTests.Target").AddComponent<PastureController>();
                 target.pasture = new Pasture(1, "p", Vector2.zero, 0, new BigGun(1), new CityWall(1), new Fence(1), new WareHouse(1), new Meadow(1), 9);
-                typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
+                ComponentKit.Set(panel, "pastureController", target);
                 var slot = new UI_Item();
-                SetParent(slot, panel);
+                ComponentKit.SetParent(slot, panel);
                 const string route = "wool.pastureHandler.getPastureById";
                 WithItems(() =>
                 {
@@ -313,7 +308,7 @@ namespace Shearing.Tests
                 var worm = new Commodity(PropertyID.Worm, 15, ConsumeType.Wool, 1);
                 var card = new UI_ShopProp(worm, shop.Root.Find("Bg/Panel_prop/Scroll View/Viewport/Content"));
                 card.Initial();
-                SetParent(card, shop);
+                ComponentKit.SetParent(card, shop);
                 Assert.Equal(7, worm.price);
                 WithItems(() =>
                 {
@@ -356,7 +351,7 @@ namespace Shearing.Tests
                 Coroutines();
                 UIBase main = Holder("EconomyTests.Main");
                 var panel = new UI_FactoryPanel();
-                SetParent(panel, main);
+                ComponentKit.SetParent(panel, main);
                 WithItems(() =>
                 {
                     panel.Initial();
@@ -370,7 +365,7 @@ namespace Shearing.Tests
                     DG.Tweening.TweenExtensions.Kill(ComponentKit.Get<DG.Tweening.Sequence>(panel, "seq"));
 
                     var idle = new UI_FactoryPanel();
-                    SetParent(idle, main);
+                    ComponentKit.SetParent(idle, main);
                     idle.Initial();
                     Queued.Answer(state, "{\"code\":404}");
                     idle.OnMakeBtnClick();

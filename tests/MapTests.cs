@@ -254,8 +254,8 @@ namespace Shearing.Tests
                 ComponentKit.Set(view, "btn_Backpack", root.Find("Btn_Backpack").GetComponent<UnityEngine.UI.Button>());
                 ComponentKit.Set(view, "btn_Backpack2", root.Find("Btn_Backpack2").GetComponent<UnityEngine.UI.Button>());
                 var mail = new UI_MailPanel(null);
-                typeof(UIBase).GetField("parent", Any).SetValue(mail, main);
-                typeof(UIBase).GetField("_root", Any).SetValue(mail, new GameObject("MapTests.Mail").transform);
+                ComponentKit.SetParent(mail, main);
+                ComponentKit.Set(mail, "_root", new GameObject("MapTests.Mail").transform);
                 mail.Root.gameObject.SetActive(false);
                 GameInfo info = GameInfo.Instance();
                 PageState page = info.curPageState;

@@ -201,9 +201,9 @@ namespace Shearing.Tests
             {
                 AudioManager.SetAudioSystem(new AudioSystem());
                 var main = new UIBase();
-                typeof(UIBase).GetField("_root", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, GameObject.Find("ProgressTests.Main").transform);
+                ComponentKit.Set(main, "_root", GameObject.Find("ProgressTests.Main").transform);
                 var popup = new UI_PlayerLvUpPopup();
-                typeof(UIBase).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(popup, main);
+                ComponentKit.SetParent(popup, main);
                 const string status = "wool.upgradeAwardHandler.getRedeemedStatu";
                 try
                 {

@@ -164,7 +164,7 @@ namespace Shearing.Tests
             {
                 var top = new UIBase();
                 typeof(UIBase).GetField("childUIList", Any).SetValue(top, children.ToList());
-                foreach (UIBase child in children) typeof(UIBase).GetField("parent", Any).SetValue(child, top);
+                foreach (UIBase child in children) ComponentKit.SetParent(child, top);
                 return top;
             }
 

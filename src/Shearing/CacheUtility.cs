@@ -12,7 +12,6 @@ namespace Shearing
     public class CacheUtility
     {
         #region  静态变量
-        private byte[] data;
         private const string SPLIT = " ";
         private const string NEW_LINE = "\n";
 
@@ -45,7 +44,6 @@ namespace Shearing
             string dataIndex = DataIndex(args);
             CacheLocation dataLocation = CacheDictionary.Instance().GetCacheLocation(dataIndex);
             Debug.Log("尝试加载缓存，索引为：" + dataIndex);
-            data = null;
             if (dataLocation == null)
             {
                 onReadComplete(null);

@@ -59,7 +59,8 @@ namespace Shearing
                 Debug.LogError("错误！MapCameraController没有初始化时不能设置边界");
                 return;
             }
-            // An inverted range keeps the boundary set before; the boundary would hold no camera.
+            // An inverted range is refused here, before a boundary is built, so the one set before
+            // stays.
             if (minMeterX > maxMeterX || minMeterY > maxMeterY || minRealMeter > maxRealMeter)
             {
                 Debug.LogError("错误，设置的边界范围参数不合理");
@@ -117,13 +118,6 @@ namespace Shearing
 
             public CameraBoundary(IMapReadable map, Camera mapCamera, float minMeterX, float maxMeterX, float minMeterY, float maxMeterY, float minRealMeter, float maxRealMeter)
             {
-                // Rejects inverted ranges before any limit is computed, so no field is assigned in
-                // that case.
-                if (minMeterX > maxMeterX || minMeterY > maxMeterY || minRealMeter > maxRealMeter)
-                {
-                    Debug.LogError("错误，设置的边界范围参数不合理");
-                    return;
-                }
                 _map = map;
                 _mapCamera = mapCamera;
 
