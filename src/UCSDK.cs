@@ -111,7 +111,7 @@ public class UCSDK : MonoBehaviour
             return;
         }
         GameInfo.Instance().Login((code)=> {
-            if (code == 200)
+            if (code == ResultCode.SUCCESS)
                 SceneStateManager.SetNextSceneState(new MapSceneState());
             else
             {
@@ -143,7 +143,7 @@ public class UCSDK : MonoBehaviour
         if (GameInfo.Instance().connectSucc)
         {
             GameInfo.Instance().Login((code) => {
-                if (code == 200)
+                if (code == ResultCode.SUCCESS)
                     SceneStateManager.SetNextSceneState(new MapSceneState());
                 else
                 {

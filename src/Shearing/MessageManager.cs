@@ -58,7 +58,7 @@ namespace Shearing
                 {
                     m_listenerAction(m_result);
                 }
-                else if (m_code == 2 || m_code == 700)
+                else if (m_code == ResultCode.CONNECTION_FAILED || m_code == ResultCode.SESSION_MISSING)
                 {
                     if (!contrastList.Contains(m_code))
                     {

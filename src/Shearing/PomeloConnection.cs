@@ -99,7 +99,7 @@ namespace Shearing
                     JsonObject msg = new JsonObject();
                     m_pclient.request("gate.gateHandler.queryEntry", msg, (data) =>
                     {
-                        if (Convert.ToInt32(data["code"]) == 200)
+                        if (Convert.ToInt32(data["code"]) == ResultCode.SUCCESS)
                         {
                             // The gateway link is closed because the same m_pclient is then
                             // initialised again for the game server.

@@ -38,7 +38,7 @@ namespace Shearing
             DateTime currentTime = DateTime.Now;
             MessageManager.Instance().SendMessage(MessageType.GET_SERVER_TIME, (code, list) =>
             {
-                if (code == 200)
+                if (code == ResultCode.SUCCESS)
                 {
                     DateTime serverTime = Convert.ToDateTime(list[0]["time"]);
                     // Assumes the server read its clock halfway through the round trip. Example:
@@ -46,7 +46,7 @@ namespace Shearing
                     // offset 5.200 - 0.200 = 5.000 s.
                     offset = serverTime - (currentTime + new TimeSpan(0,0,0,0,(int)(DateTime.Now - currentTime).TotalMilliseconds/2));
                 }
-                else if (code == 500)
+                else if (code == ResultCode.FAILED)
                 {
                     Debug.Log("请求失败");
                 }
