@@ -94,7 +94,7 @@ namespace Shearing
         
             m_pclient.initClient(Constant.IP, Constant.port, () =>
             {
-                var result = m_pclient.connect(m_user, (date) =>
+                var handshakeSent = m_pclient.connect(m_user, (handshake) =>
                 {
                     JsonObject msg = new JsonObject();
                     m_pclient.request("gate.gateHandler.queryEntry", msg, (data) =>
@@ -108,8 +108,8 @@ namespace Shearing
                             {
                                 // A missing or non-object result, or a bad host or port read in
                                 // LoginToServer, throws here and is reported as a failure.
-                                JsonObject result2 = (JsonObject)data["result"];
-                                LoginToServer(result2, onResult);
+                                JsonObject entry = (JsonObject)data["result"];
+                                LoginToServer(entry, onResult);
                             }
                             catch (Exception e)
                             {
@@ -126,7 +126,7 @@ namespace Shearing
                     });
                 });
                 // If connect returns false, the attempt ends here and the lock is released.
-                if (!result)
+                if (!handshakeSent)
                 {
                     m_connectLoack = false;
                     onResult(false);
@@ -134,14 +134,14 @@ namespace Shearing
             });
         }
 
-        private void LoginToServer(JsonObject result, Action<bool> onResult)
+        private void LoginToServer(JsonObject entry, Action<bool> onResult)
         {
-            var host = result["host"].ToString();
-            int port = Convert.ToInt32(result["port"]);
+            var host = entry["host"].ToString();
+            int port = Convert.ToInt32(entry["port"]);
 
             m_pclient.initClient(host, port, () =>
             {
-                var result1 = m_pclient.connect(m_user, (date) =>
+                var handshakeSent = m_pclient.connect(m_user, (handshake) =>
                {
                    // Ready must be set before the flush so that Send sends instead of adding to
                    // the list being enumerated. The lock is cleared before onResult, so the
@@ -161,7 +161,7 @@ namespace Shearing
                    }
 
                });
-                if (!result1)
+                if (!handshakeSent)
                 {
                     m_connectLoack = false;
                     onResult(false);
