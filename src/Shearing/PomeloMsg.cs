@@ -16,15 +16,15 @@ namespace Shearing
         public PomeloMsg(MessageType type, params string[] args)
         {
             methodName = type.GetMessageType();
-            string[] argsTypes = type.GetParams();
-            if (argsTypes.Length != args.Length)
+            string[] paramNames = type.GetParams();
+            if (paramNames.Length != args.Length)
             {
                 throw new Exception("消息参数解析异常,请检查该消息类型的参数数量和传入的参数数量是否一致: "+ type.GetMessageType());
             }
             param = new JsonObject();
-            for (var i = 0; i < argsTypes.Length; i++)
+            for (var i = 0; i < paramNames.Length; i++)
             {
-                param.Add(argsTypes[i], args[i]);
+                param.Add(paramNames[i], args[i]);
             }
         }
 
@@ -34,14 +34,14 @@ namespace Shearing
         public PomeloMsg(MessageType type, List<string> argList)
         {
             methodName = type.GetMessageType();
-            string[] argsTypes = type.GetParams();
-            if (argsTypes.Length != 1)
+            string[] paramNames = type.GetParams();
+            if (paramNames.Length != 1)
             {
                 throw new Exception("消息参数解析异常,请检查该消息类型的参数数量和传入的参数数量是否一致: " + type.GetMessageType());
             }
 
             param = new JsonObject();
-            param.Add(argsTypes[0], argList);
+            param.Add(paramNames[0], argList);
         }
 
         public string GetMethodName()
