@@ -30,7 +30,7 @@ namespace Shearing
             /// Shared by all handlers and cleared after each Update's batch, so replies that lose
             /// the connection in the same frame start one relogin between them.
             /// </summary>
-            public static List<int> contrastList = new List<int>();
+            public static List<int> reloginCodes = new List<int>();
             /// <summary>
             /// Static, so it stays set after one successful relogin until other code clears it.
             /// </summary>
@@ -60,7 +60,7 @@ namespace Shearing
                 }
                 else if (m_code == ResultCode.CONNECTION_FAILED || m_code == ResultCode.SESSION_MISSING)
                 {
-                    if (!contrastList.Contains(m_code))
+                    if (!reloginCodes.Contains(m_code))
                     {
                         // With no sid a signed-in client resets its session and goes back to the
                         // login scene (the 700 of its own logout then finds it signed out);
@@ -84,7 +84,7 @@ namespace Shearing
                                 }
                             });
                         }
-                        contrastList.Add(m_code);
+                        reloginCodes.Add(m_code);
                     }
                 }
                 else
@@ -136,7 +136,7 @@ namespace Shearing
                         messageHandler.HandleMessage();
                     }
                     m_messageHandlers.Clear();
-                    MessageHandler.contrastList.Clear();
+                    MessageHandler.reloginCodes.Clear();
                 }
             }
         }
