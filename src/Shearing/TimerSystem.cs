@@ -57,14 +57,14 @@ namespace Shearing
         /// 去服务器获取时间
         /// </summary>
         /// <returns></returns>
-        System.Collections.IEnumerator GetSeverTimer(int ReSetTimer)
+        System.Collections.IEnumerator GetSeverTimer(int intervalSeconds)
         {
             while (true)
             {
                 GetOffset();
-                // Asks for a new offset every ReSetTimer seconds for as long as the coroutine
+                // Asks for a new offset every intervalSeconds for as long as the coroutine
                 // runs.
-                yield return new WaitForSeconds(ReSetTimer);
+                yield return new WaitForSeconds(intervalSeconds);
             }
         }
 
