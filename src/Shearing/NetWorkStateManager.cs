@@ -18,7 +18,7 @@ namespace Shearing
         private GameObject connectingPage;
         private PomeloConnection m_pomeloConnection;
         private static int connectCount;
-        private float timer = 0f;  //时间
+        private float firstErrorTime = 0f;  //时间
         private float maxTime = 4f;//最大时间
 
         public NetWorkStateManager(PomeloConnection connection)
@@ -79,17 +79,17 @@ namespace Shearing
         {
             TaskHelper.DoTasksInNextLoop(() =>
             {
-                // A connectCount of 0 marks the first error of a run, so the timer holds when that
+                // A connectCount of 0 marks the first error of a run, so firstErrorTime holds when that
                 // run began.
                 if (connectCount == 0)
                 {
-                    timer = Time.time;
+                    firstErrorTime = Time.time;
                 }
 
                 // Retries go on silently until errors have lasted more than maxTime seconds. For
                 // example, with the first error at 10s, an error at 14.5s shows the dialog
                 // instead. A connect that succeeds, or confirming the dialog, starts a new run.
-                if (Time.time - timer > maxTime)
+                if (Time.time - firstErrorTime > maxTime)
                 {
                     CommonPageManager.ShowErrorMessage("请检查网络，确定后重新连接服务器", 1f, (_) =>
                     {
