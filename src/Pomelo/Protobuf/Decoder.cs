@@ -15,18 +15,18 @@ namespace Pomelo.Protobuf
         /// </summary>
         public static uint decodeUInt32(int offset, byte[] bytes, out int length)
         {
-            uint n = 0;
+            uint value = 0;
             length = 0;
             for (int i = offset; i < bytes.Length; ++i)
             {
                 length = length + 1;
-                uint m = Convert.ToUInt32(bytes[i]);
-                n = n + Convert.ToUInt32((m & 0x7f) * Math.Pow(2, 7*(i-offset)));
-                if (m < 128)
+                uint b = Convert.ToUInt32(bytes[i]);
+                value = value + Convert.ToUInt32((b & 0x7f) * Math.Pow(2, 7*(i-offset)));
+                if (b < 128)
                     break;
             }
 
-            return n;
+            return value;
         }
 
         public static uint decodeUInt32(byte[] bytes)
@@ -41,10 +41,9 @@ namespace Pomelo.Protobuf
 		public static int decodeSInt32(byte[] bytes)
 		{
             uint n = decodeUInt32(bytes);
-            int flag = (n % 2 == 1) ? -1 : 1;
+            int sign = (n % 2 == 1) ? -1 : 1;
             
-            int res = Convert.ToInt32(((n%2 + n)/2)*flag);  
-            return res;
+            return Convert.ToInt32(((n%2 + n)/2)*sign);
 		}
 	}
 }
