@@ -57,9 +57,9 @@ namespace Shearing
             {
                 fs = new FileStream(path, FileMode.Open);
                 fs.Seek(offset, SeekOrigin.Begin);
-                byte[] length = new byte[sizeof(Int32)];
-                fs.Read(length, 0, sizeof(Int32));
-                int dataLength = BitConverter.ToInt32(length, 0);
+                byte[] lengthBytes = new byte[sizeof(Int32)];
+                fs.Read(lengthBytes, 0, sizeof(Int32));
+                int dataLength = BitConverter.ToInt32(lengthBytes, 0);
                 // Each load reads into its own buffer; the callback ends the read and closes the
                 // stream, and a failed read gives null.
                 byte[] data = new byte[dataLength];
@@ -170,12 +170,12 @@ namespace Shearing
 
             public void SetCacheIndex(string dataIndex, string path, int offset)
             {
-                CacheLocation cachePath = new CacheLocation(path, offset);
+                CacheLocation location = new CacheLocation(path, offset);
                 if (cacheDic.ContainsKey(dataIndex))
                 {
                     cacheDic.Remove(dataIndex);
                 }
-                cacheDic.Add(dataIndex, cachePath);
+                cacheDic.Add(dataIndex, location);
                 needSave = true;
             }
 
@@ -194,11 +194,11 @@ namespace Shearing
             public void DeleteIndeiesToFile(string filePath)
             {
                 List<string> removeIndex = new List<string>();
-                foreach (var nkv in cacheDic)
+                foreach (var entry in cacheDic)
                 {
-                    if (nkv.Value.Path == filePath)
+                    if (entry.Value.Path == filePath)
                     {
-                        removeIndex.Add(nkv.Key);
+                        removeIndex.Add(entry.Key);
                     }
                 }
                 foreach (var key in removeIndex)
@@ -223,9 +223,9 @@ namespace Shearing
                     byte[] data = System.Text.Encoding.UTF8.GetBytes(result);
                     fs.Write(data, 0, data.Length);
                 }
-                catch (Exception z)
+                catch (Exception e)
                 {
-                    Debug.LogError(z);
+                    Debug.LogError(e);
                 }
                 finally
                 {
@@ -244,16 +244,16 @@ namespace Shearing
                     string[] lines = result.Split(NEW_LINE.ToCharArray());
                     foreach (var line in lines)
                     {
-                        string[] index = line.Split(SPLIT.ToCharArray());
-                        if (index.Length == 3)
+                        string[] fields = line.Split(SPLIT.ToCharArray());
+                        if (fields.Length == 3)
                         {
-                            cacheDic.Add(index[0], new CacheLocation(index[1], Int32.Parse(index[2])));
+                            cacheDic.Add(fields[0], new CacheLocation(fields[1], Int32.Parse(fields[2])));
                         }
                     }
                 }
-                catch (Exception z)
+                catch (Exception e)
                 {
-                    Debug.LogError(z);
+                    Debug.LogError(e);
                 }
             }
         }
