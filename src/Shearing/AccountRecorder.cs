@@ -18,17 +18,17 @@ namespace Shearing
         /// </summary>
         public static void WriteAccountInfo(AccountInfo info)
         {
-            string context = JsonConvert.SerializeObject(info);
-            context = NetCryptoHelper.EncryptDes(context, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
-            FileStream streamWriter = new FileStream(Application.persistentDataPath + ACCOUNT_INFOMATION_TXT, FileMode.Create);
-            byte[] bytes = Encoding.UTF8.GetBytes(context);
-            streamWriter.BeginWrite(bytes, 0, bytes.Length, asynResult => {
+            string content = JsonConvert.SerializeObject(info);
+            content = NetCryptoHelper.EncryptDes(content, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
+            FileStream fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFOMATION_TXT, FileMode.Create);
+            byte[] bytes = Encoding.UTF8.GetBytes(content);
+            fileStream.BeginWrite(bytes, 0, bytes.Length, asynResult => {
                 FileStream localFileStream = (FileStream)asynResult.AsyncState;
 
                 try {
                     localFileStream.EndWrite(asynResult);
                 } catch (Exception e) { Debug.LogError(e); } finally { localFileStream.Dispose(); }
-            }, streamWriter);
+            }, fileStream);
         }
 
         /// <summary>
@@ -54,11 +54,11 @@ namespace Shearing
 
                 try {
                     localFileStream.EndRead(asynResult);
-                    string context = Encoding.UTF8.GetString(resultByte);
-                    if(!string.IsNullOrEmpty(context))
+                    string content = Encoding.UTF8.GetString(resultByte);
+                    if(!string.IsNullOrEmpty(content))
                     {
-                        context = NetCryptoHelper.DecryptDes(context, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
-                        AccountInfo info = JsonConvert.DeserializeObject<AccountInfo>(context);
+                        content = NetCryptoHelper.DecryptDes(content, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
+                        AccountInfo info = JsonConvert.DeserializeObject<AccountInfo>(content);
                         onReadFinished(info);
                     }
                     else
