@@ -93,9 +93,9 @@ public class SocketConnection
     // 由于程序可能处于未连接状态，所以我们采用异步来接受
     public void Recive()
     {
-        // Reads into the shared 4096-byte result buffer. ReceiveMes re-arms this after every read
+        // Reads into the shared 4096-byte receiveBuffer. ReceiveMes re-arms this after every read
         // while the link is up; once the server closes it or the socket fails, it stops.
-        clientSocket.BeginReceive(result, 0, result.Length, SocketFlags.None, ReceiveMes, clientSocket);
+        clientSocket.BeginReceive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None, ReceiveMes, clientSocket);
     }
 
     public void ReceiveMes(IAsyncResult ar)
@@ -109,9 +109,9 @@ public class SocketConnection
                 OnClose();
                 return;
             }
-            string message = Encoding.UTF8.GetString(result, 0, length);//把收到的数据解析成字符串
+            string message = Encoding.UTF8.GetString(receiveBuffer, 0, length);//把收到的数据解析成字符串
 
-            result = new byte[4096];//清空result,因为当前这个方法是异步的，你如果不清空，刚刚收到的数据又保存在result中，所以务必要清空，这很重要。
+            receiveBuffer = new byte[4096];//清空receiveBuffer,因为当前这个方法是异步的，你如果不清空，刚刚收到的数据又保存在receiveBuffer中，所以务必要清空，这很重要。
 
             Debug.Log("conn接收到的信息：" + message);
 
@@ -147,6 +147,6 @@ public class SocketConnection
         }
     }
 
-    private static byte[] result = new byte[4096];
+    private static byte[] receiveBuffer = new byte[4096];
 }
 }
