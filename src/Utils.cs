@@ -35,8 +35,7 @@ public class Utils
     public static long ConvertDateTimeInt(System.DateTime time)
     {
         System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, 0));
-        long t = (time.Ticks - startTime.Ticks) / 10000;//除10000调整为13位
-        return t;
+        return (time.Ticks - startTime.Ticks) / 10000;//除10000调整为13位
     }
 
     public static string sign(Dictionary<string, object> reqMap, string apiKey)
