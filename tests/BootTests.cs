@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Boot, splash and the login scene, through the start (issue: the start).
+    // Boot, splash and the login scene, through the start.
     public class BootTests
     {
         [Fact]

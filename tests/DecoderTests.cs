@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // The protocol's message ids are varints read by the first commit's Decoder.
+    // The protocol's message ids are varints read by Pomelo.Protobuf.Decoder.
     public class DecoderTests
     {
         [Fact]

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Settings, guides, logout, quit, network loss, SDK pay/role/page, account record (issue 20).
+    // Settings, guides, logout, quit, network loss, SDK pay/role/page, account record.
     public class SettingsTests
     {
         const string SetPanel = "Canvas/UI_SetPanel(Clone)/Bg/";

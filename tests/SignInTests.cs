@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Sign in and enter the map (issue 13): SDK and account login, new player, nickname, loading,
+    // Sign in and enter the map: SDK and account login, new player, nickname, loading,
     // GPS, server time, session loss.
     public class SignInTests
     {

@@ -1,5 +1,5 @@
 // Stand-in for the game's server: plain in-memory game state, the route handlers. Each answers
-// the fields and codes the client reads (see routes.md); the numbers are fixed rules, not the real
+// the fields and codes the client reads; the numbers are fixed rules, not the real
 // game's rules.
 using System;
 using System.Collections.Generic;
