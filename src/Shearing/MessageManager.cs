@@ -239,24 +239,24 @@ namespace Shearing
         #region 发送消息
         private void Send(PomeloMsg message, Action<int, List<JsonObject>> onResult)
         {
-            m_pomeloConnection.Send(message, obj =>
+            m_pomeloConnection.Send(message, reply =>
             {
                 // A missing or non-numeric "code" throws inside the connection callback, and the
                 // reply is lost.
-                int code = Convert.ToInt32(obj["code"]);
+                int code = Convert.ToInt32(reply["code"]);
                 List<JsonObject> results = new List<JsonObject>();
                 //数据处理
-                if (obj.ContainsKey("result") && obj["result"] != null)
+                if (reply.ContainsKey("result") && reply["result"] != null)
                 {
                     // "result" may come as one object, a JsonArray or a plain list; each one
                     // becomes a list, and other types give an empty list.
-                    if (obj["result"].GetType() == typeof(JsonObject))
+                    if (reply["result"].GetType() == typeof(JsonObject))
                     {
-                        results.Add((JsonObject)obj["result"]);
+                        results.Add((JsonObject)reply["result"]);
                     }
-                    else if (obj["result"].GetType() == typeof(JsonArray))
+                    else if (reply["result"].GetType() == typeof(JsonArray))
                     {
-                        JsonArray array = (JsonArray)obj["result"];
+                        JsonArray array = (JsonArray)reply["result"];
                         foreach (object item in array)
                         {
                             // The elements must be objects; an array of plain values throws on
@@ -264,9 +264,9 @@ namespace Shearing
                             results.Add((JsonObject)item);
                         }
                     }
-                    else if (obj["result"].GetType() == typeof(List<object>))
+                    else if (reply["result"].GetType() == typeof(List<object>))
                     {
-                        List<object> array = (List<object>)obj["result"];
+                        List<object> array = (List<object>)reply["result"];
                         foreach (object item in array)
                         {
                             results.Add((JsonObject)item);
@@ -274,8 +274,8 @@ namespace Shearing
                     }
                     else
                     {
-                        UnityEngine.Debug.Log(obj["result"].GetType());
-                        UnityEngine.Debug.LogError("返回消息无法解析! :" + obj["result"].ToString());
+                        UnityEngine.Debug.Log(reply["result"].GetType());
+                        UnityEngine.Debug.LogError("返回消息无法解析! :" + reply["result"].ToString());
                     }
                 }
                 lock (m_lockObj)
@@ -336,9 +336,9 @@ namespace Shearing
 
         private void Listen(string eventName)
         {
-            m_pomeloConnection.Listen(eventName, obj =>
+            m_pomeloConnection.Listen(eventName, push =>
             {
-                UnityEngine.Debug.Log("收到服务器的推送消息：" + obj.ToString());
+                UnityEngine.Debug.Log("收到服务器的推送消息：" + push.ToString());
                 // The listener dictionary is read on the network thread under the same lock that
                 // guards its changes on the main thread.
                 lock (m_lockObj)
@@ -349,7 +349,7 @@ namespace Shearing
                         {
                             // The payload is round-tripped through its string form to get a
                             // SimpleJson JsonObject.
-                            JsonObject result = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(obj.ToString());
+                            JsonObject result = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(push.ToString());
                             foreach (Action<JsonObject> action in m_messageListeners[eventName])
                             {
                                 // One handler is queued for each listener, so every callback gets
@@ -359,7 +359,7 @@ namespace Shearing
                         }
                         catch (Exception)
                         {
-                            UnityEngine.Debug.Log("监听内容解析出错：" + obj.ToString());
+                            UnityEngine.Debug.Log("监听内容解析出错：" + push.ToString());
                         }
                     }
                 }
