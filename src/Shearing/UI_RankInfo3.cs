@@ -5,14 +5,14 @@ namespace Shearing
     using UnityEngine.UI;
 
     /// <summary>
-    /// One row in the attack/steal tab. value1 holds attacks and value2 holds thefts, and the panel
+    /// One row in the attack/steal tab. attackCount holds attacks and stealCount holds thefts, and the panel
     /// ranks rows by their sum.
     /// </summary>
     public class UI_RankInfo3 : UIBase
     {
         public string nickName;
-        public int value1;
-        public int value2;
+        public int attackCount;
+        public int stealCount;
         public int rankNum;
         private Image img_rankNum;
         private Image img_bg;
@@ -91,8 +91,8 @@ namespace Shearing
             }
             this.text_name.text = this.nickName;
             // The two counts are shown in separate columns, and their total is not displayed.
-            this.text_value1.text = this.value1.ToString();
-            this.text_value2.text = this.value2.ToString();
+            this.text_value1.text = this.attackCount.ToString();
+            this.text_value2.text = this.stealCount.ToString();
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Shearing
                     int count = list.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        int num2 = Convert.ToInt32(list[i]["exp"]);
+                        int exp = Convert.ToInt32(list[i]["exp"]);
                         string key = list[i]["nickName"].ToString();
                         if (!this.dicRand_1.ContainsKey(key))
                         {
@@ -87,7 +87,7 @@ namespace Shearing
                             // every later reorder happens among those siblings.
                             this.dicRand_1.Add(key, new UI_RankInfo1(this.panel_1.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        this.dicRand_1[key].value = num2;
+                        this.dicRand_1[key].value = exp;
                     }
                     // Sorts descending by raw experience and rebuilds the dictionary, relying on
                     // it to enumerate in insertion order so ElementAt(j) is the j-th rank. Players
@@ -111,13 +111,13 @@ namespace Shearing
                     int count = list.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        int num2 = Convert.ToInt32(list[i]["count"]);
+                        int wool = Convert.ToInt32(list[i]["count"]);
                         string key = list[i]["nickName"].ToString();
                         if (!this.dicRand_2.ContainsKey(key))
                         {
                             this.dicRand_2.Add(key, new UI_RankInfo2(this.panel_2.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        this.dicRand_2[key].value = num2;
+                        this.dicRand_2[key].value = wool;
                     }
                     this.dicRand_2 = (from d in this.dicRand_2 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo2>, string, UI_RankInfo2>(pair => pair.Key, pair => pair.Value);
                     for (int j = 0; j < this.dicRand_2.Count; j++)
@@ -135,48 +135,48 @@ namespace Shearing
                     // A player missing from this reply has no attacks now.
                     foreach (UI_RankInfo3 info in this.dicRand_3.Values)
                     {
-                        info.value1 = 0;
+                        info.attackCount = 0;
                     }
                     for (int i = 0; i < count; i++)
                     {
                         // The attack and steal replies both read their count from a field
                         // literally named "count(eventId)".
-                        int num2 = Convert.ToInt32(list[i]["count(eventId)"]);
+                        int attacks = Convert.ToInt32(list[i]["count(eventId)"]);
                         string key = list[i]["nickName"].ToString();
                         if (!this.dicRand_3.ContainsKey(key))
                         {
                             this.dicRand_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        // The attack count goes into value1. The steal reply below fills value2 on
+                        // The attack count goes into attackCount. The steal reply below fills stealCount on
                         // the same rows, so sorting has to wait until both replies have arrived.
-                        this.dicRand_3[key].value1 = num2;
+                        this.dicRand_3[key].attackCount = attacks;
                     }
                     // The steal request is sent only after a successful attack reply, so a failed
                     // attack request also leaves the steal column and the tab's order unchanged.
-                    MessageManager.Instance().SendMessage(MessageType.RANK_STEAL, delegate(int code1, List<JsonObject> list1)
+                    MessageManager.Instance().SendMessage(MessageType.RANK_STEAL, delegate(int stealCode, List<JsonObject> stealList)
                     {
-                        if (code1 == 200)
+                        if (stealCode == 200)
                         {
-                            int num4 = list1.Count;
+                            int stealerCount = stealList.Count;
                             foreach (UI_RankInfo3 info in this.dicRand_3.Values)
                             {
-                                info.value2 = 0;
+                                info.stealCount = 0;
                             }
-                            for (int j = 0; j < num4; j++)
+                            for (int j = 0; j < stealerCount; j++)
                             {
-                                int num5 = Convert.ToInt32(list1[j]["count(eventId)"]);
-                                string key = list1[j]["nickName"].ToString();
+                                int steals = Convert.ToInt32(stealList[j]["count(eventId)"]);
+                                string key = stealList[j]["nickName"].ToString();
                                 // A player who appears only in the steal list gets a new row whose
                                 // attack count stays 0.
                                 if (!this.dicRand_3.ContainsKey(key))
                                 {
                                     this.dicRand_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
                                 }
-                                this.dicRand_3[key].value2 = num5;
+                                this.dicRand_3[key].stealCount = steals;
                             }
                             // Ranks by attacks plus thefts. For example, a player with 3 attacks
                             // and 4 thefts (7) places above one with 6 attacks and 0 thefts.
-                            this.dicRand_3 = (from d in this.dicRand_3 orderby d.Value.value1 + d.Value.value2 descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo3>, string, UI_RankInfo3>(pair => pair.Key, pair => pair.Value);
+                            this.dicRand_3 = (from d in this.dicRand_3 orderby d.Value.attackCount + d.Value.stealCount descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo3>, string, UI_RankInfo3>(pair => pair.Key, pair => pair.Value);
                             for (int k = 0; k < this.dicRand_3.Count; k++)
                             {
                                 this.dicRand_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.rankNum = k;
