@@ -323,7 +323,7 @@ click {item}/Btn_use");
             {
                 MailMsg steal = new MailMsg("邮件己", 101, 100, "2026-12-13 18:03:42", 1806);
                 Assert.Equal("邮件己", steal.enemyNickName);
-                Assert.Equal(100, steal.damgeNum);
+                Assert.Equal(100, steal.damageNum);
                 Assert.Equal(1806, steal.operatorPastureId);
                 Assert.Equal("12月13日 18:03", steal.time);
                 Assert.Equal(PropType.Personal, steal.type);

@@ -13,10 +13,10 @@ namespace Shearing
         Transform _parent;
         MapSceneManager mapSceneManager;
         private Text text_attack;
-        public UI_MailItem(MailMsg mailMsg, Transform transform, MapSceneManager mapSceneManager)
+        public UI_MailItem(MailMsg mailMsg, Transform parent, MapSceneManager mapSceneManager)
         {
             this.mailMsg = mailMsg;
-            _parent = transform;
+            _parent = parent;
             this.mapSceneManager = mapSceneManager;
         }
         protected override void OnInitial()
@@ -28,7 +28,7 @@ namespace Shearing
             _root.Find("Bg/enemyNickName").GetComponent<Text>().text = mailMsg.enemyNickName;
             _root.Find("Bg/propImage").GetComponent<Image>().sprite = Resources.Load<Sprite>(mailMsg.propImagePath);
             text_attack = _root.Find("Bg/attack").GetComponent<Text>();
-            _root.Find("Bg/damage").GetComponent<Text>().text = mailMsg.damgeNum.ToString();
+            _root.Find("Bg/damage").GetComponent<Text>().text = mailMsg.damageNum.ToString();
             _root.Find("Bg/time").GetComponent<Text>().text = mailMsg.time;
             _root.Find("RevengeBtn").GetComponent<Button>().onClick.AddListener(OnRevengeBtnClick);
             // Pasture-type items show as an attack with the shield icon; Personal ones as a theft
@@ -61,8 +61,8 @@ namespace Shearing
                     JsonObject info = list[0];
 
                     int level = Convert.ToInt32(info["level"]);
-                    float xpos = Convert.ToSingle(info["longitude"]);
-                    float ypos = Convert.ToSingle(info["latitude"]);
+                    float longitude = Convert.ToSingle(info["longitude"]);
+                    float latitude = Convert.ToSingle(info["latitude"]);
                     int durability = Convert.ToInt32(info["durability"]);
                     int pastureId = Convert.ToInt32(info["id"].ToString());
                     string nickName = info["nickName"].ToString();
@@ -76,37 +76,37 @@ namespace Shearing
                     // Each building level defaults to 1 when the buildings field or its key is
                     // missing. Keys "1" to "5" map in order to BigGun, CityWall, Fence, WareHouse
                     // and Meadow.
-                    int level1 = 1;
-                    int level2 = 1;
-                    int level3 = 1;
-                    int level4 = 1;
-                    int level5 = 1;
+                    int bigGunLevel = 1;
+                    int cityWallLevel = 1;
+                    int fenceLevel = 1;
+                    int wareHouseLevel = 1;
+                    int meadowLevel = 1;
 
                     if (buildings != null)
                     {
                         if (buildings.TryGetValue("1", out var e))
                         {
-                            level1 = Convert.ToInt32(e.ToString());
+                            bigGunLevel = Convert.ToInt32(e.ToString());
                         }
                         if (buildings.TryGetValue("2", out var e2))
                         {
-                            level2 = Convert.ToInt32(e2.ToString());
+                            cityWallLevel = Convert.ToInt32(e2.ToString());
                         }
                         if (buildings.TryGetValue("3", out var e3))
                         {
-                            level3 = Convert.ToInt32(e3.ToString());
+                            fenceLevel = Convert.ToInt32(e3.ToString());
                         }
                         if (buildings.TryGetValue("4", out var e4))
                         {
-                            level4 = Convert.ToInt32(e4.ToString());
+                            wareHouseLevel = Convert.ToInt32(e4.ToString());
                         }
                         if (buildings.TryGetValue("5", out var e5))
                         {
-                            level5 = Convert.ToInt32(e5.ToString());
+                            meadowLevel = Convert.ToInt32(e5.ToString());
                         }
                     }
-                    Pasture pasture = new Pasture(level, nickName, new Vector2(xpos, ypos), durability,
-                        new BigGun(level1), new CityWall(level2), new Fence(level3), new WareHouse(level4), new Meadow(level5), pastureId);
+                    Pasture pasture = new Pasture(level, nickName, new Vector2(longitude, latitude), durability,
+                        new BigGun(bigGunLevel), new CityWall(cityWallLevel), new Fence(fenceLevel), new WareHouse(wareHouseLevel), new Meadow(meadowLevel), pastureId);
 
                     (GetParent() as UI_MailPanel).Hide();
                     // The map move differs by the current page; both branches pass the same
@@ -118,26 +118,26 @@ namespace Shearing
                         {
                             // The pasture is found again by nickname after the move. Null here is
                             // reported to the player as the pasture overlapping their own.
-                            var p = mapSceneManager.GetPastureContrl(pasture.NickName);
-                            if (p == null)
+                            var pastureController = mapSceneManager.GetPastureContrl(pasture.NickName);
+                            if (pastureController == null)
                             {
                                 CommonPageManager.ShowErrorMessage("该牧场和你的牧场位置重叠了！", 1f);
                                 return;
                             }
-                            GetParent().GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(p);
+                            GetParent().GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(pastureController);
                         }, 4f, 2.5f, 2f, 3f);
                     }
                     else if (GameInfo.Instance().curPageState == PageState.MY_PASTURE)
                     {
                         mapSceneManager.ChangeMapToEnemyPositionPas(pasture, () => 
                         {
-                            var p = mapSceneManager.GetPastureContrl(pasture.NickName);
-                            if (p == null)
+                            var pastureController = mapSceneManager.GetPastureContrl(pasture.NickName);
+                            if (pastureController == null)
                             {
                                 CommonPageManager.ShowErrorMessage("该牧场和你的牧场位置重叠了！", 1f);
                                 return;
                             }
-                            GetParent().GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(p);
+                            GetParent().GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(pastureController);
                         }, 4f, 2.5f, 1.5f, 3f);
                     }
 

@@ -50,13 +50,13 @@ namespace Shearing
                     {
                         if (log[i] != null)
                         {
-                            JsonObject one = log[i];
-                            string name = one["nickName"].ToString();
-                            int itemName = Convert.ToInt32(one["objId"].ToString());
-                            int deductVal = Convert.ToInt32(one["val"].ToString());
-                            string time = one["time"].ToString();
-                            int operatorPastureId = Convert.ToInt32(one["operatorPastureId"].ToString());
-                            mailList.Add(new MailMsg(name, itemName, deductVal, time, operatorPastureId));
+                            JsonObject entry = log[i];
+                            string name = entry["nickName"].ToString();
+                            int propId = Convert.ToInt32(entry["objId"].ToString());
+                            int deductVal = Convert.ToInt32(entry["val"].ToString());
+                            string time = entry["time"].ToString();
+                            int operatorPastureId = Convert.ToInt32(entry["operatorPastureId"].ToString());
+                            mailList.Add(new MailMsg(name, propId, deductVal, time, operatorPastureId));
                         }
                     }
                     // Building every item from mailList means a second call would add the earlier
