@@ -14,7 +14,7 @@ public class UI_ChatPanel : UIBase
     InputField inputField_input;
     Transform trans;
     ScrollRect scrollRect;
-    GameObject go;
+    GameObject bgGo;
     // The running scale tween; Display and Hide kill it before starting their own.
     Tweener scaleTween;
 
@@ -38,7 +38,7 @@ public class UI_ChatPanel : UIBase
         btn_send = _root.Find("Bg/InputField/Btn_send").GetComponent<Button>();
         inputField_input = _root.Find("Bg/InputField").GetComponent<InputField>();
         scrollRect = _root.Find("Bg/Scroll View").GetComponent<ScrollRect>();
-        go = _root.Find("Bg").gameObject;
+        bgGo = _root.Find("Bg").gameObject;
 
         text_name.text = nickName;
 
@@ -51,15 +51,15 @@ public class UI_ChatPanel : UIBase
     {
         // The text is checked after sensitive-word filtering, so empty or whitespace-only results
         // are not sent.
-        string charStr = Constant.SensitiveWords(inputField_input.text);
-        if (charStr == string.Empty || charStr == null || charStr.Trim() == string.Empty)
+        string msg = Constant.SensitiveWords(inputField_input.text);
+        if (msg == string.Empty || msg == null || msg.Trim() == string.Empty)
             return;
         // Each lone UTF-16 surrogate, the half of an emoji pair, becomes "?", so one emoji becomes
         // "??".
-        charStr = Regex.Replace(charStr, @"\p{Cs}", "?"); //过滤表情emoji??语言
+        msg = Regex.Replace(msg, @"\p{Cs}", "?"); //过滤表情emoji??语言
         // The player's own message is shown at once, before the server replies; a failed send is
         // reported.
-        UI_MyChatInfo myChat = new UI_MyChatInfo(scrollRect.content, GameInfo.Instance().nickName, charStr, System.DateTime.Now.ToShortTimeString());
+        UI_MyChatInfo myChat = new UI_MyChatInfo(scrollRect.content, GameInfo.Instance().nickName, msg, System.DateTime.Now.ToShortTimeString());
         myChat.Initial();
         // The scroll to the bottom is delayed by 0.1 s so that the new item has been laid out
         // first.
@@ -74,7 +74,7 @@ public class UI_ChatPanel : UIBase
             {
                 CommonPageManager.ShowErrorMessage("消息发送失败");
             }
-        }, nickName, charStr);
+        }, nickName, msg);
         inputField_input.text = string.Empty;
 
     }
@@ -92,16 +92,16 @@ public class UI_ChatPanel : UIBase
         scrollRect.verticalNormalizedPosition = 0;
         // The panel starts at zero scale and grows to full size, and Hide reverses this before
         // deactivating.
-        go.transform.localScale = Vector3.zero;
+        bgGo.transform.localScale = Vector3.zero;
         scaleTween.Kill();
-        scaleTween = go.transform.DOScale(Vector3.one, 0.3f);
+        scaleTween = bgGo.transform.DOScale(Vector3.one, 0.3f);
     }
     public override void Hide()
     {
         // The root is deactivated only when the shrink tween finishes, so it stays active during
         // the animation.
         scaleTween.Kill();
-        scaleTween = go.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
+        scaleTween = bgGo.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
         {
             _root.gameObject.SetActive(false);
         });

@@ -31,8 +31,7 @@ public class UI_MyChatInfo : UIBase
     {
         if(_root == null)
         {
-            var temp = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Chat_My"), content);
-            _root = temp.transform;
+            _root = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Chat_My"), content).transform;
         }
         // Child paths must match the UI_Chat_My prefab layout.
         text_Name = _root.Find("Text_name").GetComponent<Text>();

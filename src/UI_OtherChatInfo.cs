@@ -27,8 +27,7 @@ public class UI_OtherChatInfo : UIBase
     {
         if (_root == null)
         {
-            var temp = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Chat_Other"), content);
-            _root = temp.transform;
+            _root = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Chat_Other"), content).transform;
         }
 
         // The root is activated explicitly, so a reused inactive bubble becomes visible again.

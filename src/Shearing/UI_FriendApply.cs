@@ -30,8 +30,7 @@ namespace Shearing
         {
             if(_root == null)
             {
-                var temp = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Friend_Apply"), friendsPanel.applyContentRoot);
-                _root = temp.transform;
+                _root = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Friend_Apply"), friendsPanel.applyContentRoot).transform;
             }
             // RemoveApplyInfo finds the row by the nickname.
             _root.name = nickName;

@@ -14,7 +14,7 @@ namespace Shearing
     public class UI_FriendInfo : UIBase
     {
         /// <summary>
-        /// Level is derived from experience once in the constructor; RefreshDate takes an already
+        /// Level is derived from experience once in the constructor; RefreshData takes an already
         /// computed level instead.
         /// </summary>
         public int lv;
@@ -54,7 +54,7 @@ namespace Shearing
         /// <param name="lv"></param>
         /// <param name="pasture"></param>
         /// <param name="onLine"></param>
-        public void RefreshDate(int lv, Pasture pasture, bool onLine)
+        public void RefreshData(int lv, Pasture pasture, bool onLine)
         {
             this.lv = lv;
             this.pasture = pasture;
@@ -86,8 +86,7 @@ namespace Shearing
             // friends panel's list content.
             if (_root == null)
             {
-                var temp = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Friend_Info"),ui_friendsPanel.friendContentRoot);
-                _root = temp.transform;
+                _root = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Friend/UI_Friend_Info"),ui_friendsPanel.friendContentRoot).transform;
             }
             //获取按键
             btn_info = _root.Find("Btn_message").GetComponent<Button>();

@@ -175,12 +175,12 @@ namespace Shearing
                     //搞出新的好友列表
                     for (int i = 0; i < list.Count; i++)
                     {
-                        JsonObject jsonList = list[i];
+                        JsonObject friendJson = list[i];
                         //是否在线
                         bool onLine;
                         // The server sends the online flag as a value whose text is "1" when
                         // online; any other value, including "0", counts as offline.
-                        if (jsonList["isOnline"].ToString() == "1")
+                        if (friendJson["isOnline"].ToString() == "1")
                         {
                             onLine = true;
                         }
@@ -188,22 +188,22 @@ namespace Shearing
                         {
                             onLine = false;
                         }
-                        string nickName = jsonList["nickName"].ToString(); //昵称
-                        int exp = System.Convert.ToInt32(jsonList["exp"].ToString());    //经验
-                        int lv = Convert.ToInt32(jsonList["level"].ToString());
+                        string nickName = friendJson["nickName"].ToString(); //昵称
+                        int exp = System.Convert.ToInt32(friendJson["exp"].ToString());    //经验
+                        int lv = Convert.ToInt32(friendJson["level"].ToString());
 
-                        float longitude = Convert.ToSingle(jsonList["longitude"]);     //经度
-                        float latitude = Convert.ToSingle(jsonList["latitude"]);      //纬度
-                        int id = Convert.ToInt32(jsonList["id"].ToString());    //id
+                        float longitude = Convert.ToSingle(friendJson["longitude"]);     //经度
+                        float latitude = Convert.ToSingle(friendJson["latitude"]);      //纬度
+                        int id = Convert.ToInt32(friendJson["id"].ToString());    //id
 
-                        int durability = Convert.ToInt32(jsonList["durability"]);      //血量
+                        int durability = Convert.ToInt32(friendJson["durability"]);      //血量
                         //建筑等级1-5
                         JsonObject buildings = null;
                         // The buildings field is itself JSON text and is parsed a second time. A
                         // missing key leaves that building at level 1.
-                        if (jsonList["buildings"] != null)
+                        if (friendJson["buildings"] != null)
                         {
-                            buildings = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(jsonList["buildings"].ToString());
+                            buildings = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(friendJson["buildings"].ToString());
                         }
                         //大炮:{1,1}
                         int bigGunLevel = 1; //大炮等级
@@ -212,7 +212,7 @@ namespace Shearing
                         // 围栏:{3,1}
                         int FenceLevel = 1; //围栏等级
                         //仓库:{4,1}
-                        int immediateLevel = 1;//仓库等级
+                        int wareHouseLevel = 1;//仓库等级
                         //草地:{5,1}
                         int MeadowLevel = 1; //草地等级
                         // Keys "1" to "5" are the cannon, wall, fence, warehouse and meadow in
@@ -234,7 +234,7 @@ namespace Shearing
                             }
                             if (buildings.TryGetValue("4", out keyLevel))
                             {
-                                immediateLevel = Convert.ToInt32(keyLevel.ToString());
+                                wareHouseLevel = Convert.ToInt32(keyLevel.ToString());
                             }
                             if (buildings.TryGetValue("5", out keyLevel))
                             {
@@ -243,7 +243,7 @@ namespace Shearing
                         }
 
                         Pasture pasture = new Pasture(lv, nickName, new Vector2(longitude, latitude), durability,
-                            new BigGun(bigGunLevel), new CityWall(CityWallLevel), new Fence(FenceLevel), new WareHouse(immediateLevel),
+                            new BigGun(bigGunLevel), new CityWall(CityWallLevel), new Fence(FenceLevel), new WareHouse(wareHouseLevel),
                             new Meadow(MeadowLevel), id);
                         UI_FriendInfo info = new UI_FriendInfo(exp, pasture, onLine, _mapSceneManager, this, chatPanel);
                         tmpFriendList.Add(info);
@@ -264,7 +264,7 @@ namespace Shearing
                             // Friends are matched by nickname, not by id: a friend already shown
                             // keeps its UI object and only has its level, pasture and online state
                             // refreshed, so nickname is assumed unique among friends.
-                            friendList.Where(p => p.GetNickname() == tmpFriendList[i].GetNickname()).FirstOrDefault().RefreshDate(tmpFriendList[i].lv,tmpFriendList[i].pasture,tmpFriendList[i].onLine);
+                            friendList.Where(p => p.GetNickname() == tmpFriendList[i].GetNickname()).FirstOrDefault().RefreshData(tmpFriendList[i].lv,tmpFriendList[i].pasture,tmpFriendList[i].onLine);
                         }
                     }
                     //添加
@@ -390,7 +390,7 @@ namespace Shearing
                         // 围栏:{3,1}
                         int FenceLevel = 1; //围栏等级
                         //仓库:{4,1}
-                        int immediateLevel = 1;//仓库等级
+                        int wareHouseLevel = 1;//仓库等级
                         //草地:{5,1}
                         int MeadowLevel = 1; //草地等级
                         if (buildings != null)
@@ -410,7 +410,7 @@ namespace Shearing
                             }
                             if (buildings.TryGetValue("4", out keyLevel))
                             {
-                                immediateLevel = Convert.ToInt32(keyLevel.ToString());
+                                wareHouseLevel = Convert.ToInt32(keyLevel.ToString());
                             }
                             if (buildings.TryGetValue("5", out keyLevel))
                             {
@@ -447,8 +447,7 @@ namespace Shearing
                             }
 
                             text_ID.text = nickName;
-                            String text_lv = "Lv." + searchLv.ToString();
-                            text_LV.text = text_lv;
+                            text_LV.text = "Lv." + searchLv.ToString();
 
                             searchMessageRoot.GetComponent<CanvasGroup>().DOFade(1, 0.3f);
 
@@ -457,7 +456,7 @@ namespace Shearing
                         // for all three; this pasture is only used for the info view opened by the
                         // message button.
                         Pasture _searchPasture = new Pasture(lv, nickName, new Vector2(0, 0), 0,
-                                new BigGun(bigGunLevel), new CityWall(CityWallLevel), new Fence(FenceLevel), new WareHouse(immediateLevel),new Meadow(MeadowLevel), 0);
+                                new BigGun(bigGunLevel), new CityWall(CityWallLevel), new Fence(FenceLevel), new WareHouse(wareHouseLevel),new Meadow(MeadowLevel), 0);
 
 
                         // Listeners are cleared before new ones are added; otherwise each search
