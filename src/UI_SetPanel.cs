@@ -49,14 +49,14 @@ public class UI_SetPanel : UIBase
                 OpenHelp();
             });
 
-        toggle_loginToggle.onValueChanged.AddListener(AutoLogin);
+        toggle_loginToggle.onValueChanged.AddListener(SaveAutoLoginOption);
 
         // Listeners are added once in OnInitial; adding them again would save and apply each
         // change twice.
         toggle_BgToggle.onValueChanged.AddListener(AudioManager.SetBGMState);
         toggle_SoundEffect.onValueChanged.AddListener(AudioManager.SetEffectMusicState);
-        toggle_BgToggle.onValueChanged.AddListener(PitchUpBgm);
-        toggle_SoundEffect.onValueChanged.AddListener(PitchUpSE);
+        toggle_BgToggle.onValueChanged.AddListener(SaveBgmOption);
+        toggle_SoundEffect.onValueChanged.AddListener(SaveSoundOption);
     }
 
     /// <summary>
@@ -89,7 +89,7 @@ public class UI_SetPanel : UIBase
         AudioManager.PlayBtnClick();
         // Setting isOn before Display raises onValueChanged, which re-applies the audio state and
         // re-saves the same values; all three options default to true.
-        Ison_off();
+        ShowSavedOptions();
 
         Display();
     }
@@ -108,30 +108,30 @@ public class UI_SetPanel : UIBase
     /// <summary>
     /// 初始化开关状态
     /// </summary>
-    void Ison_off()
+    void ShowSavedOptions()
     {
-        bool autologin = RecordSetPanelOption.GetBoolOption("AutoLogin", true);
-        bool bgm = RecordSetPanelOption.GetBoolOption("Bgm", true);
-        bool sound = RecordSetPanelOption.GetBoolOption("Sound", true);
+        bool autologin = RecordSetPanelOption.GetBoolOption(RecordSetPanelOption.KEY_AUTO_LOGIN, true);
+        bool bgm = RecordSetPanelOption.GetBoolOption(RecordSetPanelOption.KEY_BGM_SWITCH, true);
+        bool sound = RecordSetPanelOption.GetBoolOption(RecordSetPanelOption.KEY_SOUND_SWITCH, true);
 
         toggle_loginToggle.isOn =autologin;
         toggle_BgToggle.isOn = bgm;
         toggle_SoundEffect.isOn = sound;
     }
 
-    void AutoLogin(bool isOn)
+    void SaveAutoLoginOption(bool isOn)
     {
-        RecordSetPanelOption.SetBoolOption("AutoLogin", isOn);
+        RecordSetPanelOption.SetBoolOption(RecordSetPanelOption.KEY_AUTO_LOGIN, isOn);
     }
 
-    void PitchUpBgm(bool isOn)
+    void SaveBgmOption(bool isOn)
     {
-        RecordSetPanelOption.SetBoolOption("Bgm", isOn);
+        RecordSetPanelOption.SetBoolOption(RecordSetPanelOption.KEY_BGM_SWITCH, isOn);
     }
 
-    void PitchUpSE(bool isOn)
+    void SaveSoundOption(bool isOn)
     {
-        RecordSetPanelOption.SetBoolOption("Sound", isOn);
+        RecordSetPanelOption.SetBoolOption(RecordSetPanelOption.KEY_SOUND_SWITCH, isOn);
     }
 
     /// <summary>
