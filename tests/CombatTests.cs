@@ -153,7 +153,7 @@ namespace Shearing.Tests
                 typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
                 var item = new UI_Item { property = new Property(PropertyID.Mortar, 1) };
                 typeof(UI_AttackGame).GetField("item", Any).SetValue(game, item);
-                FieldInfo curNum = typeof(UI_AttackGame).GetField("curNum", Any);
+                FieldInfo curNum = typeof(UI_AttackGame).GetField("curRangeIndex", Any);
                 var shown = new System.Collections.Generic.HashSet<int>();
                 for (int i = 0; i < 60; i++)
                 {
@@ -163,7 +163,7 @@ namespace Shearing.Tests
                     shown.Add(n);
                 }
                 Assert.Equal(3, shown.Count);
-                DG.Tweening.TweenExtensions.Kill((DG.Tweening.Tween)typeof(UI_AttackGame).GetField("tw", Any).GetValue(game));
+                DG.Tweening.TweenExtensions.Kill((DG.Tweening.Tween)typeof(UI_AttackGame).GetField("aimTween", Any).GetValue(game));
                 GameInfo info = GameInfo.Instance();
                 Pasture mine = info.myPasture;
                 info.myPasture = NewPasture(1, 0, 0);

@@ -29,8 +29,8 @@ namespace Shearing
 
         private float minAngle = -45;
         private float maxAngle = 45;
-        private int curNum;
-        private Tweener tw;
+        private int curRangeIndex;
+        private Tweener aimTween;
 
         private UI_Item item;
         private Button btn_aim;
@@ -43,8 +43,7 @@ namespace Shearing
         {
             if (_root == null)
             {
-                Transform trans = (GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_AttackGame"), UITool.CanvasGo.transform) as GameObject).transform;
-                _root = trans;
+                _root = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_AttackGame"), UITool.CanvasGo.transform).transform;
             }
             aimBg = _root.Find("AimBg").gameObject;
             point = _root.Find("point").gameObject;
@@ -66,7 +65,7 @@ namespace Shearing
 
         public void OnBtnAimClick()
         {
-            tw.Kill();
+            aimTween.Kill();
             btn_cancel.SetActive(false);
             btn_aim.enabled = false;
 
@@ -80,7 +79,7 @@ namespace Shearing
             if (curAim > maxAngle) curAim -= 360;
             // Both ends are inclusive; a hit passes the item to the item panel, a miss uses up the
             // item and shows a failure animation.
-            if (curAim >= rangeAngle[curNum].minAngle && curAim <= rangeAngle[curNum].maxAngle)
+            if (curAim >= rangeAngle[curRangeIndex].minAngle && curAim <= rangeAngle[curRangeIndex].maxAngle)
             {
                 (GetParent() as UI_ItemPanel).GetDestroyMsg(item);
             }
@@ -89,15 +88,15 @@ namespace Shearing
                 item.ConsumePorperty();
                 _root.gameObject.SetActive(false);
                 GetParent().FindChild<UI_ItemPanel>().animShaderObj.SetActive(false);
-                GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_Anim/UI_AimFailed"), UITool.CanvasGo.transform);
+                GameObject failedAnim = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_Anim/UI_AimFailed"), UITool.CanvasGo.transform);
                 AudioManager.PlayEffect("失败", false);
-                GameObject.Destroy(obj, 1.5f);
+                GameObject.Destroy(failedAnim, 1.5f);
             }
         }
 
         private void OnCancelBtnClick()
         {
-            tw.Kill();
+            aimTween.Kill();
             btn_cancel.SetActive(false);
             _root.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
             {
@@ -146,12 +145,12 @@ namespace Shearing
             _root.Find("Range").gameObject.SetActive(true);
             aimBg.GetComponent<Button>().enabled = true;
             //随机设置瞄准范围
-            curNum = UnityEngine.Random.Range(0, rangeAngle.Length);
+            curRangeIndex = UnityEngine.Random.Range(0, rangeAngle.Length);
             foreach (Image image in rangeImg)
             {
                 image.enabled = false;
             }
-            rangeImg[curNum].enabled = true;
+            rangeImg[curRangeIndex].enabled = true;
             //设置红点自动旋转
             AutoRotate();
         }
@@ -161,12 +160,12 @@ namespace Shearing
         /// </summary>
         private void AutoRotate()
         {
-            tw.Kill();
+            aimTween.Kill();
             // The dot starts at 45 and swings linearly to -45 in 1.5 s, back and forth forever
             // until the tween is killed.
             point.transform.localEulerAngles = new Vector3(0, 0, maxAngle);
             float time = 1.5f;
-            tw = point.transform.DOLocalRotate(new Vector3(0, 0, minAngle), time).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo);
+            aimTween = point.transform.DOLocalRotate(new Vector3(0, 0, minAngle), time).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo);
         }
     }
 }

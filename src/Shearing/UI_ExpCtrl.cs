@@ -48,16 +48,16 @@ namespace Shearing
 
             text_exp.text = GameInfo.Instance().leftExp + " / " + Constant.LvNeedExp(GameInfo.Instance().PlayerLevel);
 
-            int dis = curlv - lastlv;
+            int levelsGained = curlv - lastlv;
 
 
-            Sequence se = DOTween.Sequence();
+            Sequence sequence = DOTween.Sequence();
 
             // Fills the bar once per gained level, sharing one second among them. Example: two
             // levels give two 0.5 s fills. With no level gained, only the final tween runs.
-            for(int i = 0; i < dis; i++)
+            for(int i = 0; i < levelsGained; i++)
             {
-                se.Append(slider_exp.DOValue(1, 1f/dis).OnComplete(delegate
+                sequence.Append(slider_exp.DOValue(1, 1f/levelsGained).OnComplete(delegate
                 {
                     slider_exp.value = 0;
                 }));
@@ -66,7 +66,7 @@ namespace Shearing
             // Ends at the fraction reached inside the new level.
             float value = GameInfo.Instance().leftExp / ((float)Constant.LvNeedExp(curlv));
 
-            se.Append(slider_exp.DOValue(value, 0.3f));
+            sequence.Append(slider_exp.DOValue(value, 0.3f));
         }
     }
 

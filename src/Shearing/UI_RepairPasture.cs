@@ -89,10 +89,10 @@ namespace Shearing
                 // The cost is scaled down by player level, as on the button: max 100, durability
                 // 60, level 20 gives 40*5*80*0.01 = 160. At level 100 or above it drops to zero or
                 // below.
-                int num = (int)((Constant.GetPastureDurability(GameInfo.Instance().myPasture.Lv) - GameInfo.Instance().myPasture.Durability)*5* (100- GameInfo.Instance().PlayerLevel) * 0.01f);
+                int cost = (int)((Constant.GetPastureDurability(GameInfo.Instance().myPasture.Lv) - GameInfo.Instance().myPasture.Durability)*5* (100- GameInfo.Instance().PlayerLevel) * 0.01f);
                 // This local check only avoids a pointless request; the balance actually applied
                 // comes from the server reply.
-                if (GameInfo.Instance().Wool >= num)
+                if (GameInfo.Instance().Wool >= cost)
                 {
                     MessageManager.Instance().SendMessage(MessageType.REPAIR_PASTURE,
                     (int code, List<JsonObject> list) => {
@@ -112,10 +112,10 @@ namespace Shearing
                                     // The controller's pasture is updated first so that UpdateInfo
                                     // and the building panel refresh read the repaired values.
                                     pastureController.UpdateInfo();
-                                    UI_BuildingPanel uI_BuildingPanel = GetParent().FindChild<UI_BuildingPanel>();
-                                    uI_BuildingPanel.ChangePastureUpState(false);
-                                    uI_BuildingPanel.CostWoolAnim();
-                                    uI_BuildingPanel.RefreshUI();
+                                    UI_BuildingPanel buildingPanel = GetParent().FindChild<UI_BuildingPanel>();
+                                    buildingPanel.ChangePastureUpState(false);
+                                    buildingPanel.CostWoolAnim();
+                                    buildingPanel.RefreshUI();
                                 }
                     }, pastureController.pasture.Id.ToString());
                 }
