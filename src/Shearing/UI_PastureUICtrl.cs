@@ -131,7 +131,7 @@ namespace Shearing
             // The popup closes before the reply arrives; the callback uses the pasture marked
             // here, even if another pasture is clicked before the reply.
             PastureController markedPasture = pastureController;
-            MessageManager.Instance().SendMessage(MessageType.MARK_PASTURE, (code, List) =>
+            MessageManager.Instance().SendMessage(MessageType.MARK_PASTURE, (code, list) =>
             {
                 if (code == 200)
                 {
@@ -158,7 +158,7 @@ namespace Shearing
 
             curPasturePopup.SetActive(false);
             PastureController markedPasture = pastureController;
-            MessageManager.Instance().SendMessage(MessageType.REMOVE_PASTURE_MARK, (code, List) =>
+            MessageManager.Instance().SendMessage(MessageType.REMOVE_PASTURE_MARK, (code, list) =>
             {
                 if (code == 200)
                 {
@@ -312,10 +312,10 @@ namespace Shearing
             Vector2 uiPos;
             // The popup is raised by 10% of the screen height. For example, on a 1080-pixel screen
             // it sits 108 px above the pasture's screen point.
-            Vector3 worldPos = Camera.main.WorldToScreenPoint(pastureController.transform.position) + new Vector3(0, 0.1f * Screen.height, 0);
+            Vector3 screenPos = Camera.main.WorldToScreenPoint(pastureController.transform.position) + new Vector3(0, 0.1f * Screen.height, 0);
             RectTransformUtility.ScreenPointToLocalPointInRectangle(
                                     canvasTransform,
-                                    worldPos,
+                                    screenPos,
                                     canvasTransform.GetComponent<Canvas>().worldCamera,
                                     out uiPos);
 
@@ -394,17 +394,17 @@ namespace Shearing
 
                 //屏幕世界坐标
                 Vector2 uiPos;
-                Vector2 _target;
+                Vector2 sourceGps;
                 // Shearing flies from the player's own pasture; GetWool flies from the pasture
                 // last clicked.
                 if (typeInfo == TypeInfo.Shear)
-                    _target = GameInfo.Instance().myPasture.Gps;
+                    sourceGps = GameInfo.Instance().myPasture.Gps;
                 else
-                    _target = pastureController.pasture.Gps;
-                Vector3 _screenpos = mapSceneManager.LonlatToScreenPos(_target.toVector2dyx());
+                    sourceGps = pastureController.pasture.Gps;
+                Vector3 screenPos = mapSceneManager.LonlatToScreenPos(sourceGps.toVector2dyx());
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(
                                 UITool.CanvasGo.GetComponent<RectTransform>(),
-                                _screenpos,
+                                screenPos,
                                 UITool.CanvasGo.GetComponent<Canvas>().worldCamera,
                                 out uiPos);
 
@@ -423,7 +423,7 @@ namespace Shearing
 
         IEnumerator WoolAnim(TypeInfo type, int addNum, Vector3 startPos, Transform targetPos)
         {
-            int num = 0;
+            int iconCount = 0;
             GameObject prefab = null;
             if (type == TypeInfo.Wool)
             {
@@ -431,7 +431,7 @@ namespace Shearing
                 {
                     // One icon per 100 points plus one, capped at 10. For example, 50 gives 1, 250
                     // gives 3, and 999 gives 10, but 1000 also gives 10 because the cap wins.
-                    num = (addNum / 100) >= 10 ? 10 : (addNum / 100) + 1;
+                    iconCount = (addNum / 100) >= 10 ? 10 : (addNum / 100) + 1;
                     prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_WhiteWool");
                 }
             }
@@ -439,12 +439,12 @@ namespace Shearing
             {
                 if (addNum > 0)
                 {
-                    num = (addNum / 100) >= 10 ? 10 : (addNum / 100) + 1;
+                    iconCount = (addNum / 100) >= 10 ? 10 : (addNum / 100) + 1;
                     prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Exp");
                 }
             }
-            Debug.Log("获取" + type + "=" + addNum + ":" + num);
-            if (num > 0)
+            Debug.Log("获取" + type + "=" + addNum + ":" + iconCount);
+            if (iconCount > 0)
             {
                 AudioManager.PlayEffect("获得羊毛");
 
@@ -453,34 +453,34 @@ namespace Shearing
                 // Flight time scales with the distance divided by the canvas diagonal, times 0.8,
                 // so a full-diagonal flight takes 0.8 s.
                 float time = Vector3.Distance(startPos, targetPos.position) / Mathf.Sqrt(height * height + width * width) * 0.8f;
-                var go = new GameObject[num];
-                for (int i = 0; i < num; i++)
+                var icons = new GameObject[iconCount];
+                for (int i = 0; i < iconCount; i++)
                 {
-                    go[i] = GameObject.Instantiate<GameObject>(prefab, UITool.CanvasGo.transform, false);
-                    go[i].transform.localScale = Vector3.one;
-                    go[i].transform.localPosition = startPos;
+                    icons[i] = GameObject.Instantiate<GameObject>(prefab, UITool.CanvasGo.transform, false);
+                    icons[i].transform.localScale = Vector3.one;
+                    icons[i].transform.localPosition = startPos;
 
-                    Vector3 ran = new Vector3(UnityEngine.Random.Range(-20, 20), UnityEngine.Random.Range(-20, 20), 0);
+                    Vector3 scatter = new Vector3(UnityEngine.Random.Range(-20, 20), UnityEngine.Random.Range(-20, 20), 0);
 
-                    go[i].transform.DOMove(go[i].transform.position + ran, 0.25f);
+                    icons[i].transform.DOMove(icons[i].transform.position + scatter, 0.25f);
                     // The scale goes up to 1.5 over 0.125 s and yoyos back, which together match
                     // the 0.25 s scatter move.
-                    go[i].transform.DOScale(Vector3.one * 1.5f, 0.125f).SetLoops(2, LoopType.Yoyo);
+                    icons[i].transform.DOScale(Vector3.one * 1.5f, 0.125f).SetLoops(2, LoopType.Yoyo);
                 }
 
                 // The wait lets the scatter finish before the icons fly to the target.
                 yield return new WaitForSeconds(0.25f);
 
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < iconCount; i++)
                 {
                     // A local copy per iteration so each OnComplete closure destroys its own icon.
-                    GameObject temp = go[i];
+                    GameObject icon = icons[i];
 
-                    temp.transform.DOMoveX(targetPos.position.x, time);
-                    temp.transform.DOMoveY(targetPos.position.y, time).SetEase(Ease.Linear).OnComplete(() =>
+                    icon.transform.DOMoveX(targetPos.position.x, time);
+                    icon.transform.DOMoveY(targetPos.position.y, time).SetEase(Ease.Linear).OnComplete(() =>
                     {
 
-                        UnityEngine.Object.Destroy(temp.gameObject);
+                        UnityEngine.Object.Destroy(icon.gameObject);
                         targetPos.DOShakePosition(0.05f, 2f, 10, 90, false, true);
                         if (type == TypeInfo.Wool)
                             text_wool.SetValue(GameInfo.Instance().Wool.ToString(), time);
@@ -502,30 +502,30 @@ namespace Shearing
         /// </summary>
         bool CalculateDistance(Pasture pasture)
         {
-            Vector2 mPos;
-            float distance;
+            Vector2 centerPos;
+            float radius;
             Vector2 pos = Conversions.LatLonToMeters(pasture.Gps.toVector2dyx()).toVector2();
             if (GameInfo.Instance().curPageState == PageState.MY_PASTURE)
             {
-                mPos = Conversions.LatLonToMeters(GameInfo.Instance().myPasture.Gps.toVector2dyx()).toVector2();
-                distance = Constant.PastureVisibleRadius(GameInfo.Instance().myPasture.Lv);
+                centerPos = Conversions.LatLonToMeters(GameInfo.Instance().myPasture.Gps.toVector2dyx()).toVector2();
+                radius = Constant.PastureVisibleRadius(GameInfo.Instance().myPasture.Lv);
             }
             else if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
-                mPos = Conversions.LatLonToMeters(GPSSystem.Instance().Location.toVector2dyx()).toVector2();
-                distance = Constant.PlayerVisibleRadius(GameInfo.Instance().PlayerLevel);
+                centerPos = Conversions.LatLonToMeters(GPSSystem.Instance().Location.toVector2dyx()).toVector2();
+                radius = Constant.PlayerVisibleRadius(GameInfo.Instance().PlayerLevel);
             }
             else
             {
                 return true;
             }
             // 150 is added to the scaled radius as a margin before comparing.
-            float error = 150;
-            Vector2 v = pos - mPos;
-            double meter = distance * Constant.ZoneMercatorMeter() + error;
+            float margin = 150;
+            Vector2 offset = pos - centerPos;
+            double halfSide = radius * Constant.ZoneMercatorMeter() + margin;
             // The test is a square box on Mercator meters, not a circle, so corners reach further
             // than the edges.
-            if (v.x >= -meter && v.x <= meter && v.y >= -meter && v.y <= meter)
+            if (offset.x >= -halfSide && offset.x <= halfSide && offset.y >= -halfSide && offset.y <= halfSide)
             {
                 return false;
             }
