@@ -36,12 +36,12 @@ public class UI_NoviceGuide : UIBase
         _root.Find("Bg/5/next").GetComponent<Button>().onClick.AddListener(NextPage);
         _root.Find("Bg/6/next").GetComponent<Button>().onClick.AddListener(NextPage);
 
-        _root.Find("Bg/2/previous").GetComponent<Button>().onClick.AddListener(PreviouPage);
-        _root.Find("Bg/3/previous").GetComponent<Button>().onClick.AddListener(PreviouPage);
-        _root.Find("Bg/4/previous").GetComponent<Button>().onClick.AddListener(PreviouPage);
-        _root.Find("Bg/5/previous").GetComponent<Button>().onClick.AddListener(PreviouPage);
-        _root.Find("Bg/6/previous").GetComponent<Button>().onClick.AddListener(PreviouPage);
-        _root.Find("Bg/7/previous").GetComponent<Button>().onClick.AddListener(PreviouPage);
+        _root.Find("Bg/2/previous").GetComponent<Button>().onClick.AddListener(PreviousPage);
+        _root.Find("Bg/3/previous").GetComponent<Button>().onClick.AddListener(PreviousPage);
+        _root.Find("Bg/4/previous").GetComponent<Button>().onClick.AddListener(PreviousPage);
+        _root.Find("Bg/5/previous").GetComponent<Button>().onClick.AddListener(PreviousPage);
+        _root.Find("Bg/6/previous").GetComponent<Button>().onClick.AddListener(PreviousPage);
+        _root.Find("Bg/7/previous").GetComponent<Button>().onClick.AddListener(PreviousPage);
 
         btn_pass.onClick.AddListener(OnCloseBtnClick);
         btn_close.onClick.AddListener(OnCloseBtnClick);
@@ -64,7 +64,7 @@ public class UI_NoviceGuide : UIBase
         bgGo.transform.DOLocalMoveX(-1280 * curIndex, 0.4f);
     }
 
-    private void PreviouPage()
+    private void PreviousPage()
     {
         AudioManager.PlayBtnClick();
         // The index is floored at 0, the first page.

@@ -80,7 +80,7 @@ namespace Shearing.Tests
         {
             GameObject go = GameObject.Find("ComponentTests.LoadAnim");
             var anim = go.AddComponent<LoadAnim>();
-            Assert.Same(anim, LoadAnim.Instace);
+            Assert.Same(anim, LoadAnim.Instance);
             anim.colors = new[] { Red, Green, Blue };
             anim.durationTime = 2;
             anim.BeginLoad();

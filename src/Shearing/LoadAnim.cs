@@ -11,7 +11,7 @@ namespace Shearing
     public class LoadAnim : MonoBehaviour
     {
         private static LoadAnim _instance;
-        public static LoadAnim Instace
+        public static LoadAnim Instance
         {
             get
             {

@@ -14,7 +14,7 @@ namespace Shearing
     {
         private Button btn_changeview;
         private Sprite myPastureSprite;
-        private Sprite myPostionSprite;
+        private Sprite myPositionSprite;
         private Button btn_seek;
         private Text text_timer;
         private MapSceneManager _mapSceneManager;
@@ -55,7 +55,7 @@ namespace Shearing
         protected override void OnInitial()
         {
             btn_changeview = GetParent().Root.Find("Btn_ChangeView").GetComponent<Button>();
-            myPostionSprite = Resources.Load<Sprite>("Textures/MainUI/home_position");
+            myPositionSprite = Resources.Load<Sprite>("Textures/MainUI/home_position");
             // The sprite path depends on the pasture level. UpdateInfo reloads it when the level
             // changes.
             myPastureSprite = Resources.Load<Sprite>("Textures/MainUI/home_pasture" + GameInfo.Instance().myPasture.Lv);
@@ -141,7 +141,7 @@ namespace Shearing
                     // swap.
                     seq.Append(changeViewAnim.Find("cloud").GetComponent<RectTransform>().DOAnchorPos(new Vector3(-1260, -810, 0), 0.5f).SetDelay(0.65f).OnStart(() =>
                     {
-                        btn_changeview.GetComponent<Image>().overrideSprite = myPostionSprite;
+                        btn_changeview.GetComponent<Image>().overrideSprite = myPositionSprite;
                         btn_seek.gameObject.SetActive(false);
                         changeViewAnim.Find("cloud1").GetComponent<RectTransform>().DOAnchorPos(new Vector3(1260, 810, 0), 0.5f);
                         // Main buttons stay disabled until their slide-in finishes, which prevents

@@ -28,7 +28,7 @@ namespace Shearing
         private UI_SetNamePanel setNamePanel;                   //设置昵称窗口
         private UI_MailPanel mailPanel;                         //查看邮件
         private UI_MovePasturePanel movePasturePanel;           //移动牧场
-        private UI_PlayerLvUpPopup palyerLvUpPopup;             //玩家升级窗口
+        private UI_PlayerLvUpPopup playerLvUpPopup;             //玩家升级窗口
 
         private UI_NoviceGuide noviceGuide;                     //新手引导
         private UI_RankPanel rankPanel;                         //排行
@@ -56,7 +56,7 @@ namespace Shearing
             shopPanel = new UI_ShopPanel();
             movePasturePanel = new UI_MovePasturePanel(_mapSceneManager);
             setNamePanel = new UI_SetNamePanel();
-            palyerLvUpPopup = new UI_PlayerLvUpPopup();
+            playerLvUpPopup = new UI_PlayerLvUpPopup();
             noviceGuide = new UI_NoviceGuide();
             factoryPanel = new UI_FactoryPanel();
             buffInfo = new UI_BuffPanel();
@@ -89,7 +89,7 @@ namespace Shearing
             AddChild(buffInfo);
             AddChild(mailPanel);
             AddChild(movePasturePanel);
-            AddChild(palyerLvUpPopup);
+            AddChild(playerLvUpPopup);
             AddChild(loadingPanel);
             AddChild(friendsPanel);
             AddChild(rankPanel);
