@@ -177,7 +177,7 @@ namespace Shearing.Tests
                 var host = new GameObject("SignInTests.Host").AddComponent<ComponentTestsBeacon>();
                 InputField input = panel.Root.GetComponentInChildren<InputField>();
                 input.text = "小羊";
-                host.StartCoroutine((System.Collections.IEnumerator)typeof(UI_SetNamePanel).GetMethod("Delay", Any).Invoke(panel, null));
+                host.StartCoroutine((System.Collections.IEnumerator)typeof(UI_SetNamePanel).GetMethod("RollRandomName", Any).Invoke(panel, null));
                 PlayerLoop.RunFrame(0.1f);
                 Queued.Answer("connector.userHandler.setRandomName", "{\"code\":500}");
                 ComponentKit.Run(1.5f);

@@ -103,10 +103,10 @@ namespace Shearing
             {
                 for (int i = 0; i < childUIList.Count; i++)
                 {
-                    List<T> temp = childUIList[i].FindChildren<T>();
-                    if (temp != null && temp.Count > 0)
+                    List<T> found = childUIList[i].FindChildren<T>();
+                    if (found != null && found.Count > 0)
                     {
-                        items.AddRange(temp);
+                        items.AddRange(found);
                     }
                 }
             }

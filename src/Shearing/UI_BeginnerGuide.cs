@@ -196,7 +196,7 @@ namespace Shearing{
             // Normal state goes on to switching views; any other state goes on to aiming.
             if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {
-                TaskHelper.StartCoroutine(DelayTime());
+                TaskHelper.StartCoroutine(PointAtChangeViewLater());
             }
             else
             {
@@ -212,7 +212,7 @@ namespace Shearing{
 		/// The mask is hidden and the button unbound for 5 seconds so the item's effect can play
 		/// before the next step.
 		/// </summary>
-		IEnumerator DelayTime(){
+		IEnumerator PointAtChangeViewLater(){
             mask.SetActive(false);
 			btn_guide.onClick.RemoveAllListeners();
 			yield return new WaitForSeconds(5);
@@ -225,10 +225,10 @@ namespace Shearing{
 		//攻击
 		void Attack(){
 			GetParent().FindChild<UI_PastureUICtrl>().FindChild<UI_ItemPanel>().FindChild<UI_AttackGame>().OnBtnAimClick();
-			TaskHelper.StartCoroutine(DelayTime2());
+			TaskHelper.StartCoroutine(PointAtMyPastureLater());
 		}
 
-		IEnumerator DelayTime2()
+		IEnumerator PointAtMyPastureLater()
         {
             mask.SetActive(false);
 			btn_guide.onClick.RemoveAllListeners();

@@ -248,7 +248,7 @@ namespace Shearing
 
                 // Runs as a coroutine so the follow-up warning can wait two seconds without
                 // blocking the handler.
-                TaskHelper.StartCoroutine(DelayTime(nickName));
+                TaskHelper.StartCoroutine(ShowAttackedMessages(nickName));
             }
         }
         /// <summary>
@@ -256,7 +256,7 @@ namespace Shearing
         /// </summary>
         /// <param name="name">昵称</param>
         /// <returns></returns>
-        private IEnumerator DelayTime(string name)
+        private IEnumerator ShowAttackedMessages(string name)
         {
             CommonPageManager.ShowErrorMessage("牧场被<color=#00FFEAFF>" + name + "</color>攻击"
                 , 1);

@@ -38,7 +38,7 @@ namespace Shearing
 
         private void OnRandomNameBtnClick()
         {
-            TaskHelper.StartCoroutine(Delay());
+            TaskHelper.StartCoroutine(RollRandomName());
         }
 
         /// <summary>
@@ -46,14 +46,14 @@ namespace Shearing
         /// at least 1.2 seconds have passed. If the reply is not 200, the input keeps its text and
         /// the button is enabled again.
         /// </summary>
-        private IEnumerator Delay()
+        private IEnumerator RollRandomName()
         {
             AudioManager.PlayBtnClick();
             anim.Play("RandomName", 0, 0);
             btn_random.enabled = false;
             string name = string.Empty;
             bool replied = false;
-            float timer = Time.time;
+            float startTime = Time.time;
             MessageManager.Instance().SendMessage(MessageType.SET_RANDOMNAME, (int code, List<JsonObject> list) =>
              {
                  replied = true;
@@ -64,7 +64,7 @@ namespace Shearing
              });
             yield return new WaitUntil(() =>
             {
-                return replied && Time.time - timer >= 1.2f;
+                return replied && Time.time - startTime >= 1.2f;
             });
             Debug.LogError(Time.time);
             anim.Play("Idle", 0, 0);

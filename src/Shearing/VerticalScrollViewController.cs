@@ -22,7 +22,7 @@ namespace Shearing
         /// Small tolerance, so an anchored position within 10 units of zero still counts as resting
         /// at the start.
         /// </summary>
-        private const float minNum = 10;
+        private const float restTolerance = 10;
 
         private List<GameObject> activeObjs = new List<GameObject>();
         private int currentBackIndex;
@@ -101,9 +101,9 @@ namespace Shearing
             // Height is applied again because changing the anchors changes what the size delta
             // means.
             contentRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, contentHeight);
-            Rect tempRect = template.GetComponent<RectTransform>().rect;
-            prefabHeight = tempRect.height;
-            prefabWidth = tempRect.width;
+            Rect templateRect = template.GetComponent<RectTransform>().rect;
+            prefabHeight = templateRect.height;
+            prefabWidth = templateRect.width;
         }
 
         public void SetAutoLoad(Action<int, List<GameObject>, Action<int>> onLoadNewPrefab, int loadCount = 1)
@@ -166,11 +166,11 @@ namespace Shearing
             SetPos(obj.GetComponent<RectTransform>(), firstIndex, align, loadDirection);
             // If the list is scrolled away from its start, the content is shifted by one row so
             // the visible rows stay in place. With height 100 and space 10 the shift is 110.
-            if (loadDirection == LoadDirection.UP && contentRect.anchoredPosition.y < -minNum)
+            if (loadDirection == LoadDirection.UP && contentRect.anchoredPosition.y < -restTolerance)
             {
                 contentRect.anchoredPosition = new Vector2(contentRect.anchoredPosition.x, contentRect.anchoredPosition.y - prefabHeight - space);
             }
-            else if (loadDirection == LoadDirection.DOWN && contentRect.anchoredPosition.y > minNum)
+            else if (loadDirection == LoadDirection.DOWN && contentRect.anchoredPosition.y > restTolerance)
             {
                 contentRect.anchoredPosition = new Vector2(contentRect.anchoredPosition.x, contentRect.anchoredPosition.y + prefabHeight + space);
             }
@@ -232,7 +232,7 @@ namespace Shearing
             contentRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, contentHeight);
         }
 
-        private void OnValueChanged(Vector2 vec2)
+        private void OnValueChanged(Vector2 normalizedPos)
         {
             if (onLoadNewPrefabs == null || loadLock || loadFinished)
             {
@@ -240,8 +240,8 @@ namespace Shearing
             }
             // DOWN: the view is at the bottom (normalized y <= 0) and overscrolled by at least
             // minLoadDistance. UP is the mirror case at the top.
-            bool shouldLoad = (loadDirection == LoadDirection.DOWN && vec2.y <= 0 && contentRect.anchoredPosition.y + contentHeight - contentRect.rect.height >= minLoadDistance)
-                || (loadDirection == LoadDirection.UP && vec2.y >= 1 && contentHeight - contentRect.anchoredPosition.y - contentRect.rect.height >= minLoadDistance);
+            bool shouldLoad = (loadDirection == LoadDirection.DOWN && normalizedPos.y <= 0 && contentRect.anchoredPosition.y + contentHeight - contentRect.rect.height >= minLoadDistance)
+                || (loadDirection == LoadDirection.UP && normalizedPos.y >= 1 && contentHeight - contentRect.anchoredPosition.y - contentRect.rect.height >= minLoadDistance);
             if (shouldLoad)
             {
                 // Blocks further loads until the callback answers, so the callback must always
