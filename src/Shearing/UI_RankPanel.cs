@@ -19,9 +19,9 @@ namespace Shearing
         /// Rows are keyed by nickname, so one player always maps to one row and a repeated name in
         /// a reply updates that row instead of adding a second one.
         /// </summary>
-        private Dictionary<string, UI_RankInfo1> dicRand_1 = new Dictionary<string, UI_RankInfo1>();
-        private Dictionary<string, UI_RankInfo2> dicRand_2 = new Dictionary<string, UI_RankInfo2>();
-        private Dictionary<string, UI_RankInfo3> dicRand_3 = new Dictionary<string, UI_RankInfo3>();
+        private Dictionary<string, UI_RankInfo1> dicRank_1 = new Dictionary<string, UI_RankInfo1>();
+        private Dictionary<string, UI_RankInfo2> dicRank_2 = new Dictionary<string, UI_RankInfo2>();
+        private Dictionary<string, UI_RankInfo3> dicRank_3 = new Dictionary<string, UI_RankInfo3>();
         private Toggle toggle_1;
         private Toggle toggle_2;
         private Toggle toggle_3;
@@ -81,26 +81,26 @@ namespace Shearing
                     {
                         int exp = Convert.ToInt32(list[i]["exp"]);
                         string key = list[i]["nickName"].ToString();
-                        if (!this.dicRand_1.ContainsKey(key))
+                        if (!this.dicRank_1.ContainsKey(key))
                         {
                             // New rows are parented to the content of the tab's scroll view, and
                             // every later reorder happens among those siblings.
-                            this.dicRand_1.Add(key, new UI_RankInfo1(this.panel_1.GetComponentInChildren<ScrollRect>().content.transform, key));
+                            this.dicRank_1.Add(key, new UI_RankInfo1(this.panel_1.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        this.dicRand_1[key].value = exp;
+                        this.dicRank_1[key].value = exp;
                     }
                     // Sorts descending by raw experience and rebuilds the dictionary, relying on
                     // it to enumerate in insertion order so ElementAt(j) is the j-th rank. Players
                     // with equal values keep their earlier relative order because OrderBy is
                     // stable.
-                    this.dicRand_1 = (from d in this.dicRand_1 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo1>, string, UI_RankInfo1>(pair => pair.Key, pair => pair.Value);
-                    for (int j = 0; j < this.dicRand_1.Count; j++)
+                    this.dicRank_1 = (from d in this.dicRank_1 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo1>, string, UI_RankInfo1>(pair => pair.Key, pair => pair.Value);
+                    for (int j = 0; j < this.dicRank_1.Count; j++)
                     {
                         // rankNum is zero-based, so rank 0 is first place. RefreshUI moves the row
                         // to that sibling index, which keeps the on-screen order matching the
                         // sort.
-                        this.dicRand_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.rankNum = j;
-                        this.dicRand_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.RefreshUI();
+                        this.dicRank_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.rankNum = j;
+                        this.dicRank_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.RefreshUI();
                     }
                 }
             }, new string[0]);
@@ -113,17 +113,17 @@ namespace Shearing
                     {
                         int wool = Convert.ToInt32(list[i]["count"]);
                         string key = list[i]["nickName"].ToString();
-                        if (!this.dicRand_2.ContainsKey(key))
+                        if (!this.dicRank_2.ContainsKey(key))
                         {
-                            this.dicRand_2.Add(key, new UI_RankInfo2(this.panel_2.GetComponentInChildren<ScrollRect>().content.transform, key));
+                            this.dicRank_2.Add(key, new UI_RankInfo2(this.panel_2.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        this.dicRand_2[key].value = wool;
+                        this.dicRank_2[key].value = wool;
                     }
-                    this.dicRand_2 = (from d in this.dicRand_2 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo2>, string, UI_RankInfo2>(pair => pair.Key, pair => pair.Value);
-                    for (int j = 0; j < this.dicRand_2.Count; j++)
+                    this.dicRank_2 = (from d in this.dicRank_2 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo2>, string, UI_RankInfo2>(pair => pair.Key, pair => pair.Value);
+                    for (int j = 0; j < this.dicRank_2.Count; j++)
                     {
-                        this.dicRand_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.rankNum = j;
-                        this.dicRand_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.RefreshUI();
+                        this.dicRank_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.rankNum = j;
+                        this.dicRank_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.RefreshUI();
                     }
                 }
             }, new string[0]);
@@ -133,7 +133,7 @@ namespace Shearing
                 {
                     int count = list.Count;
                     // A player missing from this reply has no attacks now.
-                    foreach (UI_RankInfo3 info in this.dicRand_3.Values)
+                    foreach (UI_RankInfo3 info in this.dicRank_3.Values)
                     {
                         info.attackCount = 0;
                     }
@@ -143,13 +143,13 @@ namespace Shearing
                         // literally named "count(eventId)".
                         int attacks = Convert.ToInt32(list[i]["count(eventId)"]);
                         string key = list[i]["nickName"].ToString();
-                        if (!this.dicRand_3.ContainsKey(key))
+                        if (!this.dicRank_3.ContainsKey(key))
                         {
-                            this.dicRand_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
+                            this.dicRank_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
                         // The attack count goes into attackCount. The steal reply below fills stealCount on
                         // the same rows, so sorting has to wait until both replies have arrived.
-                        this.dicRand_3[key].attackCount = attacks;
+                        this.dicRank_3[key].attackCount = attacks;
                     }
                     // The steal request is sent only after a successful attack reply, so a failed
                     // attack request also leaves the steal column and the tab's order unchanged.
@@ -158,7 +158,7 @@ namespace Shearing
                         if (stealCode == 200)
                         {
                             int stealerCount = stealList.Count;
-                            foreach (UI_RankInfo3 info in this.dicRand_3.Values)
+                            foreach (UI_RankInfo3 info in this.dicRank_3.Values)
                             {
                                 info.stealCount = 0;
                             }
@@ -168,19 +168,19 @@ namespace Shearing
                                 string key = stealList[j]["nickName"].ToString();
                                 // A player who appears only in the steal list gets a new row whose
                                 // attack count stays 0.
-                                if (!this.dicRand_3.ContainsKey(key))
+                                if (!this.dicRank_3.ContainsKey(key))
                                 {
-                                    this.dicRand_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
+                                    this.dicRank_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
                                 }
-                                this.dicRand_3[key].stealCount = steals;
+                                this.dicRank_3[key].stealCount = steals;
                             }
                             // Ranks by attacks plus thefts. For example, a player with 3 attacks
                             // and 4 thefts (7) places above one with 6 attacks and 0 thefts.
-                            this.dicRand_3 = (from d in this.dicRand_3 orderby d.Value.attackCount + d.Value.stealCount descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo3>, string, UI_RankInfo3>(pair => pair.Key, pair => pair.Value);
-                            for (int k = 0; k < this.dicRand_3.Count; k++)
+                            this.dicRank_3 = (from d in this.dicRank_3 orderby d.Value.attackCount + d.Value.stealCount descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo3>, string, UI_RankInfo3>(pair => pair.Key, pair => pair.Value);
+                            for (int k = 0; k < this.dicRank_3.Count; k++)
                             {
-                                this.dicRand_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.rankNum = k;
-                                this.dicRand_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.RefreshUI();
+                                this.dicRank_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.rankNum = k;
+                                this.dicRank_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.RefreshUI();
                             }
                         }
                     }, new string[0]);
