@@ -56,10 +56,10 @@ namespace Shearing
             this.panel_1.SetActive(false);
             this.panel_2.SetActive(false);
             this.panel_3.SetActive(false);
-            this.toggle_1.onValueChanged.AddListener(new UnityAction<bool>(this.OnToggle1Change));
-            this.toggle_2.onValueChanged.AddListener(new UnityAction<bool>(this.OnToggle2Change));
-            this.toggle_3.onValueChanged.AddListener(new UnityAction<bool>(this.OnToggle3Change));
-            this.btn_close.onClick.AddListener(new UnityAction(this.Hide));
+            this.toggle_1.onValueChanged.AddListener(this.OnToggle1Change);
+            this.toggle_2.onValueChanged.AddListener(this.OnToggle2Change);
+            this.toggle_3.onValueChanged.AddListener(this.OnToggle3Change);
+            this.btn_close.onClick.AddListener(this.Hide);
             // Rankings are requested once here and again on every Display, so rows already built
             // are reused and only their values and order change.
             this.GetRankInfo();
@@ -93,14 +93,14 @@ namespace Shearing
                     // it to enumerate in insertion order so ElementAt(j) is the j-th rank. Players
                     // with equal values keep their earlier relative order because OrderBy is
                     // stable.
-                    this.dicRank_1 = (from d in this.dicRank_1 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo1>, string, UI_RankInfo1>(pair => pair.Key, pair => pair.Value);
+                    this.dicRank_1 = (from d in this.dicRank_1 orderby d.Value.value descending select d).ToDictionary(pair => pair.Key, pair => pair.Value);
                     for (int j = 0; j < this.dicRank_1.Count; j++)
                     {
                         // rankNum is zero-based, so rank 0 is first place. RefreshUI moves the row
                         // to that sibling index, which keeps the on-screen order matching the
                         // sort.
-                        this.dicRank_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.rankNum = j;
-                        this.dicRank_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.RefreshUI();
+                        this.dicRank_1.ElementAt(j).Value.rankNum = j;
+                        this.dicRank_1.ElementAt(j).Value.RefreshUI();
                     }
                 }
             }, new string[0]);
@@ -119,11 +119,11 @@ namespace Shearing
                         }
                         this.dicRank_2[key].value = wool;
                     }
-                    this.dicRank_2 = (from d in this.dicRank_2 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo2>, string, UI_RankInfo2>(pair => pair.Key, pair => pair.Value);
+                    this.dicRank_2 = (from d in this.dicRank_2 orderby d.Value.value descending select d).ToDictionary(pair => pair.Key, pair => pair.Value);
                     for (int j = 0; j < this.dicRank_2.Count; j++)
                     {
-                        this.dicRank_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.rankNum = j;
-                        this.dicRank_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.RefreshUI();
+                        this.dicRank_2.ElementAt(j).Value.rankNum = j;
+                        this.dicRank_2.ElementAt(j).Value.RefreshUI();
                     }
                 }
             }, new string[0]);
@@ -176,11 +176,11 @@ namespace Shearing
                             }
                             // Ranks by attacks plus thefts. For example, a player with 3 attacks
                             // and 4 thefts (7) places above one with 6 attacks and 0 thefts.
-                            this.dicRank_3 = (from d in this.dicRank_3 orderby d.Value.attackCount + d.Value.stealCount descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo3>, string, UI_RankInfo3>(pair => pair.Key, pair => pair.Value);
+                            this.dicRank_3 = (from d in this.dicRank_3 orderby d.Value.attackCount + d.Value.stealCount descending select d).ToDictionary(pair => pair.Key, pair => pair.Value);
                             for (int k = 0; k < this.dicRank_3.Count; k++)
                             {
-                                this.dicRank_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.rankNum = k;
-                                this.dicRank_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.RefreshUI();
+                                this.dicRank_3.ElementAt(k).Value.rankNum = k;
+                                this.dicRank_3.ElementAt(k).Value.RefreshUI();
                             }
                         }
                     }, new string[0]);
@@ -245,7 +245,7 @@ namespace Shearing
             // slight overshoot.
             this.bgGo.transform.localScale = Vector3.zero;
             this.scaleTween.Kill();
-            this.scaleTween = this.bgGo.transform.DOScale(Vector3.one, 0.5f).SetEase<Tweener>(Ease.OutBack).OnComplete(() => this.btn_close.interactable = true);
+            this.scaleTween = this.bgGo.transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).OnComplete(() => this.btn_close.interactable = true);
         }
 
         public override void Hide()
@@ -256,7 +256,7 @@ namespace Shearing
             this.IsActive = false;
             this.btn_close.interactable = false;
             this.scaleTween.Kill();
-            this.scaleTween = this.bgGo.transform.DOScale(Vector3.zero, 0.5f).SetEase<Tweener>(Ease.InBack).OnComplete(delegate
+            this.scaleTween = this.bgGo.transform.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InBack).OnComplete(delegate
             {
                 this.btn_close.interactable = true;
                 base._root.gameObject.SetActive(false);
