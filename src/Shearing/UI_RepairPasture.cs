@@ -51,9 +51,7 @@ namespace Shearing
             text_wool = btn_repair.transform.Find("Wool").GetComponent<Text>();
 
             btn_repair.onClick.AddListener(OnRepairPastureBtnClick);
-            // The cast selects the parameterless Hide overload for the UnityAction, since Hide is
-            // virtual here.
-            btn_close.onClick.AddListener((UnityEngine.Events.UnityAction)Hide);
+            btn_close.onClick.AddListener(Hide);
         }
 
         public void ShowRepair(PastureController pastureController)
