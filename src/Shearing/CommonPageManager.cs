@@ -17,10 +17,10 @@ namespace Shearing
         static GameObject debrisPanel;
         static GameObject buffTipPanel;
         public static GameObject awardPanel;
-        static Sequence mySeq1;
-        static Sequence mySeq2;
-        static Sequence mySeq3;
-        static Sequence mySeq4;
+        static Sequence msgSeq;
+        static Sequence tipSeq;
+        static Sequence debrisSeq;
+        static Sequence awardSeq;
         static RectTransform rectTrans;
 
         //弹出提示框
@@ -47,14 +47,14 @@ namespace Shearing
             rectTrans.anchoredPosition = new Vector2(0, height / 2 + rectTrans.rect.height / 2);
             // Killing the previous sequence stops an earlier auto-hide from deactivating this
             // newly shown message.
-            mySeq1.Kill();
-            mySeq1 = DOTween.Sequence();
-            mySeq1.Append(rectTrans.DOAnchorPosY(height / 2 - rectTrans.rect.height / 2, 0.3f));
+            msgSeq.Kill();
+            msgSeq = DOTween.Sequence();
+            msgSeq.Append(rectTrans.DOAnchorPosY(height / 2 - rectTrans.rect.height / 2, 0.3f));
             // With no buttons the box auto-hides after the time in seconds; with any button it
             // stays until a button is clicked.
             if (onEnsureButtonClick == null && onCancelButtonClick == null)
             {
-                mySeq1.AppendInterval(time); mySeq1.Append(rectTrans.DOAnchorPosY(height / 2 + rectTrans.rect.height / 2, 0.3f).OnComplete(() =>
+                msgSeq.AppendInterval(time); msgSeq.Append(rectTrans.DOAnchorPosY(height / 2 + rectTrans.rect.height / 2, 0.3f).OnComplete(() =>
                 {
                     msgPanel.SetActive(false);
                 }));
@@ -78,9 +78,9 @@ namespace Shearing
                 sureBtn.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     var rectTrans = msgPanel.transform.Find("Bg").GetComponent<RectTransform>();
-                    mySeq1.Kill();
-                    mySeq1 = DOTween.Sequence();
-                    mySeq1.Append(rectTrans.DOAnchorPosY(UITool.CanvasGo.GetComponent<RectTransform>().rect.height / 2 + rectTrans.rect.height / 2, 0.35f).SetEase(Ease.Linear).OnComplete(() => 
+                    msgSeq.Kill();
+                    msgSeq = DOTween.Sequence();
+                    msgSeq.Append(rectTrans.DOAnchorPosY(UITool.CanvasGo.GetComponent<RectTransform>().rect.height / 2 + rectTrans.rect.height / 2, 0.35f).SetEase(Ease.Linear).OnComplete(() => 
                     { msgPanel.SetActive(false); }));
                 });
                 sureBtn.SetActive(true);
@@ -101,9 +101,9 @@ namespace Shearing
                 cancelBtn.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     var rectTrans = msgPanel.transform.Find("Bg").GetComponent<RectTransform>();
-                    mySeq1.Kill();
-                    mySeq1 = DOTween.Sequence();
-                    mySeq1.Append(rectTrans.DOAnchorPosY(UITool.CanvasGo.GetComponent<RectTransform>().rect.height / 2 + rectTrans.rect.height / 2, 0.35f).SetEase(Ease.Linear).OnComplete(() => 
+                    msgSeq.Kill();
+                    msgSeq = DOTween.Sequence();
+                    msgSeq.Append(rectTrans.DOAnchorPosY(UITool.CanvasGo.GetComponent<RectTransform>().rect.height / 2 + rectTrans.rect.height / 2, 0.35f).SetEase(Ease.Linear).OnComplete(() => 
                     { msgPanel.SetActive(false); }));
                 });
                 cancelBtn.SetActive(true);
@@ -127,11 +127,11 @@ namespace Shearing
             // Scale pops from zero to one, holds 0.8 seconds, then shrinks and deactivates: 1.5
             // seconds in total.
             buffTipPanel.transform.localScale = Vector3.zero;
-            mySeq2.Kill();
-            mySeq2 = DOTween.Sequence();
-            mySeq2.Append(buffTipPanel.transform.DOScale(Vector3.one, 0.35f));
-            mySeq2.AppendInterval(0.8f);
-            mySeq2.Append(buffTipPanel.transform.DOScale(Vector3.zero, 0.35f).OnComplete(() => { buffTipPanel.SetActive(false); }));
+            tipSeq.Kill();
+            tipSeq = DOTween.Sequence();
+            tipSeq.Append(buffTipPanel.transform.DOScale(Vector3.one, 0.35f));
+            tipSeq.AppendInterval(0.8f);
+            tipSeq.Append(buffTipPanel.transform.DOScale(Vector3.zero, 0.35f).OnComplete(() => { buffTipPanel.SetActive(false); }));
         }
 
         //获取碎片奖励提示动画
@@ -146,11 +146,11 @@ namespace Shearing
             debrisPanel.transform.SetAsLastSibling();
             debrisPanel.GetComponentInChildren<Text>().text = msg;
             debrisPanel.transform.localScale = Vector3.zero;
-            mySeq3.Kill();
-            mySeq3 = DOTween.Sequence();
-            mySeq3.Append(debrisPanel.transform.DOScale(Vector3.one, 0.35f));
-            mySeq3.AppendInterval(0.8f);
-            mySeq3.Append(debrisPanel.transform.DOScale(Vector3.zero, 0.35f).OnComplete(() => { debrisPanel.SetActive(false); }));
+            debrisSeq.Kill();
+            debrisSeq = DOTween.Sequence();
+            debrisSeq.Append(debrisPanel.transform.DOScale(Vector3.one, 0.35f));
+            debrisSeq.AppendInterval(0.8f);
+            debrisSeq.Append(debrisPanel.transform.DOScale(Vector3.zero, 0.35f).OnComplete(() => { debrisPanel.SetActive(false); }));
         }
 
         //显示获取资源提示
@@ -235,18 +235,18 @@ namespace Shearing
             }
 
             awardPanel.transform.localScale = Vector3.zero;
-            mySeq4.Kill();
-            mySeq4 = DOTween.Sequence();
+            awardSeq.Kill();
+            awardSeq = DOTween.Sequence();
             // The delay postpones the whole pop so it can follow another animation; the completion
             // handler raises the panel to the front again at the end.
-            mySeq4.SetDelay(time).OnComplete(() =>
+            awardSeq.SetDelay(time).OnComplete(() =>
 
             {
                 awardPanel.transform.SetAsLastSibling();
             });
-            mySeq4.Append(awardPanel.transform.DOScale(Vector3.one, 0.35f));
-            mySeq4.AppendInterval(1);
-            mySeq4.Append(awardPanel.transform.DOScale(Vector3.zero, 0.35f).OnComplete(() => { awardPanel.SetActive(false); }));
+            awardSeq.Append(awardPanel.transform.DOScale(Vector3.one, 0.35f));
+            awardSeq.AppendInterval(1);
+            awardSeq.Append(awardPanel.transform.DOScale(Vector3.zero, 0.35f).OnComplete(() => { awardPanel.SetActive(false); }));
         }
 
         //android原生提示
