@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Components that a scene or prefab attaches and nothing in src/ calls (jobs.md §I).
+    // Components that a scene or prefab attaches and nothing in src/ calls.
     static class ComponentKit
     {
         public static void Run(float seconds, float step = 0.25f)

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Friends, chat and mail between two players signed in at once (issue 18).
+    // Friends, chat and mail between two players signed in at once.
     public class SocialTests
     {
         const string Panel = "Canvas/UI_FriendsPanel(Clone)/Bg";
