@@ -13,7 +13,7 @@ namespace Shearing
         private Image img_myPictrue;
         private Camera _uiCamera;
         private MapSceneManager _mapSceneManager;
-        private bool myPostion = false;
+        private bool atMyPosition = false;
 
         public UI_MyGPS(MapSceneManager mapSceneManager)
         {
@@ -87,11 +87,11 @@ namespace Shearing
             switch (GameInfo.Instance().curPageState)
             {
                 case PageState.MY_POSITION:
-                    myPostion = true;
+                    atMyPosition = true;
                     this._root.gameObject.SetActive(true);
                     break;
                 default:
-                    myPostion = false;
+                    atMyPosition = false;
                     this._root.gameObject.SetActive(false);
                     return;
             }
