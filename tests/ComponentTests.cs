@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Components that a scene or prefab attaches and nothing in src/ calls (jobs.md §I).
+    // Components that a scene or prefab attaches and nothing in src/ calls.
     static class ComponentKit
     {
         public static void Run(float seconds, float step = 0.25f)
@@ -80,7 +80,7 @@ namespace Shearing.Tests
         {
             GameObject go = GameObject.Find("ComponentTests.LoadAnim");
             var anim = go.AddComponent<LoadAnim>();
-            Assert.Same(anim, LoadAnim.Instace);
+            Assert.Same(anim, LoadAnim.Instance);
             anim.colors = new[] { Red, Green, Blue };
             anim.durationTime = 2;
             anim.BeginLoad();

@@ -19,9 +19,9 @@ namespace Shearing
         /// Rows are keyed by nickname, so one player always maps to one row and a repeated name in
         /// a reply updates that row instead of adding a second one.
         /// </summary>
-        private Dictionary<string, UI_RankInfo1> dicRand_1 = new Dictionary<string, UI_RankInfo1>();
-        private Dictionary<string, UI_RankInfo2> dicRand_2 = new Dictionary<string, UI_RankInfo2>();
-        private Dictionary<string, UI_RankInfo3> dicRand_3 = new Dictionary<string, UI_RankInfo3>();
+        private Dictionary<string, UI_RankInfo1> dicRank_1 = new Dictionary<string, UI_RankInfo1>();
+        private Dictionary<string, UI_RankInfo2> dicRank_2 = new Dictionary<string, UI_RankInfo2>();
+        private Dictionary<string, UI_RankInfo3> dicRank_3 = new Dictionary<string, UI_RankInfo3>();
         private Toggle toggle_1;
         private Toggle toggle_2;
         private Toggle toggle_3;
@@ -56,10 +56,10 @@ namespace Shearing
             this.panel_1.SetActive(false);
             this.panel_2.SetActive(false);
             this.panel_3.SetActive(false);
-            this.toggle_1.onValueChanged.AddListener(new UnityAction<bool>(this.OnToggle1Change));
-            this.toggle_2.onValueChanged.AddListener(new UnityAction<bool>(this.OnToggle2Change));
-            this.toggle_3.onValueChanged.AddListener(new UnityAction<bool>(this.OnToggle3Change));
-            this.btn_close.onClick.AddListener(new UnityAction(this.Hide));
+            this.toggle_1.onValueChanged.AddListener(this.OnToggle1Change);
+            this.toggle_2.onValueChanged.AddListener(this.OnToggle2Change);
+            this.toggle_3.onValueChanged.AddListener(this.OnToggle3Change);
+            this.btn_close.onClick.AddListener(this.Hide);
             // Rankings are requested once here and again on every Display, so rows already built
             // are reused and only their values and order change.
             this.GetRankInfo();
@@ -79,28 +79,28 @@ namespace Shearing
                     int count = list.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        int num2 = Convert.ToInt32(list[i]["exp"]);
+                        int exp = Convert.ToInt32(list[i]["exp"]);
                         string key = list[i]["nickName"].ToString();
-                        if (!this.dicRand_1.ContainsKey(key))
+                        if (!this.dicRank_1.ContainsKey(key))
                         {
                             // New rows are parented to the content of the tab's scroll view, and
                             // every later reorder happens among those siblings.
-                            this.dicRand_1.Add(key, new UI_RankInfo1(this.panel_1.GetComponentInChildren<ScrollRect>().content.transform, key));
+                            this.dicRank_1.Add(key, new UI_RankInfo1(this.panel_1.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        this.dicRand_1[key].value = num2;
+                        this.dicRank_1[key].value = exp;
                     }
                     // Sorts descending by raw experience and rebuilds the dictionary, relying on
                     // it to enumerate in insertion order so ElementAt(j) is the j-th rank. Players
                     // with equal values keep their earlier relative order because OrderBy is
                     // stable.
-                    this.dicRand_1 = (from d in this.dicRand_1 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo1>, string, UI_RankInfo1>(pair => pair.Key, pair => pair.Value);
-                    for (int j = 0; j < this.dicRand_1.Count; j++)
+                    this.dicRank_1 = (from d in this.dicRank_1 orderby d.Value.value descending select d).ToDictionary(pair => pair.Key, pair => pair.Value);
+                    for (int j = 0; j < this.dicRank_1.Count; j++)
                     {
                         // rankNum is zero-based, so rank 0 is first place. RefreshUI moves the row
                         // to that sibling index, which keeps the on-screen order matching the
                         // sort.
-                        this.dicRand_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.rankNum = j;
-                        this.dicRand_1.ElementAt<KeyValuePair<string, UI_RankInfo1>>(j).Value.RefreshUI();
+                        this.dicRank_1.ElementAt(j).Value.rankNum = j;
+                        this.dicRank_1.ElementAt(j).Value.RefreshUI();
                     }
                 }
             }, new string[0]);
@@ -111,19 +111,19 @@ namespace Shearing
                     int count = list.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        int num2 = Convert.ToInt32(list[i]["count"]);
+                        int wool = Convert.ToInt32(list[i]["count"]);
                         string key = list[i]["nickName"].ToString();
-                        if (!this.dicRand_2.ContainsKey(key))
+                        if (!this.dicRank_2.ContainsKey(key))
                         {
-                            this.dicRand_2.Add(key, new UI_RankInfo2(this.panel_2.GetComponentInChildren<ScrollRect>().content.transform, key));
+                            this.dicRank_2.Add(key, new UI_RankInfo2(this.panel_2.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        this.dicRand_2[key].value = num2;
+                        this.dicRank_2[key].value = wool;
                     }
-                    this.dicRand_2 = (from d in this.dicRand_2 orderby d.Value.value descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo2>, string, UI_RankInfo2>(pair => pair.Key, pair => pair.Value);
-                    for (int j = 0; j < this.dicRand_2.Count; j++)
+                    this.dicRank_2 = (from d in this.dicRank_2 orderby d.Value.value descending select d).ToDictionary(pair => pair.Key, pair => pair.Value);
+                    for (int j = 0; j < this.dicRank_2.Count; j++)
                     {
-                        this.dicRand_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.rankNum = j;
-                        this.dicRand_2.ElementAt<KeyValuePair<string, UI_RankInfo2>>(j).Value.RefreshUI();
+                        this.dicRank_2.ElementAt(j).Value.rankNum = j;
+                        this.dicRank_2.ElementAt(j).Value.RefreshUI();
                     }
                 }
             }, new string[0]);
@@ -133,54 +133,54 @@ namespace Shearing
                 {
                     int count = list.Count;
                     // A player missing from this reply has no attacks now.
-                    foreach (UI_RankInfo3 info in this.dicRand_3.Values)
+                    foreach (UI_RankInfo3 info in this.dicRank_3.Values)
                     {
-                        info.value1 = 0;
+                        info.attackCount = 0;
                     }
                     for (int i = 0; i < count; i++)
                     {
                         // The attack and steal replies both read their count from a field
                         // literally named "count(eventId)".
-                        int num2 = Convert.ToInt32(list[i]["count(eventId)"]);
+                        int attacks = Convert.ToInt32(list[i]["count(eventId)"]);
                         string key = list[i]["nickName"].ToString();
-                        if (!this.dicRand_3.ContainsKey(key))
+                        if (!this.dicRank_3.ContainsKey(key))
                         {
-                            this.dicRand_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
+                            this.dicRank_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
                         }
-                        // The attack count goes into value1. The steal reply below fills value2 on
+                        // The attack count goes into attackCount. The steal reply below fills stealCount on
                         // the same rows, so sorting has to wait until both replies have arrived.
-                        this.dicRand_3[key].value1 = num2;
+                        this.dicRank_3[key].attackCount = attacks;
                     }
                     // The steal request is sent only after a successful attack reply, so a failed
                     // attack request also leaves the steal column and the tab's order unchanged.
-                    MessageManager.Instance().SendMessage(MessageType.RANK_STEAL, delegate(int code1, List<JsonObject> list1)
+                    MessageManager.Instance().SendMessage(MessageType.RANK_STEAL, delegate(int stealCode, List<JsonObject> stealList)
                     {
-                        if (code1 == 200)
+                        if (stealCode == 200)
                         {
-                            int num4 = list1.Count;
-                            foreach (UI_RankInfo3 info in this.dicRand_3.Values)
+                            int stealerCount = stealList.Count;
+                            foreach (UI_RankInfo3 info in this.dicRank_3.Values)
                             {
-                                info.value2 = 0;
+                                info.stealCount = 0;
                             }
-                            for (int j = 0; j < num4; j++)
+                            for (int j = 0; j < stealerCount; j++)
                             {
-                                int num5 = Convert.ToInt32(list1[j]["count(eventId)"]);
-                                string key = list1[j]["nickName"].ToString();
+                                int steals = Convert.ToInt32(stealList[j]["count(eventId)"]);
+                                string key = stealList[j]["nickName"].ToString();
                                 // A player who appears only in the steal list gets a new row whose
                                 // attack count stays 0.
-                                if (!this.dicRand_3.ContainsKey(key))
+                                if (!this.dicRank_3.ContainsKey(key))
                                 {
-                                    this.dicRand_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
+                                    this.dicRank_3.Add(key, new UI_RankInfo3(this.panel_3.GetComponentInChildren<ScrollRect>().content.transform, key));
                                 }
-                                this.dicRand_3[key].value2 = num5;
+                                this.dicRank_3[key].stealCount = steals;
                             }
                             // Ranks by attacks plus thefts. For example, a player with 3 attacks
                             // and 4 thefts (7) places above one with 6 attacks and 0 thefts.
-                            this.dicRand_3 = (from d in this.dicRand_3 orderby d.Value.value1 + d.Value.value2 descending select d).ToDictionary<KeyValuePair<string, UI_RankInfo3>, string, UI_RankInfo3>(pair => pair.Key, pair => pair.Value);
-                            for (int k = 0; k < this.dicRand_3.Count; k++)
+                            this.dicRank_3 = (from d in this.dicRank_3 orderby d.Value.attackCount + d.Value.stealCount descending select d).ToDictionary(pair => pair.Key, pair => pair.Value);
+                            for (int k = 0; k < this.dicRank_3.Count; k++)
                             {
-                                this.dicRand_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.rankNum = k;
-                                this.dicRand_3.ElementAt<KeyValuePair<string, UI_RankInfo3>>(k).Value.RefreshUI();
+                                this.dicRank_3.ElementAt(k).Value.rankNum = k;
+                                this.dicRank_3.ElementAt(k).Value.RefreshUI();
                             }
                         }
                     }, new string[0]);
@@ -245,7 +245,7 @@ namespace Shearing
             // slight overshoot.
             this.bgGo.transform.localScale = Vector3.zero;
             this.scaleTween.Kill();
-            this.scaleTween = this.bgGo.transform.DOScale(Vector3.one, 0.5f).SetEase<Tweener>(Ease.OutBack).OnComplete(() => this.btn_close.interactable = true);
+            this.scaleTween = this.bgGo.transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).OnComplete(() => this.btn_close.interactable = true);
         }
 
         public override void Hide()
@@ -256,7 +256,7 @@ namespace Shearing
             this.IsActive = false;
             this.btn_close.interactable = false;
             this.scaleTween.Kill();
-            this.scaleTween = this.bgGo.transform.DOScale(Vector3.zero, 0.5f).SetEase<Tweener>(Ease.InBack).OnComplete(delegate
+            this.scaleTween = this.bgGo.transform.DOScale(Vector3.zero, 0.5f).SetEase(Ease.InBack).OnComplete(delegate
             {
                 this.btn_close.interactable = true;
                 base._root.gameObject.SetActive(false);
