@@ -187,7 +187,7 @@ namespace Shearing.Tests
             [Fact]
             public void UnclaimedQuestBelowItsTargetKeepsItsProgressBar()
             {
-                Task quest = Task.GetTackInfo(1);
+                Task quest = Task.GetTaskInfo(1);
                 var row = new UI_TaskInfo(quest, GameObject.Find("ProgressTests.Quests").transform);
                 row.Initial();
                 row.RefreshUI(quest.taskTotalValue - 1);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Shearing {
     /// <summary>
-    /// Quest definition. Every constructed instance registers itself in tackDic under its id, so
+    /// Quest definition. Every constructed instance registers itself in taskDic under its id, so
     /// the static fields below form the lookup table.
     /// </summary>
     public class Task {
@@ -14,29 +14,29 @@ namespace Shearing {
         public Property awardProp;
         public int taskTotalValue;//可接受标值
         //int<id>, string<任务名>, string<任务完成度显示>, Property<奖励类>,  TaskLv<任务等级>, int<可接受任务总值>
-        private Task(int id, string name, string tackMsg, Property awardProp, TaskLv taskLv, int taskTotalValue) {
+        private Task(int id, string name, string taskMsg, Property awardProp, TaskLv taskLv, int taskTotalValue) {
             this.id = id;
             this.name = name;
-            this.taskMsg = tackMsg;
+            this.taskMsg = taskMsg;
             this.awardProp = awardProp;
             this.taskLv = taskLv;
             this.taskTotalValue = taskTotalValue;
 
             // A later Task with the same id replaces the earlier entry instead of throwing.
-            if (tackDic.ContainsKey(id)) {
-                tackDic[id] = this;
+            if (taskDic.ContainsKey(id)) {
+                taskDic[id] = this;
             }
             else {
-                tackDic.Add(id, this);
+                taskDic.Add(id, this);
             }
         }
 
         /// <summary>
         /// Returns null for an id with no registered Task.
         /// </summary>
-        public static Task GetTackInfo(int id) {
-            if (tackDic.ContainsKey(id))
-                return tackDic[id];
+        public static Task GetTaskInfo(int id) {
+            if (taskDic.ContainsKey(id))
+                return taskDic[id];
 
             return null;
         }
@@ -45,7 +45,7 @@ namespace Shearing {
         /// Static initializers run in textual order, so this must stay above task1..task12. If it
         /// moved below them, the constructors would hit a null dictionary.
         /// </summary>
-        public static Dictionary<int, Task> tackDic = new Dictionary<int, Task>();
+        public static Dictionary<int, Task> taskDic = new Dictionary<int, Task>();
 
         //每日任务类
         public static Task task1 = new Task(1, "牛刀小试", "成功捣乱他人牧场<color=#FFFF00FF>5</color>次",

@@ -55,46 +55,46 @@ namespace Shearing {
                 case 0:
                     // Dictionary.Add throws on a duplicate key. Each weekday case must list
                     // distinct ids, and AddTask must run only once per panel.
-                    taskList.Add(7, Task.GetTackInfo(7));
-                    taskList.Add(8, Task.GetTackInfo(8));
-                    taskList.Add(9, Task.GetTackInfo(9));
-                    taskList.Add(10, Task.GetTackInfo(10));
+                    taskList.Add(7, Task.GetTaskInfo(7));
+                    taskList.Add(8, Task.GetTaskInfo(8));
+                    taskList.Add(9, Task.GetTaskInfo(9));
+                    taskList.Add(10, Task.GetTaskInfo(10));
                     break;
                 case 1:
-                    taskList.Add(1, Task.GetTackInfo(1));
-                    taskList.Add(4, Task.GetTackInfo(4));
-                    taskList.Add(5, Task.GetTackInfo(5));
-                    taskList.Add(9, Task.GetTackInfo(9));
+                    taskList.Add(1, Task.GetTaskInfo(1));
+                    taskList.Add(4, Task.GetTaskInfo(4));
+                    taskList.Add(5, Task.GetTaskInfo(5));
+                    taskList.Add(9, Task.GetTaskInfo(9));
                     break;
                 case 2:
-                    taskList.Add(2, Task.GetTackInfo(2));
-                    taskList.Add(3, Task.GetTackInfo(3));
-                    taskList.Add(6, Task.GetTackInfo(6));
-                    taskList.Add(10, Task.GetTackInfo(10));
+                    taskList.Add(2, Task.GetTaskInfo(2));
+                    taskList.Add(3, Task.GetTaskInfo(3));
+                    taskList.Add(6, Task.GetTaskInfo(6));
+                    taskList.Add(10, Task.GetTaskInfo(10));
                     break;
                 case 3:
-                    taskList.Add(4, Task.GetTackInfo(4));
-                    taskList.Add(5, Task.GetTackInfo(5));
-                    taskList.Add(7, Task.GetTackInfo(7));
-                    taskList.Add(9, Task.GetTackInfo(9));
+                    taskList.Add(4, Task.GetTaskInfo(4));
+                    taskList.Add(5, Task.GetTaskInfo(5));
+                    taskList.Add(7, Task.GetTaskInfo(7));
+                    taskList.Add(9, Task.GetTaskInfo(9));
                     break;
                 case 4:
-                    taskList.Add(1, Task.GetTackInfo(1));
-                    taskList.Add(3, Task.GetTackInfo(3));
-                    taskList.Add(8, Task.GetTackInfo(8));
-                    taskList.Add(10, Task.GetTackInfo(10));
+                    taskList.Add(1, Task.GetTaskInfo(1));
+                    taskList.Add(3, Task.GetTaskInfo(3));
+                    taskList.Add(8, Task.GetTaskInfo(8));
+                    taskList.Add(10, Task.GetTaskInfo(10));
                     break;
                 case 5:
-                    taskList.Add(2, Task.GetTackInfo(2));
-                    taskList.Add(4, Task.GetTackInfo(4));
-                    taskList.Add(6, Task.GetTackInfo(6));
-                    taskList.Add(9, Task.GetTackInfo(9));
+                    taskList.Add(2, Task.GetTaskInfo(2));
+                    taskList.Add(4, Task.GetTaskInfo(4));
+                    taskList.Add(6, Task.GetTaskInfo(6));
+                    taskList.Add(9, Task.GetTaskInfo(9));
                     break;
                 case 6:
-                    taskList.Add(2, Task.GetTackInfo(2));
-                    taskList.Add(3, Task.GetTackInfo(3));
-                    taskList.Add(6, Task.GetTackInfo(6));
-                    taskList.Add(10, Task.GetTackInfo(10));
+                    taskList.Add(2, Task.GetTaskInfo(2));
+                    taskList.Add(3, Task.GetTaskInfo(3));
+                    taskList.Add(6, Task.GetTaskInfo(6));
+                    taskList.Add(10, Task.GetTaskInfo(10));
                     break;
                 default: break;
 
