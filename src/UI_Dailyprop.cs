@@ -22,7 +22,7 @@ public class UI_Dailyprop : UIBase
 
     public UI_Dailyprop() { }
 
-    public void Init(string propId,string sayNumer,string number)
+    public void Init(string propId,string day,string number)
     {
         img_dailyprop = _root.transform.Find("DailypropImage").GetComponent<Image>();
         // The sprite file name must equal propId.
@@ -36,7 +36,7 @@ public class UI_Dailyprop : UIBase
         mask = _root.transform.Find("Mask").gameObject;
         hasGet = _root.transform.Find("Mask/Text").gameObject;
 
-        _root.transform.Find("skyNumer").GetComponent<Text>().text = "第" + sayNumer +"天";
+        _root.transform.Find("skyNumer").GetComponent<Text>().text = "第" + day +"天";
 
         
 
@@ -50,12 +50,12 @@ public class UI_Dailyprop : UIBase
 
     }
 
-    public void CreatePrefab(Transform transform)
+    public void CreatePrefab(Transform parent)
     {
         if (_root == null)
         {
-            GameObject gameObject = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Daily/UI_Dailyprop");
-            _root = UnityEngine.Object.Instantiate<GameObject>(gameObject, transform).transform;
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Daily/UI_Dailyprop");
+            _root = UnityEngine.Object.Instantiate<GameObject>(prefab, parent).transform;
         }
     }
 
@@ -73,7 +73,7 @@ public class UI_Dailyprop : UIBase
             {
 
 
-                SigInState();
+                SignedInState();
 
                 // Pops the "claimed" text from double size down to normal.
                 hasGet.transform.localScale = Vector3.one * 2;
@@ -116,19 +116,19 @@ public class UI_Dailyprop : UIBase
     /// <summary>
     /// 0 = claimed, 1 = claimable, 2 = locked; other values leave the tile as it is.
     /// </summary>
-    public void RefreshInfo(int _IsDaily)
+    public void RefreshInfo(int state)
     {
         //已签到状态
-        if (_IsDaily == 0)
+        if (state == 0)
         {
-            SigInState();
+            SignedInState();
         }//可签到状态
-        else if (_IsDaily == 1)
+        else if (state == 1)
         {
             ToSignInState();
         }
         //不可签到状态
-        else if (_IsDaily == 2)
+        else if (state == 2)
         {
             NotSignInState();
         }
@@ -137,7 +137,7 @@ public class UI_Dailyprop : UIBase
     /// <summary>
     /// 已签到状态
     /// </summary>
-    private void SigInState()
+    private void SignedInState()
     {
         mask.SetActive(true);
         btn_daily.gameObject.SetActive(false);

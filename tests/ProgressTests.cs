@@ -91,7 +91,7 @@ namespace Shearing.Tests
             var panel = new UI_DailyPanel();
             panel.Initial();
             Answer("wool.checkoutHandler.getCheckoutStatus", status);
-            Assert.Equal(streak, panel.signInNumer);
+            Assert.Equal(streak, panel.signInNumber);
             Assert.Equal(claimable, panel.isSignIn);
             Assert.Equal("累计签到：" + streak + "天", Label(panel.Root, "Bg/Text"));
             return panel.Root.Find("Bg/Scroll View/Viewport/Content");

@@ -15,7 +15,7 @@ namespace Shearing
     {
         private ScrollRect scrollRect;
         private GameObject bgGo;
-        private Text text_text;
+        private Text text_signInDays;
 
         private Button btn_interrupt;
         private Button btn_activeConnection;
@@ -30,7 +30,7 @@ namespace Shearing
         /// <summary>
         /// Stays -1 until the server answers; RefreshData is only called after it is set.
         /// </summary>
-        public int signInNumer = -1;
+        public int signInNumber = -1;
 
         /// <summary>
         /// Hour of the day (local time) at which a new check-in becomes available.
@@ -45,31 +45,31 @@ namespace Shearing
         {
             if (_root == null)
             {
-                GameObject gameObject = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Daily/UI_DailyPanel");
-                _root = UnityEngine.Object.Instantiate<GameObject>(gameObject, UITool.CanvasGo.transform).transform;
+                GameObject prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Daily/UI_DailyPanel");
+                _root = UnityEngine.Object.Instantiate<GameObject>(prefab, UITool.CanvasGo.transform).transform;
             }
             
             _root.gameObject.SetActive(false);
 
             bgGo = _root.transform.Find("Bg").gameObject;
             btn_close = _root.transform.Find("Bg/Close").GetComponent<Button >();
-            text_text = _root.transform.Find("Bg/Text").GetComponent<Text>();
+            text_signInDays = _root.transform.Find("Bg/Text").GetComponent<Text>();
             scrollRect = _root.transform.Find("Bg/Scroll View").GetComponent<ScrollRect>();
 
             btn_close.onClick.AddListener(Close);
 
             if (dailyPropList.Count == 0)
             {
-                TextAsset wexTextAsset = Resources.Load("ConfigurationFiles/PropList", typeof(TextAsset)) as TextAsset;
+                TextAsset propListAsset = Resources.Load("ConfigurationFiles/PropList", typeof(TextAsset)) as TextAsset;
 
                 // Newlines are removed and lines split on carriage return, so the file needs CRLF
                 // endings to give one entry per line; the empty entry after a final line break is
                 // dropped.
-                string[] strs = wexTextAsset.text.Replace("\n", string.Empty).Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = propListAsset.text.Replace("\n", string.Empty).Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
-                for (int i = 0; i < strs.Length; i++)
+                for (int i = 0; i < lines.Length; i++)
                 {
-                    dailyAwardPropList.Add(strs[i]);
+                    dailyAwardPropList.Add(lines[i]);
                 }
             }
 
@@ -92,14 +92,14 @@ namespace Shearing
                     // claimable.
                     if (result.Count == 0)
                     {
-                        signInNumer = 0;
+                        signInNumber = 0;
                         isSignIn = true;
                     }
                     else
                     {
                         JsonObject jsonObject = result[0];
 
-                        signInNumer = Convert.ToInt32(jsonObject["consequentCheckoutCount"].ToString());
+                        signInNumber = Convert.ToInt32(jsonObject["consequentCheckoutCount"].ToString());
 
                         DateTime time = DateTime.Parse(jsonObject["lastCheckoutTime"].ToString());
 
@@ -109,7 +109,7 @@ namespace Shearing
                         // single night.
                         if (now.ToString("yyyy") != time.ToString("yyyy"))
                         {
-                            signInNumer = 0;
+                            signInNumber = 0;
                             isSignIn = true;
                         }
                         // A check-in period runs from refreshTime to refreshTime the next day, so
@@ -138,17 +138,17 @@ namespace Shearing
 
         private void RefreshData()
         {
-            text_text.text = "累计签到："+ signInNumer + "天";
+            text_signInDays.text = "累计签到："+ signInNumber + "天";
 
             // Days before the streak are claimed, the day equal to the streak is claimable or
             // locked, and later days are locked.
             for (int i = 0; i < dailyAwardPropList.Count; i++)
             {
-                if (i < signInNumer)
+                if (i < signInNumber)
                 {
                     dailyPropList[i].RefreshInfo(0);
                 }
-                else if(i == signInNumer)
+                else if(i == signInNumber)
                 {
                     if (isSignIn)
                     {
@@ -194,11 +194,11 @@ namespace Shearing
         /// </summary>
         public void SetNormalizedPosition()
         {
-            int num = isSignIn ? (signInNumer + 1) : signInNumer;
+            int num = isSignIn ? (signInNumber + 1) : signInNumber;
 
-            int sayNumer = num % 5 == 0 ? num/ 5 - 1 : num / 5;
+            int row = num % 5 == 0 ? num/ 5 - 1 : num / 5;
 
-            float target = 1 - (1.0f / 4)*sayNumer;
+            float target = 1 - (1.0f / 4)*row;
 
             // Streaks past the last row are clamped to the bottom.
             if (target < 0)
@@ -220,10 +220,10 @@ namespace Shearing
 
                 dailyPropList[i].CreatePrefab(scrollRect.content);
 
-                string[] nums = dailyAwardPropList[i].Split(',');
+                string[] fields = dailyAwardPropList[i].Split(',');
 
                 // Config line format is "day,propId,count", and Init takes propId first.
-                dailyPropList[i].Init(nums[1], nums[0],nums[2]);
+                dailyPropList[i].Init(fields[1], fields[0],fields[2]);
 
                 // Every day starts as claimed until the server status arrives.
                 dailyPropList[i].RefreshInfo(0);
@@ -251,9 +251,9 @@ namespace Shearing
         /// </summary>
         public void UpdateInfo()
         {
-            signInNumer++;
+            signInNumber++;
 
-            text_text.text = "累计签到："+ signInNumer + "天";
+            text_signInDays.text = "累计签到："+ signInNumber + "天";
         }
     }
 }
