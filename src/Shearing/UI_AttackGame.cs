@@ -86,7 +86,7 @@ namespace Shearing
             }
             else
             {
-                item.ConsumePorperty();
+                item.ConsumeProperty();
                 _root.gameObject.SetActive(false);
                 GetParent().FindChild<UI_ItemPanel>().animShaderObj.SetActive(false);
                 GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_Anim/UI_AimFailed"), UITool.CanvasGo.transform);

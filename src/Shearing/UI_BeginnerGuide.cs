@@ -192,7 +192,7 @@ namespace Shearing{
 		}
 		//使用道具
 		void UseItem(){
-			GetParent().FindChild<UI_PastureUICtrl>().FindChild<UI_ItemPanel>().allItem[0].Usebutton();
+			GetParent().FindChild<UI_PastureUICtrl>().FindChild<UI_ItemPanel>().allItem[0].UseButton();
             // Normal state goes on to switching views; any other state goes on to aiming.
             if (GameInfo.Instance().curPageState == PageState.MY_POSITION)
             {

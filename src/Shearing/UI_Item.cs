@@ -30,8 +30,8 @@ namespace Shearing
             // listeners are removed before they are added, so repeated calls keep one of each.
             if (_root == null)
             {
-                GameObject obj = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Popup/UI_Item");
-                _root = Object.Instantiate(obj, GetParent().Root.transform).transform;
+                GameObject prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Popup/UI_Item");
+                _root = Object.Instantiate(prefab, GetParent().Root.transform).transform;
             }
             text_num = _root.Find("Bg/Text").GetComponent<Text>();
             toggle = _root.Find("Bg/Toggle").GetComponent<Toggle>();
@@ -54,8 +54,8 @@ namespace Shearing
             text_num.gameObject.SetActive(true);
 
             //--初始化按钮和toggle的响应事件
-            btn_use.onClick.RemoveListener(Usebutton);
-            btn_use.onClick.AddListener(Usebutton);
+            btn_use.onClick.RemoveListener(UseButton);
+            btn_use.onClick.AddListener(UseButton);
             toggle.onValueChanged.RemoveListener(OnValueChanged);
             toggle.onValueChanged.AddListener(OnValueChanged);
 
@@ -105,7 +105,7 @@ namespace Shearing
         }
 
         //-- 承载类型不一致点击使用按钮弹出提示
-        public void Usebutton()
+        public void UseButton()
         {
             AudioManager.PlayBtnClick();
             // Using an item only works in the matching mode: personal items on the character,
@@ -135,7 +135,7 @@ namespace Shearing
         }
 
         //-- 消耗道具
-        public void ConsumePorperty()
+        public void ConsumeProperty()
         {
             // Asks the server to spend one unit. The local count changes only to the server's
             // returned value on code 200, so a failed request leaves the count as it was.

@@ -15,7 +15,7 @@ namespace Shearing
         private GameObject lockObj;
         private GameObject progressBar;
         private RectTransform bgGo;
-        private List<GameObject> numberList = new List<GameObject>();
+        private List<GameObject> slotList = new List<GameObject>();
         public List<UI_Item> allItem = new List<UI_Item>();
         private int index;
         private PastureController pastureController;
@@ -81,7 +81,7 @@ namespace Shearing
         /// </summary>
         /// <param name="type">道具类型</param>
         /// <param name="pastureController">目标牧场物体</param>
-        public void ShowItempanel(PropType type, PastureController pastureController)
+        public void ShowItemPanel(PropType type, PastureController pastureController)
         {
             if (pastureController != null)
             {
@@ -226,10 +226,10 @@ namespace Shearing
             index = 0;
             scrollRect_item.horizontalNormalizedPosition = 0;
 
-            numberList.Clear();
+            slotList.Clear();
 
             int totalCount = 0;
-            int totalCount0 = 0;
+            int emptyCount = 0;
 
             foreach (KeyValuePair<PropertyID, Property> kv in GameInfo.Instance().myProperty)
             {
@@ -238,7 +238,7 @@ namespace Shearing
                     totalCount += 1;
                     if (kv.Value.num == 0)
                     {
-                        totalCount0 += 1;
+                        emptyCount += 1;
                     }
                 }
             }
@@ -246,7 +246,7 @@ namespace Shearing
             // The list is shown only if at least one Pasture or Personal item has a count above
             // zero. Otherwise the empty tip is shown, including when the player owns nothing at
             // all.
-            if (GameInfo.Instance().myProperty.Count != 0 && totalCount != totalCount0)
+            if (GameInfo.Instance().myProperty.Count != 0 && totalCount != emptyCount)
             {
                 noItemTip.SetActive(false);
 
@@ -256,21 +256,21 @@ namespace Shearing
                 // order among equal rarities.
                 var selectedItems = GameInfo.Instance().myProperty.Values.Where(t => t.propType == type).ToList();
 
-                List<Property> itms;
+                List<Property> otherItems;
 
                 if (type == PropType.Personal)
                 {
-                    itms = GameInfo.Instance().myProperty.Values.Where(t => t.propType == PropType.Pasture).ToList();
+                    otherItems = GameInfo.Instance().myProperty.Values.Where(t => t.propType == PropType.Pasture).ToList();
                 }
                 else
                 {
-                    itms = GameInfo.Instance().myProperty.Values.Where(t => t.propType == PropType.Personal).ToList();
+                    otherItems = GameInfo.Instance().myProperty.Values.Where(t => t.propType == PropType.Personal).ToList();
                 }
 
 
                 selectedItems = selectedItems.OrderBy(d => (int)d.rareLv).ToList();
-                itms = itms.OrderBy(d => (int)d.rareLv).ToList();
-                selectedItems.AddRange(itms);
+                otherItems = otherItems.OrderBy(d => (int)d.rareLv).ToList();
+                selectedItems.AddRange(otherItems);
 
                 foreach (Property item in selectedItems)
                 {
@@ -282,7 +282,7 @@ namespace Shearing
                         AddChild(ui_item);
                         ui_item.InitInfo(item, type);
                         ui_item.Root.SetParent(content, false);
-                        numberList.Add(ui_item.Root.gameObject);
+                        slotList.Add(ui_item.Root.gameObject);
 
                         //添加到Toggle组中(让同一时间只能选择一种道具)
                         ui_item.Root.Find("Bg/Toggle").GetComponent<Toggle>().group = _root.GetComponentInChildren<ToggleGroup>();
@@ -292,14 +292,14 @@ namespace Shearing
                 }
 
                 //排列布局,根据Item个数不够4个就补全到4个
-                while (numberList.Count % 4 != 0)
+                while (slotList.Count % 4 != 0)
                 {
                     //实例化Item
                     UI_Item ui_item = new UI_Item();
                     AddChild(ui_item);
                     ui_item.InitInfo(null, type);
                     ui_item.Root.SetParent(content, false);
-                    numberList.Add(ui_item.Root.gameObject);
+                    slotList.Add(ui_item.Root.gameObject);
                 }
             }
             else
@@ -342,14 +342,14 @@ namespace Shearing
         {
             AudioManager.PlayBtnClick();
 
-            if (numberList.Count > 4 && index < numberList.Count / 4 - 1)
+            if (slotList.Count > 4 && index < slotList.Count / 4 - 1)
             {
                 index++;
                 // Each page holds 4 slots, so there are Count / 4 pages and page i maps to i /
                 // (pages - 1). For example, 12 slots give 3 pages, so index 1 gives 0.5 and index
                 // 2 gives 1. The Count > 4 guard ensures there are at least 2 pages, which keeps
                 // the divisor above zero.
-                scrollRect_item.DOHorizontalNormalizedPos(1 / ((float)(numberList.Count / 4) - 1) * index, 0.2f);
+                scrollRect_item.DOHorizontalNormalizedPos(1 / ((float)(slotList.Count / 4) - 1) * index, 0.2f);
             }
         }
         /// <summary>
@@ -359,12 +359,12 @@ namespace Shearing
         {
             AudioManager.PlayBtnClick();
 
-            if (numberList.Count > 4 && index > 0)
+            if (slotList.Count > 4 && index > 0)
             {
                 index--;
                 // Uses the same page-to-position mapping as the right button. Because the panel is
                 // padded to a multiple of 4 slots, each step lands exactly on a page boundary.
-                scrollRect_item.DOHorizontalNormalizedPos(1 / ((float)(numberList.Count / 4) - 1) * index, 0.2f);
+                scrollRect_item.DOHorizontalNormalizedPos(1 / ((float)(slotList.Count / 4) - 1) * index, 0.2f);
             }
         }
 
@@ -395,7 +395,7 @@ namespace Shearing
         /// <summary>
         /// 实例化一系列的参考Line
         /// </summary>
-        private void ShowLine(Vector3 starPos, Vector3 endPos)
+        private void ShowLine(Vector3 startPos, Vector3 endPos)
         {
             GameObject linePrefab = Resources.Load<GameObject>("Prefabs/Line");
 
@@ -417,39 +417,39 @@ namespace Shearing
                 lineContainer.name = "Line";
             }
 
-            Transform Lines = lineContainer.transform;
+            Transform lineParent = lineContainer.transform;
 
             //计算必须要有的Line的数量
-            float distance = Vector3.Distance(starPos, endPos);
+            float distance = Vector3.Distance(startPos, endPos);
             // Places one marker per 10 scaled units, plus 1, so count is always at least 1 and the
             // offset division below never divides by zero. For example, a distance of 200 at a
             // parent scale of 0.5 gives 200 * 0.5 * 0.1 + 1 = 11 markers.
-            int count = (int)(distance * Lines.parent.localScale.x * 0.1f + 1);
+            int count = (int)(distance * lineParent.parent.localScale.x * 0.1f + 1);
 
             //计算Line之间的向量
-            Vector3 offset = (endPos - starPos) / count;
+            Vector3 offset = (endPos - startPos) / count;
 
             //先清理所有Line
             ClearLine();
 
-            Debug.Log("GPS移动=" + starPos + ":" + endPos);
+            Debug.Log("GPS移动=" + startPos + ":" + endPos);
 
             lines = new GameObject[count];
 
             for (var i = 0; i < count; i++)
             {
-                lines[i] = Object.Instantiate(linePrefab, Lines);
+                lines[i] = Object.Instantiate(linePrefab, lineParent);
                 lines[i].name = i.ToString();
                 // Markers are spaced evenly from start to end and raised 10 units above the
                 // terrain.
-                lines[i].transform.localPosition = starPos + offset * i + Vector3.up * 10;
+                lines[i].transform.localPosition = startPos + offset * i + Vector3.up * 10;
                 lines[i].transform.localRotation = Quaternion.LookRotation(offset);
                 // After facing along the path, each marker is turned 90 degrees about its right
                 // axis.
                 lines[i].transform.Rotate(Vector3.right, 90);
                 // Dividing by the parent's scale keeps the markers the same visible size whatever
                 // scale the map terrain has.
-                lines[i].transform.localScale = Vector3.one * 30 / Lines.parent.localScale.x;
+                lines[i].transform.localScale = Vector3.one * 30 / lineParent.parent.localScale.x;
             }
 
 
@@ -459,13 +459,13 @@ namespace Shearing
         /// </summary>
         private void ClearLine()
         {
-            var Lines = GameObject.Find("Line").transform;
-            var childCount = Lines.childCount;
+            var lineParent = GameObject.Find("Line").transform;
+            var childCount = lineParent.childCount;
             for (var i = 0; i < childCount; i++)
             {
                 // Removal is deferred, as in ClearAllItem. This requires a "Line" object to exist
                 // already; ShowLine creates one before calling this method.
-                Object.Destroy(Lines.GetChild(i).gameObject);
+                Object.Destroy(lineParent.GetChild(i).gameObject);
             }
         }
 
@@ -474,17 +474,17 @@ namespace Shearing
             //将Line的序列转换成RectTransform的序列
             Vector3[] objPaths = new Vector3[lines.Length];
             {
-                Vector3 pos;
-                Vector3 pos2;
+                Vector3 screenPos;
+                Vector3 worldPos;
 
                 for (int i = 0; i < lines.Length; i++)
                 {
                     // Each marker is projected to the screen with the main camera, then into the
                     // panel's plane through the UI camera. This lets the location icon in the UI
                     // follow the 3D marker path.
-                    pos = Camera.main.WorldToScreenPoint(lines[i].transform.position);
-                    RectTransformUtility.ScreenPointToWorldPointInRectangle(_root.transform as RectTransform, pos, GameObject.Find("UIcamera").GetComponent<Camera>(), out pos2);
-                    objPaths[i] = pos2;
+                    screenPos = Camera.main.WorldToScreenPoint(lines[i].transform.position);
+                    RectTransformUtility.ScreenPointToWorldPointInRectangle(_root.transform as RectTransform, screenPos, GameObject.Find("UIcamera").GetComponent<Camera>(), out worldPos);
+                    objPaths[i] = worldPos;
                 }
             }
 
@@ -649,28 +649,28 @@ namespace Shearing
                     //设置使用者的建筑等级
                     if (buildingDic != null)
                     {
-                        object tempValue;
+                        object level;
                         // Building keys "1" to "5" are mapped to the buildings in the order shown.
                         // Any key that is absent leaves that building's level unchanged.
-                        if (buildingDic.TryGetValue("1", out tempValue))
+                        if (buildingDic.TryGetValue("1", out level))
                         {
-                            pastureController.pasture.BigGun.Lv = System.Convert.ToInt32(tempValue.ToString());
+                            pastureController.pasture.BigGun.Lv = System.Convert.ToInt32(level.ToString());
                         }
-                        if (buildingDic.TryGetValue("2", out tempValue))
+                        if (buildingDic.TryGetValue("2", out level))
                         {
-                            pastureController.pasture.CityWall.Lv = System.Convert.ToInt32(tempValue.ToString());
+                            pastureController.pasture.CityWall.Lv = System.Convert.ToInt32(level.ToString());
                         }
-                        if (buildingDic.TryGetValue("3", out tempValue))
+                        if (buildingDic.TryGetValue("3", out level))
                         {
-                            pastureController.pasture.Fence.Lv = System.Convert.ToInt32(tempValue.ToString());
+                            pastureController.pasture.Fence.Lv = System.Convert.ToInt32(level.ToString());
                         }
-                        if (buildingDic.TryGetValue("4", out tempValue))
+                        if (buildingDic.TryGetValue("4", out level))
                         {
-                            pastureController.pasture.WareHouse.Lv = System.Convert.ToInt32(tempValue.ToString());
+                            pastureController.pasture.WareHouse.Lv = System.Convert.ToInt32(level.ToString());
                         }
-                        if (buildingDic.TryGetValue("5", out tempValue))
+                        if (buildingDic.TryGetValue("5", out level))
                         {
-                            pastureController.pasture.Meadow.Lv = System.Convert.ToInt32(tempValue.ToString());
+                            pastureController.pasture.Meadow.Lv = System.Convert.ToInt32(level.ToString());
                         }
                     }
 

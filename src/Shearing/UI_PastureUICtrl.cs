@@ -191,7 +191,7 @@ namespace Shearing
                 AudioManager.PlayBg("bgm_pasture");
                 return;
             }
-            itemPanel.ShowItempanel(PropType.Personal, pastureController);
+            itemPanel.ShowItemPanel(PropType.Personal, pastureController);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Shearing
                 AudioManager.PlayBg("bgm_pasture");
                 return;
             }
-            itemPanel.ShowItempanel(PropType.Pasture, pastureController);
+            itemPanel.ShowItemPanel(PropType.Pasture, pastureController);
         }
 
 
