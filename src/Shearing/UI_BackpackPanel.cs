@@ -100,7 +100,7 @@ namespace Shearing
         /// <summary>
         /// 分解窗口返回按钮
         /// </summary>
-        private Button btn_close1;
+        private Button btn_closeDecompose;
 
         /// <summary>
         /// 展示数据
@@ -138,7 +138,7 @@ namespace Shearing
             img_rarity = infoPanel.transform.Find("Bg/RareBg/Image").GetComponent<Image>();
             text_des = infoPanel.transform.Find("Bg/Text_des").GetComponent<Text>();
             btn_close = infoPanel.transform.Find("Bg/Btn_close").GetComponent<Button>();
-            btn_close1 = decomposePanel.transform.Find("Bg/Btn_close").GetComponent<Button>();
+            btn_closeDecompose = decomposePanel.transform.Find("Bg/Btn_close").GetComponent<Button>();
             btn_exit = _root.Find("Bg/btn_exit").GetComponent<Button>();
             text_name = infoPanel.transform.Find("Bg/Text_Name").GetComponent<Text>();
             text_rare = infoPanel.transform.Find("Bg/RareBg/TextBg/Text").GetComponent<Text>();
@@ -151,7 +151,7 @@ namespace Shearing
             decomposePanel.SetActive(false);
 
             btn_close.onClick.AddListener(HidePropInfoPanel);
-            btn_close1.onClick.AddListener(HideDecomposePanel);
+            btn_closeDecompose.onClick.AddListener(HideDecomposePanel);
             btn_exit.onClick.AddListener(OnExitButtonClick);
             btn_use.onClick.AddListener(OnUseBtnClick);
             btn_decompose.onClick.AddListener(ShowDecomposePanel);
@@ -228,12 +228,12 @@ namespace Shearing
                     {
                         for (int i = 0; i < resultList.Count; i++)
                         {
-                            var params1 = resultList[i];
-                            PropertyID id = (PropertyID)Convert.ToInt32(params1["objectId"]);
+                            var entry = resultList[i];
+                            PropertyID id = (PropertyID)Convert.ToInt32(entry["objectId"]);
                             // Each entry in the reply takes one from that item's count, so the
                             // count can drop once per returned buff.
                             GameInfo.Instance().myProperty[id].num--;
-                            string newTimeStr = params1["expireTime"].ToString();
+                            string newTimeStr = entry["expireTime"].ToString();
                             GetParent().FindChild<UI_BuffPanel>().RefreshData(id, newTimeStr);
                         }
 
@@ -255,13 +255,13 @@ namespace Shearing
                         // "1小时"; less than an hour shows whole minutes.
                         if (timeSpan.TotalHours >= 1)
                         {
-                            int i = (int)timeSpan.TotalHours;
-                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + i + "小时</color>");
+                            int hours = (int)timeSpan.TotalHours;
+                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + hours + "小时</color>");
                         }
                         else
                         {
-                            int i = (int)timeSpan.TotalMinutes;
-                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + i + "分钟</color>");
+                            int minutes = (int)timeSpan.TotalMinutes;
+                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + minutes + "分钟</color>");
                         }
 
                         //如果是加固道具，更新护盾状态
@@ -286,10 +286,10 @@ namespace Shearing
                     {
                         for (int i = 0; i < resultList.Count; i++)
                         {
-                            var params1 = resultList[i];
-                            PropertyID id = (PropertyID)Convert.ToInt32(params1["objectId"]);
+                            var entry = resultList[i];
+                            PropertyID id = (PropertyID)Convert.ToInt32(entry["objectId"]);
                             GameInfo.Instance().myProperty[id].num--;
-                            string newTimeStr = params1["expireTime"].ToString();
+                            string newTimeStr = entry["expireTime"].ToString();
                             GetParent().FindChild<UI_BuffPanel>().RefreshData(id, newTimeStr);
                         }
 
@@ -307,13 +307,13 @@ namespace Shearing
                         TimeSpan timeSpan = System.DateTime.Parse(GetParent().FindChild<UI_BuffPanel>().buffProperty[buffId].time) - TimerSystem.Instance().GetSyncTime();
                         if (timeSpan.TotalHours >= 1)
                         {
-                            int i = (int)timeSpan.TotalHours;
-                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + i + "小时</color>");
+                            int hours = (int)timeSpan.TotalHours;
+                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + hours + "小时</color>");
                         }
                         else
                         {
-                            int i = (int)timeSpan.TotalMinutes;
-                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + i + "分钟</color>");
+                            int minutes = (int)timeSpan.TotalMinutes;
+                            CommonPageManager.ShowTipMessage("你的<color=#FFC762FF>" + GameInfo.Instance().myProperty[buffId].propertyName + "</color>有效时间增加到<color=#62DEFFFF>" + minutes + "分钟</color>");
                         }
                     }
                 }, new string[] { buffId.GetHashCode().ToString() });
@@ -333,9 +333,9 @@ namespace Shearing
                     List<Property> returnProps = new List<Property>();
                     for (int i = 0; i < resultList.Count; i++)
                     {
-                        var params1 = resultList[i];
+                        var entry = resultList[i];
                         PropertyID id = (PropertyID)Convert.ToInt32(resultList[i]["objectId"]);
-                        int num = Convert.ToInt32(params1["count"]);
+                        int num = Convert.ToInt32(entry["count"]);
                         returnProps.Add(new Property(id, num));
 
                         if (GameInfo.Instance().myProperty.ContainsKey(id))
@@ -381,27 +381,27 @@ namespace Shearing
         private void DisplayAnimation(PropertyID id, List<Property> properties)
         {
             Sequence seq = DOTween.Sequence();
-            GameObject PropsBoxAnim = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_Anim/UI_TreasureBoxAnim"), UITool.CanvasGo.transform, false);
+            GameObject chestAnim = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_Anim/UI_TreasureBoxAnim"), UITool.CanvasGo.transform, false);
             // Chest art comes in two frames per id, "_1" closed and "_2" open, swapped in when the
             // shaking ends.
-            PropsBoxAnim.GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("Textures/Backpack/" + id.GetHashCode() + "_1");
-            PropsBoxAnim.transform.localScale = Vector3.zero;
+            chestAnim.GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("Textures/Backpack/" + id.GetHashCode() + "_1");
+            chestAnim.transform.localScale = Vector3.zero;
 
-            GameObject PropsBox = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Backpack/UI_TreasurePanel"), UITool.CanvasGo.transform, false);
+            GameObject treasurePanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Backpack/UI_TreasurePanel"), UITool.CanvasGo.transform, false);
 
-            PropsBox.transform.Find("Bg/Btn_ok").GetComponent<Button>().onClick.AddListener(() =>
+            treasurePanel.transform.Find("Bg/Btn_ok").GetComponent<Button>().onClick.AddListener(() =>
             {
-                UnityEngine.Object.Destroy(PropsBoxAnim);
-                PropsBox.transform.Find("Bg").DOScale(Vector3.zero, 0.3f).OnComplete(() =>
+                UnityEngine.Object.Destroy(chestAnim);
+                treasurePanel.transform.Find("Bg").DOScale(Vector3.zero, 0.3f).OnComplete(() =>
                 {
-                    UnityEngine.Object.Destroy(PropsBox);
+                    UnityEngine.Object.Destroy(treasurePanel);
                 });
             });
 
-            PropsBox.transform.Find("Bg").localScale = Vector3.zero;
-            ScrollRect scrollRect = PropsBox.GetComponentInChildren<ScrollRect>();
-            PropsBoxAnim.transform.SetAsLastSibling();
-            seq.Append(PropsBoxAnim.transform.DOScale(1f, 0.5f).OnComplete(
+            treasurePanel.transform.Find("Bg").localScale = Vector3.zero;
+            ScrollRect scrollRect = treasurePanel.GetComponentInChildren<ScrollRect>();
+            chestAnim.transform.SetAsLastSibling();
+            seq.Append(chestAnim.transform.DOScale(1f, 0.5f).OnComplete(
                 () =>
                 {
                     AudioManager.PlayEffect("宝箱摇晃音效", false);
@@ -409,25 +409,25 @@ namespace Shearing
             // Two rounds of tilt right, tilt left, level and shake, each round lasting 0.7 s.
             for (int i = 0; i < 2; i++)
             {
-                seq.Append(PropsBoxAnim.transform.DORotate(new Vector3(0, 0, 20), 0.1f));
-                seq.Append(PropsBoxAnim.transform.DORotate(new Vector3(0, 0, -20), 0.2f));
-                seq.Append(PropsBoxAnim.transform.DORotate(new Vector3(0, 0, 0), 0.1f));
-                seq.Append(PropsBoxAnim.transform.DOShakeRotation(0.3f, new Vector3(0, 0, 5)));
+                seq.Append(chestAnim.transform.DORotate(new Vector3(0, 0, 20), 0.1f));
+                seq.Append(chestAnim.transform.DORotate(new Vector3(0, 0, -20), 0.2f));
+                seq.Append(chestAnim.transform.DORotate(new Vector3(0, 0, 0), 0.1f));
+                seq.Append(chestAnim.transform.DOShakeRotation(0.3f, new Vector3(0, 0, 5)));
             }
 
-            seq.Append(PropsBoxAnim.transform.DOShakeRotation(0.2f, new Vector3(0, 0, 0)).OnComplete(() =>
+            seq.Append(chestAnim.transform.DOShakeRotation(0.2f, new Vector3(0, 0, 0)).OnComplete(() =>
             {
-                PropsBoxAnim.GetComponentInChildren<Animator>().Play("Chest", 0, 0);
-                PropsBoxAnim.GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("Textures/Backpack/" + id.GetHashCode() + "_2");
+                chestAnim.GetComponentInChildren<Animator>().Play("Chest", 0, 0);
+                chestAnim.GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("Textures/Backpack/" + id.GetHashCode() + "_2");
             }));
             seq.AppendInterval(0.3f);
-            seq.Append(PropsBox.transform.Find("Bg").DOScale(1f, 0.3f).OnStart(() =>
+            seq.Append(treasurePanel.transform.Find("Bg").DOScale(1f, 0.3f).OnStart(() =>
             {
-                PropsBox.transform.SetAsLastSibling();
+                treasurePanel.transform.SetAsLastSibling();
             }).OnComplete(() => scrollRect.verticalNormalizedPosition = 1));
             // Inserted at an absolute 3.0 s, so the chest shrinks at the same time as the rest of
             // the sequence; it is not appended after the reward rows.
-            seq.Insert(3.0f, PropsBoxAnim.transform.DOScale(0f, 0.5f).OnComplete(() => UnityEngine.Object.Destroy(PropsBoxAnim)));
+            seq.Insert(3.0f, chestAnim.transform.DOScale(0f, 0.5f).OnComplete(() => UnityEngine.Object.Destroy(chestAnim)));
             // With no rewards the sequence ends after the reward panel opens.
             if (properties.Count == 0)
             {
@@ -438,31 +438,31 @@ namespace Shearing
             {
                 // A rarity not listed in this switch leaves the outline as the default all-zero
                 // colour.
-                UnityEngine.Color c = new Color();
+                UnityEngine.Color outlineColor = new Color();
                 switch (properties[i].rareLv)
                 {
                     case PropRarity.Normal:
-                        c = UnityEngine.Color.grey;
+                        outlineColor = UnityEngine.Color.grey;
                         break;
 
                     case PropRarity.Rare:
-                        c = new Color(71f / 255f, 126f / 255f, 0.79545456f);
+                        outlineColor = new Color(71f / 255f, 126f / 255f, 0.79545456f);
                         break;
 
                     case PropRarity.Perfect:
-                        c = new Color(200f / 255f, 99f / 255f, 0.7f);
+                        outlineColor = new Color(200f / 255f, 99f / 255f, 0.7f);
                         break;
                 }
 
                 // Rows start at zero scale and grow one by one after the panel opens, 0.2 s each.
-                GameObject prefab = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Backpack/" + "UI_TreasureProp"), scrollRect.content.transform);
-                (prefab.transform.Find("Bg/propsKind").GetComponent<Image>()).sprite = Resources.Load<Sprite>(properties[i].imgPath);
-                (prefab.transform.Find("Bg/num").GetComponent<Text>()).text = properties[i].num.ToString();
-                prefab.transform.Find("Bg/num").GetComponent<Outline>().effectColor = c;
-                (prefab.transform.Find("Bg/name").GetComponent<Text>()).text = properties[i].propertyName.ToString();
-                prefab.transform.Find("Bg/name").GetComponent<Outline>().effectColor = c;
-                prefab.transform.localScale = Vector3.zero;
-                seq.Append(prefab.transform.DOScale(1, 0.2f));
+                GameObject row = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Backpack/" + "UI_TreasureProp"), scrollRect.content.transform);
+                (row.transform.Find("Bg/propsKind").GetComponent<Image>()).sprite = Resources.Load<Sprite>(properties[i].imgPath);
+                (row.transform.Find("Bg/num").GetComponent<Text>()).text = properties[i].num.ToString();
+                row.transform.Find("Bg/num").GetComponent<Outline>().effectColor = outlineColor;
+                (row.transform.Find("Bg/name").GetComponent<Text>()).text = properties[i].propertyName.ToString();
+                row.transform.Find("Bg/name").GetComponent<Outline>().effectColor = outlineColor;
+                row.transform.localScale = Vector3.zero;
+                seq.Append(row.transform.DOScale(1, 0.2f));
                 // From the ninth reward on, each new row also scrolls the list to the bottom so it
                 // stays in view.
                 if (i > 7)
@@ -581,7 +581,7 @@ namespace Shearing
             infoPanel.transform.DOScale(Vector3.zero, 0.3f).OnStart(() =>
             {
                 infoPanel.SetActive(false);
-                btn_close1.interactable = false;
+                btn_closeDecompose.interactable = false;
                 decomposePanel.SetActive(true);
                 decomposePanel.transform.Find("Bg/Frame/Image").GetComponent<Image>().overrideSprite = property.GetImage();
                 text_decomposeName.text = property.propertyName;
@@ -609,7 +609,7 @@ namespace Shearing
                 decomposePanel.transform.localScale = Vector3.zero;
                 decomposePanel.transform.DOScale(Vector3.one, 0.3f).OnComplete(() =>
                 {
-                    btn_close1.interactable = true;
+                    btn_closeDecompose.interactable = true;
                 });
             });
         }
@@ -732,18 +732,18 @@ namespace Shearing
             }
 
             //不把箱子放到后面
-            Dictionary<PropertyID, Property> boxPairDic = GameInfo.Instance().myProperty.Where(p => p.Key != PropertyID.NormalBox && p.Key != PropertyID.PerfectBox && p.Key != PropertyID.RareBox).ToDictionary(d => d.Key, d => d.Value);
+            Dictionary<PropertyID, Property> propPairDic = GameInfo.Instance().myProperty.Where(p => p.Key != PropertyID.NormalBox && p.Key != PropertyID.PerfectBox && p.Key != PropertyID.RareBox).ToDictionary(d => d.Key, d => d.Value);
             //按稀有度排序
-            boxPairDic = boxPairDic.OrderBy(d => d.Value.rareLv).ToDictionary(pair => pair.Key, pair => pair.Value);
+            propPairDic = propPairDic.OrderBy(d => d.Value.rareLv).ToDictionary(pair => pair.Key, pair => pair.Value);
 
-            Dictionary<PropertyID, Property> tempPairDic = GameInfo.Instance().myProperty.Where(p => p.Key == PropertyID.NormalBox || p.Key == PropertyID.PerfectBox || p.Key == PropertyID.RareBox).ToDictionary(d => d.Key, d => d.Value);
+            Dictionary<PropertyID, Property> orderedPairDic = GameInfo.Instance().myProperty.Where(p => p.Key == PropertyID.NormalBox || p.Key == PropertyID.PerfectBox || p.Key == PropertyID.RareBox).ToDictionary(d => d.Key, d => d.Value);
 
             // Chests come first because Union keeps the left sequence's order, then appends the
             // other entries by rarity; ToDictionary keeps that insertion order for enumeration
             // here, and entries from both sides never share a key.
-            tempPairDic = tempPairDic.Union<KeyValuePair<PropertyID, Property>>(boxPairDic).ToDictionary(pair => pair.Key, pair => pair.Value);
+            orderedPairDic = orderedPairDic.Union<KeyValuePair<PropertyID, Property>>(propPairDic).ToDictionary(pair => pair.Key, pair => pair.Value);
 
-            foreach (var pair in tempPairDic)
+            foreach (var pair in orderedPairDic)
             {
                 // Personal items and entries with count zero or below get no row, so a Find on
                 // their id under content returns null.
