@@ -29,7 +29,7 @@ namespace Shearing
         private Text text_needWool;
         private Text text_debris;
         private  Text text_timer;
-        private Button btn_makeIncident;
+        private Button btn_make;
         private Button btn_left;
         private Button btn_right;
         private Button btn_close;
@@ -44,7 +44,7 @@ namespace Shearing
         private string makeStartTime;
         private PropertyID makePropertyId;
         private List<Image> flameImgList=new List<Image>();
-        private Sequence mySeq;
+        private Sequence infoSeq;
         private Sequence seq;
         private string homeFactoryBtn="Textures/Factory/home_factory_btn";
         private string homeFactoryBtn1 = "Textures/Factory/home_factory_btn1";
@@ -71,7 +71,7 @@ namespace Shearing
             text_needWool = _root.Find("Bg/wool/number/Text").GetComponent<Text>();
             btn_left = _root.Find("Bg/Btn_left").GetComponent<Button>();
             btn_right = _root.Find("Bg/Btn_right").GetComponent<Button>();
-            btn_makeIncident =_root.Find( "Bg/Btn_make").GetComponent<Button>();
+            btn_make =_root.Find( "Bg/Btn_make").GetComponent<Button>();
             btn_close = _root.Find("Bg/Btn_Close").GetComponent<Button>();
             for (int i = 0; i < 5; i++)
             {
@@ -90,7 +90,7 @@ namespace Shearing
             btn_left.onClick.AddListener(MoveLeft);
             btn_right.onClick.AddListener(MoveRight);
             _root.Find("Bg/Btn_Close").GetComponent<Button>().onClick.AddListener(Close);
-            btn_makeIncident.onClick.AddListener(OnMakeBtnClick);
+            btn_make.onClick.AddListener(OnMakeBtnClick);
             // Asks the server about any job already running when the panel starts, so a job begun
             // in an earlier session resumes its countdown.
             GetMsg();
@@ -156,12 +156,12 @@ namespace Shearing
                     text_name.GetComponent<Outline>().effectColor = new Color(0.77f, 0.372f, 0.675f);
                     break;
             }
-            if (mySeq != null)
-                mySeq.Kill();
-            mySeq = DOTween.Sequence();
-            mySeq.Append(infoPanel.GetComponent<CanvasGroup>().DOFade(1, 0.3f));
-            mySeq.AppendInterval(2);
-            mySeq.Append(infoPanel.GetComponent<CanvasGroup>().DOFade(0, 0.3f));
+            if (infoSeq != null)
+                infoSeq.Kill();
+            infoSeq = DOTween.Sequence();
+            infoSeq.Append(infoPanel.GetComponent<CanvasGroup>().DOFade(1, 0.3f));
+            infoSeq.AppendInterval(2);
+            infoSeq.Append(infoPanel.GetComponent<CanvasGroup>().DOFade(0, 0.3f));
         }
         private void RefreshTime()
         {
@@ -169,15 +169,15 @@ namespace Shearing
             {
                 // Elapsed seconds = synced server time minus the job's start time. Example: a
                 // start 50 s ago with makeTime 120 starts the countdown at 70 of 120.
-                int time = (int)(TimerSystem.Instance().GetSyncTime() - System.DateTime.Parse(makeStartTime)).TotalSeconds;
+                int elapsed = (int)(TimerSystem.Instance().GetSyncTime() - System.DateTime.Parse(makeStartTime)).TotalSeconds;
                 // curIndex has to move to the crafted item before RefreshInfo. RefreshInfo sets
                 // propertyId_item from curIndex, and the Timer call below reads propertyId_item.
                 curIndex = GetIndex(makePropertyId);
                 RefreshInfo();
                 // If the job's time has already passed, no timer starts and the server is asked
                 // for the finished state at once.
-                if (time<Property.GetConstProperty(makePropertyId).makeTime)
-                    TaskHelper.StartCoroutine(Timer(Property.GetConstProperty(propertyId_item).makeTime-time,
+                if (elapsed<Property.GetConstProperty(makePropertyId).makeTime)
+                    TaskHelper.StartCoroutine(Timer(Property.GetConstProperty(propertyId_item).makeTime-elapsed,
                        Property.GetConstProperty(propertyId_item).makeTime));
                 else
                     GetMakeState();
@@ -226,7 +226,7 @@ namespace Shearing
         private void CompleteAnimation(PropertyID propertyID)
         {
             AudioManager.PlayEffect("锻造完成",false);
-            btn_makeIncident.enabled = false;
+            btn_make.enabled = false;
             btn_close.interactable = false;
             _root.Find("Bg/Anim/Item").GetComponent<Image>().overrideSprite = Property.GetConstProperty(propertyID).GetImage();
             anim.Play("Factory", 0, 0);
@@ -237,12 +237,12 @@ namespace Shearing
         /// </summary>
         private IEnumerator Timer(int leftTime,int totalTime)
         {
-            float timer = Time.realtimeSinceStartup;
-            int time = leftTime;
+            float startTime = Time.realtimeSinceStartup;
+            int startLeft = leftTime;
             btn_factory.transform.Find("Image_Anim").gameObject.SetActive(true);
             while (leftTime > 0)
             {
-                leftTime = time - Mathf.RoundToInt(Time.realtimeSinceStartup - timer);
+                leftTime = startLeft - Mathf.RoundToInt(Time.realtimeSinceStartup - startTime);
                 // Progress is mapped onto five flames, 0 to 5. Example: 30 s left of 120 gives 5 -
                 // 30/120*5 = 3.75, so flames 0 to 2 are full and flame 3 tweens to 0.75.
                 float scale = 5-leftTime * 1.0f / totalTime * 5;
@@ -377,8 +377,8 @@ namespace Shearing
             AudioManager.PlayBtnClick();
             btn_left.interactable = false;
             btn_right.interactable = false;
-            btn_makeIncident.enabled = false;
-            btn_makeIncident.image.sprite = Resources.Load<Sprite>(homeFactoryBtn2);
+            btn_make.enabled = false;
+            btn_make.image.sprite = Resources.Load<Sprite>(homeFactoryBtn2);
             MessageManager.Instance().SendMessage(MessageType.JUNCTION,
                   delegate (int code, List<JsonObject> list)
                   {
@@ -438,15 +438,15 @@ namespace Shearing
             // matching fragment. A fragment absent from myProperty counts as zero.
             if (GameInfo.Instance().Wool >= Property.GetConstProperty(propertyId_item).needWool && GameInfo.Instance().myProperty.ContainsKey(propertyId_debris) && GameInfo.Instance().myProperty[propertyId_debris].num >= Property.GetConstProperty(propertyId_item).needDebris)
             {
-                btn_makeIncident.enabled = true;
-                btn_makeIncident.image.sprite =Resources.Load<Sprite>(homeFactoryBtn);
+                btn_make.enabled = true;
+                btn_make.image.sprite =Resources.Load<Sprite>(homeFactoryBtn);
                 text_debris.text = GameInfo.Instance().myProperty[propertyId_debris].num + "<color=#C56721FF> / </color>" +
                     Property.GetConstProperty(propertyId_item).needDebris;
             }
             else
             {
-                btn_makeIncident.enabled = false;
-                btn_makeIncident.image.sprite = Resources.Load<Sprite>(homeFactoryBtn1);
+                btn_make.enabled = false;
+                btn_make.image.sprite = Resources.Load<Sprite>(homeFactoryBtn1);
                 if (GameInfo.Instance().myProperty.ContainsKey(propertyId_debris))
                 {
                     if (GameInfo.Instance().myProperty[propertyId_debris].num < Property.GetConstProperty(propertyId_item).needDebris)
@@ -474,8 +474,8 @@ namespace Shearing
             {
                 btn_left.interactable = false;
                 btn_right.interactable = false;
-                btn_makeIncident.enabled = false;
-                btn_makeIncident.image.sprite = Resources.Load<Sprite>(homeFactoryBtn2);
+                btn_make.enabled = false;
+                btn_make.image.sprite = Resources.Load<Sprite>(homeFactoryBtn2);
             }
 
             ShowInfoPanel(curIndex);
