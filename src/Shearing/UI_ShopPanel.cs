@@ -73,7 +73,7 @@ namespace Shearing
         private List<Image> pageIndexImages;
 
         private GameObject buyPopup;
-        private UI_ShopProp item;
+        private UI_ShopProp selectedProp;
         private GameObject bgGo;
         private GameObject animImg;
 
@@ -197,10 +197,10 @@ namespace Shearing
                         // card that was bought is removed from the list altogether.
                         foreach (PropertyID boughtId in boughtPropertyIds)
                         {
-                            Commodity c = totalCommodities.Find((item) => { return item.commodityId == boughtId; });
-                            if(c != null)
+                            Commodity bought = totalCommodities.Find((item) => { return item.commodityId == boughtId; });
+                            if(bought != null)
                             {
-                                c.count = 0;
+                                bought.count = 0;
                                 if(boughtId == PropertyID.ReNameCard)
                                 {
                                     totalCommodities.Remove(totalCommodities.Where((item) => { return item.commodityId == boughtId; } ).FirstOrDefault());
@@ -226,13 +226,13 @@ namespace Shearing
                                 {
                                     JsonObject item = resultList[i];
 
-                                    int objecitId = Convert.ToInt32(item["objectId"]);
+                                    int objectId = Convert.ToInt32(item["objectId"]);
                                     int currencyId = Convert.ToInt32(item["currencyId"]);
                                     int count = Convert.ToInt32(item["count"]);
                                     int cost = Convert.ToInt32(item["cost"]);
 
                                     totalCommodities.Add(
-                                        new Commodity((PropertyID)objecitId, cost, currencyId == 1 ? ConsumeType.Wool : ConsumeType.GoldWool, count));
+                                        new Commodity((PropertyID)objectId, cost, currencyId == 1 ? ConsumeType.Wool : ConsumeType.GoldWool, count));
                                 }
                             }
 
@@ -441,9 +441,9 @@ namespace Shearing
             pageIndexImages = new List<Image>();
             for (int i = 1; i <= maxPageIndex; i++)
             {
-                GameObject item = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Shop/IndexImage"), pageIndexParent);
-                item.GetComponent<RectTransform>().anchoredPosition = new Vector2(space * (i - 1) - space * (maxPageIndex - 1) / 2, 0);
-                Image image = item.GetComponent<Image>();
+                GameObject dot = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Shop/IndexImage"), pageIndexParent);
+                dot.GetComponent<RectTransform>().anchoredPosition = new Vector2(space * (i - 1) - space * (maxPageIndex - 1) / 2, 0);
+                Image image = dot.GetComponent<Image>();
                 pageIndexImages.Add(image);
                 if(currentPageIndex == i)
                 {
@@ -477,7 +477,7 @@ namespace Shearing
         /// </summary>
         public void OpenBuyPopup(UI_ShopProp item)
         {
-            this.item = item;
+            selectedProp = item;
             buyPopup.transform.Find("Bg/ItemImage").GetComponent<Image>().overrideSprite = item.Commodity.commodityImage;
             buyPopup.transform.Find("Bg/name").GetComponent<Text>().text = item.Commodity.commodityName;
             buyPopup.transform.Find("Bg/Btn_buy/Text").GetComponent<Text>().text = item.text_price.text;
@@ -497,7 +497,7 @@ namespace Shearing
         private void Buy()
         {
             AudioManager.PlayBtnClick();
-            item.OnBuyClick();
+            selectedProp.OnBuyClick();
             HideItem();
         }
 
@@ -506,12 +506,12 @@ namespace Shearing
         /// control when it lands. A rename card's cell is disabled, faded and destroyed, since only
         /// one can be bought.
         /// </summary>
-        public void ShowBuyAnim(Transform trans, Property item)
+        public void ShowBuyAnim(Transform trans, Property property)
         {
             Transform anim = animImg.transform;
 
             anim.position = trans.position;
-            animImg.GetComponent<Image>().overrideSprite = item.GetImage();
+            animImg.GetComponent<Image>().overrideSprite = property.GetImage();
 
             animImg.SetActive(true);            
             anim.DOScale(1.5f, 0.5f).OnComplete(() =>
@@ -525,7 +525,7 @@ namespace Shearing
             // Starts together with the scale-up, so the icon rises while it grows.
             anim.DOMoveY(anim.transform.position.y + 30f, 0.5f);
 
-            if(item.propertyId == PropertyID.ReNameCard)
+            if(property.propertyId == PropertyID.ReNameCard)
             {
                 trans.GetComponent<Button>().enabled = false;
                 trans.GetComponent<CanvasGroup>().DOFade(0, 0.3f).OnComplete(()=>

@@ -20,9 +20,9 @@ namespace Shearing
         private Button commodityButton;
         private GameObject halfPrice;
 
-        private static Color normalWhite = new Color(0.612f, 0.612f, 0.612f);
+        private static Color normalGrey = new Color(0.612f, 0.612f, 0.612f);
         private static Color rareBlue = new Color(0.267f, 0.478f, 0.749f);
-        private static Color prefectPurple = new Color(0.77f, 0.372f, 0.675f);
+        private static Color perfectPurple = new Color(0.77f, 0.372f, 0.675f);
 
         private Commodity commodity;
         private Transform parent;        
@@ -51,7 +51,7 @@ namespace Shearing
             Outline outline = text_name.GetComponent<Outline>();
             if(commodity.rarity == PropRarity.Normal)
             {
-                outline.effectColor = normalWhite;
+                outline.effectColor = normalGrey;
             }
             else if(commodity.rarity == PropRarity.Rare)
             {
@@ -59,7 +59,7 @@ namespace Shearing
             }
             else if(commodity.rarity == PropRarity.Perfect)
             {
-                outline.effectColor = prefectPurple;
+                outline.effectColor = perfectPurple;
             }
             
 
