@@ -39,7 +39,7 @@ namespace Shearing
         private Button btn_exit;
         private Button btn_pastureUp;
         private Button btn_buildingUp;
-        private Button btn_closeBuildingUP;
+        private Button btn_closeBuildingUp;
         private Button btn_closeRepair;
 
         private Text text_des;
@@ -93,7 +93,7 @@ namespace Shearing
             btn_exit = this._root.Find("Bg/Btn_exit").GetComponent<Button>();
             btn_pastureUp = this._root.Find("Bg/Btn_PastureUp").GetComponent<Button>();
             btn_buildingUp = this._root.Find("Bg/BuildingUpPanel/Bg/Btn_Up").GetComponent<Button>();
-            btn_closeBuildingUP = this._root.Find("Bg/BuildingUpPanel/Bg/Btn_Close").GetComponent<Button>();
+            btn_closeBuildingUp = this._root.Find("Bg/BuildingUpPanel/Bg/Btn_Close").GetComponent<Button>();
             btn_closeRepair = this._root.Find("Bg/RepairPanel/Bg/Btn_Close").GetComponent<Button>();
 
             text_des = this._root.Find("Bg/BuildingUpPanel/Bg/Text_des").GetComponent<Text>();
@@ -132,11 +132,11 @@ namespace Shearing
             });
             this.toggle_buildingUp.onValueChanged.AddListener(ShowBuildingUpBtn);
             this.btn_exit.onClick.AddListener(Hide);
-            this.btn_closeBuildingUP.onClick.AddListener(CloseBuildingUpPanel);
+            this.btn_closeBuildingUp.onClick.AddListener(CloseBuildingUpPanel);
             this.btn_closeRepair.onClick.AddListener(CloseRepairPanel);
             this.btn_pastureUp.onClick.AddListener(OpenPastureUpPanel);
             this._root.Find("Bg/Btn_Info").GetComponent<Button>().onClick.AddListener(OpenInfoPanel);
-            this._root.Find("Bg/RepairPanel/Bg/Btn_repair").GetComponent<Button>().onClick.AddListener(RepairBuidlingButton);
+            this._root.Find("Bg/RepairPanel/Bg/Btn_repair").GetComponent<Button>().onClick.AddListener(RepairBuildingButton);
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace Shearing
         {
             // Disabled while the panel shrinks, so repeated clicks cannot queue further close
             // tweens. OpenUpPanel enables it again.
-            btn_closeBuildingUP.interactable = false;
+            btn_closeBuildingUp.interactable = false;
             this.buildingUpPanel.transform.Find("Bg").localScale = Vector3.one;
             this.buildingUpPanel.transform.Find("Bg").DOScale(Vector3.zero, 0.5f).SetEase(Ease.InBack).OnComplete(() =>
             {
@@ -452,7 +452,7 @@ namespace Shearing
                 // HideBuildingUpPanel disables it again, so a close cannot start during an open.
                 this.buildingUpPanel.transform.Find("Bg").DOScale(1, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
                 {
-                    btn_closeBuildingUP.interactable = true;
+                    btn_closeBuildingUp.interactable = true;
                 });
 
                 string des = string.Empty;
@@ -558,7 +558,7 @@ namespace Shearing
             // Repair cost is (MaxDurability - Durability) * 5, scaled by (100 - PlayerLevel)%,
             // then floored. For example, max 100, current 40 and level 20 give 60*5*80*0.01 = 240.
             // At player level 100 the cost is 0. This must match the formula in
-            // RepairBuidlingButton.
+            // RepairBuildingButton.
             this.repairPanel.transform.Find("Bg/Btn_repair/price").GetComponent<Text>().text = Mathf.FloorToInt((this.pastureContrl.pasture.CityWall.MaxDurability - this.pastureContrl.pasture.CityWall.Durability) * 5 * (100 - GameInfo.Instance().PlayerLevel) * 0.01f) + string.Empty;
             // Close is blocked until the pop-in finishes, so the open and close scale tweens never
             // overlap.
@@ -654,15 +654,15 @@ namespace Shearing
             }
         }
 
-        public void RepairBuidlingButton()
+        public void RepairBuildingButton()
         {
             AudioManager.PlayBtnClick();
             if (pastureContrl != null)
             {
                 // This is the same repair cost formula as the price label in ShowRepairPanel. Keep
                 // the two in step, or the shown price and the wool check will disagree.
-                int costNum1 = Mathf.FloorToInt((this.pastureContrl.pasture.CityWall.MaxDurability - this.pastureContrl.pasture.CityWall.Durability) * 5 * (100 - GameInfo.Instance().PlayerLevel) * 0.01f);
-                if (GameInfo.Instance().Wool >= costNum1)
+                int repairCost = Mathf.FloorToInt((this.pastureContrl.pasture.CityWall.MaxDurability - this.pastureContrl.pasture.CityWall.Durability) * 5 * (100 - GameInfo.Instance().PlayerLevel) * 0.01f);
+                if (GameInfo.Instance().Wool >= repairCost)
                 {
                     MessageManager.Instance().SendMessage(MessageType.REPAIR_WALL, delegate (int code, List<JsonObject> list)
                     {
