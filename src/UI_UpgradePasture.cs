@@ -37,8 +37,8 @@ public class UI_UpgradePasture : UIBase
     {
         if (_root == null)
         {
-            GameObject obj = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Building/UI_UpgradePanel");
-            _root = GameObject.Instantiate(obj, UITool.CanvasGo.transform).transform;
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Building/UI_UpgradePanel");
+            _root = GameObject.Instantiate(prefab, UITool.CanvasGo.transform).transform;
             _root.gameObject.SetActive(false);
         }
 

@@ -18,7 +18,7 @@ namespace Shearing {
         GameObject getObj;
         Text text_state;
         Text text_TaskName;
-        Text text_AwardNumer;
+        Text text_awardNum;
         Text text_taskMsg;
         Image img_state;//滑动条
         Image img_TaskAward;//任务奖励图标
@@ -37,15 +37,15 @@ namespace Shearing {
 
         protected override void OnInitial() {
             if (_root == null) {
-                GameObject obj = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Task/UI_TaskInfo");
-                _root = GameObject.Instantiate(obj, content).transform;
+                GameObject prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Task/UI_TaskInfo");
+                _root = GameObject.Instantiate(prefab, content).transform;
             }           
             stateObj = _root.Find("Bg/Image_state").gameObject;
             getObj = _root.Find("Bg/Image_receive").gameObject;
             img_state = _root.Find("Bg/Image_state/Image").GetComponent<Image>();
             img_TaskAward = _root.Find("Bg/Image_award").GetComponent<Image>();
             text_TaskName = _root.Find("Bg/Text_name").GetComponent<Text>();
-            text_AwardNumer = _root.Find("Bg/Text_num").GetComponent<Text>();
+            text_awardNum = _root.Find("Bg/Text_num").GetComponent<Text>();
             text_taskMsg = _root.Find("Bg/Text_des").GetComponent<Text>();
             text_state = _root.Find("Bg/Image_state/Text").GetComponent<Text>();
             btn_Get = _root.Find("Bg/Btn_receive").GetComponent<Button>();
@@ -56,7 +56,7 @@ namespace Shearing {
             HasGetAward();
             text_TaskName.text = task.name;
             img_TaskAward.overrideSprite = Resources.Load<Sprite>(task.awardProp.imgPath);
-            text_AwardNumer.text = task.awardProp.num.ToString();
+            text_awardNum.text = task.awardProp.num.ToString();
             text_taskMsg.text = task.taskMsg;
         }
 
@@ -118,11 +118,11 @@ namespace Shearing {
                     stateObj.SetActive(true);
                     btn_Get.gameObject.SetActive(false);
                     getObj.SetActive(true);
-                    GameObject ima_bgurde = getObj.transform.Find("Image").gameObject;
+                    GameObject stamp = getObj.transform.Find("Image").gameObject;
                     // The stamp starts at double size and shrinks to normal, which gives a quick
                     // stamp effect.
-                    ima_bgurde.transform.localScale = Vector3.one * 2;
-                    ima_bgurde.transform.DOScale(Vector3.one, 0.2f).SetEase(Ease.InQuint);
+                    stamp.transform.localScale = Vector3.one * 2;
+                    stamp.transform.DOScale(Vector3.one, 0.2f).SetEase(Ease.InQuint);
 
                     // The reply carries the item's new total, so count is assigned rather than
                     // added.

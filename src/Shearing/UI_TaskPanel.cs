@@ -32,8 +32,8 @@ namespace Shearing {
 
         protected override void OnInitial() {
             if(_root == null) {
-                GameObject obj = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Task/UI_TaskPanel");
-                _root = GameObject.Instantiate(obj, UITool.CanvasGo.transform).transform;
+                GameObject prefab = Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_Task/UI_TaskPanel");
+                _root = GameObject.Instantiate(prefab, UITool.CanvasGo.transform).transform;
             }
             // Starts hidden. OpenTaskPanel shows it with a scale-in.
             _root.gameObject.SetActive(false);
@@ -122,19 +122,19 @@ namespace Shearing {
             MessageManager.Instance().SendMessage(MessageType.GET_QUEST_STATUS, (int code, List<JsonObject> list) => {
                 if (code == 200) {
                     for (int i = 0; i < list.Count; i++) {
-                        int _questId = Convert.ToInt32(list[i]["questId"]);
-                        int _progress = Convert.ToInt32(list[i]["progress"]);
+                        int questId = Convert.ToInt32(list[i]["questId"]);
+                        int progress = Convert.ToInt32(list[i]["progress"]);
                         // Progress is stored even for quests not shown today.
-                        if (taskPlanList.ContainsKey(_questId)) {
-                            taskPlanList[_questId] = _progress;
+                        if (taskPlanList.ContainsKey(questId)) {
+                            taskPlanList[questId] = progress;
                         }
                         else {
-                            taskPlanList.Add(_questId, _progress);
+                            taskPlanList.Add(questId, progress);
                         }
 
                         // Only quests with a row on screen are redrawn.
-                        if (taskUIList.ContainsKey(_questId)) {
-                            taskUIList[_questId].RefreshUI(_progress);
+                        if (taskUIList.ContainsKey(questId)) {
+                            taskUIList[questId].RefreshUI(progress);
                         }
                     }
                 }
