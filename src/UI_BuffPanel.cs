@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Shearing;
 
 public class UI_BuffPanel : UIBase {
-	private Transform Content;
+	private Transform content;
 	public Dictionary<PropertyID,UI_BuffInfo> buffProperty = new Dictionary<PropertyID, UI_BuffInfo>();
 	protected override void OnInitial()
 	{
@@ -15,7 +15,7 @@ public class UI_BuffPanel : UIBase {
 	        _root = GetParent().Root.Find("BuffInfoPanel");
 	    }
         
-		Content = _root.Find("Scroll View/Viewport/Content");
+		content = _root.Find("Scroll View/Viewport/Content");
 		GetMsg();
 	}
 
@@ -32,27 +32,27 @@ public class UI_BuffPanel : UIBase {
 					for (int i = 0; i < list.Count; i++)
 					{
 
-						PropertyID ID = 
+						PropertyID buffId = 
 							(PropertyID) Enum.Parse(typeof(PropertyID),list[i]["buffId"].ToString());
 						string time = list[i]["expireTime"].ToString();
 						// Add throws if an ID repeats, including one present in both the player
 						// and pasture lists.
-						buffProperty.Add(ID,new UI_BuffInfo(time,Content,ID,this));
+						buffProperty.Add(buffId,new UI_BuffInfo(time,content,buffId,this));
 					}
 				}
-                 MessageManager.Instance().SendMessage(MessageType.GET_PASTURE_BUFF,(code1, list1) =>
+                 MessageManager.Instance().SendMessage(MessageType.GET_PASTURE_BUFF,(pastureCode, pastureList) =>
                 {
-                    if (code1 == 200)
+                    if (pastureCode == 200)
                     {
-                        if (list1.Count > 0)
+                        if (pastureList.Count > 0)
                         {
-                            for (int i = 0; i < list1.Count; i++)
+                            for (int i = 0; i < pastureList.Count; i++)
                             {
                                 
-                                PropertyID ID1 = 
-                                    (PropertyID) Enum.Parse(typeof(PropertyID),list1[i]["buffId"].ToString());
-                                string time1 = list1[i]["expireTime"].ToString();
-                                buffProperty.Add(ID1,new UI_BuffInfo(time1,Content,ID1,this));
+                                PropertyID buffId = 
+                                    (PropertyID) Enum.Parse(typeof(PropertyID),pastureList[i]["buffId"].ToString());
+                                string time = pastureList[i]["expireTime"].ToString();
+                                buffProperty.Add(buffId,new UI_BuffInfo(time,content,buffId,this));
                             }
                         }
                         //玩家数据中所存isShield数据不准确，需要verify
@@ -79,7 +79,7 @@ public class UI_BuffPanel : UIBase {
 		if(buffProperty.ContainsKey(id)){
 			buffProperty[id].RefreshTime(time);
 		}else{
-			buffProperty.Add(id,new UI_BuffInfo(time,Content,id,this));
+			buffProperty.Add(id,new UI_BuffInfo(time,content,id,this));
 		}
 	}
 

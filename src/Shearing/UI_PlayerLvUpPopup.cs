@@ -16,7 +16,7 @@ namespace Shearing
         Transform bgTrans;
         Image Img_Award;
         Animator animator;
-        Tweener tw;
+        Tweener lightTween;
 
         int woolNum;
 
@@ -39,7 +39,7 @@ namespace Shearing
             // On start the server is asked whether the current level's reward is claimable, so the
             // reminder can show without a level-up event.
             GetMsg();
-            GameInfo.Instance().OnPlayerInfoChanged += PalyAwardRemindAnim;
+            GameInfo.Instance().OnPlayerInfoChanged += PlayAwardRemindAnim;
 
         }
 
@@ -62,10 +62,10 @@ namespace Shearing
 
         protected override void OnDestroy()
         {
-            GameInfo.Instance().OnPlayerInfoChanged -= PalyAwardRemindAnim;
+            GameInfo.Instance().OnPlayerInfoChanged -= PlayAwardRemindAnim;
         }
 
-        void PalyAwardRemindAnim(TypeInfo typeInfo)
+        void PlayAwardRemindAnim(TypeInfo typeInfo)
         {
             if (typeInfo == TypeInfo.PlayerLv)
             {
@@ -93,7 +93,7 @@ namespace Shearing
                 if (code == 200)
                 {
                     _root.gameObject.SetActive(true);
-                    tw = _root.Find("Bg/Img_light").DORotate(new Vector3(0, 0, -360), 5, RotateMode.FastBeyond360).SetLoops(-1).SetEase(Ease.Linear);
+                    lightTween = _root.Find("Bg/Img_light").DORotate(new Vector3(0, 0, -360), 5, RotateMode.FastBeyond360).SetLoops(-1).SetEase(Ease.Linear);
                     bgTrans.localScale = Vector3.zero;
                     bgTrans.DOScale(new Vector3(1, 1, 1), 0.3f);
                     int level = Convert.ToInt32(list[0]["receivedLevel"]);
@@ -119,16 +119,16 @@ namespace Shearing
                     {
                         bgTrans.DOScale(Vector3.zero, 0.3f).onComplete = () =>
                         {
-                            if (tw != null)
+                            if (lightTween != null)
                             {
-                                tw.Kill();
+                                lightTween.Kill();
                             }
                             _root.gameObject.SetActive(false);
-                            Transform trans = bgTrans.Find("Bg/Scroll View/Viewport/Content");
+                            Transform content = bgTrans.Find("Bg/Scroll View/Viewport/Content");
                             //将生成的列表子物体全部去除
-                            for (int i = 0; i < trans.childCount; i++)
+                            for (int i = 0; i < content.childCount; i++)
                             {
-                                UnityEngine.Object.Destroy(trans.GetChild(i).gameObject);
+                                UnityEngine.Object.Destroy(content.GetChild(i).gameObject);
                             }
                             if (woolNum != 0)
                             {
@@ -152,27 +152,27 @@ namespace Shearing
             //生成当前等级奖励的子物体
             GameObject go = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/UI_MapScene/UI_LvUpAward"), bgTrans.Find("Bg/Scroll View/Viewport/Content"));
             // objectId must match a PropertyID member or value; otherwise Enum.Parse throws.
-            PropertyID p = (PropertyID)System.Enum.Parse(typeof(PropertyID), objectId.ToString());
+            PropertyID propertyId = (PropertyID)System.Enum.Parse(typeof(PropertyID), objectId.ToString());
             int num = 0;
-            if (GameInfo.Instance().myProperty.ContainsKey(p))
+            if (GameInfo.Instance().myProperty.ContainsKey(propertyId))
             {
-                if (p == PropertyID.Wool)
+                if (propertyId == PropertyID.Wool)
                 {
                     // For wool the stored value is left alone here so the close handler can set
                     // it; the displayed gain is still count minus the old value.
-                    num = GameInfo.Instance().myProperty[p].num;
+                    num = GameInfo.Instance().myProperty[propertyId].num;
                 }
                 else
                 {
-                    num = GameInfo.Instance().myProperty[p].num;
-                    GameInfo.Instance().myProperty[p].num = count;
+                    num = GameInfo.Instance().myProperty[propertyId].num;
+                    GameInfo.Instance().myProperty[propertyId].num = count;
                 }
             }
             else
             {
-                GameInfo.Instance().myProperty.Add(p, new Property(p, count));
+                GameInfo.Instance().myProperty.Add(propertyId, new Property(propertyId, count));
             }
-            go.transform.Find("Img_PropID").GetComponent<Image>().overrideSprite = Resources.Load<Sprite>(Property.GetConstProperty(p).imgPath);
+            go.transform.Find("Img_PropID").GetComponent<Image>().overrideSprite = Resources.Load<Sprite>(Property.GetConstProperty(propertyId).imgPath);
             // The displayed amount is the new total minus the held amount. For example, with 3
             // held and a count of 5, it shows 2. For a new property it shows the full count.
             go.transform.Find("Text_count").GetComponent<Text>().text = (count - num).ToString();
