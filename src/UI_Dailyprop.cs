@@ -103,9 +103,9 @@ public class UI_Dailyprop : UIBase
                 }
 
                 // Inventory counts but wool and gold wool are capped at 999 after adding the reward.
-                if (proId != PropertyID.Wool && proId != PropertyID.GoldWool && GameInfo.Instance().myProperty[proId].num > 999)
+                if (proId != PropertyID.Wool && proId != PropertyID.GoldWool && GameInfo.Instance().myProperty[proId].num > Property.maxNum)
                 {
-                    GameInfo.Instance().myProperty[proId].num = 999;
+                    GameInfo.Instance().myProperty[proId].num = Property.maxNum;
                 }
             }
         });

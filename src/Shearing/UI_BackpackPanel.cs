@@ -349,9 +349,9 @@ namespace Shearing
 
                         // Every item the chest returns is held at 999 or fewer locally; an amount
                         // that passes 999 is cut down to 999.
-                        if (GameInfo.Instance().myProperty[id].num >= 999)
+                        if (GameInfo.Instance().myProperty[id].num >= Property.maxNum)
                         {
-                            GameInfo.Instance().myProperty[id].num = 999;
+                            GameInfo.Instance().myProperty[id].num = Property.maxNum;
                         }
                     }
 

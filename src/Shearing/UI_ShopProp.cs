@@ -105,7 +105,7 @@ namespace Shearing
             // sent.
             if (GameInfo.Instance().Wool >= commodity.price)
             {
-                if (myProperty.ContainsKey(commodity.commodityId) && myProperty[commodity.commodityId].num >= 999)
+                if (myProperty.ContainsKey(commodity.commodityId) && myProperty[commodity.commodityId].num >= Property.maxNum)
                 {
                     CommonPageManager.ShowErrorMessage("该道具数量已达到上限");
                     return;
