@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Buildings and pasture (issue 16): upgrade a building, repair the wall, upgrade and repair the
+    // Buildings and pasture: upgrade a building, repair the wall, upgrade and repair the
     // pasture, the own pasture's info; each from the own pasture's popup on the map (pasture view,
     // where the camera centres on it), with seeded players t-bld-*.
     public class BuildingTests

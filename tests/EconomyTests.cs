@@ -13,7 +13,7 @@ using Tasks = System.Threading.Tasks;
 
 namespace Shearing.Tests
 {
-    // Shop, backpack, buff list and factory (issue 17), signed in as the seeded econ_* players.
+    // Shop, backpack, buff list and factory, signed in as the seeded econ_* players.
     // The start-run tests sit in nested classes so that xunit runs them side by side.
     public class EconomyTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Daily sign-in, tasks, rank and the level-up reward (issue 19, jobs.md §38-§41).
+    // Daily sign-in, tasks, rank and the level-up reward.
     public class ProgressTests
     {
         const string Main = "Canvas/UI_Main(Clone)/";
