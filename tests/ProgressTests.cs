@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Daily sign-in, tasks, rank and the level-up reward (issue 19, jobs.md §38-§41).
+    // Daily sign-in, tasks, rank and the level-up reward.
     public class ProgressTests
     {
         const string Main = "Canvas/UI_Main(Clone)/";
@@ -91,7 +91,7 @@ namespace Shearing.Tests
             var panel = new UI_DailyPanel();
             panel.Initial();
             Answer("wool.checkoutHandler.getCheckoutStatus", status);
-            Assert.Equal(streak, panel.signInNumer);
+            Assert.Equal(streak, panel.signInNumber);
             Assert.Equal(claimable, panel.isSignIn);
             Assert.Equal("累计签到：" + streak + "天", Label(panel.Root, "Bg/Text"));
             return panel.Root.Find("Bg/Scroll View/Viewport/Content");
@@ -187,7 +187,7 @@ namespace Shearing.Tests
             [Fact]
             public void UnclaimedQuestBelowItsTargetKeepsItsProgressBar()
             {
-                Task quest = Task.GetTackInfo(1);
+                Task quest = Task.GetTaskInfo(1);
                 var row = new UI_TaskInfo(quest, GameObject.Find("ProgressTests.Quests").transform);
                 row.Initial();
                 row.RefreshUI(quest.taskTotalValue - 1);
