@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // Steal and attack (issue 15): the item panel, the range check and the aim game.
+    // Steal and attack: the item panel, the range check and the aim game.
     public class CombatTests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Shearing.Tests
 {
-    // The map (issue 14): tiles, zoom and camera, pastures, debris, shear, popup, view switch, move.
+    // The map: tiles, zoom and camera, pastures, debris, shear, popup, view switch, move.
     public class MapTests
     {
         const string Pastures = "MapTerrain/PastureParent/";
