@@ -36,7 +36,7 @@ namespace Shearing
         /// </summary>
         public void GetLvByExp(int curExp)
         {
-            int test = 1;
+            int level = 1;
             int needNum = 0;
             // Zero exp resets the level to 1 and returns before leftExp is assigned, so leftExp
             // keeps its earlier value.
@@ -48,21 +48,21 @@ namespace Shearing
             int exp = curExp;
             while(true)
             {
-                needNum = Constant.LvNeedExp(test);
+                needNum = Constant.LvNeedExp(level);
                 if(needNum <= exp)
                 {
                     exp = exp - needNum;
-                    test++;
+                    level++;
                     // The level is only raised here, never lowered. A smaller exp keeps the higher
                     // level unless it is exactly zero or the player logs out.
-                    if(test > PlayerLevel)
+                    if(level > PlayerLevel)
                     {
-                        PlayerLevel = test;
+                        PlayerLevel = level;
                         // The PlayerLv event fires once for each level gained in this pass, and
                         // only while someone is subscribed.
                         if (OnPlayerInfoChanged != null)
                         { 
-                            Debug.Log(test+"级奖励");
+                            Debug.Log(level+"级奖励");
                             OnPlayerInfoChanged(TypeInfo.PlayerLv);
                         }
                     }
@@ -314,13 +314,13 @@ namespace Shearing
         /// </summary>
         public void EnterGame(System.Action<int> onResult, string token)
         {
-            MessageManager.Instance().SendMessage(MessageType.ENTER, (int code2, List<JsonObject> list2) =>
+            MessageManager.Instance().SendMessage(MessageType.ENTER, (int enterCode, List<JsonObject> enterReply) =>
             {
 
-                if (code2 == 200)
+                if (enterCode == 200)
                 {
-                    Debug.Log("登入成功,用户信息为:" + list2[0].ToString());
-                    JsonObject info = list2[0];
+                    Debug.Log("登入成功,用户信息为:" + enterReply[0].ToString());
+                    JsonObject info = enterReply[0];
                     account = info["account"].ToString();
                     nickName = info["nickName"].ToString();
                     // Assigning through Exp also works out the level and leftExp, and raises the
@@ -355,7 +355,7 @@ namespace Shearing
                 {
                     CommonPageManager.ShowErrorMessage("数据错误，请退出游戏重新登录！");
                 }
-                onResult(code2);
+                onResult(enterCode);
             }, token);
            
         }
@@ -462,15 +462,15 @@ namespace Shearing
             if (code == 200)
             {             
                         JsonObject info = pasture[0];
-                        int id = Convert.ToInt32(info["level"]);
+                        int level = Convert.ToInt32(info["level"]);
                         float longitude = Convert.ToSingle(info["longitude"]);
                         float latitude = Convert.ToSingle(info["latitude"]);
                         int durability = Convert.ToInt32(info["durability"]);
-                        int plantId = Convert.ToInt32(info["id"].ToString());
+                        int pastureId = Convert.ToInt32(info["id"].ToString());
                         lastShearTime = info["lastShearTime"].ToString();
                         // A new pasture starts with every building at level 1.
                         int bigGunLevel = 1, cityWallLevel = 1, fenceLevel = 1, wareHouseLevel = 1, meadowLevel = 1;
-                        myPasture = new Pasture(id, nickName, new Vector2(longitude, latitude), durability, new BigGun(bigGunLevel), new CityWall(cityWallLevel), new Fence(fenceLevel), new WareHouse(wareHouseLevel), new Meadow(meadowLevel), plantId);
+                        myPasture = new Pasture(level, nickName, new Vector2(longitude, latitude), durability, new BigGun(bigGunLevel), new CityWall(cityWallLevel), new Fence(fenceLevel), new WareHouse(wareHouseLevel), new Meadow(meadowLevel), pastureId);
                         myPasture.CityWall.Durability = Convert.ToInt32(info["wallDurability"]);
             }
                 // onResult runs whatever the code, so the caller's ready count still advances when
@@ -567,11 +567,11 @@ namespace Shearing
                     {
                         JsonObject info = pasture[0];
                         lastShearTime = info["lastShearTime"].ToString();
-                        int id = Convert.ToInt32(info["level"]);
+                        int level = Convert.ToInt32(info["level"]);
                         float longitude = Convert.ToSingle(info["longitude"]);
                         float latitude = Convert.ToSingle(info["latitude"]);
                         int durability = Convert.ToInt32(info["durability"]);
-                        int plantId = Convert.ToInt32(info["id"].ToString());
+                        int pastureId = Convert.ToInt32(info["id"].ToString());
                         JsonObject buildings = null;
                         if (info["buildings"] != null)
                         buildings = (JsonObject)SimpleJson.SimpleJson.DeserializeObject(info["buildings"].ToString());
@@ -579,12 +579,12 @@ namespace Shearing
                         // nearbyPasture arrives as a bracketed text list. For example, "[3,7]"
                         // becomes 3 and 7 in NearbyPastureMark.
                         if(info["nearbyPasture"] != null && !info["nearbyPasture"].ToString().Equals("[]")){
-                            string aa = info["nearbyPasture"] as string;
-                            string bb = aa.Trim().Substring(1, aa.Length - 2);
-                            string[] cc = bb.Split(new char[] { ',' });
-                            for (int aaa = 0; aaa < cc.Length; aaa++)
+                            string nearbyText = info["nearbyPasture"] as string;
+                            string idList = nearbyText.Trim().Substring(1, nearbyText.Length - 2);
+                            string[] ids = idList.Split(new char[] { ',' });
+                            for (int i = 0; i < ids.Length; i++)
                             {
-                                int value = Convert.ToInt32(cc[aaa]);
+                                int value = Convert.ToInt32(ids[i]);
                                     NearbyPastureMark.Add(value);
                             }
                         }
@@ -606,16 +606,16 @@ namespace Shearing
                             if (buildings.TryGetValue("5", out value))
                             { meadowLevel = Convert.ToInt32(value.ToString()); }
                         }
-                        myPasture = new Pasture(id, nickName, new Vector2(longitude, latitude), durability,
+                        myPasture = new Pasture(level, nickName, new Vector2(longitude, latitude), durability,
                             new BigGun(bigGunLevel), new CityWall(cityWallLevel),
-                            new Fence(fenceLevel), new WareHouse(wareHouseLevel), new Meadow(meadowLevel), plantId);
+                            new Fence(fenceLevel), new WareHouse(wareHouseLevel), new Meadow(meadowLevel), pastureId);
                         // The wall durability from the server overrides whatever the CityWall
                         // constructor set.
                         myPasture.CityWall.Durability = Convert.ToInt32(info["wallDurability"]);
                         // The shield is on while protectionTime is still in the future by local
                         // clock.
-                        double dTime = (DateTime.Parse(info["protectionTime"].ToString()) - DateTime.Now).TotalHours;
-                        if (dTime > 0)
+                        double protectionHoursLeft = (DateTime.Parse(info["protectionTime"].ToString()) - DateTime.Now).TotalHours;
+                        if (protectionHoursLeft > 0)
                         {
                             myPasture.IsShiled = true;
                         }
