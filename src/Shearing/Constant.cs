@@ -58,7 +58,6 @@ namespace Shearing
 		public static int ExpToLv ( int exp )
 		{
 			int n = 1;
-			n = 1;
 
 			while (n <= 40)
 			{
@@ -75,13 +74,13 @@ namespace Shearing
 		public static string ZoneMatch ( float x, float y )
 		{
 			// x is longitude and y latitude; the library takes latitude first.
-			Vector2d num =Conversions.LatitudeLongitudeToTileId(y,x,zoneZoomLevel);
-			int num1 = (int)num.x;
-			int num2 = (int)num.y;
+			Vector2d tile =Conversions.LatitudeLongitudeToTileId(y,x,zoneZoomLevel);
+			int tileX = (int)tile.x;
+			int tileY = (int)tile.y;
 
 			// Id = tileX + tileY * 2^15, so tile (2, 2) becomes "65538". At zoom 15 the largest id
 			// is 1073741823, which still fits an int for ZoneXY.
-			return (((double)num1 + (double)num2 * Math.Pow ( 2.0, (double)zoneZoomLevel ))).ToString ();
+			return ((tileX + tileY * Math.Pow ( 2.0, zoneZoomLevel ))).ToString ();
 
 		}
 		/// <summary>
@@ -92,8 +91,8 @@ namespace Shearing
 		{
 			int id;
 			if (int.TryParse ( zoneId, out id )) {//解析zone区域编号
-				int x = (int)((double)id % Math.Pow ( 2.0, (double)zoneZoomLevel ));
-				int y = (int)((double)id / Math.Pow ( 2.0, (double)zoneZoomLevel ));
+				int x = (int)(id % Math.Pow ( 2.0, zoneZoomLevel ));
+				int y = (int)(id / Math.Pow ( 2.0, zoneZoomLevel ));
 
 				return new int[]{ x, y };
 			}
@@ -156,7 +155,7 @@ namespace Shearing
 		{
 			// Reduces to 2^Lv * 25 * (3 - state): level 2 gives 300 at state 0 and 100 at state 2;
 			// a state value of 3 yields nothing.
-			return (int)(Math.Pow ( 2.0, (double)Lv ) * 100.0 / 2.0 * (3 - (int)damageState) * 0.5);
+			return (int)(Math.Pow ( 2.0, Lv ) * 100.0 / 2.0 * (3 - (int)damageState) * 0.5);
 		}
 
 
@@ -407,7 +406,7 @@ namespace Shearing
 		/// <param name="y">区域Y坐标</param>
 		public static string ZoneIdFromIndex ( int x, int y )
 		{
-			return (((double)x + (double)y * Math.Pow ( 2.0, (double)Constant.zoneZoomLevel ))).ToString () ;
+			return ((x + y * Math.Pow ( 2.0, Constant.zoneZoomLevel ))).ToString () ;
 		}
 
 		/// <summary>
@@ -465,10 +464,10 @@ namespace Shearing
 		/// <param name="name">Name.</param>
 		public static bool IsInValidName ( string name )
 		{
-			int a = -1;
+			int number = -1;
 			// Returns true when the name is invalid: any text int.TryParse reads as 0 to 9,
 			// including " 7" or "+7".
-			if (int.TryParse ( name, out a ) && a >= 0 && a < 10)
+			if (int.TryParse ( name, out number ) && number >= 0 && number < 10)
 				return true;
 			return false;
 		}
