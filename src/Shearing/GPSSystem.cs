@@ -77,15 +77,15 @@ namespace Shearing
             Debug.Log("Unity 收到Android GPS数据" + lonlat);
             // The string is split on commas and its numbers, written with a dot, are parsed with the
             // invariant culture; a missing part or bad number throws here.
-            float la = float.Parse(lonlat.Split(',')[0], CultureInfo.InvariantCulture);
-            float lo = float.Parse(lonlat.Split(',')[1], CultureInfo.InvariantCulture);
+            float lon = float.Parse(lonlat.Split(',')[0], CultureInfo.InvariantCulture);
+            float lat = float.Parse(lonlat.Split(',')[1], CultureInfo.InvariantCulture);
             // An all-zero reading is treated as no fix and dropped.
-            if (la == 0 && lo == 0)
+            if (lon == 0 && lat == 0)
                 return;
             // The first value goes to longitude and the second to latitude, matching Location (x =
             // longitude, y = latitude).
-            longitude = la;
-            latitude = lo;
+            longitude = lon;
+            latitude = lat;
             // Waiters are told only on the first fix; later fixes just update the stored values.
             if (gpsState == GPSState.LOADING)
             {
