@@ -194,17 +194,17 @@ namespace Shearing
             AllDeBris.Clear();
             // The player's world position. The circle below is centred here and not on the map
             // centre.
-            Vector2d vector2d = GPSSystem.Instance().Location.toVector2dyx().GeoToWorldPosition(_myMapSystem.CenterMercator, _myMapSystem.WorldRelativeScale);
-            Vector3 center = new Vector3(vector2d.toVector2().x, 0, vector2d.toVector2().y);
+            Vector2d playerWorldPos = GPSSystem.Instance().Location.toVector2dyx().GeoToWorldPosition(_myMapSystem.CenterMercator, _myMapSystem.WorldRelativeScale);
+            Vector3 center = new Vector3(playerWorldPos.toVector2().x, 0, playerWorldPos.toVector2().y);
             float r = Constant.PlayerVisibleRadius(GameInfo.Instance().PlayerLevel);
             float zoneMercatorMeter = Constant.ZoneMercatorMeter();
             Vector2 meter = Conversions.LatLonToMeters(GPSSystem.Instance().Location.toVector2dyx()).toVector2();
             // Shifts the player north by the visible radius in Mercator meters. The shifted
             // point's world Y distance from the player is then used as the search radius.
             float y = meter.y + r* zoneMercatorMeter;
-            Vector2 latlon1 = Conversions.MetersToLatLon(new Vector2d(meter.x, y)).toVector2yx();
-            Vector2d vector2d1 = latlon1.toVector2dyx().GeoToWorldPosition(_myMapSystem.CenterMercator, GameObject.Find("MapTerrain").transform.lossyScale.x);
-            float length = vector2d1.toVector2().y - vector2d.toVector2().y;
+            Vector2 shiftedLatLon = Conversions.MetersToLatLon(new Vector2d(meter.x, y)).toVector2yx();
+            Vector2d shiftedWorldPos = shiftedLatLon.toVector2dyx().GeoToWorldPosition(_myMapSystem.CenterMercator, GameObject.Find("MapTerrain").transform.lossyScale.x);
+            float length = shiftedWorldPos.toVector2().y - playerWorldPos.toVector2().y;
             // Scales the radius by 1.7 to widen the search. Only colliders on the "Pasture" layer
             // are hit.
             colliders = Physics.OverlapSphere(center, length * 1.7f, 1 << LayerMask.NameToLayer("Pasture"));
@@ -229,10 +229,10 @@ namespace Shearing
             }
             for (int i = 0; i < AllDeBris.Count; i++)
             {
-                Vector3 vec3 = AllDeBris[i];
+                Vector3 point = AllDeBris[i];
                 for (int j = i+1; j < AllDeBris.Count; j++)
                 {
-                    if (new Vector2(vec3.x - AllDeBris[j].x, vec3.z - AllDeBris[j].z).magnitude < DebrisOffsetInWorldSpace)
+                    if (new Vector2(point.x - AllDeBris[j].x, point.z - AllDeBris[j].z).magnitude < DebrisOffsetInWorldSpace)
                     {
                         // Vector3.zero marks a point for removal. The earlier of two close points
                         // is dropped and the later one is kept.
@@ -246,7 +246,7 @@ namespace Shearing
                 }
                 for (int k = 0; k < activePastureVec.Count; k++)
                 {
-                    if (new Vector2(vec3.x - activePastureVec[k].x, vec3.z - activePastureVec[k].z).magnitude < DebrisOffsetInWorldSpace)
+                    if (new Vector2(point.x - activePastureVec[k].x, point.z - activePastureVec[k].z).magnitude < DebrisOffsetInWorldSpace)
                     {
                         AllDeBris[i] = Vector3.zero;
                         break;
@@ -306,9 +306,9 @@ namespace Shearing
                     continue;
                 }
                 Vector2 gps = controller.pasture.Gps;
-                Vector2d v2 = Conversions.LatitudeLongitudeToTileId(gps.y, gps.x, tileId.Z);
+                Vector2d tileXY = Conversions.LatitudeLongitudeToTileId(gps.y, gps.x, tileId.Z);
                 // Truncated to the containing tile, as ReCalculateVisiblePasture buckets it.
-                if ((int)v2.x == tileId.X && (int)v2.y == tileId.Y)
+                if ((int)tileXY.x == tileId.X && (int)tileXY.y == tileId.Y)
                 {
                     deactivePastures.Add(controller);
                 }
@@ -464,10 +464,10 @@ namespace Shearing
 
         private void OnMapZoomChanged()
         {
-            int _zoom = _myMapSystem.Zoom;
-            if (!visiblePastures.ContainsKey(_zoom))
+            int zoom = _myMapSystem.Zoom;
+            if (!visiblePastures.ContainsKey(zoom))
             {
-                ReCalculateVisiblePasture(_zoom);
+                ReCalculateVisiblePasture(zoom);
             }
         }
 
@@ -517,10 +517,10 @@ namespace Shearing
                 if (bVisible)
                 {
                     visiblePasture.Add(candidate);
-                    Vector2d v2 = Conversions.LatitudeLongitudeToTileId(candidate.Gps.y, candidate.Gps.x, _myMapSystem.Zoom);
+                    Vector2d tileXY = Conversions.LatitudeLongitudeToTileId(candidate.Gps.y, candidate.Gps.x, _myMapSystem.Zoom);
                     // The cast to int truncates the fractional tile coordinate to get the
                     // containing tile.
-                    UnwrappedTileId tileID = new UnwrappedTileId(_myMapSystem.Zoom, (int)v2.x, (int)v2.y);
+                    UnwrappedTileId tileID = new UnwrappedTileId(_myMapSystem.Zoom, (int)tileXY.x, (int)tileXY.y);
                     if (!tilePastureDic.ContainsKey(tileID))
                     {
                         tilePastureDic.Add(tileID, new List<Pasture>());
@@ -587,31 +587,31 @@ namespace Shearing
             int cityWallLevel = 1; //城墙
             if (buildingsJsonobj != null)
             {
-                object temp;
+                object levelValue;
                 // The building keys are 1 gun, 2 wall, 3 fence, 4 warehouse and 5 meadow.
-                if (buildingsJsonobj.TryGetValue("1", out temp))
+                if (buildingsJsonobj.TryGetValue("1", out levelValue))
                 {
-                    gunnerLevel = Convert.ToInt32(temp.ToString());
+                    gunnerLevel = Convert.ToInt32(levelValue.ToString());
                 }
-                if (buildingsJsonobj.TryGetValue("2", out temp))
+                if (buildingsJsonobj.TryGetValue("2", out levelValue))
                 {
-                    cityWallLevel = Convert.ToInt32(temp.ToString());
+                    cityWallLevel = Convert.ToInt32(levelValue.ToString());
                 }
-                if (buildingsJsonobj.TryGetValue("3", out temp))
+                if (buildingsJsonobj.TryGetValue("3", out levelValue))
                 {
-                    fenceLevel = Convert.ToInt32(temp.ToString());
+                    fenceLevel = Convert.ToInt32(levelValue.ToString());
                 }
-				if (buildingsJsonobj.TryGetValue("4", out temp))
+				if (buildingsJsonobj.TryGetValue("4", out levelValue))
 				{
-					wareHouseLevel = Convert.ToInt32(temp.ToString());
+					wareHouseLevel = Convert.ToInt32(levelValue.ToString());
 				}
-                if (buildingsJsonobj.TryGetValue("5", out temp))
+                if (buildingsJsonobj.TryGetValue("5", out levelValue))
                 {
-                    meadowLevel = Convert.ToInt32(temp.ToString());
+                    meadowLevel = Convert.ToInt32(levelValue.ToString());
                 }
             }
 
-            Pasture tmpPasture = new Pasture(lv,
+            Pasture pasture = new Pasture(lv,
                                 nickName,
                                 new Vector2(longitude, latitude), durability,
                              new BigGun(gunnerLevel),
@@ -619,15 +619,15 @@ namespace Shearing
                              new Fence(fenceLevel),
                              new WareHouse(wareHouseLevel),
                              new Meadow(meadowLevel), pastureId);
-            tmpPasture.IsShiled = isShield;
-            tmpPasture.CityWall.Durability = Convert.ToInt32(obj["wallDurability"]);
+            pasture.IsShiled = isShield;
+            pasture.CityWall.Durability = Convert.ToInt32(obj["wallDurability"]);
 
             // Drops any stored pasture with the same Id so the fresh copy replaces it. If there is
             // no match, Remove(null) does nothing.
-            allPastures.Remove(allPastures.Where(a => a.Id == tmpPasture.Id).FirstOrDefault());
+            allPastures.Remove(allPastures.Where(a => a.Id == pasture.Id).FirstOrDefault());
 
 
-            return tmpPasture;
+            return pasture;
         }
     }
 }
