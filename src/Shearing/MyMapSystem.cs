@@ -310,7 +310,7 @@ namespace Shearing
 
             // Aims to cover the distance in 0.8 seconds, but never slower than
             // minHorizontalMoveSpeed.
-            Vector2 moveSpeed = moveOffset / 0.8f;
+            Vector2 moveSpeed = moveOffset / maxHorizontalMoveSeconds;
             if(moveSpeed.magnitude < minHorizontalMoveSpeed)
             {
                 // 距离太近 会卡的很久
@@ -411,9 +411,9 @@ namespace Shearing
 
             // Example: player level 5 gives an enemy window of 40 and an ally window of 5 / 3 + 10
             // = 11, given integer division when PlayerLevel is an integer.
-            int showEnemyPastureLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel*2) + 30;
-            int showEnemyPastureFarLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel * 2) + 30;
-            int showAllyPastureLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel / 3) + 10;
+            int showEnemyPastureLevelDifference = GameInfo.Instance().PlayerLevel*2 + 30;
+            int showEnemyPastureFarLevelDifference = GameInfo.Instance().PlayerLevel * 2 + 30;
+            int showAllyPastureLevelDifference = GameInfo.Instance().PlayerLevel / 3 + 10;
 
             float visibleLeftPosX = centerPos.x - Radius  * zoneMeters;
             float visibleRightPosX = centerPos.x + Radius * zoneMeters;
@@ -443,8 +443,8 @@ namespace Shearing
             Vector2 bottomLeftLonlat = Conversions.MetersToLatLon(new Vector2d(leftPosX, bottomPosY)).toVector2yx();
             Vector2 upRightLonlat = Conversions.MetersToLatLon(new Vector2d(rightPosX, topPosY)).toVector2yx();
 
-            int showEnemyPastureLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel * 2) + 30;
-            int showEnemyPastureFarLevelDifference = Convert.ToInt32(GameInfo.Instance().PlayerLevel * 2) + 30;
+            int showEnemyPastureLevelDifference = GameInfo.Instance().PlayerLevel * 2 + 30;
+            int showEnemyPastureFarLevelDifference = GameInfo.Instance().PlayerLevel * 2 + 30;
 
             this._mapPastureManager.RefreshPasturesInRange(upRightLonlat.x.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), upRightLonlat.y.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showEnemyPastureLevelDifference, showEnemyPastureFarLevelDifference, new Action(this._mapVisualizer.UpdateAllTile));
         }
