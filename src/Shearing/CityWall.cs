@@ -57,14 +57,14 @@ namespace Shearing
                 {
                     // This is the ratio of current to maximum durability; for example, 40 of 100
                     // gives 0.4, which is partly damaged.
-                    float temp = (float)durability / (float)Constant.GetCityWallDurability(this.Lv);
+                    float ratio = (float)durability / Constant.GetCityWallDurability(this.Lv);
                     // A ratio exactly equal to min counts as partly damaged; anything at or above
                     // max is intact.
-                    if (temp < min)
+                    if (ratio < min)
                     {
                         damage = WallState.CompletelyDamaged;
                     }
-                    else if (temp >= min && temp < max)
+                    else if (ratio >= min && ratio < max)
                     {
                         damage = WallState.partsDamaged;
                     }

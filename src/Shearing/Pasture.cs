@@ -182,14 +182,14 @@ namespace Shearing
             {
                 // This reads the raw lv, not the clamped Lv, so it uses the table entry for the
                 // unclamped level; for example, 35 of 50 gives 0.7, which is intact.
-                float temp = Durability * 1.0f / Constant.GetPastureDurability(lv);
+                float ratio = Durability * 1.0f / Constant.GetPastureDurability(lv);
                 // Zero or negative durability counts as fully destroyed; min is not used in this
                 // calculation.
-                if (temp <= 0)
+                if (ratio <= 0)
                 {
                     damage = DamageState.CompletelyDamaged;
                 }
-                else if (temp > 0 && temp < max)
+                else if (ratio > 0 && ratio < max)
                 {
                     damage = DamageState.partsDamaged;
                 }
@@ -217,14 +217,14 @@ namespace Shearing
             {
                 return false;
             }
-            Pasture temp = (Pasture)obj;
-            if (this.nickName != temp.nickName)
+            Pasture other = (Pasture)obj;
+            if (this.nickName != other.nickName)
             {
                 return false;
             }
             // Two pastures are equal when they share a nickname and their GPS points lie less than
             // 1 unit apart; the dot product is the squared distance.
-            if (Vector2.Dot(temp.gps - this.gps, temp.gps - this.gps) < 1)
+            if (Vector2.Dot(other.gps - this.gps, other.gps - this.gps) < 1)
             {
                 return true;
             }
