@@ -39,16 +39,16 @@ public class PastureController : MonoBehaviour
     public void UpdateInfo()
     {
         gameObject.name = pasture.NickName;
-        int myPastureLvl = 0;
+        int ownFlag = 0;
         if (pasture.NickName == GameInfo.Instance().nickName)
         {
-            myPastureLvl = 1;
+            ownFlag = 1;
             anim_my.SetActive(true);
         }
 
         // The sprite name encodes the level, the damage state and whether the pasture is the
         // player's own (1) or not (0).
-        string pasturePath = "1_" + pasture.Lv + "_" + (int)pasture.Damage + "_" + myPastureLvl;
+        string pasturePath = "1_" + pasture.Lv + "_" + (int)pasture.Damage + "_" + ownFlag;
 		
         string gunPath = "2_" + pasture.BigGun.Lv;
         string cityWallPath_up = "";
@@ -97,9 +97,9 @@ public class PastureController : MonoBehaviour
         }
     }
     #region 静态创建属性的方法
-    public static PastureController Create(Vector3 pos, Pasture pasture, Transform T)
+    public static PastureController Create(Vector3 pos, Pasture pasture, Transform parent)
     {
-        GameObject pasturObject = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Pasture"), T);
+        GameObject pasturObject = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Pasture"), parent);
         pasturObject.name = pasture.NickName;
         pasturObject.transform.localPosition = pos;
         pasturObject.GetComponent<PastureController>().pasture = pasture;
@@ -112,14 +112,14 @@ public class PastureController : MonoBehaviour
     {
         // Wool is ready 20 minutes after lastShearTime. Earlier than that, a coroutine waits out
         // the remaining time.
-        float t = TimeSpanSecends(GameInfo.Instance().lastShearTime, DateTime.Now);
-        if (t >= 20 * 60)
+        float elapsed = TimeSpanSecends(GameInfo.Instance().lastShearTime, DateTime.Now);
+        if (elapsed >= 20 * 60)
         {
             shearTip.SetActive(true);
         }
         else
         {
-            StartCoroutine(StartShearTime(t));
+            StartCoroutine(StartShearTime(elapsed));
         }
     }
 
@@ -161,9 +161,9 @@ public class PastureController : MonoBehaviour
     /// Waits for the rest of the 20-minute cooldown. For example, after 300 seconds have passed it
     /// waits 900 more.
     /// </summary>
-    IEnumerator StartShearTime(float cdTime)
+    IEnumerator StartShearTime(float elapsedSeconds)
     {
-        yield return new WaitForSeconds(60 * 20 - cdTime);
+        yield return new WaitForSeconds(60 * 20 - elapsedSeconds);
         shearTip.SetActive(true);
     }
 
@@ -215,10 +215,9 @@ public class PastureController : MonoBehaviour
 
     public float TimeSpanSecends(string time, DateTime now)//此方法用于计算两时间间隔的差，单位秒。
     {
-        DateTime nowDate = now;
         // Parses with the current culture, so the server's time format must parse in that culture.
         DateTime dateTime = DateTime.Parse(time);
-        return (float)nowDate.Subtract(dateTime).TotalSeconds;
+        return (float)now.Subtract(dateTime).TotalSeconds;
     }
     #endregion
 }
