@@ -36,7 +36,7 @@ namespace Shearing
         /// <summary>
         /// 事件字典
         /// </summary>
-        private Dictionary<Methodcodes, List<Action<object>>> dictionarys = new Dictionary<Methodcodes, List<Action<object>>>();
+        private Dictionary<Methodcodes, List<Action<object>>> listeners = new Dictionary<Methodcodes, List<Action<object>>>();
 
         private HashSet<PastureController> AllPastureController;
 
@@ -369,9 +369,9 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
             // Listeners are called in the order they were added. Adding or removing a listener for
             // the same code from inside a callback changes the list while it is being iterated,
             // which throws.
-            if (dictionarys != null && dictionarys.ContainsKey(code))
+            if (listeners != null && listeners.ContainsKey(code))
             {
-                foreach (var item in dictionarys[code])
+                foreach (var item in listeners[code])
                 {
                     item(obj);
                 }
@@ -387,15 +387,15 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
         {
             // The same delegate can be added more than once and will then fire once for each time
             // it was added.
-            if (!dictionarys.ContainsKey(code))
+            if (!listeners.ContainsKey(code))
             {
                 List<Action<object>> events = new List<Action<object>>();
                 events.Add(actionEvent);
-                dictionarys.Add(code, events);
+                listeners.Add(code, events);
             }
             else
             {
-                dictionarys[code].Add(actionEvent);
+                listeners[code].Add(actionEvent);
             }
         }
 
@@ -406,12 +406,12 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
         /// <param name="actionEvent">事件</param>
         public void RemoveEventListener(Methodcodes code, Action<object> actionEvent)
         {
-            if (dictionarys.ContainsKey(code))
+            if (listeners.ContainsKey(code))
             {
                 // Remove takes out only the first matching delegate. The list stays in the
                 // dictionary even when it becomes empty.
-                if (dictionarys[code].Contains(actionEvent))
-                    dictionarys[code].Remove(actionEvent);
+                if (listeners[code].Contains(actionEvent))
+                    listeners[code].Remove(actionEvent);
             }
         }
 
@@ -436,8 +436,7 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
         {
             // Matching is by nickname, and the first controller found wins, so duplicate names
             // give whichever comes first. The result is null when none matches.
-            var res = myMapSystem._mapPastureManager.GetAllPastureController().Where(p => p.pasture.NickName == name).FirstOrDefault();
-            return res;
+            return myMapSystem._mapPastureManager.GetAllPastureController().Where(p => p.pasture.NickName == name).FirstOrDefault();
         }
     }
 
