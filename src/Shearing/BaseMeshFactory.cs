@@ -21,11 +21,11 @@ namespace Shearing
         [SerializeField]
         float _meshSize = 100;
 
-        private Dictionary<int, Mesh> MapMeshList;
+        private Dictionary<int, Mesh> meshByZoom;
         internal override void OnInitialized()
         {
             
-            MapMeshList = new Dictionary<int, Mesh>();
+            meshByZoom = new Dictionary<int, Mesh>();
         }
 
         internal override void OnRegistered(UnityTile tile)
@@ -49,14 +49,14 @@ namespace Shearing
             }
 
             // One mesh is cached per zoom, since only uv2 differs between zooms.
-            if (!MapMeshList.ContainsKey(tile.UnwrappedTileId.Z))
+            if (!meshByZoom.ContainsKey(tile.UnwrappedTileId.Z))
             {
                 // uv2 repeats once per zone, e.g. 2^(ZoneZoomLevel - Z) zones across a tile at
                 // zoom Z.
                 var mesh = CreateSimpleMesh((int)Mathf.Pow(2, Constant.ZoneZoomLevel - tile.UnwrappedTileId.Z));
-                MapMeshList.Add(tile.UnwrappedTileId.Z, mesh);
+                meshByZoom.Add(tile.UnwrappedTileId.Z, mesh);
             }
-            tile.MeshFilter.sharedMesh = MapMeshList[tile.UnwrappedTileId.Z];
+            tile.MeshFilter.sharedMesh = meshByZoom[tile.UnwrappedTileId.Z];
             
 
 
