@@ -100,9 +100,9 @@ static class Program
             yield break;
         }
         Console.WriteLine("> " + line);
-        string[] a = line.Split(' ');
-        string rest = line.Substring(a[0].Length).Trim();
-        switch (a[0])
+        string[] words = line.Split(' ');
+        string rest = line.Substring(words[0].Length).Trim();
+        switch (words[0])
         {
             case "tree":
                 Transform root = rest.Length > 0 ? Lookup(rest) : null;
@@ -131,7 +131,7 @@ static class Program
                 break;
             case "tap":
                 Vector2 p;
-                if (a.Length == 3 && float.TryParse(a[1], out float x) && float.TryParse(a[2], out float y))
+                if (words.Length == 3 && float.TryParse(words[1], out float x) && float.TryParse(words[2], out float y))
                 {
                     p = new Vector2(x, y);
                 }
@@ -152,7 +152,7 @@ static class Program
                 yield return true;
                 break;
             case "drag":
-                Vector2 from = new Vector2(float.Parse(a[1]), float.Parse(a[2])), to = new Vector2(float.Parse(a[3]), float.Parse(a[4]));
+                Vector2 from = new Vector2(float.Parse(words[1]), float.Parse(words[2])), to = new Vector2(float.Parse(words[3]), float.Parse(words[4]));
                 Touch(TouchPhase.Began, from);
                 yield return true;
                 for (int i = 1; i <= 10; i++)
@@ -164,7 +164,7 @@ static class Program
                 yield return true;
                 break;
             case "pinch":
-                float factor = float.Parse(a[1]);
+                float factor = float.Parse(words[1]);
                 Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
                 for (int i = 0; i <= 10; i++)
                 {
@@ -175,7 +175,7 @@ static class Program
                 }
                 break;
             case "key":
-                KeyCode key = a[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), a[1], true);
+                KeyCode key = words[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
                 Input.PressKey(key);
                 yield return true;
                 Input.ReleaseKey(key);
@@ -194,7 +194,7 @@ static class Program
                 Application.Quit();
                 break;
             default:
-                Console.WriteLine("unknown command " + a[0]);
+                Console.WriteLine("unknown command " + words[0]);
                 break;
         }
     }
