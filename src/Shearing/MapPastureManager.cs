@@ -409,7 +409,7 @@ namespace Shearing
 
         }
 
-        public void RemoveMyPasture(Pasture pasture, Action onResult)
+        public void ReplaceMyPasture(Pasture pasture, Action onResult)
         {
             if (myPastureController!=null)
             {

@@ -257,7 +257,7 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
         /// <summary>
         /// 使自己牧场迁移
         /// </summary>
-        public void RemovePasture(Action<int> onResult)
+        public void MovePasture(Action<int> onResult)
         {
             // The offset is picked once, before the request, so the position sent to the server
             // and the one stored locally use the same jitter. Each axis falls in ±0.001 degrees.
@@ -274,7 +274,7 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
                      GameInfo.Instance().myPasture.Gps = new Vector2(pos.x, pos.y);
                      // The reply's first entry carries the updated wool count under "count".
                      GameInfo.Instance().Wool = Convert.ToInt32(list[0]["count"].ToString());
-                     myMapSystem.RemovePasture(GameInfo.Instance().myPasture);
+                     myMapSystem.MovePasture(GameInfo.Instance().myPasture);
                  }
 
                  // onResult is called with every response code, including failures, and local

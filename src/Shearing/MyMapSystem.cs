@@ -388,9 +388,9 @@ namespace Shearing
         {
             this._mapPastureManager.TryAddEnemyPasture(pasture, new Action(this._mapVisualizer.UpdateAllTile));
         }
-        public void RemovePasture(Pasture pasture)
+        public void MovePasture(Pasture pasture)
         {
-            this._mapPastureManager.RemoveMyPasture(pasture, new Action(this._mapVisualizer.UpdateAllTile));
+            this._mapPastureManager.ReplaceMyPasture(pasture, new Action(this._mapVisualizer.UpdateAllTile));
         }
         /// <summary>
         /// Loads two regions: a square of Radius zones with the ally level window, and the

@@ -64,7 +64,7 @@ namespace Shearing
             //弹出确认窗口
             CommonPageManager.ShowErrorMessage("是否要迁移牧场位置？", 1, (go) =>//点击确认
             {
-                _mapSceneManager.RemovePasture((code) =>
+                _mapSceneManager.MovePasture((code) =>
                 {
                     // The panel only closes on code 200; any other code leaves it open.
                     if (code == 200)
