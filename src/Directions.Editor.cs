@@ -3,9 +3,9 @@
 /// </summary>
 public class NodeEditorElementAttribute : System.Attribute
 {
-    public NodeEditorElementAttribute(string s)
+    public NodeEditorElementAttribute(string name)
     {
-        Name = s;
+        Name = name;
     }
     public string Name;
 }
