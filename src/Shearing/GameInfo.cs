@@ -45,13 +45,13 @@ namespace Shearing
                 playerLevel = 1;
                 return;
             }
-            int exp = curExp;
+            int remaining = curExp;
             while(true)
             {
                 needNum = Constant.LvNeedExp(level);
-                if(needNum <= exp)
+                if(needNum <= remaining)
                 {
-                    exp = exp - needNum;
+                    remaining = remaining - needNum;
                     level++;
                     // The level is only raised here, never lowered. A smaller exp keeps the higher
                     // level unless it is exactly zero or the player logs out.
@@ -70,7 +70,7 @@ namespace Shearing
                 }
                 else
                 {
-                    leftExp = exp;
+                    leftExp = remaining;
                     break;
                 }
                 
