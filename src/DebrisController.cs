@@ -7,12 +7,12 @@ using UnityEngine;
 /// </summary>
 public class DebrisController : MonoBehaviour
 {
-    Rigidbody[] rigidbodys;
+    Rigidbody[] rigidbodies;
     // Use this for initialization
     void Start()
     {
         // Children are collected once at start, so pieces added later are never frozen.
-        rigidbodys = this.gameObject.GetComponentsInChildren<Rigidbody>();
+        rigidbodies = this.gameObject.GetComponentsInChildren<Rigidbody>();
         StartCoroutine(Delay());
         
     }
@@ -21,7 +21,7 @@ public class DebrisController : MonoBehaviour
         // The pieces fall freely for two seconds, then every rigidbody is frozen in place so the
         // debris settles.
         yield return new WaitForSeconds(2);
-        foreach (Rigidbody r in rigidbodys)
+        foreach (Rigidbody r in rigidbodies)
         {
             r.constraints = RigidbodyConstraints.FreezeAll;
             

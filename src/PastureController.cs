@@ -61,7 +61,7 @@ public class PastureController : MonoBehaviour
         cityWallSprite_up.sprite = Resources.Load<Sprite>("Textures/PastureImg/Pasture/" + cityWallPath_up);
         cityWallSprite_down.sprite = Resources.Load<Sprite>("Textures/PastureImg/Pasture/" + cityWallPath_down);
 
-        if (pasture.IsShiled)
+        if (pasture.IsShield)
         {
             ShowShield();
         }
@@ -99,12 +99,12 @@ public class PastureController : MonoBehaviour
     #region 静态创建属性的方法
     public static PastureController Create(Vector3 pos, Pasture pasture, Transform parent)
     {
-        GameObject pasturObject = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Pasture"), parent);
-        pasturObject.name = pasture.NickName;
-        pasturObject.transform.localPosition = pos;
-        pasturObject.GetComponent<PastureController>().pasture = pasture;
-        pasturObject.GetComponent<PastureController>().mark.SetActive(false);
-        return pasturObject.GetComponent<PastureController>();
+        GameObject pastureObject = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Pasture"), parent);
+        pastureObject.name = pasture.NickName;
+        pastureObject.transform.localPosition = pos;
+        pastureObject.GetComponent<PastureController>().pasture = pasture;
+        pastureObject.GetComponent<PastureController>().mark.SetActive(false);
+        return pastureObject.GetComponent<PastureController>();
     }
     #endregion
     #region 羊毛显示控制
@@ -112,7 +112,7 @@ public class PastureController : MonoBehaviour
     {
         // Wool is ready 20 minutes after lastShearTime. Earlier than that, a coroutine waits out
         // the remaining time.
-        float elapsed = TimeSpanSecends(GameInfo.Instance().lastShearTime, DateTime.Now);
+        float elapsed = TimeSpanSeconds(GameInfo.Instance().lastShearTime, DateTime.Now);
         if (elapsed >= 20 * 60)
         {
             shearTip.SetActive(true);
@@ -213,7 +213,7 @@ public class PastureController : MonoBehaviour
         shearTip.SetActive(true);
     }
 
-    public float TimeSpanSecends(string time, DateTime now)//此方法用于计算两时间间隔的差，单位秒。
+    public float TimeSpanSeconds(string time, DateTime now)//此方法用于计算两时间间隔的差，单位秒。
     {
         // Parses with the current culture, so the server's time format must parse in that culture.
         DateTime dateTime = DateTime.Parse(time);

@@ -13,7 +13,7 @@ public class UCCallbackMessage : MonoBehaviour
 	public void onInitSucc()
 	{
 		UnityEngine.Debug.Log("初始化成功");
-        SceneStateManager.SetNextSceneStateAysn( new LoginSceneState(), 2);
+        SceneStateManager.SetNextSceneStateAsync( new LoginSceneState(), 2);
 	}
 
 	/// <summary>

@@ -61,7 +61,7 @@ public class UI_BuffPanel : UIBase {
                             float lastTime = (float) (DateTime.Parse(buffProperty[PropertyID.Shield].time) - TimerSystem.Instance().GetSyncTime()).TotalHours;
                             if (lastTime > 0)
                             {
-                                GameInfo.Instance().myPasture.IsShiled = true;
+                                GameInfo.Instance().myPasture.IsShield = true;
                             }
                         }
 

@@ -48,7 +48,7 @@ namespace Shearing.Tests
             Func<byte[], string[], bool> save = (data, args) =>
             {
                 var written = new TaskCompletionSource<bool>();
-                cache.SaveToChache(ok => written.TrySetResult(ok), data, args);
+                cache.SaveToCache(ok => written.TrySetResult(ok), data, args);
                 return written.Task.Wait(2000) && written.Task.Result;
             };
             Func<string[], byte[]> load = args =>
@@ -346,7 +346,7 @@ namespace Shearing.Tests
             var ready = new List<GPSState>();
             Action<Vector2> onMove = moves.Add;
             Action<string> onZone = zones.Add;
-            gps.OnGPSGhange += onMove;
+            gps.OnGPSChange += onMove;
             gps.OnZoneChanged += onZone;
             object connection = typeof(MessageManager).GetField("m_pomeloConnection", any).GetValue(MessageManager.Instance());
             var waiting = (List<KeyValuePair<PomeloMsg, Action<JsonObject>>>)typeof(PomeloConnection).GetField("m_waitingMessages", any).GetValue(connection);
@@ -369,7 +369,7 @@ namespace Shearing.Tests
             }
             finally
             {
-                gps.OnGPSGhange -= onMove;
+                gps.OnGPSChange -= onMove;
                 gps.OnZoneChanged -= onZone;
                 ComponentKit.Set(gps, "longitude", lon);
                 ComponentKit.Set(gps, "latitude", lat);

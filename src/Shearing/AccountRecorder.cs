@@ -11,7 +11,7 @@ namespace Shearing
     /// </summary>
     public static class AccountRecorder
     {
-        const string ACCOUNT_INFOMATION_TXT = "/Accountinformation.txt";
+        const string ACCOUNT_INFORMATION_TXT = "/Accountinformation.txt";
 
         /// <summary>
         /// 写入账户信息
@@ -20,7 +20,7 @@ namespace Shearing
         {
             string content = JsonConvert.SerializeObject(info);
             content = NetCryptoHelper.EncryptDes(content, NetCryptoHelper.Deskey, NetCryptoHelper.DesIv);
-            FileStream fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFOMATION_TXT, FileMode.Create);
+            FileStream fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFORMATION_TXT, FileMode.Create);
             byte[] bytes = Encoding.UTF8.GetBytes(content);
             fileStream.BeginWrite(bytes, 0, bytes.Length, asynResult => {
                 FileStream localFileStream = (FileStream)asynResult.AsyncState;
@@ -39,7 +39,7 @@ namespace Shearing
             FileStream fileStream = null;
             try
             {
-                fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFOMATION_TXT, FileMode.Open);
+                fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFORMATION_TXT, FileMode.Open);
             }
             catch(Exception e)
             {
@@ -79,7 +79,7 @@ namespace Shearing
         /// </summary>
         public static void Clear()
         {
-            FileStream fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFOMATION_TXT, FileMode.Create);
+            FileStream fileStream = new FileStream(Application.persistentDataPath + ACCOUNT_INFORMATION_TXT, FileMode.Create);
             fileStream.Dispose();
         }
 

@@ -88,7 +88,7 @@ namespace Shearing
         /// <param name="onWriteComplete">数据写入后执行的函数。参数表示是否写入成功</param>
         /// <param name="data">要写入的数据</param>
         /// <param name="args">用于索引缓存（字典中key是根据这些参数连接而成）</param>
-        public void SaveToChache(Action<bool> onWriteComplete, byte[] data, params string[] args)
+        public void SaveToCache(Action<bool> onWriteComplete, byte[] data, params string[] args)
         {
             string dataIndex = DataIndex(args);
             Debug.Log("尝试写数据到缓存，索引为：" + dataIndex);
@@ -96,7 +96,7 @@ namespace Shearing
             FileStream fs = new FileStream(path, FileMode.OpenOrCreate);
             if (fs.Length > FileMaxLength)
             {
-                CacheDictionary.Instance().DeleteIndeiesToFile(path);
+                CacheDictionary.Instance().DeleteIndicesToFile(path);
                 fs.Close();
                 fs = new FileStream(path, FileMode.Create);
             }
@@ -191,7 +191,7 @@ namespace Shearing
                 return cacheDic.ContainsKey(dataIndex);
             }
 
-            public void DeleteIndeiesToFile(string filePath)
+            public void DeleteIndicesToFile(string filePath)
             {
                 List<string> removeIndex = new List<string>();
                 foreach (var entry in cacheDic)

@@ -12,7 +12,7 @@ namespace Shearing
     /// </summary>
     public class GPSSystem : IGameSystem
     {
-        public event Action<Vector2> OnGPSGhange = (a) => { };
+        public event Action<Vector2> OnGPSChange = (a) => { };
 
         public event Action<string> OnZoneChanged = (a) => { };
 
@@ -97,7 +97,7 @@ namespace Shearing
         private void GPSTest()
         {
             CheckZoneId();
-            OnGPSGhange(Location);
+            OnGPSChange(Location);
 
             if (GameInfo.Instance().HasLogined())
             {
@@ -115,7 +115,7 @@ namespace Shearing
         private void GPS()
         {
             CheckZoneId();
-            OnGPSGhange(Location);
+            OnGPSChange(Location);
 
             if (GameInfo.Instance().HasLogined())
             {

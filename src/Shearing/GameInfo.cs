@@ -617,11 +617,11 @@ namespace Shearing
                         double protectionHoursLeft = (DateTime.Parse(info["protectionTime"].ToString()) - DateTime.Now).TotalHours;
                         if (protectionHoursLeft > 0)
                         {
-                            myPasture.IsShiled = true;
+                            myPasture.IsShield = true;
                         }
                         else
                         { 
-                            myPasture.IsShiled = false;
+                            myPasture.IsShield = false;
                         }
                         ReadyCount++;
                 }

@@ -25,12 +25,12 @@ namespace Shearing
             }
         }
 
-        public Coroutine StartCoroutineHepler(IEnumerator routine)
+        public Coroutine StartCoroutineHelper(IEnumerator routine)
         {
             return StartCoroutine(routine);
         }
 
-        public Coroutine StartCoroutineHepler(string routine)
+        public Coroutine StartCoroutineHelper(string routine)
         {
             return StartCoroutine(routine);
         }

@@ -114,7 +114,7 @@ namespace Shearing
             /// </summary>
             float logicLeft, logicRight, logicTop, logicBottom;
             float logicHorizontalMaxDistance, logicVerticalMaxDistance, logicMinDistance, logicMaxDistance;
-            float left, right, top, bottom, visbleZoneMeter;
+            float left, right, top, bottom, visibleZoneMeter;
 
             public CameraBoundary(IMapReadable map, Camera mapCamera, float minMeterX, float maxMeterX, float minMeterY, float maxMeterY, float minRealMeter, float maxRealMeter)
             {

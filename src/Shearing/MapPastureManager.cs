@@ -109,7 +109,7 @@ namespace Shearing
         /// Adds fetched pastures to allPastures but does not recalculate visibility, so they show
         /// only after the next recalculation.
         /// </summary>
-        public void LoadPasturesInVisbleRange(string longitudeE, string longitudeW, string latitudeN, string latitudeS, int min, int max)
+        public void LoadPasturesInVisibleRange(string longitudeE, string longitudeW, string latitudeN, string latitudeS, int min, int max)
         {
             MessageManager.Instance().SendMessage(MessageType.GET_NEARBY_PASTURE,
                 delegate (int code, List<JsonObject> list)
@@ -619,7 +619,7 @@ namespace Shearing
                              new Fence(fenceLevel),
                              new WareHouse(wareHouseLevel),
                              new Meadow(meadowLevel), pastureId);
-            pasture.IsShiled = isShield;
+            pasture.IsShield = isShield;
             pasture.CityWall.Durability = Convert.ToInt32(obj["wallDurability"]);
 
             // Drops any stored pasture with the same Id so the fresh copy replaces it. If there is

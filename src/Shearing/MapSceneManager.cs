@@ -432,7 +432,7 @@ float maxVerticalVisibleFactor = 2, float minVerticalVisibleZoneCount = 3)
             }
         }
 
-        public PastureController GetPastureContrl(string name)
+        public PastureController GetPastureController(string name)
         {
             // Matching is by nickname, and the first controller found wins, so duplicate names
             // give whichever comes first. The result is null when none matches.

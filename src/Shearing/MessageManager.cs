@@ -69,7 +69,7 @@ namespace Shearing
                         {
                             if (GameInfo.Instance().HasLogined())
                             {
-                                SceneStateManager.SetNextSceneStateAysn(new LoginSceneState());
+                                SceneStateManager.SetNextSceneStateAsync(new LoginSceneState());
                                 GameInfo.Instance().LogOut();
                             }
                         }

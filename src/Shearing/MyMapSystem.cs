@@ -29,7 +29,7 @@ namespace Shearing
         public event Action OnInitialized = () => { };
         private Transform _root;
 
-        private MapboxAccess _fileSouce;
+        private MapboxAccess _fileSource;
         protected Vector2d _centerLatitudeLongitude;
         protected Vector2d _centerMercator;
         protected float _worldRelativeScale;
@@ -71,7 +71,7 @@ namespace Shearing
 
         public override void Initial()
         {
-            _fileSouce = MapboxAccess.Instance;
+            _fileSource = MapboxAccess.Instance;
             // Start-up zoom; Initialize receives it again once the GPS reports success.
             _zoom = 15;
             _root = GameObject.Find("MapTerrain").transform;
@@ -115,7 +115,7 @@ namespace Shearing
             // before the visualizer loads tiles.
             PastureFactory.SetPastureManager(this._mapPastureManager);
 
-            _mapVisualizer.Initialize(this, _fileSouce);
+            _mapVisualizer.Initialize(this, _fileSource);
             _tileProvider.Initialize(this);
             _mapCameraController.Initial(this, _mapCamera);
             // Only the first successful Initialize moves the camera to the player; later
@@ -425,7 +425,7 @@ namespace Shearing
             Vector2 visibleUpRightLonlat = Conversions.MetersToLatLon(new Vector2d(visibleRightPosX, visibleTopPosY)).toVector2yx();
             // Bounds are passed as strings in the order upper lon, lower lon, upper lat, lower
             // lat.
-            this._mapPastureManager.LoadPasturesInVisbleRange(visibleUpRightLonlat.x.ToString(CultureInfo.InvariantCulture), visibleBottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), visibleUpRightLonlat.y.ToString(CultureInfo.InvariantCulture), visibleBottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showAllyPastureLevelDifference, showAllyPastureLevelDifference);
+            this._mapPastureManager.LoadPasturesInVisibleRange(visibleUpRightLonlat.x.ToString(CultureInfo.InvariantCulture), visibleBottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), visibleUpRightLonlat.y.ToString(CultureInfo.InvariantCulture), visibleBottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showAllyPastureLevelDifference, showAllyPastureLevelDifference);
 
             this._mapPastureManager.LoadPasturesInRange( upRightLonlat.x.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.x.ToString(CultureInfo.InvariantCulture), upRightLonlat.y.ToString(CultureInfo.InvariantCulture), bottomLeftLonlat.y.ToString(CultureInfo.InvariantCulture), showEnemyPastureLevelDifference, showEnemyPastureFarLevelDifference, new Action(this._mapVisualizer.UpdateAllTile));
         }

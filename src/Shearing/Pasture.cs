@@ -167,7 +167,7 @@ namespace Shearing
         /// <summary>
         /// 免笔是否开启
         /// </summary>
-        public bool IsShiled
+        public bool IsShield
         {
             get { return isShield; }
             set { isShield = value; }

@@ -77,20 +77,20 @@ namespace Shearing
         /// This is true while a connect chain is running. Every path that ends the chain clears it,
         /// and so does every network state change.
         /// </summary>
-        private bool m_connectLoack;
+        private bool m_connectLock;
 
         public void InitPomeloClient( Action<bool> onResult)
         {
             // A second attempt while one is running is reported as a failure at once. The running
             // attempt carries on.
-            if (m_connectLoack)
+            if (m_connectLock)
             {
                 Debug.LogError("错误！！上一次连接还没完成，不应该开始下一次连接，请检查此处！！");
                 onResult(false);
                 return;
             }
 
-            m_connectLoack = true;
+            m_connectLock = true;
         
             m_pclient.initClient(Constant.IP, Constant.port, () =>
             {
@@ -114,13 +114,13 @@ namespace Shearing
                             catch (Exception e)
                             {
                                 Debug.LogError(e);
-                                m_connectLoack = false;
+                                m_connectLock = false;
                                 onResult(false);
                             }
                         }
                         else
                         {
-                            m_connectLoack = false;
+                            m_connectLock = false;
                             onResult(false);
                         }
                     });
@@ -128,7 +128,7 @@ namespace Shearing
                 // If connect returns false, the attempt ends here and the lock is released.
                 if (!handshakeSent)
                 {
-                    m_connectLoack = false;
+                    m_connectLock = false;
                     onResult(false);
                 }
             });
@@ -150,7 +150,7 @@ namespace Shearing
                    lock (m_waitingMessages)
                    {
                        m_ready = true;
-                       m_connectLoack = false;
+                       m_connectLock = false;
                        onResult(true);
 
                        foreach (var msg in m_waitingMessages)
@@ -163,7 +163,7 @@ namespace Shearing
                });
                 if (!handshakeSent)
                 {
-                    m_connectLoack = false;
+                    m_connectLock = false;
                     onResult(false);
                 }
             });
@@ -177,29 +177,29 @@ namespace Shearing
         {
             if (state == NetWorkState.DISCONNECTED_WITH_EXCEPTION)
             {
-                m_connectLoack = false;
+                m_connectLock = false;
                 m_ready = false;
                 OnNetWorkDisconnectedWithException();
             }
             else if (state == NetWorkState.DISCONNECTED)
             {
-                m_connectLoack = false;
+                m_connectLock = false;
                 m_ready = false;
             }
             else if (state == NetWorkState.ERROR)
             {
-                m_connectLoack = false;
+                m_connectLock = false;
                 m_ready = false;
                 OnNetWorkError();
             }
             else if (state == NetWorkState.TIMEOUT)
             {
                 m_ready = false;
-                m_connectLoack = false;
+                m_connectLock = false;
             }else if(state == default(NetWorkState))
             {
                 m_ready = false;
-                m_connectLoack = false;
+                m_connectLock = false;
             }
         }
 

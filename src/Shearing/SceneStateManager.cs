@@ -67,7 +67,7 @@ namespace Shearing
         /// </summary>
         /// <param name="sceneState"></param>
         /// <param name="minWaitSeconds"></param>
-        public static void SetNextSceneStateAysn(ISceneState sceneState, float minWaitSeconds = 0f)
+        public static void SetNextSceneStateAsync(ISceneState sceneState, float minWaitSeconds = 0f)
         {
             TaskHelper.StopAllCoroutines();
 

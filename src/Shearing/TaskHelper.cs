@@ -114,22 +114,22 @@ namespace Shearing
         public static void WaitSeconds(float seconds, Action onTimeOut)
         {
             // All coroutines run on the GameManager, so they stop with it.
-            m_instance.m_manager.StartCoroutineHepler(m_instance.WaitSecondsCoroutine(seconds, onTimeOut));
+            m_instance.m_manager.StartCoroutineHelper(m_instance.WaitSecondsCoroutine(seconds, onTimeOut));
         }
 
         public static void Wait(Func<bool> condition, Action onResult)
         {
-            m_instance.m_manager.StartCoroutineHepler(m_instance.WaitCoroutine(condition, onResult));
+            m_instance.m_manager.StartCoroutineHelper(m_instance.WaitCoroutine(condition, onResult));
         }
 
         public static Coroutine StartCoroutine(IEnumerator routine)
         {
-            return m_instance.m_manager.StartCoroutineHepler(routine);
+            return m_instance.m_manager.StartCoroutineHelper(routine);
         }
 
         public static void StartCoroutine(string routine)
         {
-            m_instance.m_manager.StartCoroutineHepler(routine);
+            m_instance.m_manager.StartCoroutineHelper(routine);
         }
 
         public static void StopCoroutine(string routine)

@@ -57,7 +57,7 @@ namespace Shearing
         /// 去服务器获取时间
         /// </summary>
         /// <returns></returns>
-        System.Collections.IEnumerator GetSeverTimer(int intervalSeconds)
+        System.Collections.IEnumerator GetServerTimer(int intervalSeconds)
         {
             while (true)
             {
@@ -70,7 +70,7 @@ namespace Shearing
 
         public override void Initial()
         {
-            TaskHelper.StartCoroutine(GetSeverTimer(10));
+            TaskHelper.StartCoroutine(GetServerTimer(10));
         }
 
         public override void Update()

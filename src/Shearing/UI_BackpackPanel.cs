@@ -267,7 +267,7 @@ namespace Shearing
                         //如果是加固道具，更新护盾状态
                         if (buffId == PropertyID.Shield)
                         {
-                            GameInfo.Instance().myPasture.IsShiled = true;
+                            GameInfo.Instance().myPasture.IsShield = true;
                             // The shield sprite is only switched on if the player's pasture node,
                             // named by nickname, exists under the map.
                             if (GameObject.Find("MapTerrain/PastureParent/").transform.Find(GameInfo.Instance().nickName) != null)

@@ -236,7 +236,7 @@ namespace Shearing{
 			_root.gameObject.SetActive(true);
 			_root.SetAsLastSibling();
 			// Retargets the player's own pasture, so ShowPopUp next takes the building branch.
-			pastureContrl = mapSceneManager.GetPastureContrl(GameInfo.Instance().nickName);
+			pastureContrl = mapSceneManager.GetPastureController(GameInfo.Instance().nickName);
 			text_tip.text = "点击我的牧场";
 			mask.transform.position = mapSceneManager.LonlatToWorldPos(GPSSystem.Instance().Location.toVector2dyx());
 			// The popup is reopened only after the map animation finishes, so it appears over the

@@ -165,24 +165,24 @@ namespace Shearing
                  {
                      // After the camera move, a missing pasture control for this name is reported
                      // as overlapping with the player's own pasture, and no popup opens.
-                     if (mapSceneManager.GetPastureContrl(pasture.NickName) == null)
+                     if (mapSceneManager.GetPastureController(pasture.NickName) == null)
                      {
                          CommonPageManager.ShowErrorMessage("该牧场和你的牧场位置重叠了！", 1f);
                          return;
                      }
-                     ui_friendsPanel.GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(mapSceneManager.GetPastureContrl(pasture.NickName));
+                     ui_friendsPanel.GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(mapSceneManager.GetPastureController(pasture.NickName));
                  }, 4f, 2.5f, 2f, 3f);
             }
             else if(GameInfo.Instance().curPageState == PageState.MY_PASTURE)
             {
                 mapSceneManager.ChangeMapToEnemyPositionPas(pasture, () =>
                  {
-                     if (mapSceneManager.GetPastureContrl(pasture.NickName) == null)
+                     if (mapSceneManager.GetPastureController(pasture.NickName) == null)
                      {
                          CommonPageManager.ShowErrorMessage("该牧场和你的牧场位置重叠了！", 1f);
                          return;
                      }
-                     ui_friendsPanel.GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(mapSceneManager.GetPastureContrl(pasture.NickName));
+                     ui_friendsPanel.GetParent().FindChild<UI_PastureUICtrl>().ShowPopup(mapSceneManager.GetPastureController(pasture.NickName));
                  }, 4f, 2.5f, 1.5f, 3f);
             }
         }

@@ -16,7 +16,7 @@ namespace Shearing
             // seconds; on other platforms the SDK initialisation takes over from here.
             if (Application.platform == RuntimePlatform.WindowsEditor)
             {
-                SceneStateManager.SetNextSceneStateAysn(new LoginSceneState(), minWaitSeconds);
+                SceneStateManager.SetNextSceneStateAsync(new LoginSceneState(), minWaitSeconds);
             }
             else
             {

@@ -682,11 +682,11 @@ namespace Shearing
                         // is kept.
                         if ((System.DateTime.Parse(dic["protectionTime"].ToString()) - System.DateTime.Now).TotalHours > 0)
                         {
-                            pastureController.pasture.IsShiled = true;
+                            pastureController.pasture.IsShield = true;
                         }
                         else
                         {
-                            pastureController.pasture.IsShiled = false;
+                            pastureController.pasture.IsShield = false;
                         }
                     }
                     pastureController.UpdateInfo();
@@ -801,7 +801,7 @@ namespace Shearing
 
                     // The shield flag is set locally from this response code alone, without
                     // fetching the pasture info again.
-                    pastureController.pasture.IsShiled = true;
+                    pastureController.pasture.IsShield = true;
 
                     pastureController.UpdateInfo();
                 }

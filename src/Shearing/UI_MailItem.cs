@@ -118,7 +118,7 @@ namespace Shearing
                         {
                             // The pasture is found again by nickname after the move. Null here is
                             // reported to the player as the pasture overlapping their own.
-                            var pastureController = mapSceneManager.GetPastureContrl(pasture.NickName);
+                            var pastureController = mapSceneManager.GetPastureController(pasture.NickName);
                             if (pastureController == null)
                             {
                                 CommonPageManager.ShowErrorMessage("该牧场和你的牧场位置重叠了！", 1f);
@@ -131,7 +131,7 @@ namespace Shearing
                     {
                         mapSceneManager.ChangeMapToEnemyPositionPas(pasture, () => 
                         {
-                            var pastureController = mapSceneManager.GetPastureContrl(pasture.NickName);
+                            var pastureController = mapSceneManager.GetPastureController(pasture.NickName);
                             if (pastureController == null)
                             {
                                 CommonPageManager.ShowErrorMessage("该牧场和你的牧场位置重叠了！", 1f);

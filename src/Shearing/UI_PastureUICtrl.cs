@@ -214,7 +214,7 @@ namespace Shearing
             }
             // The shield is checked only after range, so an out-of-range shielded pasture reports
             // the range error.
-            if (pastureController.pasture.IsShiled)
+            if (pastureController.pasture.IsShield)
             {
                 CommonPageManager.ShowErrorMessage("防护罩保护！");
 
