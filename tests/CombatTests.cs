@@ -153,12 +153,12 @@ namespace Shearing.Tests
                 typeof(UI_ItemPanel).GetField("pastureController", Any).SetValue(panel, target);
                 var item = new UI_Item { property = new Property(PropertyID.Mortar, 1) };
                 typeof(UI_AttackGame).GetField("item", Any).SetValue(game, item);
-                FieldInfo curNum = typeof(UI_AttackGame).GetField("curRangeIndex", Any);
+                FieldInfo curRangeIndex = typeof(UI_AttackGame).GetField("curRangeIndex", Any);
                 var shown = new System.Collections.Generic.HashSet<int>();
                 for (int i = 0; i < 60; i++)
                 {
                     game.ShowPoint(item);
-                    int n = (int)curNum.GetValue(game);
+                    int n = (int)curRangeIndex.GetValue(game);
                     Assert.Equal(new[] { n }, Enumerable.Range(0, 3).Where(k => game.Root.Find("Range/" + k).GetComponent<UnityEngine.UI.Image>().enabled));
                     shown.Add(n);
                 }
@@ -179,7 +179,7 @@ namespace Shearing.Tests
                     foreach (var (window, angle, hit) in cases)
                     {
                         game.Root.gameObject.SetActive(true);
-                        curNum.SetValue(game, window);
+                        curRangeIndex.SetValue(game, window);
                         game.point.transform.localEulerAngles = new Vector3(0, 0, angle);
                         game.OnBtnAimClick();
                         Assert.True(hit == game.Root.gameObject.activeSelf, "window " + window + " angle " + angle);
